@@ -1,0 +1,118 @@
+namespace Obtanix.ToolKitWpf.Controls
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Globalization;
+    using System.Windows;
+    using System.Windows.Data;
+    using System.Windows.Media;
+    using Obtanix.ToolKit.ColorRepresentations;
+    using Obtanix.ToolKit.Gradients;
+
+    /// <summary>
+    /// Convert turns a storable gradient into a WPF brush and ConvertBack turns a brush back into a
+    /// storable gradient, so a binding can round-trip either way.
+    /// </summary>
+    [ValueConversion(typeof(Color), typeof(SerializableLinearGradient))]
+    public class BrushToSerializableGradientConverter : IValueConverter
+    {
+        #region IValueConverter Members
+
+        public object Convert(Object value, Type targetType, Object parameter, CultureInfo culture)
+        {
+            // A linear or radial description both match here, so the stop list is built once and
+            // shared by whichever brush is created below.
+            var serializableGradientBrush = value as SerializableGradient;
+            if (serializableGradientBrush != null)
+            {
+                var gradientStopCollection = new GradientStopCollection();
+
+                foreach (var gradientStop in serializableGradientBrush.GradientStops)
+                {
+                    // Each stop becomes a GradientStop whose offset is the pair's key and whose
+                    // colour is the pair's value.
+                    gradientStopCollection.Add(new GradientStop(Color.FromArgb(gradientStop.Value.A, gradientStop.Value.R, gradientStop.Value.G, gradientStop.Value.B), gradientStop.Key));
+                }
+
+                var linearGradientBrush = value as SerializableLinearGradient;
+                if (linearGradientBrush != null)
+                {
+                    var serializableLinearGradient = linearGradientBrush;
+                    // The casts to int drop the fractional part of every coordinate, so a start
+                    // point of 0.5,0.7 becomes 0,0.
+                    var linearGradient = new LinearGradientBrush(gradientStopCollection, new Point((int)serializableLinearGradient.StartPoint.X, (int)serializableLinearGradient.StartPoint.Y), new Point((int)serializableLinearGradient.EndPoint.X, (int)serializableLinearGradient.EndPoint.Y));
+                    return linearGradient;
+                }
+
+                var radialGradientBrush = value as SerializableRadialGradient;
+                if (radialGradientBrush != null)
+                {
+                    var serializableRadialGradient = radialGradientBrush;
+                    var radialGradient = new RadialGradientBrush(gradientStopCollection);
+                    // Origin and centre are also truncated to whole numbers, while the radii keep
+                    // their fractional values.
+                    radialGradient.GradientOrigin = new Point((int)serializableRadialGradient.GradientOrigin.X,
+                        (int)serializableRadialGradient.GradientOrigin.Y);
+                    radialGradient.RadiusX = serializableRadialGradient.RadiusX;
+                    radialGradient.RadiusY = serializableRadialGradient.RadiusY;
+                    radialGradient.Center = new Point((int)serializableRadialGradient.Center.X,
+                        (int)serializableRadialGradient.Center.Y);
+
+                    return radialGradient;
+                }
+            }
+
+            // Null is returned for null input, for any other type of value, and for a gradient
+            // that is neither linear nor radial.
+            return null;
+        }
+
+        public Object ConvertBack(Object value, Type targetType, Object parameter, CultureInfo culture)
+        {
+            // Point coordinates are copied without truncation, so converting a brush back keeps
+            // its fractional coordinates.
+            var linearGradient = value as LinearGradientBrush;
+            if (linearGradient != null)
+            {
+                var linearGradientBrush = linearGradient;
+                return new SerializableLinearGradient(new Obtanix.ToolKit.Tool.SerializablePoint(linearGradientBrush.StartPoint.X, linearGradientBrush.StartPoint.Y),
+                    new Obtanix.ToolKit.Tool.SerializablePoint(linearGradientBrush.EndPoint.X, linearGradientBrush.EndPoint.Y),
+                    this.GetGradientStops(linearGradientBrush.GradientStops));
+            }
+
+            var radialGradient = value as RadialGradientBrush;
+            if (radialGradient != null)
+            {
+                var radialGradientBrush = radialGradient;
+                return
+                    new SerializableRadialGradient(radialGradientBrush.RadiusX, radialGradientBrush.RadiusY,
+                        new Obtanix.ToolKit.Tool.SerializablePoint(radialGradientBrush.GradientOrigin.X,
+                            radialGradientBrush.GradientOrigin.Y),
+                        new Obtanix.ToolKit.Tool.SerializablePoint(radialGradientBrush.Center.X, radialGradientBrush.Center.Y),
+                        this.GetGradientStops(radialGradientBrush.GradientStops));
+            }
+
+            // Every brush other than a linear or radial gradient, including null, throws instead
+            // of returning a value.
+            throw new ArgumentException("Unsupported brush", "value");
+        }
+        #endregion
+
+        /// <summary>
+        /// The stops are copied in collection order, and the offset becomes the pair's key.
+        /// </summary>
+        private List<KeyValuePair<double, SerializableColor>> GetGradientStops(GradientStopCollection gradientStopCollection)
+        {
+            var gradientStopsToReturn = new List<KeyValuePair<double, SerializableColor>>();
+            foreach (var gradientStop in gradientStopCollection)
+            {
+                var serializableColor = new SerializableColor(gradientStop.Color.A, gradientStop.Color.R, gradientStop.Color.G, gradientStop.Color.B);
+                var serializableGradientStop = new KeyValuePair<double, SerializableColor>(gradientStop.Offset, serializableColor);
+
+                gradientStopsToReturn.Add(serializableGradientStop);
+            }
+
+            return gradientStopsToReturn;
+        }
+    }
+}

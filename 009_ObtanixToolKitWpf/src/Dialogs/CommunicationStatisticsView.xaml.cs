@@ -1,0 +1,17 @@
+namespace Obtanix.ToolKitWpf.Dialogs
+{
+    public partial class CommunicationStatisticsView : CustomWindow
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Builds the window from its XAML; named elements are unavailable before this.
+        /// </summary>
+        public CommunicationStatisticsView()
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+    }
+}

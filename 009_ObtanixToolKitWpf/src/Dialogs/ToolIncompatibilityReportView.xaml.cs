@@ -1,0 +1,20 @@
+using System.Windows;
+using Obtanix.ToolKitWpf.Models;
+using Obtanix.ToolKitWpf.ViewModels;
+
+namespace Obtanix.ToolKitWpf.Dialogs
+{
+	/// <summary>
+	/// Interaction logic for ToolIncompatibilityReportView.xaml
+	/// </summary>
+	public partial class ToolIncompatibilityReportView : CustomWindow
+	{
+		/// <summary>
+		/// The report layout is built only by InitializeComponent from the XAML.
+		/// </summary>
+		public ToolIncompatibilityReportView()
+		{
+			InitializeComponent();
+		}
+	}
+}

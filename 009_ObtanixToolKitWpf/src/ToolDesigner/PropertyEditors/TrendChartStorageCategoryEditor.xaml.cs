@@ -1,0 +1,60 @@
+namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
+{
+    using System.Windows;
+    using System.Windows.Controls;
+    using ActiproSoftware.Windows.Controls.Grids.PropertyData;
+
+    /// <summary>
+    /// Interaction logic for TrendChartStorageCategoryEditor.xaml
+    /// </summary>
+    public partial class TrendChartStorageCategoryEditor : UserControl
+    {
+        /// <summary>
+        /// Handlers are detached on Unload, so the editor does not keep listening after it leaves
+        /// the tree.
+        /// </summary>
+        public TrendChartStorageCategoryEditor()
+        {
+            InitializeComponent();
+
+            DataContextChanged += CategoryEditorDataContextChanged;
+            Unloaded += CategoryEditorUnloaded;
+        }
+
+        private void CategoryEditorUnloaded(object sender, RoutedEventArgs e)
+        {
+            Unloaded -= CategoryEditorUnloaded;
+            DataContextChanged -= CategoryEditorDataContextChanged;
+
+            // The view model subscribes to the chart descriptor's PropertyChanged, so disposing it
+            // here unhooks that handler.
+            var viewModel = _trendChartStorageEditor.DataContext as TrendChartStorageEditorViewModel;
+
+            if(viewModel != null)
+            {
+                viewModel.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// The new view model is created before the old CategoryEditorModel is disposed, so the
+        /// inner editor always has a data context while switching.
+        /// </summary>
+        private void CategoryEditorDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var newCategoryEditorModel = e.NewValue as CategoryEditorModel;
+
+            if (newCategoryEditorModel != null)
+            {
+                _trendChartStorageEditor.DataContext = new TrendChartStorageEditorViewModel(newCategoryEditorModel);
+            }
+
+            var oldCategoryEditorModel = e.OldValue as CategoryEditorModel;
+
+            if (oldCategoryEditorModel != null)
+            {
+                oldCategoryEditorModel.Dispose();
+            }
+        }
+    }
+}

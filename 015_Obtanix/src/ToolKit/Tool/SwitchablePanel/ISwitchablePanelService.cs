@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace Obtanix.ToolKit.Tool.SwitchablePanel
+{
+    public interface ISwitchablePanelService
+    {
+        /// <summary>
+        /// The list of switchable panels the service exposes.
+        /// </summary>
+        List<SwitchablePanel> Panels { get; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Obtanix.ToolKit.ToolOptions
+{
+	public enum OptionsInitalizationStatus
+	{
+		/// <summary>
+		/// Tells where the current options came from, and NotInitialized means nothing has been
+		/// loaded yet.
+		/// </summary>
+		NotInitialized,
+		InitializedFromWpf,
+		InitializedDefault,
+		InitializedFromOptionFile
+	}
+}

@@ -1,0 +1,9 @@
+using Newtonsoft.Json.Serialization;
+
+namespace Obtanix.DataSerialization
+{
+    public interface IJsonContractResolver
+    {
+        void ResolveProperty(JsonProperty property);
+    }
+}

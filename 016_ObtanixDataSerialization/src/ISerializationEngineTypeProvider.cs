@@ -1,0 +1,7 @@
+namespace Obtanix.DataSerialization
+{
+    public interface ISerializationEngineTypeProvider
+    {
+        SerializationEngineType EngineType { get;}
+    }
+}
