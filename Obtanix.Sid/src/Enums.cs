@@ -1,0 +1,95 @@
+namespace Obtanix.Sid
+{
+    /// <summary>How a parameter may be read and written (the names SID files use).</summary>
+    public enum AccessType
+    {
+        ReadOnly = 0,
+        ReadWrite = 1,
+        DeviceOnlyWrite = 2,
+        HiddenWrite = 3,
+        HiddenRead = 4,
+        DeviceOnlyHiddenWrite = 5,
+        ProgramOnlyWrite = 6,
+    }
+
+    /// <summary>How the device stores values in non-volatile memory (the names SID files use).</summary>
+    public enum NonVolatileProtocolType
+    {
+        None,
+        NoNonVolatile,
+        NonVolatile,
+        NonVolatileGroup,
+        NonVolatileGroup1,
+        NonVolatileGroup2,
+        NonVolatile1Group,
+        NonVolatile2Group,
+        NonVolatile3Group,
+        LegacyNonVolatile1,
+        LegacyNonVolatile2,
+        LegacyNonVolatile3,
+        LegacyNonVolatileGroup1,
+        LegacyNonVolatileGroup2,
+        LegacyNonVolatileGroup3,
+        ServlinkSaveValues,
+        IntegratedInToolCommunication,
+        AutoReportStatus,
+        Version2,
+    }
+
+    /// <summary>Whether a settings file may hold only some of the settings of a SID.</summary>
+    public enum PartialSettingsAllowed
+    {
+        /// <summary>The SID does not say; the user is asked.</summary>
+        Default,
+        NotAllowed,
+        Allow,
+        /// <summary>Missing settings are added with their initial values.</summary>
+        AllowWithSettings,
+        /// <summary>A converted file is completed at once and not edited.</summary>
+        Compress,
+    }
+
+    public interface IParameterDescriptor
+    {
+        Descriptors.ParameterName Name { get; }
+
+        bool SupportsTextSearch { get; }
+
+        bool IsHidden { get; }
+    }
+
+    /// <summary>Collects errors, warnings and information for the user.</summary>
+    public interface IUserMessages
+    {
+        void AddError(string message);
+
+        void AddWarning(string message);
+
+        void AddInformation(string message);
+
+        void ClearMessages();
+
+        bool ContainsMessages { get; }
+
+        int ErrorCount { get; }
+
+        int WarningCount { get; }
+    }
+
+    /// <summary>Reads a SID from a device into a file.</summary>
+    public interface ISidReader
+    {
+    }
+
+    /// <summary>Hands out SID documents, e.g. from a SID folder or a sealed tool.</summary>
+    public interface ISidDocumentProvider : System.IDisposable
+    {
+        ISidDocument GetSidDocument(ApplicationIdentifier identifier);
+
+        System.Collections.Generic.List<ISidDocument> GetFirstCompatibleSidDocuments(string[] specifications);
+
+        SidFileProperties[] GetSidFileProperties();
+
+        ISidDocument OpenSidDocument(string sidFilePath);
+    }
+}
