@@ -88,6 +88,10 @@ namespace GAPAPI
 								return gapApiClient;
 							}
 						}
+						else
+						{
+							gapApiClient.Dispose();
+						}
 					}
 				}
 			}
@@ -140,7 +144,9 @@ namespace GAPAPI
 
 				// WaitForInputIdle only shows that the message loop is running; the window title
 				// check below is still needed before the pipe is ready.
-				if (!process.WaitForInputIdle(processStartTimeout))
+				// Mono has no input idle state and no window title: there Create below waits for the pipe.
+				var hasWindow = Environment.OSVersion.Platform == PlatformID.Win32NT;
+				if (hasWindow && !process.WaitForInputIdle(processStartTimeout))
 				{
 					throw new Exception("Timed out waiting for GAP to start.");
 				}
@@ -148,7 +154,7 @@ namespace GAPAPI
 				// The title wait gets its own full processStartTimeout, so the whole start can
 				// take up to twice that long.
 				var timeoutTime = DateTime.Now.AddMilliseconds(processStartTimeout);
-				while (string.IsNullOrEmpty(process.MainWindowTitle))
+				while (hasWindow && string.IsNullOrEmpty(process.MainWindowTitle))
 				{
 					if (timeoutTime < DateTime.Now)
 					{

@@ -81,7 +81,7 @@ namespace GAPAPI
             {
                 try
                 {
-                    _serverStream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+                    _serverStream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                     await _serverStream.WaitForConnectionAsync();
                     _streamReader = new StreamReader(_serverStream, Encoding.UTF8);
                     _streamWriter = new StreamWriter(_serverStream, Encoding.UTF8);
@@ -98,6 +98,11 @@ namespace GAPAPI
                             {
                                 CommandReceived?.Invoke(this, command);
                             });
+                        }
+                        else
+                        {
+                            // End of stream: the client has gone (Mono keeps IsConnected true).
+                            break;
                         }
                     }
                 }
