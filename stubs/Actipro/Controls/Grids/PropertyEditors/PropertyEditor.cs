@@ -1,0 +1,15 @@
+// Stand-in for ActiproSoftware.Windows.Controls.Grids.PropertyEditors.PropertyEditor (not served): the
+// base of the value editors that 009 names in EditorAttribute and derives from. An editor may make a
+// property read-only by overriding GetIsReadOnly (null leaves the model's own state).
+using ActiproSoftware.Windows.Controls.Grids.PropertyData;
+
+namespace ActiproSoftware.Windows.Controls.Grids.PropertyEditors
+{
+    public class PropertyEditor
+    {
+        protected virtual bool? GetIsReadOnly(IPropertyModel propertyModel)
+        {
+            return null;
+        }
+    }
+}
