@@ -299,10 +299,10 @@ namespace Obtanix.Localize
         /// </summary>
         public static void DisposeLocalizationAddIn()
         {
-            // The add-in must implement IDisposable, or this cast throws.
+            // An add-in that implements IDisposable is disposed; any other is just released.
             if (_localizationAddIn != null)
             {
-                ((IDisposable)_localizationAddIn).Dispose();
+                (_localizationAddIn as IDisposable)?.Dispose();
                 _localizationAddIn = null;
             }
         }
