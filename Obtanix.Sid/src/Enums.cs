@@ -47,6 +47,8 @@ namespace Obtanix.Sid
         AllowWithSettings,
         /// <summary>A converted file is completed at once and not edited.</summary>
         Compress,
+        /// <summary>A settings file of any size may be created (what an object file's document offers).</summary>
+        AnySizedFile,
     }
 
     public interface IParameterDescriptor

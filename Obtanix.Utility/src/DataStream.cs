@@ -239,5 +239,8 @@ namespace Obtanix.Utility
             }
             return moved;
         }
+
+        /// <summary>Moves up to <paramref name="count"/> bytes from the current position into a byte stream.</summary>
+        public int MoveBytesTo(Stream destination, int count) => MoveBytesTo(new DataStream(destination, IsLittleEndian), count);
     }
 }

@@ -106,6 +106,9 @@ namespace Obtanix.Sid.Descriptors
 
         public CommunicationProperties SelectorCommunicationProperties { get; set; }
 
+        /// <summary>True when a command can act on one event, selected by writing its identifier to the selector.</summary>
+        public bool IsSelectionSupported => SelectorCommunicationProperties != null;
+
         public int ReadSecurityLevel { get; set; }
 
         public int WriteSecurityLevel { get; set; }

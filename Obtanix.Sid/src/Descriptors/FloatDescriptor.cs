@@ -45,6 +45,7 @@ namespace Obtanix.Sid.Descriptors
         {
             if (inputValue == null || !double.TryParse(inputValue.AsString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var v))
                 return false;
+            if (IsSingle) v = (float)v; // the single limits written with "R" parse just outside (double)float.MinValue/MaxValue
             if (double.IsNaN(v) || double.IsInfinity(v)) return false;
             return v >= MinimumValue && v <= MaximumValue;
         }

@@ -272,6 +272,10 @@ namespace Obtanix.Sid.Descriptors
 
         public TextValue InitialValue { get; }
 
+        public int ReadSecurityLevel { get; set; }
+
+        public int WriteSecurityLevel { get; set; }
+
         public bool IsHidden { get; set; }
 
         public bool AllowSettingsCreationFromDefaultValues => InitialValue != null;

@@ -1,0 +1,8 @@
+namespace Obtanix.DataAccess
+{
+    public enum WriteSettingResult
+    {
+        Success,
+        Failure
+    }
+}
