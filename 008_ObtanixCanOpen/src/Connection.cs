@@ -108,13 +108,15 @@ namespace Obtanix.CanOpen
 
         private void SignalCommunicationFailed()
         {
-            if (CommunicationFailed == null) return;
+            // The handler is taken now: Dispose, which follows, clears the event before the post runs.
+            var communicationFailed = CommunicationFailed;
+            if (communicationFailed == null) return;
 
             // This uses _synchronizingObject, so callers must signal before Dispose sets it to
             // null.
             _synchronizingObject.Post(state =>
                 {
-                    if (CommunicationFailed != null) CommunicationFailed();
+                    communicationFailed();
                 }, null);
 
         }

@@ -1,6 +1,7 @@
 using System;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
 using Obtanix.Utility;
 
 namespace Obtanix.CanOpen

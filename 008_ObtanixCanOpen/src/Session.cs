@@ -6,7 +6,6 @@ namespace Obtanix.CanOpen
    using Obtanix.DataAccess;
    using Obtanix.DataAccess.Security;
    using Obtanix.Sid;
-   using Obtanix.Sid.ParameterFiles;
    using Obtanix.Utility;
 
    /// <summary>

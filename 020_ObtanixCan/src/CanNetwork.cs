@@ -323,6 +323,7 @@ namespace Obtanix.Can
             {
                 Trace.WriteLine("The IXXAT library or one of its dependencies could not be loaded.  Please try installing the latest IXXAT driver software.");
             }
+            channelBuilders.AddRange(RegisteredCanChannelBuilders.All);
 
             var networks = new List<INetwork>();
 
@@ -364,6 +365,14 @@ namespace Obtanix.Can
             SignalPropertyChanged(nameof(Properties));
         }
 
+        /// <summary>
+        /// The user changed a setting of this network: it is stored under the network's name.
+        /// </summary>
+        private void Properties_PropertyChanged()
+        {
+            NetworkPropertiesStore.SaveNetworkProperties(ToString(), _properties);
+            SignalPropertyChanged(nameof(Properties));
+        }
 
         [Browsable(false)]
         public override INetworkProperties Properties
