@@ -1,6 +1,6 @@
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
-using Obtanix.DataAccess.Status;
+using static Obtanix.DataAccess.Status;
 using Obtanix.Sid;
 
 namespace Obtanix.Servlink

@@ -369,7 +369,7 @@ namespace Obtanix.Servlink
             _sidFilePath = null;
         }
 
-        private void SessionReconnecting(ISession obj)
+        private void SessionReconnecting(DataAccess.ISession obj)
         {
             Close();
             if (IsReadingSidFile)

@@ -17,12 +17,15 @@ namespace Obtanix.DataAccess
         private readonly ParameterDescriptor _descriptor;
         private IWriteConstraint _writeConstraint;
 
-        public BasicParameter(IBasicParameterValueCache cache, ParameterDescriptor descriptor, IParameterDocument parameterDocument)
+        /// <param name="writeConstraint">The values it accepts, when its protocol sets them; else its descriptor's range.</param>
+        public BasicParameter(IBasicParameterValueCache cache, ParameterDescriptor descriptor, IParameterDocument parameterDocument,
+            IWriteConstraint writeConstraint = null)
             : base(cache, parameterDocument?.ParameterWriteScheduler)
         {
             _cache = cache;
             _descriptor = descriptor;
             ParameterDocument = parameterDocument;
+            _writeConstraint = writeConstraint;
         }
 
         public IBasicParameterValueCache ValueCache => _cache;

@@ -94,6 +94,12 @@ namespace Obtanix.Servlink.Parameter
 
 		public override bool IsEmpty => _multiReadElements.Count == 0 && base.IsEmpty;
 
+		public override void AbortUpdate()
+		{
+			AbortMultipleValueReads();
+			base.AbortUpdate();
+		}
+
 		public override void UpdateParameters()
 		{
 			if (!_session.IsConnected) return;

@@ -8,7 +8,7 @@ using Obtanix.Utility;
 
 namespace Obtanix.Servlink.Tcp
 {
-    public class Connection : Tcp.IConnection, IDisposable, Reader.IListener
+    public class Connection : IConnection, IDisposable, Reader.IListener
     {
         private const int TimeoutMillisec = 1500;
         /// <summary>

@@ -12,7 +12,7 @@ using PkiCache.Core;
 using Renci.SshNet;
 using Renci.SshNet.Common;
 using Obtanix.DataAccess;
-using Obtanix.DataAccess.Status;
+using static Obtanix.DataAccess.Status;
 using Obtanix.Utility;
 using Obtanix.DataAccess.Security;
 

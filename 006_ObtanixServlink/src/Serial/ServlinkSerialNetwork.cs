@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Obtanix.DataAccess;
+
+namespace Obtanix.Servlink.Serial
+{
+    /// <summary>
+    /// Servlink over one serial port of the shared serial host: one network per port the host
+    /// offers, with the baud rate in its properties (kept in the store under the port's name).
+    /// Connecting needs the host's port, so it fails once the host has closed.
+    /// </summary>
+    public class ServlinkSerialNetwork : NetworkBase
+    {
+        public class NetworkProperties : INetworkProperties
+        {
+            private BaudRateMode _baudRateMode = BaudRateMode.AutoDetection;
+
+            public event Action NetworkPropertyChanged;
+
+            public BaudRateMode BaudRateMode
+            {
+                get { return _baudRateMode; }
+                set
+                {
+                    _baudRateMode = value;
+                    NetworkPropertyChanged?.Invoke();
+                }
+            }
+
+            public bool AreValid => true;
+
+            public bool CanScanForDevices => false;
+        }
+
+        private readonly string _portName;
+        private readonly SharedSerialClient _client;
+        private readonly NetworkProperties _properties;
+
+        private ServlinkSerialNetwork(INetworkPropertiesStore propertiesStore, SharedSerialClient client, string portName)
+            : base(new NullParameterDocumentBuilder(), propertiesStore)
+        {
+            _client = client;
+            _portName = portName;
+            _properties = propertiesStore?.GetNetworkProperties(portName, new NetworkProperties()) as NetworkProperties ?? new NetworkProperties();
+        }
+
+        /// <summary>One network per port of the client; none without a client.</summary>
+        public static IEnumerable<INetwork> CreateNetworks(INetworkPropertiesStore propertiesStore, SharedSerialClient client)
+        {
+            if (client == null)
+            {
+                return new INetwork[0];
+            }
+            return client.PortNames.Select(port => (INetwork)new ServlinkSerialNetwork(propertiesStore, client, port)).ToList();
+        }
+
+        public override INetworkProperties Properties => _properties;
+
+        public override IApplicationProtocolFactory ApplicationProtocolFactory => null;
+
+        public override bool CanConnect => !_client.IsClosed;
+
+        public override void Connect(bool interfaceDescriptionRequired, Action<string> connectFailed)
+        {
+            SynchronizationContextProvider.Singleton.Context.Post(state => connectFailed?.Invoke(
+                _portName + ": " + SharedSerialHostActivation.HostUnavailableMessage), null);
+        }
+
+        public override string ToString()
+        {
+            return _portName;
+        }
+
+        private sealed class NullParameterDocumentBuilder : IParameterDocumentBuilder
+        {
+            public IParameterDocument CreateParameterDocument(DataAccess.ISession session, ToolDeviceToSidSpecificationsMap toolDeviceToSpecificationsMap)
+            {
+                return new ParameterDocument(toolDeviceToSpecificationsMap, session, new DataAccess.NullParameterBuilder(), null, new ChangeStatus());
+            }
+        }
+    }
+}
