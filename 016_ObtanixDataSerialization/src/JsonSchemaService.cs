@@ -5,6 +5,7 @@ using Newtonsoft.Json.Schema.Generation;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
@@ -50,7 +51,8 @@ namespace Obtanix.DataSerialization
 
         private JSchema GetSchema(SchemaType schemaType,  int version)
         {
-            var schemaTypeIdentifier = Enum.GetName(typeof(SchemaType), schemaType);
+            // The first name declared for the value: Enum.GetName may return any name of a value that has several.
+            var schemaTypeIdentifier = typeof(SchemaType).GetFields(BindingFlags.Public | BindingFlags.Static).First(f => schemaType.Equals(f.GetValue(null))).Name;
             string schemaText;
 
             JSchema schema;
@@ -132,7 +134,7 @@ namespace Obtanix.DataSerialization
 
         private string GetFullFilePath(string filePath)
         {
-            return Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6), filePath);
+            return Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath), filePath.Replace('\\', Path.DirectorySeparatorChar));
         }
     }
 

@@ -7,12 +7,18 @@ namespace Obtanix.DataSerialization
         ToolDeveloperOptions,
         DataLogOptions,
         SettingsFile,
-        ToolDocument
+        ToolDocument,
+        Developer = ToolDeveloperOptions,
+        User = ToolUserOptions,
+        DataLog = DataLogOptions
     }
 
     public enum SerializationEngineType
     {
         Binary,
-        Json
+        Json,
+        PreM4568 = Binary,
+        M4568Plus = Json,
+        EngineFormat = Json
     }
 }
