@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Obtanix.DataAccess;
+using Obtanix.DataAccess.Security;
+using Obtanix.Tcp;
+using Obtanix.Update;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Obtanix.VxService.Tests
+{
+    /// <summary>The one thread on which the sessions and connections run their callbacks, as the application's UI thread does.</summary>
+    internal sealed class Loop : SynchronizationContext
+    {
+        public static readonly Loop Instance = new Loop();
+
+        private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+
+        private Loop()
+        {
+            new Thread(Run) { IsBackground = true, Name = "Test loop" }.Start();
+            SynchronizationContextProvider.Singleton.Context = this;
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            _queue.Add(() => d(state));
+        }
+
+        public static T Wait<T>(Task<T> task, int seconds = 15)
+        {
+            Assert.True(task.Wait(TimeSpan.FromSeconds(seconds)), "Timed out after " + seconds + " s");
+            return task.Result;
+        }
+
+        private void Run()
+        {
+            SetSynchronizationContext(this);
+            foreach (var action in _queue.GetConsumingEnumerable())
+            {
+                try { action(); }
+                catch (Exception e) { Console.Error.WriteLine("Loop callback failed: " + e); }
+            }
+        }
+    }
+
+    /// <summary>Network properties kept in memory, as the application's store keeps them in its settings.</summary>
+    internal sealed class MemoryPropertiesStore : INetworkPropertiesStore
+    {
+        public event Action NetworkPropertiesChanged;
+
+        public string GetLastUsedNetworkName() => TcpNetwork.NetworkName;
+
+        public string GetLastUsedCanNetworkName() => null;
+
+        public INetworkProperties GetNetworkProperties(string networkName, INetworkProperties defaultProperties) => defaultProperties;
+
+        public void SaveNetworkProperties(string networkName, INetworkProperties properties) => NetworkPropertiesChanged?.Invoke();
+    }
+
+    /// <summary>
+    /// The application's side of the pre-check: its TCP/IP network, last connected to the device
+    /// at host (no session open), and a user who answers the login prompt with the given account
+    /// and accepts a platform mismatch only when the test calls AcceptMismatch.
+    /// </summary>
+    internal sealed class Application : IUpdateLoaderFactoryServiceProvider, IDisposable
+    {
+        public readonly TcpNetwork Network;
+        public readonly TaskCompletionSource<IUpdateLoader> Loader = new TaskCompletionSource<IUpdateLoader>();
+        public readonly TaskCompletionSource<string> Failure = new TaskCompletionSource<string>();
+        public readonly TaskCompletionSource<Action> Mismatch = new TaskCompletionSource<Action>();
+        public readonly UpdateLoaderFactory Factory;
+        private readonly AccountBasedSecurityCredentials _account;
+
+        public Application(string host, string platformId, AccountBasedSecurityCredentials account)
+        {
+            _account = account;
+            var protocol = new Tcp.ApplicationProtocolFactory();
+            Network = new TcpNetwork(new MemoryPropertiesStore(), new ITcpApplicationProtocolFactory[] { protocol });
+            ((NetworkProperties)Network.Properties).LastConnectedDeviceIdsForSelectedProtocol = new[] { protocol.CreateDeviceIdentifier(host, Tcp.ApplicationProtocolFactory.DefaultPortNumber) };
+            Factory = new UpdateLoaderFactory(new ImmutableUpdateInfo(platformId), loader => Loader.TrySetResult(loader), this);
+            Loop.Instance.Post(state => Factory.Build(), null);
+        }
+
+        public void GetNetwork(Action<INetwork, ISession> networkSupplied) => networkSupplied(Network, null);
+
+        public void GetSessionCredentials(ISession session, Action<AccountBasedSecurityCredentials> credentialsSupplied) => credentialsSupplied(_account);
+
+        public void PlatformIdMismatch(Action accept) => Mismatch.TrySetResult(accept);
+
+        public void StateChanged(string state)
+        {
+        }
+
+        public void BuildFailure(string failure) => Failure.TrySetResult(failure);
+
+        public void Dispose()
+        {
+            Network.Dispose();
+        }
+    }
+
+    /// <summary>The stand-in device's VxService on port 667 of a loopback address, with one account.</summary>
+    internal static class Device
+    {
+        public static readonly AccountBasedSecurityCredentials Account = new AccountBasedSecurityCredentials("service", "pass word");
+
+        public static VxServiceServer.VxServiceServer Start(string host, string itemNumber)
+        {
+            var server = new VxServiceServer.VxServiceServer(IPAddress.Parse(host));
+            server.Accounts[Account.Name] = Account.Password;
+            if (itemNumber != null)
+            {
+                server.ControlInfo["ItemNumber"] = itemNumber;
+            }
+            try
+            {
+                server.Start();
+            }
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.AccessDenied)
+            {
+                Skip.If(true, "Listening on port 667 needs root (or a lowered net.ipv4.ip_unprivileged_port_start).");
+            }
+            return server;
+        }
+    }
+}
