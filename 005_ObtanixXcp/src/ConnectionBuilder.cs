@@ -78,7 +78,7 @@ namespace Obtanix.Xcp
             // reader from that reply.
             _reader = new Reader(null, _transportChannel, false);
             _transportChannel.Clear();
-            _connectOperation.Execute(_transportChannel, _reader, new XcpApplicationProtocolConfiguration(), 0);
+            _connectOperation.Execute(_transportChannel, _reader, new XcpApplicationProtocolConfiguration(), 0, null);
         }
 
         private void ConnectFinished(XcpOperation operation)

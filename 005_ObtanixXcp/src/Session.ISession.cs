@@ -204,7 +204,7 @@ namespace Obtanix.Xcp
 
     void ProgramResetFinished(Operation.XcpOperation operation)
     {
-      if (operation.DidSucceed)
+      if (!operation.DidSucceed)
       {
         CommunicationFailed();
         return;
@@ -278,6 +278,13 @@ namespace Obtanix.Xcp
     public Connection Connection
     {
       get { return _connection; }
+    }
+
+
+    /// <summary>The seed-key library named by the SID, once security is established.</summary>
+    internal ExternalSeedKeyLibrary SeedKeyLibrary
+    {
+      get { return _securityDll; }
     }
 
 

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using Obtanix.Can;
-using Obtanix.Can.XcpProtocolProperties;
+using static Obtanix.Can.XcpProtocolProperties;
 using Obtanix.DataAccess;
 
 namespace Obtanix.Xcp.Can

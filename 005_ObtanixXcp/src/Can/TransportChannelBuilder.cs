@@ -1,6 +1,6 @@
 using Obtanix.Can;
 using System;
-using Obtanix.Can.XcpProtocolProperties;
+using static Obtanix.Can.XcpProtocolProperties;
 using Obtanix.DataAccess;
 
 namespace Obtanix.Xcp.Can

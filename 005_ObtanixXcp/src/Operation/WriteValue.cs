@@ -73,7 +73,7 @@ namespace Obtanix.Xcp.Operation
         {
             // Values too large for a single short download go through a set address followed by
             // block downloads.
-            if (!ShortDownload.SupportsDataSize(_dataTypeDescriptor.ByteCount, RequestByteCountLimit))
+            if (!ShortDownload.SupportsDataSize((int)_valueStream.Length, RequestByteCountLimit))
             {
                 _setMta = new SetMta(_address, ApplicationProtocolConfiguration);
                 _currentState = State.WaitForSetMta;

@@ -3,7 +3,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using Obtanix.Tcp;
-using Obtanix.Tcp.NetworkProperties;
+using static Obtanix.Tcp.NetworkProperties;
 
 namespace Obtanix.Xcp.Tcp
 {

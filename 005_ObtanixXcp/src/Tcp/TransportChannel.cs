@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using System.Timers;
 using System.IO;
 
-using Obtanix.Tcp.NetworkProperties;
+using static Obtanix.Tcp.NetworkProperties;
 using Obtanix.Utility;
 
 namespace Obtanix.Xcp.Tcp

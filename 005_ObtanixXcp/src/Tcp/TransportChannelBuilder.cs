@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using Obtanix.Tcp.NetworkProperties;
+using static Obtanix.Tcp.NetworkProperties;
 
 namespace Obtanix.Xcp.Tcp
 {
