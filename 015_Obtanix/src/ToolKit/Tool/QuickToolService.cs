@@ -97,7 +97,7 @@ namespace Obtanix.ToolKit.Tool
             // NaN size and location leave the chart unplaced, and the columns configuration is
             // deep-copied so edits on this page don't reach the shared settings. If no settings
             // provider is registered, null is passed.
-            trendChartPage.AddChild(new TrendChartDescriptor(containerProvider?.TrendChartColumnsConfiguration.DeepCopy()) { Size = new DataSerialization.SerializableSize(Double.NaN, Double.NaN), Location = new DataSerialization.SerializablePoint(Double.NaN, Double.NaN) });
+            trendChartPage.AddChild(new TrendChartDescriptor(containerProvider?.TrendChartColumnsConfiguration.DeepCopy()) { Size = new SerializableSize(Double.NaN, Double.NaN), Location = new SerializablePoint(Double.NaN, Double.NaN) });
 
             return trendChartPage;
         }
