@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using ObjectFile;
-using ObjectFile.Controls;
 using Obtanix.Sid;
 using Obtanix.SidBuilder.Editors;
 using Obtanix.SidBuilder.Specification;

@@ -7,9 +7,9 @@ using System.Windows.Forms;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder;
-using Obtanix.SidBuilder.Serialization;
 using Obtanix.SidBuilder.Specification.Descriptors;
 using Obtanix.SidBuilder.Specification;
+using ExpressionDescriptor = Obtanix.SidBuilder.Specification.Descriptors.ExpressionDescriptor;
 
 namespace Obtanix.SidBuilder
 {
@@ -301,7 +301,7 @@ namespace Obtanix.SidBuilder
                     ComputedParameterDescriptor descriptor =
                         new ComputedParameterDescriptor(
                         param.Name.EscapedName + "Calc",
-                        param.Access,
+                        (Obtanix.SidBuilder.Specification.AccessType)param.Access,
                         0,
                         0,
                         param.InitialValue,

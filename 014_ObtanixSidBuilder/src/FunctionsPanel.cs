@@ -9,6 +9,12 @@ using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder.Specification;
 using Obtanix.SidBuilder.Specification.Descriptors;
 using ParameterName = Obtanix.Sid.Descriptors.ParameterName;
+using IFunctionDescriptor = Obtanix.SidBuilder.Specification.Descriptors.IFunctionDescriptor;
+using AccessType = Obtanix.SidBuilder.Specification.AccessType;
+using FunctionDescriptor = Obtanix.SidBuilder.Specification.Descriptors.FunctionDescriptor;
+using MomentaryFunctionDescriptor = Obtanix.SidBuilder.Specification.Descriptors.MomentaryFunctionDescriptor;
+using LegacyFunction1Descriptor = Obtanix.SidBuilder.Specification.Descriptors.LegacyFunction1Descriptor;
+using LegacyFunction2Descriptor = Obtanix.SidBuilder.Specification.Descriptors.LegacyFunction2Descriptor;
 
 namespace Obtanix.SidBuilder {
 	internal class FunctionsPanel : UserControl, ISite, IServiceProvider {

@@ -9,6 +9,8 @@ using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder.Properties;
 using Obtanix.SidBuilder.Specification;
 using Obtanix.SidBuilder.Specification.Descriptors;
+using AccessType = Obtanix.SidBuilder.Specification.AccessType;
+using EventStatusDescriptor = Obtanix.Sid.Descriptors.EventStatusDescriptor;
 
 namespace Obtanix.SidBuilder
 {
@@ -424,9 +426,9 @@ namespace Obtanix.SidBuilder
 					continue;
 				}
 
-				// Host and device-only write access become ReadWrite once the item is added to a
+				// Program-only and device-only write access become ReadWrite once the item is added to a
 				// group.
-				if (sidItemInfo.Access == AccessType.HOST 
+				if (sidItemInfo.Access == AccessType.ProgramOnlyWrite 
 					|| sidItemInfo.Access == AccessType.DeviceOnlyWrite
 					|| sidItemInfo.Access == AccessType.DeviceOnlyHiddenWrite)
 				{

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using Obtanix.SidBuilder.Wizard;
-using Obtanix.Utility.ErrorHandling;
 
 namespace Obtanix.SidBuilder
 {
@@ -385,7 +384,7 @@ namespace Obtanix.SidBuilder
                 {
                     // Strip sid_spec from end, keeping the dot.
                     var fileName = fileinfo.Name.Substring(0, fileinfo.Name.Length - 8); 
-                    var newFileName = $"{fileinfo.DirectoryName}\\{fileName}wsid_prj";
+                    var newFileName = Path.Combine(fileinfo.DirectoryName, fileName + "wsid_prj");
                     var message =
                         $"The extension of \"sid_spec\" is no longer the supported extension.\nThe currently supported extension is \"wsid_prj\".\nThe new file name will be:\n{newFileName}";
                     MessageBox.Show(this, message, "Filename extension change.",

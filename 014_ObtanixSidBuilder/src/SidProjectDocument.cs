@@ -69,8 +69,16 @@ namespace Obtanix.SidBuilder
         private SidProjectDocument(string projectFilePath, string objectFilePath, List<string> messageList)
         {
             // The specification must be opened first, because its
-            // ParameterNamesStartWithUnderscore setting is passed to the object file reader.
-            _sidSpecDocument = SidSpecDocument.Open(projectFilePath);
+            // ParameterNamesStartWithUnderscore setting is passed to the object file reader. A
+            // zipped legacy .sid_spec is not a project file, so it is read as legacy instead.
+            try
+            {
+                _sidSpecDocument = SidSpecDocument.Open(projectFilePath);
+            }
+            catch (Exception)
+            {
+                _sidSpecDocument = SidSpecDocument.OpenLegacySidSpec(projectFilePath);
+            }
             if (_sidSpecDocument.ServlinkHandleFormat == ServlinkHandleBuilder.HandleFormat.Unspecified)
             {
                 _sidSpecDocument.ServlinkHandleFormat = ServlinkHandleBuilder.HandleFormat.Format2; // The default value used for legacy spec files.
@@ -179,9 +187,9 @@ namespace Obtanix.SidBuilder
                 throw new InvalidOperationException(ToString() + ":WriteToSidFile - File name is null.");
             }
             // The definition file goes in the specification's directory. For example,
-            // "C:\proj\x.sid_spec" keeps "C:\proj\" and appends Identifier.AsFilename. With no
-            // backslash in the path, LastIndexOf gives -1, so the prefix is empty.
-            string fileName = _sidSpecDocument.FileName.Substring(0, _sidSpecDocument.FileName.LastIndexOf("\\") + 1) +
+            // "C:\proj\x.sid_spec" keeps "C:\proj\" and appends Identifier.AsFilename. With no directory
+            // separator in the path, LastIndexOf gives -1, so the prefix is empty.
+            string fileName = _sidSpecDocument.FileName.Substring(0, _sidSpecDocument.FileName.LastIndexOf(Path.DirectorySeparatorChar) + 1) +
                               _sidDocument.Identifier.AsFilename;
             BackupFile(fileName);
             var sidFileWriter = new SidFileWriter(fileName, _sidSpecDocument, new ServlinkHandleBuilder(_sidSpecDocument.ServlinkHandleFormat));

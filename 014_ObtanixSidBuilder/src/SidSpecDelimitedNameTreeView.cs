@@ -7,6 +7,10 @@ using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder.Properties;
 using Obtanix.SidBuilder.Specification;
 using Obtanix.SidBuilder.Specification.Descriptors;
+using LookupTableDescriptor = Obtanix.SidBuilder.Specification.Descriptors.LookupTableDescriptor;
+using FunctionDescriptor = Obtanix.SidBuilder.Specification.Descriptors.FunctionDescriptor;
+using EnumeratedIntegerDescriptor = Obtanix.SidBuilder.Specification.Descriptors.EnumeratedIntegerDescriptor;
+using BitFieldsDescriptor = Obtanix.SidBuilder.Specification.Descriptors.BitFieldsDescriptor;
 
 namespace Obtanix.SidBuilder
 {

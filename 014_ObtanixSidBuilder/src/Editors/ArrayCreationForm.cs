@@ -40,7 +40,7 @@ namespace Obtanix.SidBuilder.Editors
         this._arrayNameTextBox.Enabled = false;
       }
       // Every parameter in the document is offered, with no filter.
-      foreach (Obtanix.Sid.IParameterDescriptor descriptor in (System.Collections.Generic.IEnumerable<Obtanix.Sid.Descriptors.ParameterDescriptor>) sidDocument.ParameterDescriptors.Values)
+      foreach (Obtanix.Sid.IParameterDescriptor descriptor in sidDocument.ParameterDescriptors.Values)
         this._delimitedNameTreeView.AddNode(descriptor);
       foreach (Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor descriptor in this._descriptors)
         this._arrayParamsListBox.Items.Add((object) descriptor);

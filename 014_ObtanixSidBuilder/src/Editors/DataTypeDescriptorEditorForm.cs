@@ -8,6 +8,8 @@ using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder.Specification;
 using Obtanix.SidBuilder.Specification.Descriptors;
 using Obtanix.Utility;
+using EnumeratedIntegerDescriptor = Obtanix.SidBuilder.Specification.Descriptors.EnumeratedIntegerDescriptor;
+using BitFieldsDescriptor = Obtanix.SidBuilder.Specification.Descriptors.BitFieldsDescriptor;
 
 namespace Obtanix.SidBuilder.Editors
 {

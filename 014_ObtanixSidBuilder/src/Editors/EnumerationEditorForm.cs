@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder.Specification;
 using Obtanix.SidBuilder.Specification.Descriptors;
+using EnumerationDescriptor = Obtanix.SidBuilder.Specification.Descriptors.EnumerationDescriptor;
 
 namespace Obtanix.SidBuilder.Editors
 {

@@ -7,6 +7,8 @@ using Obtanix.Sid.Descriptors;
 
 using Obtanix.SidBuilder.Specification;
 using Obtanix.SidBuilder.Specification.Descriptors;
+using EnumerationDescriptor = Obtanix.SidBuilder.Specification.Descriptors.EnumerationDescriptor;
+using EnumeratedIntegerDescriptor = Obtanix.SidBuilder.Specification.Descriptors.EnumeratedIntegerDescriptor;
 
 namespace Obtanix.SidBuilder.Editors
 {

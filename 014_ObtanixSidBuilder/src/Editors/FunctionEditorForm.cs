@@ -74,7 +74,7 @@ namespace Obtanix.SidBuilder.Editors
          System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FunctionEditorForm));
          this._treeViewImageList = new System.Windows.Forms.ImageList(this._components);
          this._okButton = new System.Windows.Forms.Button();
-         this._delimitedNameTreeView = new Obtanix.SidBuilder.Editors.DelimitedNameTreeView();
+         this._delimitedNameTreeView = new Obtanix.SidBuilder.DelimitedNameTreeView();
          this.SuspendLayout();
          // 
          // _treeViewImageList

@@ -85,7 +85,7 @@ namespace Obtanix.SidBuilder.Editors
         {
             this._components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FunctionParametersEditorForm));
-            this._delimitedNameTreeView = new Obtanix.SidBuilder.Editors.DelimitedNameTreeView();
+            this._delimitedNameTreeView = new Obtanix.SidBuilder.DelimitedNameTreeView();
             this._treeViewImageList = new System.Windows.Forms.ImageList(this._components);
             this._label1 = new System.Windows.Forms.Label();
             this._label2 = new System.Windows.Forms.Label();

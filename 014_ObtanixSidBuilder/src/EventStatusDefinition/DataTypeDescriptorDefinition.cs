@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors            ;
+using Obtanix.Utility;
 
 namespace Obtanix.SidBuilder.EventStatusDefinition
 {

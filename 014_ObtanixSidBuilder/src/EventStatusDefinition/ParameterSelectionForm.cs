@@ -52,7 +52,7 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
         // if filling fails, but the exception is only traced, so the tree may be left partly
         // filled.
         this._treeView.BeginUpdate();
-        foreach (Obtanix.Sid.Descriptors.ParameterDescriptor parameterDescriptor in (System.Collections.Generic.IEnumerable<Obtanix.Sid.Descriptors.ParameterDescriptor>) this._sidDocument.ParameterDescriptors.Values)
+        foreach (Obtanix.Sid.Descriptors.ParameterDescriptor parameterDescriptor in this._sidDocument.ParameterDescriptors.Values)
         {
           if (this._filter.Allows(parameterDescriptor))
             this._treeView.AddNode((Obtanix.Sid.IParameterDescriptor) parameterDescriptor);

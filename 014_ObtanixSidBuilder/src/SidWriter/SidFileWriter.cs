@@ -8,9 +8,16 @@ using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder.Specification;
 using Obtanix.SidBuilder.Specification.Descriptors;
-using Obtanix.SidBuilder.Specification.Nodes;
 using Obtanix.Utility;
 using EventStatusDescriptor = Obtanix.SidBuilder.Specification.Descriptors.EventStatusDescriptor;
+using EnumerationDescriptor = Obtanix.SidBuilder.Specification.Descriptors.EnumerationDescriptor;
+using AccessType = Obtanix.SidBuilder.Specification.AccessType;
+using BitFieldsDescriptor = Obtanix.SidBuilder.Specification.Descriptors.BitFieldsDescriptor;
+using EnumeratedIntegerDescriptor = Obtanix.SidBuilder.Specification.Descriptors.EnumeratedIntegerDescriptor;
+using ExpressionDescriptor = Obtanix.SidBuilder.Specification.Descriptors.ExpressionDescriptor;
+using IFunctionDescriptor = Obtanix.SidBuilder.Specification.Descriptors.IFunctionDescriptor;
+using LookupTableDescriptor = Obtanix.SidBuilder.Specification.Descriptors.LookupTableDescriptor;
+using MultiParameterArrayDescriptor = Obtanix.SidBuilder.Specification.Descriptors.MultiParameterArrayDescriptor;
 
 namespace Obtanix.SidBuilder.SidWriter
 {

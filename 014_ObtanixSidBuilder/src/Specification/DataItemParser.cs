@@ -8,6 +8,7 @@ using System.Xml;
 using System.Linq;
 using System.Reflection;
 using ExpressionDescriptor = Obtanix.SidBuilder.Specification.Descriptors.ExpressionDescriptor;
+using MultiParameterArrayDescriptor = Obtanix.SidBuilder.Specification.Descriptors.MultiParameterArrayDescriptor;
 
 namespace Obtanix.SidBuilder.Specification
 {

@@ -5,6 +5,8 @@ using System.Diagnostics;
 using System.Xml;
 using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder.Specification.Descriptors;
+using EnumerationDescriptor = Obtanix.SidBuilder.Specification.Descriptors.EnumerationDescriptor;
+using EventStatusDescriptor = Obtanix.SidBuilder.Specification.Descriptors.EventStatusDescriptor;
 
 namespace Obtanix.SidBuilder.Specification
 {

@@ -15,6 +15,13 @@ using EnumeratedIntegerDescriptor = Obtanix.SidBuilder.Specification.Descriptors
 using EventStatusDescriptor = Obtanix.SidBuilder.Specification.Descriptors.EventStatusDescriptor;
 using GroupDescriptor = Obtanix.Sid.Descriptors.GroupDescriptor;
 using Path=System.IO.Path;
+using FunctionDescriptor = Obtanix.SidBuilder.Specification.Descriptors.FunctionDescriptor;
+using IFunctionDescriptor = Obtanix.SidBuilder.Specification.Descriptors.IFunctionDescriptor;
+using BitFieldsDescriptor = Obtanix.SidBuilder.Specification.Descriptors.BitFieldsDescriptor;
+using LookupTableDescriptor = Obtanix.SidBuilder.Specification.Descriptors.LookupTableDescriptor;
+using MomentaryFunctionDescriptor = Obtanix.SidBuilder.Specification.Descriptors.MomentaryFunctionDescriptor;
+using LegacyFunction1Descriptor = Obtanix.SidBuilder.Specification.Descriptors.LegacyFunction1Descriptor;
+using LegacyFunction2Descriptor = Obtanix.SidBuilder.Specification.Descriptors.LegacyFunction2Descriptor;
 
 
 namespace Obtanix.SidBuilder.Specification
@@ -180,8 +187,8 @@ namespace Obtanix.SidBuilder.Specification
 		private void SetSpecificationFromFileName()
 		{
 			string spec = _fileName;
-			if (spec.Contains("\\"))
-				spec = spec.Substring(_fileName.LastIndexOf("\\") + 1);
+			if (spec.Contains(Path.DirectorySeparatorChar.ToString()))
+				spec = spec.Substring(_fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 			if (spec.Contains("."))
 				spec = spec.Substring(0, spec.LastIndexOf("."));
 			_sidAttributes.Specification = spec;
@@ -768,7 +775,7 @@ namespace Obtanix.SidBuilder.Specification
 				dataItem.InitialValue != null ? new TextValue(dataItem.InitialValue) : null, 
 				inputMin, 
 				inputMax, 
-				dataItem.Units);
+				dataItem.Units, null, 0);
 		}
 
 		private SpecItemDescriptor BuildFloatDescriptor(Legacy.DataItem dataItem)
@@ -796,7 +803,7 @@ namespace Obtanix.SidBuilder.Specification
 				dataItem.InitialValue != null ? new TextValue(dataItem.InitialValue,System.Globalization.CultureInfo.InvariantCulture) : null, 
 				inputMin, 
 				inputMax, 
-				dataItem.Units);
+				dataItem.Units, null, 0);
 
 		}
 
@@ -810,7 +817,7 @@ namespace Obtanix.SidBuilder.Specification
 				type, 
 				0, 0, 
 				dataItem.InitialValue != null ? new TextValue(dataItem.InitialValue) : null, null,
-			    null, dataItem.Units);
+			    null, dataItem.Units, null, 0);
 		}
 
 		private SpecItemDescriptor BuildEnumerationDescriptor(Legacy.DataItem dataItem)
@@ -827,7 +834,7 @@ namespace Obtanix.SidBuilder.Specification
 				type2, 
 				0,
 			    0, dataItem.InitialValue != null ? new TextValue(dataItem.InitialValue) : null, null, null,
-			    dataItem.Units);
+			    dataItem.Units, null, 0);
 		}
 
 		private IntegerDescriptor ParseLegacyInteger(Legacy.DataItem dataItem)
@@ -1071,7 +1078,7 @@ namespace Obtanix.SidBuilder.Specification
 			}
 
 			var objSpecDescriptor = (ParameterDescriptor) sidDocument.ParameterDescriptors[specDescriptor.Name];
-			specDescriptor.InitialAccess = objSpecDescriptor.Access;
+			specDescriptor.InitialAccess = (AccessType)objSpecDescriptor.Access;
 			// Bit vector, bit field and enumerated types on an integer object type count as
 			// matching. Without IsDerivedType, these richer specification types would be
 			// overwritten by the plain integer every merge.

@@ -6,6 +6,7 @@ using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder.Specification;
 using Obtanix.SidBuilder.Specification.Descriptors;
+using LookupTableDescriptor = Obtanix.SidBuilder.Specification.Descriptors.LookupTableDescriptor;
 
 using LookupTableStateTable = System.Action[,];
 

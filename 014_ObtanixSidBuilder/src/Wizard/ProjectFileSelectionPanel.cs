@@ -55,8 +55,8 @@ namespace Obtanix.SidBuilder.Wizard
             this._newRadioButton = new System.Windows.Forms.RadioButton();
             this._openRadioButton = new System.Windows.Forms.RadioButton();
             this._headerLabel = new System.Windows.Forms.Label();
-            this._filenameLabel = new Obtanix.SidBuilder.Wizard.OrientableLabel();
-            this._messageLabel = new Obtanix.SidBuilder.Wizard.OrientableLabel();
+            this._filenameLabel = new Obtanix.SidBuilder.OrientableLabel();
+            this._messageLabel = new Obtanix.SidBuilder.OrientableLabel();
             this.SuspendLayout();
             // 
             // _browseButton
@@ -125,7 +125,7 @@ namespace Obtanix.SidBuilder.Wizard
             this._filenameLabel.Size = new System.Drawing.Size(226, 23);
             this._filenameLabel.TabIndex = 6;
             this._filenameLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
-            this._filenameLabel.TextFormat = Obtanix.SidBuilder.Wizard.OrientableLabel.StringFormats.NoWrap;
+            this._filenameLabel.TextFormat = Obtanix.SidBuilder.OrientableLabel.StringFormats.NoWrap;
             this._filenameLabel.TextTrimming = System.Drawing.StringTrimming.EllipsisPath;
             this._filenameLabel.UseMnemonic = false;
             // 

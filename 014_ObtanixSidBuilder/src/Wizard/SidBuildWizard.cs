@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Obtanix.SidBuilder.Management;
-using Obtanix.SidBuilder.FileParser;
 
 namespace Obtanix.SidBuilder.Wizard
 {

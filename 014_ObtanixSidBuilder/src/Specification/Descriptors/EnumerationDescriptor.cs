@@ -74,7 +74,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
          {
             // Elements copied from the library descriptor always start as used, with UserName
             // equal to Name.
-            _elements.Add(el.Name, new EnumerationElement(el.Name, el.Value, el.Name, true));
+            _elements.Add(el.Name, new EnumerationElement(el.Name, (int)el.Value, el.Name, true));
          }
       }
 
@@ -190,14 +190,14 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
                if (mel.Name.Equals(el.Name))
                {
                   matchingEl = mel;
-                  matchingEl.Value = el.Value;
+                  matchingEl.Value = (int)el.Value;
                   anyUpdated = true;
                   break;
                }
             }
 
             // A duplicate name in enumDescriptor makes Add throw ArgumentException.
-            newEnumSet.Add(el.Name, (matchingEl != null ? matchingEl : new EnumerationElement(el.Name, el.Value, el.Name, true)));
+            newEnumSet.Add(el.Name, (matchingEl != null ? matchingEl : new EnumerationElement(el.Name, (int)el.Value, el.Name, true)));
          }
 
          this.Elements = newEnumSet;

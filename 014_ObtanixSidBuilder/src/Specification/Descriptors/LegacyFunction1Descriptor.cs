@@ -141,7 +141,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
                 }
                 // The device must be able to write the invoke parameter, so read-only is refused;
                 // write-only is allowed.
-                if (value.Access == AccessType.DeviceOnlyRead)
+                if (value.Access == AccessType.ReadOnly)
                 {
                     throw new ArgumentException("Value must be Read/Write.", "InvokeParameterDescriptor");
                 }
@@ -166,7 +166,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
                 {
                     throw new ArgumentException("Value must be an integer type.", "ResultParameterDescriptor");
                 }
-                if (value.Access == AccessType.DeviceOnlyRead)
+                if (value.Access == AccessType.ReadOnly)
                 {
                     throw new ArgumentException("Value must be Read/Write.", "ResultParameterDescriptor");
                 }

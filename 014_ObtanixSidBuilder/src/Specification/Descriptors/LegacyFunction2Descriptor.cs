@@ -112,7 +112,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
                     throw new ArgumentException("Value must be an integer type.", "InvokeParameterDescriptor");
                 }
                 // The invoke parameter must be writable by the device; write-only passes.
-                if (value.Access == AccessType.DeviceOnlyRead)
+                if (value.Access == AccessType.ReadOnly)
                 {
                     throw new ArgumentException("Value must be Read/Write.", "InvokeParameterDescriptor");
                 }

@@ -105,7 +105,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
                 {
                     throw new ArgumentException("Value must be an integer type of size 8.", "InvokeParameterDescriptor");
                 }
-                if (value.Access == AccessType.DeviceOnlyRead)
+                if (value.Access == AccessType.ReadOnly)
                 {
                     throw new ArgumentException("Value must be Read/Write.", "InvokeParameterDescriptor");
                 }

@@ -48,7 +48,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
             return null;
         }
 
-        EventDescriptor ICustomTypeDescriptor.GetDefaultEvent()
+        System.ComponentModel.EventDescriptor ICustomTypeDescriptor.GetDefaultEvent()
         {
             return null;
         }

@@ -67,9 +67,9 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
 		public SpecItemDescriptor( ParameterDescriptor descriptor, SidSpecDocument sidSpecDoc )
 		{
 			_name = descriptor.Name;
-			_access = descriptor.Access;
+			_access = (AccessType)descriptor.Access;
 			
-			_initialAccess = descriptor.Access;
+			_initialAccess = (AccessType)descriptor.Access;
 			SetDataTypeDescriptor( descriptor.DataTypeDescriptor, sidSpecDoc );
 			_readSecurityLevel = descriptor.ReadSecurityLevel;
 			_writeSecurityLevel = descriptor.WriteSecurityLevel;
