@@ -32,7 +32,8 @@ namespace Obtanix.ObjectFile
 
         /// <summary>
         /// A variable of enumeration type <paramref name="enumName"/>; <paramref name="type"/> is
-        /// the integer that holds it.
+        /// the integer that holds it. <paramref name="initialValue"/> is the name of the element
+        /// that has the value (the decimal value where no element has it).
         /// </summary>
         void OnEnumeration(string name, string enumName, IDataType type, uint address, string initialValue);
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace Obtanix.ObjectFile
@@ -58,8 +59,9 @@ namespace Obtanix.ObjectFile
                     break;
                 case EnumerationType enumeration:
                     DefineEnumeration(enumeration);
-                    _listener.OnEnumeration(name, enumeration.Name, enumeration.Integer, (uint)address,
-                        ReadValue(address, enumeration.Integer));
+                    string value = ReadValue(address, enumeration.Integer);
+                    string element = enumeration.Elements.FirstOrDefault(e => e.Value.ToString(CultureInfo.InvariantCulture) == value).Key;
+                    _listener.OnEnumeration(name, enumeration.Name, enumeration.Integer, (uint)address, element ?? value);
                     break;
                 case StructureType structure:
                     foreach (StructureType.Member member in structure.Members)

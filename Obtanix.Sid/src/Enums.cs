@@ -12,24 +12,31 @@ namespace Obtanix.Sid
         ProgramOnlyWrite = 6,
     }
 
-    /// <summary>How the device stores values in non-volatile memory (the names SID files use).</summary>
+    /// <summary>
+    /// How the device stores values in non-volatile memory (the names SID files use). Names set
+    /// to another are synonyms that SID Builder's panels, functions and validation use for one
+    /// protocol.
+    /// </summary>
     public enum NonVolatileProtocolType
     {
         None,
         NoNonVolatile,
-        NonVolatile,
+        /// <summary>SaveValues and PrepareValues through ToolCmdNonVolatileRequest.</summary>
         NonVolatileGroup,
-        NonVolatileGroup1,
+        NonVolatile = NonVolatileGroup,
+        NonVolatileGroup1 = NonVolatileGroup,
         NonVolatileGroup2,
-        NonVolatile1Group,
-        NonVolatile2Group,
-        NonVolatile3Group,
+        /// <summary>SaveValues through UpdateRequest.</summary>
         LegacyNonVolatile1,
+        NonVolatile1Group = LegacyNonVolatile1,
+        LegacyNonVolatileGroup1 = LegacyNonVolatile1,
+        /// <summary>SaveValues through WRITE_OK or ParameterBlockSaveRequest.</summary>
         LegacyNonVolatile2,
+        NonVolatile2Group = LegacyNonVolatile2,
+        LegacyNonVolatileGroup2 = LegacyNonVolatile2,
         LegacyNonVolatile3,
-        LegacyNonVolatileGroup1,
-        LegacyNonVolatileGroup2,
-        LegacyNonVolatileGroup3,
+        NonVolatile3Group = LegacyNonVolatile3,
+        LegacyNonVolatileGroup3 = LegacyNonVolatile3,
         ServlinkSaveValues,
         IntegratedInToolCommunication,
         AutoReportStatus,

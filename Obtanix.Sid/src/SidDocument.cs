@@ -214,10 +214,14 @@ namespace Obtanix.Sid
                     var fieldName = bitFields.BitFieldNames[position];
                     if (string.IsNullOrEmpty(fieldName)) continue;
                     var bitName = new ParameterName(descriptor.Name.EscapedName + "-" + ParameterName.Escape(fieldName));
-                    var bit = new ParameterDescriptor(bitName, descriptor.CommunicationProperties, descriptor.Address, descriptor.Access, false,
-                        new BitFieldBooleanDescriptor(bitFields, position))
+                    var bitType = new BitFieldBooleanDescriptor(bitFields, position);
+                    var bit = new ParameterDescriptor(bitName, descriptor.CommunicationProperties, descriptor.Address, descriptor.Access, false, bitType)
                     {
                         BitFieldBaseParameterName = descriptor.Name,
+                        // The bits of a setting are the settings that a settings file holds.
+                        IsSetting = descriptor.IsSetting,
+                        NonVolatileGroupId = descriptor.NonVolatileGroupId,
+                        InitialValue = descriptor.InitialValue == null ? null : bitType.Extract(descriptor.InitialValue),
                         ReadSecurityLevel = descriptor.ReadSecurityLevel,
                         WriteSecurityLevel = descriptor.WriteSecurityLevel,
                         Units = descriptor.Units,

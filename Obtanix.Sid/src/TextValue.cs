@@ -10,6 +10,7 @@ namespace Obtanix.Sid
     /// A value is either a single text or a list of element values (arrays, structures, tables).
     /// </summary>
     [Serializable]
+    [System.ComponentModel.TypeConverter(typeof(TextValueConverter))]
     public class TextValue : IEquatable<TextValue>
     {
         private readonly string _text;

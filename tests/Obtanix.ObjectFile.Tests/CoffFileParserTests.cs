@@ -116,6 +116,7 @@ namespace Obtanix.ObjectFile.Tests
             Assert.Equal("0.25", listener.Items["Motor1.gain"].Value);
             Assert.Equal(new[] { "1", "4", "2", "5", "3", "6" }, listener.Arrays["Matrix"].Values);
             Assert.Equal("Mode", listener.Enumerations["DeviceMode"].EnumName);
+            Assert.Equal("MODE_ON", listener.Enumerations["DeviceMode"].Value);
         }
 
         private static RecordingListener Parse(byte[] coff)

@@ -27,6 +27,7 @@ char ApplicationId[8] = ""App 1.0"";
 int Matrix[2][3] = { { 1, 2, 3 }, { 4, 5, 6 } };
 struct Motor Motor1 = { 1000, 0.25f, { -7, { 1, 2, 3 } }, GREEN, 5, 0 };
 Mode DeviceMode = MODE_ON;
+Mode UnnamedMode = (Mode)3;
 unsigned long long Uninitialized;
 struct Event Events[4] = { { 1, 100 } };
 double Ratio = 0.125;
@@ -83,10 +84,12 @@ int main(void) { return Tick() + (int)Gain; }
 
             var color = listener.Enumerations["Motor1.color"];
             Assert.Equal("Color", color.EnumName);
-            Assert.Equal("2", color.Value);
+            Assert.Equal("GREEN", color.Value);
             var mode = listener.Enumerations["DeviceMode"];
             Assert.Equal("Mode", mode.EnumName);
-            Assert.Equal("5", mode.Value);
+            // An enumeration's initial value is its element's name, or the number where none has it.
+            Assert.Equal("MODE_ON", mode.Value);
+            Assert.Equal("3", listener.Enumerations["UnnamedMode"].Value);
             Assert.Equal(DataTypeEncodings.Signed, mode.Type.DataTypeEncoding);
             var modes = listener.Definitions["Mode"];
             Assert.Equal(new object[] { "MODE_OFF", "MODE_ON", "MODE_FAULT" }, modes.Keys.Cast<object>().ToArray());
@@ -123,7 +126,7 @@ int main(void) { return Tick() + (int)Gain; }
             Assert.Equal("-42", listener.Items["Counter"].Value);
             Assert.Equal("1.5", listener.Items["ctrl..c.Gain"].Value);
             Assert.Equal(new[] { "1", "4", "2", "5", "3", "6" }, listener.Arrays["Matrix"].Values);
-            Assert.Equal("5", listener.Enumerations["DeviceMode"].Value);
+            Assert.Equal("MODE_ON", listener.Enumerations["DeviceMode"].Value);
             Assert.Equal(listener.Items["Motor1.speed"].Address + 8, listener.Items["Motor1.inner.s"].Address);
             if (!options.Contains("-c"))
             {

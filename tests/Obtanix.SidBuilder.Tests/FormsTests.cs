@@ -111,5 +111,55 @@ namespace Obtanix.SidBuilder.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        /// <summary>
+        /// Choosing the non-volatile group protocol on the Application Properties panel makes the
+        /// Functions panel create SaveValues and PrepareValues, which validation then requires and
+        /// a saved project and its SID keep.
+        /// </summary>
+        [Fact]
+        public void ChoosingNonVolatileGroupCreatesItsFunctionsWhichValidate()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "SidBuilderForms." + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string objectFile = Path.Combine(dir, "plant.elf");
+                Process.Start(new ProcessStartInfo("gcc", $"-g -c \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "plant.c")}\" -o \"{objectFile}\"") { UseShellExecute = false }).WaitForExit();
+                var project = SidProjectDocument.Create(null, objectFile, new List<string>());
+                var spec = project.SidSpecDocument;
+                spec.ApplicationDescription = "Plant controller";
+                var functions = new FunctionsPanel();
+                functions.Initialize(spec, project.AllItemsSidDocument);
+                var application = new ApplicationPropertiesPanel();
+                application.Initialize(project.AllItemsSidDocument, spec);
+                using (var host = new Form())
+                {
+                    host.Controls.Add(functions);
+                    host.Controls.Add(application);
+                    host.Show();
+                    ((RadioButton)application.Controls.Find("_nonVolatileGroupRadioButton", true).Single()).PerformClick();
+                }
+
+                Assert.True(spec.FunctionDescriptors.Contains(new ParameterName("SaveValues")));
+                Assert.True(spec.FunctionDescriptors.Contains(new ParameterName("PrepareValues")));
+                Assert.True(project.IsValid(new SpecificationErrorsDialog().UserMessages));
+                project.SaveAs(Path.Combine(dir, "Plant.wsid_prj"));
+                using (var sid = new Obtanix.Sid.SidDocument(project.WriteToSidFile()))
+                {
+                    Assert.Equal(Obtanix.Sid.NonVolatileProtocolType.NonVolatileGroup, sid.NonVolatileProtocol);
+                    Assert.NotNull(sid.NonVolatileGroupSaveFunction);
+                }
+                var reopened = SidProjectDocument.Create(Path.Combine(dir, "Plant.wsid_prj"), objectFile, new List<string>());
+                Assert.Equal(Obtanix.Sid.NonVolatileProtocolType.NonVolatileGroup, reopened.SidSpecDocument.NonVolatileProtocol);
+
+                spec.FunctionDescriptors.Remove(new ParameterName("SaveValues"));
+                Assert.False(project.IsValid(new SpecificationErrorsDialog().UserMessages));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

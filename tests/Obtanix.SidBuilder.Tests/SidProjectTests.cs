@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -82,6 +83,7 @@ namespace Obtanix.SidBuilder.Tests
             Assert.IsType<FloatDescriptor>(((ParameterDescriptor)items.ParameterDescriptors[new ParameterName("Gain")]).DataTypeDescriptor);
             var mode = (EnumeratedIntegerDescriptor)((ParameterDescriptor)items.ParameterDescriptors[new ParameterName("Mode")]).DataTypeDescriptor;
             Assert.Equal(new[] { "PumpOff", "PumpManual", "PumpAuto" }, mode.Enumeration.Elements.Select(e => e.Name));
+            Assert.Equal("PumpAuto", ((ParameterDescriptor)items.ParameterDescriptors[new ParameterName("Mode")]).InitialValue.AsString());
         }
 
         [Fact]
@@ -89,7 +91,7 @@ namespace Obtanix.SidBuilder.Tests
         {
             string objectFile = CompileObject("plant.elf");
             var project = SidProjectDocument.Create(null, objectFile, new List<string>());
-            AddParameters(project, "Speed");
+            AddParameters(project, "Speed", "Mode");
 
             // A project without an application description is refused.
             var messages = new Messages();
@@ -115,7 +117,7 @@ namespace Obtanix.SidBuilder.Tests
             Assert.False(reopened.HasChanged);
             Assert.Equal(2, reopened.SidSpecVersion);
             Assert.Equal("Plant controller", reopened.SidSpecDocument.ApplicationDescription);
-            Assert.Equal(new[] { "Gain", "Speed" }, reopened.SidSpecDocument.ParameterDescriptors.Keys.Select(n => n.DisplayName).OrderBy(n => n));
+            Assert.Equal(new[] { "Gain", "Mode", "Speed" }, reopened.SidSpecDocument.ParameterDescriptors.Keys.Select(n => n.DisplayName).OrderBy(n => n));
         }
 
         [Fact]
@@ -141,6 +143,7 @@ namespace Obtanix.SidBuilder.Tests
                 var mode = (EnumeratedIntegerDescriptor)((ParameterDescriptor)sid.ParameterDescriptors[new ParameterName("Mode")]).DataTypeDescriptor;
                 Assert.Equal(new[] { "PumpOff", "PumpManual", "PumpAuto" }, mode.Enumeration.Elements.Select(e => e.Name));
                 Assert.Equal(2, mode.Enumeration.Elements.Single(e => e.Name == "PumpAuto").Value);
+                Assert.Equal("PumpAuto", ((ParameterDescriptor)sid.ParameterDescriptors[new ParameterName("Mode")]).InitialValue.AsString());
             }
         }
 
@@ -177,6 +180,37 @@ namespace Obtanix.SidBuilder.Tests
             string projectFile = Path.Combine(_dir, "Plant.wsid_prj");
             project.SaveAs(projectFile);
             Assert.Equal(2, SidProjectDocument.Create(projectFile, objectFile, new List<string>()).SidSpecDocument.ParameterDescriptors.Count);
+        }
+
+        /// <summary>The Parameters panel's property grid edits an item's values as text.</summary>
+        [Fact]
+        public void PropertyGridEditsInitialValueAndLimitsAsText()
+        {
+            var project = SidProjectDocument.Create(null, CompileObject("plant.elf"), new List<string>());
+            AddParameters(project, "Speed", "Mode");
+            project.SidSpecDocument.ApplicationDescription = "Plant controller";
+            SpecItemDescriptor speed = project.SidSpecDocument.ParameterDescriptors[new ParameterName("Speed")];
+            PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(speed);
+            void Edit(object item, string property, string text)
+            {
+                PropertyDescriptor descriptor = TypeDescriptor.GetProperties(item)[property];
+                Assert.False(descriptor.IsReadOnly);
+                descriptor.SetValue(item, descriptor.Converter.ConvertFromString(text));
+            }
+
+            Edit(speed, "InitialValue", "1200");
+            Edit(speed, "Minimum", "-100");
+            Edit(speed, "Maximum", "Gain");
+            Edit(project.SidSpecDocument.ParameterDescriptors[new ParameterName("Mode")], "InitialValue", "PumpManual");
+
+            Assert.Equal("1200", speed.InitialValue.AsString());
+            Assert.Equal("-100", speed.Minimum.ConstantValue.AsString());
+            Assert.True(speed.Minimum.Inclusive);
+            Assert.Equal(new ParameterName("Gain"), speed.Maximum.ParameterName);
+            Assert.Equal("Gain", properties["Maximum"].Converter.ConvertToString(speed.Maximum));
+            Assert.True(project.IsValid(new Messages()));
+            Edit(speed, "InitialValue", "");
+            Assert.Null(speed.InitialValue);
         }
 
         [Fact]

@@ -83,8 +83,10 @@ namespace Obtanix.Sid.Descriptors
 
         public override TextValue CreateValue(string value)
         {
+            // Other text is left to CanParse, which a subclass may widen (SID Builder's
+            // enumerations take element names).
             if (!TryParseInteger(value, out var v))
-                throw new ArgumentException("'" + value + "' is not a valid " + this + " value.", nameof(value));
+                return base.CreateValue(value);
             return new TextValue(v.ToString(CultureInfo.InvariantCulture));
         }
 

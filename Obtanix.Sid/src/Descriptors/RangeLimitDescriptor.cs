@@ -6,6 +6,7 @@ namespace Obtanix.Sid.Descriptors
     /// One end of a parameter's range: a constant, or the value of another parameter.
     /// </summary>
     [Serializable]
+    [System.ComponentModel.TypeConverter(typeof(RangeLimitDescriptorConverter))]
     public class RangeLimitDescriptor : IEquatable<RangeLimitDescriptor>
     {
         public RangeLimitDescriptor(bool inclusive, TextValue constantValue)

@@ -5,6 +5,7 @@ struct Limits { short Low; short High; };
 
 char ApplicationId[16] = "PlantApp_1.0";
 unsigned short ToolCmdNonVolatileRequest = 0;
+unsigned short ToolCmdNonVolatileGroupId = 0;
 #ifndef CHANGED
 int Speed = 1500;
 #endif
