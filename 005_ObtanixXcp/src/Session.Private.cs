@@ -98,10 +98,15 @@ namespace Obtanix.Xcp
 
           SendGetIdentification();
         }
-        else
+        else if (_sidDocument == null)
         {
           // Create NULL SID
           SidDocument = new NullSidDocument(_applicationId);
+        }
+        else
+        {
+          // A reconnect keeps the NULL SID; security is re-established and signals Connected.
+          EstablishSecurity();
         }
       }
       catch (Exception e)

@@ -32,7 +32,7 @@ namespace Obtanix.DataAccess
         }
 
         [field: NonSerialized]
-        public event Action<SidDescriptionToSidDocumentMap> SidAssigned;
+        public event Action SidAssigned;
 
         [field: NonSerialized]
         public event Action<SidDescriptionToSidDocumentMap> SpecificationChanged;
@@ -54,7 +54,7 @@ namespace Obtanix.DataAccess
                 {
                     _specification = specification;
                 }
-                SidAssigned?.Invoke(this);
+                SidAssigned?.Invoke();
                 if (changed)
                 {
                     SpecificationChanged?.Invoke(this);

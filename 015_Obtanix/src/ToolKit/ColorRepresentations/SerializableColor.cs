@@ -9,7 +9,7 @@ namespace Obtanix.ToolKit.ColorRepresentations
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class SerializableColor : IEquatable<SerializableColor>
+    public partial class SerializableColor : IEquatable<SerializableColor>
     {
         /// <summary>
         /// Named colours, taking their values from the framework's table of the same names.

@@ -14,7 +14,7 @@ namespace Obtanix.ToolKit.Settings
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class SettingsView : BaseView
+    public partial class SettingsView : BaseView
     {
         /// <summary>
         /// The device name of a settings view, a type of its own so that a settings device is

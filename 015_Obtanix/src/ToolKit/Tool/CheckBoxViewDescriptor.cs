@@ -413,7 +413,7 @@ namespace Obtanix.ToolKit.Tool
         }
 
         #region ISearchable implementation
-        public IEnumerable<Search.SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
+        public override IEnumerable<Search.SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
         {
             return new List<Search.SearchableProperty>
                    {
@@ -451,7 +451,7 @@ namespace Obtanix.ToolKit.Tool
                    };
         }
 
-        public Search.SearchableProperty HighlightedProperty
+        public override Search.SearchableProperty HighlightedProperty
         {
             get
             {

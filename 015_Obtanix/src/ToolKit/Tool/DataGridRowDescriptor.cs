@@ -286,7 +286,7 @@ namespace Obtanix.ToolKit.Tool
             }
         }
 
-        public SearchableProperty HighlightedProperty
+        public override SearchableProperty HighlightedProperty
         {
             get { return _highlightedProperty; }
             set
@@ -338,7 +338,7 @@ namespace Obtanix.ToolKit.Tool
             get { return "DataGridTreeXAML"; }
         }
 
-        public virtual System.Collections.Generic.IEnumerable<SearchableProperty> GetSearchableProperties(System.Collections.Generic.Stack<IToolGraphNode> parents)
+        public override System.Collections.Generic.IEnumerable<SearchableProperty> GetSearchableProperties(System.Collections.Generic.Stack<IToolGraphNode> parents)
         {
             return GetSearchableProperties(ImageResourceKey, parents);
         }

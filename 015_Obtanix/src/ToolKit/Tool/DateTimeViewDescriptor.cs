@@ -343,7 +343,7 @@ namespace Obtanix.ToolKit.Tool
 
 		public string DisplayName => GetDisplayName(Identifier.ToString(), ParameterName.DisplayName);
 
-	    public IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
+	    public override IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
 	    {
 	        return new List<SearchableProperty>
 	        {
@@ -366,7 +366,7 @@ namespace Obtanix.ToolKit.Tool
 	        };
 	    }
 
-	    public SearchableProperty HighlightedProperty
+	    public override SearchableProperty HighlightedProperty
 	    {
 	        get { return _highlightedProperty; }
 	        set

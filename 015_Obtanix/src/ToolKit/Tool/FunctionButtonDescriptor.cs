@@ -487,7 +487,7 @@ namespace Obtanix.ToolKit.Tool
 
         public string DisplayName => GetDisplayName(ButtonText.ToString(), ParameterName.DisplayName);
 
-        public IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
+        public override IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
         {
             return new List<SearchableProperty>
             {
@@ -498,7 +498,7 @@ namespace Obtanix.ToolKit.Tool
             };
         }
 
-        public SearchableProperty HighlightedProperty
+        public override SearchableProperty HighlightedProperty
         {
             get => _highlightedProperty;
             set

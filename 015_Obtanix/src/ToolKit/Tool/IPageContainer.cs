@@ -12,5 +12,7 @@ namespace Obtanix.ToolKit.Tool
         Guid Guid { get; }
 
         LocalizedString Name { get; set; }
+
+        string DisplayName { get; }
     }
 }

@@ -424,7 +424,7 @@ namespace Obtanix.ToolKit.Tool
 
         public string DisplayName => GetDisplayName( Identifier.ToString(), ParameterName.DisplayName );
 
-        public IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
+        public override IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
             => new List<SearchableProperty>
             {
                 new LocaliazedStringSearchableProperty(this, "Identifier", () => Identifier, value => Identifier = value, ImageResourceKey, new ToolGraphNodeSearchInfo(this, parents), SearchableProperty.PropertyCategory.Identifier),
@@ -433,7 +433,7 @@ namespace Obtanix.ToolKit.Tool
                 new StringSearchableProperty(this, "Help Link", () => HelpInformation.HelpLink, value => HelpInformation.HelpLink = value, ImageResourceKey, new ToolGraphNodeSearchInfo(this, parents), SearchableProperty.PropertyCategory.Help)
             };
 
-        public SearchableProperty HighlightedProperty
+        public override SearchableProperty HighlightedProperty
         {
             get => _highlightedProperty;
             set

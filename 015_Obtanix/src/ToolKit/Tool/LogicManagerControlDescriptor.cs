@@ -440,7 +440,7 @@ namespace Obtanix.ToolKit.Tool
         /// Each entry reads and writes through the public properties. Replacing a delay text or
         /// unit by search therefore goes through the SID check and can throw.
         /// </summary>
-        public IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents) {
+        public override IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents) {
             return new List<SearchableProperty> {
                 new LocaliazedStringSearchableProperty(
                     this, "Title",
@@ -504,7 +504,7 @@ namespace Obtanix.ToolKit.Tool
         /// <summary>
         /// Highlighting records no undo operation and only raises a change notification.
         /// </summary>
-        public SearchableProperty HighlightedProperty
+        public override SearchableProperty HighlightedProperty
         {
             get { return _highlightedProperty; }
             set

@@ -555,7 +555,7 @@ namespace Obtanix.ToolKit.Tool
         }
 
         private SearchableProperty _highlightedProperty;
-        public SearchableProperty HighlightedProperty
+        public override SearchableProperty HighlightedProperty
         {
             get => _highlightedProperty;
             set
@@ -642,7 +642,7 @@ namespace Obtanix.ToolKit.Tool
 
         public PlotScale PlotScale => OutputScale;
 
-        public IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
+        public override IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
         {
             return new List<SearchableProperty>
             {

@@ -830,7 +830,7 @@ namespace Obtanix.ToolKit.Tool
 			get { return GetDisplayName(OutputLabel.ToString(), ParameterName.DisplayName); }
 		}
 
-		public IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
+		public override IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
 		{
 			return new List<SearchableProperty>
 			{
@@ -848,7 +848,7 @@ namespace Obtanix.ToolKit.Tool
 			};
 		}
 
-		public SearchableProperty HighlightedProperty
+		public override SearchableProperty HighlightedProperty
 		{
 			get { return _highlightedProperty; }
 			set

@@ -788,7 +788,7 @@ namespace Obtanix.ToolKit.Tool
 
         private SearchableProperty _highlightedProperty;
 
-        public SearchableProperty HighlightedProperty
+        public override SearchableProperty HighlightedProperty
         {
             get { return _highlightedProperty; }
             set
@@ -1100,7 +1100,7 @@ namespace Obtanix.ToolKit.Tool
 
         #region ISearchable
 
-        public IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
+        public override IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
         {
             return new List<SearchableProperty>
             {

@@ -440,7 +440,7 @@ namespace Obtanix.ToolKit.Tool
          get { return GetDisplayName(ButtonText.ToString(), ParameterName.DisplayName); }
       }
 
-      public IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
+      public override IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
       {
          return new List<SearchableProperty>
          {
@@ -479,7 +479,7 @@ namespace Obtanix.ToolKit.Tool
          };
       }
 
-      public SearchableProperty HighlightedProperty
+      public override SearchableProperty HighlightedProperty
       {
          get
          {

@@ -12,7 +12,7 @@ namespace Obtanix.ToolKit.Tool
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class OnlineView : BaseView
+    public partial class OnlineView : BaseView
     {
         [JsonConstructor]
         protected OnlineView()

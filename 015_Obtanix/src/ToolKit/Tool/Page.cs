@@ -14,7 +14,7 @@ namespace Obtanix.ToolKit.Tool
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class Page : Node, IPageContainer, IDisposable
+    public partial class Page : Node, IPageContainer, IDisposable
     {
         [JsonProperty("Name")]
         private LocalizedString _name;

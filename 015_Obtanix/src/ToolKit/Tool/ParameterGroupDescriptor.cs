@@ -354,7 +354,7 @@ namespace Obtanix.ToolKit.Tool
         public string DisplayName => Title.ToString();
         public string ImageResourceKey => "GroupBoxTreeXAML";
 
-        public IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
+        public override IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
         {
             return new List<SearchableProperty>
             {
@@ -363,7 +363,7 @@ namespace Obtanix.ToolKit.Tool
         }
 
         private SearchableProperty _highlightedProperty;
-        public SearchableProperty HighlightedProperty
+        public override SearchableProperty HighlightedProperty
         {
             get => _highlightedProperty;
             set

@@ -764,7 +764,7 @@ namespace Obtanix.ToolKit.Tool
         #endregion
 
         #region Searching
-        public IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
+        public override IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
         {
             List<SearchableProperty> properties = new List<SearchableProperty>();
             properties.Add(new LocaliazedStringSearchableProperty(this, "Identifier", () => Identifier, value => Identifier = value, ImageResourceKey, new ToolGraphNodeSearchInfo(this, parents), SearchableProperty.PropertyCategory.Identifier));
@@ -780,7 +780,7 @@ namespace Obtanix.ToolKit.Tool
 
         private SearchableProperty _highlightedProperty;
 
-        public SearchableProperty HighlightedProperty
+        public override SearchableProperty HighlightedProperty
         {
             get { return _highlightedProperty; }
             set

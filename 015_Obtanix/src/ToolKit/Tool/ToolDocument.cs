@@ -315,6 +315,7 @@ namespace Obtanix.ToolKit.Tool
         private void ViewSubGraphChanged(IToolGraphNode node, NodeChangeType changeType)
         {
             MarkChanged();
+            SignalOfflineEditorButtonChanged(node, changeType);
             if (changeType != NodeChangeType.PropertyChanged)
             {
                 // A page added to or removed from a second view changes its sharing.

@@ -1286,7 +1286,7 @@ namespace Obtanix.ToolKit.Tool
         /// given parent stack. Setters passed in go through the undoable properties, so replacing
         /// text from search can be undone.
         /// </summary>
-        public IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
+        public override IEnumerable<SearchableProperty> GetSearchableProperties(Stack<IToolGraphNode> parents)
         {
             return new List<SearchableProperty>
             {
@@ -1311,7 +1311,7 @@ namespace Obtanix.ToolKit.Tool
         /// Set by search to mark the found property. The change is signalled by name only, with no
         /// undo operation, because highlighting is not a document edit.
         /// </summary>
-        public SearchableProperty HighlightedProperty
+        public override SearchableProperty HighlightedProperty
         {
             get { return _highlightedProperty; }
             set

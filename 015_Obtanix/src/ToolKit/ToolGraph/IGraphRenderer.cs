@@ -5,7 +5,7 @@ using Obtanix.ToolKit.ImageRepresentations;
 using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.DataAccess;
 using Obtanix.Localize;
-using Obtanix.ToolKit.Tool.Threshold;
+using static Obtanix.ToolKit.Tool.Threshold;
 using Obtanix.ToolKit.Fonts;
 using Obtanix.ToolKit.Alignment;
 

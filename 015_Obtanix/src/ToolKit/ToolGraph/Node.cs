@@ -22,7 +22,7 @@ namespace Obtanix.ToolKit.ToolGraph
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public abstract class Node : IToolGraphNode, ISerializable
+    public abstract partial class Node : IToolGraphNode, ISerializable
     {
         [JsonProperty("Children")]
         [JsonConverter(typeof(SortedNodesConditionalJsonConverter))]
@@ -104,6 +104,7 @@ namespace Obtanix.ToolKit.ToolGraph
                     child.Parents.Add(this);
                 }
             }
+            CompletePendingHelpInformation();
         }
 
         #region Events

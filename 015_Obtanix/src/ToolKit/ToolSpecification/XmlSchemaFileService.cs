@@ -22,7 +22,7 @@ namespace Obtanix.ToolKit.ToolSpecification
             // The version is zero-padded to two digits, so version 3 resolves to
             // "ToolSpecification\Schemas\ToolSpecSchema03.xsd".
             string schemaFileName = String.Format("{0}{1}{2:00}{3}", SchemasPath, SchemaBaseFileName, schemaVersion, SchemaFileExtension);
-            string schemaFilePath = Path.Combine(GetToolKitProgramFilesFolder, schemaFileName);
+            string schemaFilePath = Path.Combine(GetToolKitProgramFilesFolder, schemaFileName.Replace('\\', Path.DirectorySeparatorChar));
 
             // A missing schema file fails here, before any document is built or validated.
             if (!File.Exists(schemaFilePath))
@@ -40,7 +40,7 @@ namespace Obtanix.ToolKit.ToolSpecification
         {
             // Starts at 1 so an empty schemas folder reports version 1 instead of 0.
             int schemaVersion = 1;
-            string[] schemaFiles = Directory.GetFiles(Path.Combine(GetToolKitProgramFilesFolder, SchemasPath), "*" + SchemaFileExtension);
+            string[] schemaFiles = Directory.GetFiles(Path.Combine(GetToolKitProgramFilesFolder, SchemasPath.Replace('\\', Path.DirectorySeparatorChar)), "*" + SchemaFileExtension);
 
             foreach (string schemaFile in schemaFiles)
             {
@@ -81,13 +81,8 @@ namespace Obtanix.ToolKit.ToolSpecification
 		{
             get
             {
-                // The folder is picked from the process bitness, so a 32-bit process looks under
-                // the x86 program files folder.
-                var progamFilesFolder = Environment.Is64BitProcess ?
-                    Environment.SpecialFolder.ProgramFiles :
-                    Environment.SpecialFolder.ProgramFilesX86;
-
-                return Environment.GetFolderPath(progamFilesFolder) + @"\Obtanix\ToolKit\";
+                // The folder the ToolKit is installed in, where its schemas are shipped.
+                return Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath);
 			}
 		}
     }

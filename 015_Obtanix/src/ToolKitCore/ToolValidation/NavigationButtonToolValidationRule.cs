@@ -54,7 +54,7 @@ namespace Obtanix.ToolKitCore.ToolValidation
                 var containingView = parents.FirstOrDefault(p => p is BaseView) as BaseView;
                 var containingPage = parents.FirstOrDefault(p => p is Page) as Page;
 
-                if (navigationButtonDescriptor.NavigationAction == PageNavigationAction.GoToPage)
+                if (navigationButtonDescriptor.NavigationAction == PageNavigationAction.Page)
                 {
                     // Each mapping pairs a view with a target page GUID, and a result is added for
                     // each mapping whose target page cannot be found.

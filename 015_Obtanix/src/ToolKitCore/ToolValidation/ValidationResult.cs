@@ -86,7 +86,7 @@ namespace Obtanix.ToolKitCore.ToolValidation
 
 					if (!string.IsNullOrWhiteSpace(this.DisplayName))
 					{
-						retValue = $"{retValue}{DelimitingEntry}{this.DisplayName}";
+						retValue = string.IsNullOrWhiteSpace(retValue) ? this.DisplayName : $"{retValue}{DelimitingEntry}{this.DisplayName}";
 					}
 				}
 

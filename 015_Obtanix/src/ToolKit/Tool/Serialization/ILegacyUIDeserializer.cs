@@ -21,5 +21,11 @@ namespace Obtanix.ToolKit.Tool.Serialization
         SerializableColor GetDefaultButtonColor();
 
         SerializableColor GetDefaultButtonTextColor();
+
+        /// <summary>
+        /// The picture that files before version 61 stored under name as a WinForms image, as an
+        /// animation of one frame; null when there was none.
+        /// </summary>
+        ImageRepresentations.Animation DeserializeAnimatedImage(string name, SerializationInfo info, ToolKitDocumentSerializationContext context);
     }
 }

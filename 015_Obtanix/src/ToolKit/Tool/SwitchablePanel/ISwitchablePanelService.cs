@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Obtanix.ToolKit.Tool.SwitchablePanel
+namespace Obtanix.ToolKit.Tool
 {
     public interface ISwitchablePanelService
     {

@@ -6,7 +6,7 @@ using System.Drawing.Design;
 using System.Windows;
 using Obtanix.ToolKit.Design;
 
-namespace Obtanix.ToolKit.Tool.SwitchablePanel
+namespace Obtanix.ToolKit.Tool
 {
     public class SwitchablePanelMappingEditor : UITypeEditor
     {

@@ -4,7 +4,7 @@ using System.Drawing.Design;
 using System.Linq;
 using Obtanix.ToolKit.Design;
 
-namespace Obtanix.ToolKit.Tool.SwitchablePanel
+namespace Obtanix.ToolKit.Tool
 {
     /// <summary>
     /// Allows custom editing of the <see cref="Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanelView.SwitchablePanels"/> property

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
 
-namespace Obtanix.ToolKit.Tool.SwitchablePanel
+namespace Obtanix.ToolKit.Tool
 {
     public class ValuePanelPairing : INotifyPropertyChanged
     {

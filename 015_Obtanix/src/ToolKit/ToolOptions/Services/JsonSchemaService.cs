@@ -143,8 +143,8 @@ namespace Obtanix.ToolKit.ToolOptions.Services
         private string GetFullFilePath(string filePath)
         {
             return Path.Combine(
-                Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6),
-                filePath);
+                Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath),
+                filePath.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         /// <summary>

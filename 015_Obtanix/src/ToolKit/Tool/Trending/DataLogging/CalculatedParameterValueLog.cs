@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Flee.PublicTypes;
 using Newtonsoft.Json;
 using Obtanix.DataAccess;
-using Obtanix.DataAccess.ServiceMode;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
@@ -23,7 +22,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         [JsonProperty(PropertyName = "ExpressionEvaluator")]
         private ExpressionEvaluator _expressionEvaluator;
 
-        private readonly List<ParameterVariable> _parameterVariables = new List<ParameterVariable>();
+        private IEnumerable<ParameterVariable> _parameterVariables => (IEnumerable<ParameterVariable>)_expressionEvaluator?.ParameterVariables ?? new ParameterVariable[0];
 
         private DataLogBuffer _dataLogBuffer;
 

@@ -8,11 +8,9 @@ using Obtanix.DataAccess.Serialization;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Localize;
-using Obtanix.Settings;
 using Obtanix.ToolKit.Tool.UndoRedo;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.Utility;
-using Obtanix.ToolKit.Tool.Trending.BufferStorage;
 using Newtonsoft.Json;
 
 namespace Obtanix.ToolKit.Tool.Trending.DataLogging
@@ -421,7 +419,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
                     {
                         // Non-analog enumerations are plotted by their numeric value. A text that
                         // has no mapping stays NaN.
-                        value = ((EnumeratedIntegerDescriptor)_parameter.Descriptor.DataTypeDescriptor).Enumeration.GetValue(_parameter.TextValue);
+                        value = (float)((EnumeratedIntegerDescriptor)_parameter.Descriptor.DataTypeDescriptor).Enumeration.GetValue(_parameter.TextValue);
                     }
                     catch
                     {

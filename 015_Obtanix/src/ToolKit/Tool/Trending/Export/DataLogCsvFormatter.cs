@@ -12,7 +12,7 @@ namespace Obtanix.ToolKit.Tool.Trending.Export
     /// Writes a two-row header (names, then data type words the CSV reader recognises by first
     /// letter) followed by one row per time step.
     /// </summary>
-    internal class DataLogCsvFormatter : IDataLogExportFormatter
+    public class DataLogCsvFormatter : IDataLogExportFormatter
     {
 		private CsvWriter _csvWriter;
 

@@ -1,0 +1,12 @@
+using Obtanix.ToolKit.ToolGraph;
+
+namespace Obtanix.ToolKit.Settings
+{
+    public partial class SettingsView
+    {
+        public override void Specify(IGraphRenderer formatter)
+        {
+            formatter.RenderSettingsView(Name, IsShared, ToolDeviceToSidSpecificationsMaps);
+        }
+    }
+}

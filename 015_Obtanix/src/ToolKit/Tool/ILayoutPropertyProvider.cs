@@ -1,0 +1,10 @@
+namespace Obtanix.ToolKit.Tool
+{
+    /// <summary>
+    /// A control placed in a grid layout, which keeps its row and column settings here.
+    /// </summary>
+    public interface ILayoutPropertyProvider
+    {
+        object LayoutProperties { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Obtanix.ToolKit.Tool
+{
+    /// <summary>
+    /// A component that edits a text parameter: at most MaxCharacterCount characters, with the
+    /// value box sized to the text when AutoSizeValue is set.
+    /// </summary>
+    public interface IStringEditorDescriptor
+    {
+        int MaxCharacterCount { get; }
+
+        bool AutoSizeValue { get; }
+    }
+}

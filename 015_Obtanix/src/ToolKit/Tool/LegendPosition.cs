@@ -1,0 +1,12 @@
+namespace Obtanix.ToolKit.Tool
+{
+    /// <summary>
+    /// Where a chart shows its legend.
+    /// </summary>
+    public enum LegendPosition
+    {
+        Right,
+        Bottom,
+        BottomLeft
+    }
+}
