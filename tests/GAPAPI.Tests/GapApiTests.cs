@@ -32,7 +32,8 @@ namespace GAPAPI.Tests
             // Ends only the GAP4 processes that this test started.
             foreach (var process in Process.GetProcessesByName("GAP4").Where(process => !_gapProcessesBefore.Contains(process.Id)))
             {
-                process.Kill();
+                try { process.Kill(); }
+                catch (InvalidOperationException) { } // it closed by itself meanwhile
             }
             Directory.Delete(_folder, true);
         }
