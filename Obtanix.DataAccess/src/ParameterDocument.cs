@@ -350,7 +350,7 @@ namespace Obtanix.DataAccess
                 saveFinished?.Invoke(SessionRequestResult.NotSupported);
                 return;
             }
-            Action save = () => _session.SaveValues(result =>
+            Action save = () => _saveOperation = _session.SaveValues(result =>
             {
                 if (result == SessionRequestResult.Succeeded)
                 {

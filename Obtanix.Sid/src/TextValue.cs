@@ -31,6 +31,12 @@ namespace Obtanix.Sid
         {
         }
 
+        /// <summary>Element values typed in <paramref name="culture"/>.</summary>
+        public TextValue(string[] elements, CultureInfo culture)
+            : this(elements == null ? new TextValue[0] : elements.Select(e => new TextValue(e, culture)).ToArray())
+        {
+        }
+
         public TextValue(IConvertible value)
             : this(ToInvariantText(value))
         {

@@ -17,7 +17,7 @@ namespace Obtanix.ToolKit
 
         protected override string GetFilePath()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Obtanix", "ToolKit", "Application.properties");
+            return Path.Combine(UserDataPath, "Application.properties");
         }
 
         protected override string GetPropertiesType()

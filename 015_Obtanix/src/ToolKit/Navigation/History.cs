@@ -7,7 +7,7 @@ namespace Obtanix.ToolKit.Navigation
     /// <summary>
     /// Provides a historical cache of IHistoryItems.
     /// </summary>
-    public class History : IDisposable
+    public partial class History : IDisposable
     {
         private const int MaxPageHistoryCount = 100;
         /// <summary>

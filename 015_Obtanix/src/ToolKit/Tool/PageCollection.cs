@@ -9,7 +9,7 @@ namespace Obtanix.ToolKit.Tool
     /// The pages of a view in order, as the page tool strips, menus and history see them. It
     /// holds no pages itself: it works on the view's children, so the view stays the one owner.
     /// </summary>
-    public class PageCollection
+    public partial class PageCollection
     {
         private readonly BaseView _view;
 

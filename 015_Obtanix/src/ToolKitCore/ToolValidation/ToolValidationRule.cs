@@ -172,7 +172,7 @@ namespace Obtanix.ToolKitCore.ToolValidation
 
         protected string GetImageResourceKey(IToolGraphNode node)
         {
-            return (node as IVisualAttributesProvider)?.ImageResourceKey;
+            return (node as IVisualAttributesProvider)?.ImageResourceKey ?? (node as IImageResourceKeyProvider)?.ImageResourceKey;
         }
 
         protected string GetImageResourceKey(ToolGraphNodeSearchInfo nodeSearchInfo)

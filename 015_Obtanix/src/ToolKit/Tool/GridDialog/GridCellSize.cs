@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Obtanix.DataSerialization;
 
-namespace Obtanix.ToolKit.Tool.GridDialog
+namespace Obtanix.ToolKit.Tool
 {
     using Obtanix.Utility;
 

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Obtanix.DataSerialization;
 
-namespace Obtanix.ToolKit.Tool.GridDialog
+namespace Obtanix.ToolKit.Tool
 {
     using Obtanix.Utility;
 

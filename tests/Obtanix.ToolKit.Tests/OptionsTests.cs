@@ -1,0 +1,249 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.IO.Compression;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text;
+using Moq;
+using Obtanix.Can;
+using Obtanix.DataAccess;
+using Obtanix.Sid;
+using Obtanix.ToolKit.Tool;
+using Obtanix.Utility;
+using Xunit;
+
+namespace Obtanix.ToolKit.Tests
+{
+    /// <summary>
+    /// A SID file of one device with a read-write and a read-only parameter, written to a
+    /// temporary file for the tests that build a tool.
+    /// </summary>
+    internal sealed class PumpSid : IDisposable
+    {
+        private const string SidXml = @"<?xml version=""1.0""?>
+<ServiceInterfaceDefinition Specification=""Pump Version-2"" Identifier=""PUMP-1"" ApplicationDescription=""Pump control"">
+  <Namespace Name=""Motor"">
+    <DataItem Name=""Speed"" Access=""ReadWrite"">
+      <Integer Size=""16"" IsSigned=""true"" />
+      <CommunicationProperties Handle=""33751089"" />
+      <Units>rpm</Units>
+      <InitialValue>100</InitialValue>
+    </DataItem>
+    <DataItem Name=""Temperature"" Access=""ReadOnly"">
+      <Integer Size=""16"" IsSigned=""true"" />
+      <CommunicationProperties Handle=""33751090"" />
+      <Units>C</Units>
+      <InitialValue>20</InitialValue>
+    </DataItem>
+  </Namespace>
+</ServiceInterfaceDefinition>";
+
+        private readonly string _path = Path.Combine(Path.GetTempPath(), "toolkit-tests-" + Guid.NewGuid().ToString("N") + ".sid");
+
+        public PumpSid()
+        {
+            using (var file = new FileStream(_path, FileMode.Create, FileAccess.Write))
+            {
+                var gzip = new GZipStream(file, CompressionMode.Compress);
+                var formatted = new FormattedStream(file, gzip, FormattedStream.FormatTypes.Compress, 1);
+                var bytes = Encoding.UTF8.GetBytes(SidXml);
+                formatted.Write(bytes, 0, bytes.Length);
+                formatted.Close();
+            }
+            Document = new SidDocument(_path);
+        }
+
+        public ISidDocument Document { get; }
+
+        public void Dispose()
+        {
+            Document.Dispose();
+            File.Delete(_path);
+        }
+    }
+
+    public partial class OptionsTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "toolkit-options-" + Guid.NewGuid().ToString("N"));
+
+        public OptionsTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        private static CanNetwork.NetworkProperties CanProperties(BaudRateMode baudRate)
+        {
+            return new CanNetwork.NetworkProperties(baudRate, ArbitrationBaudRateMode.AutoDetection, DataBaudRateMode.Baud_2MBit,
+                new IProtocolProperties[] { new CanOpenProtocolProperties(TimeSpan.FromMilliseconds(750)) });
+        }
+
+        private sealed class TestProperties : PropertiesFile
+        {
+            private readonly string _path;
+
+            public TestProperties(string path)
+            {
+                _path = path;
+            }
+
+            protected override string GetFilePath() => _path;
+
+            protected override string GetPropertiesType() => "Test";
+        }
+
+        [Fact]
+        public void PropertiesAreWrittenOnEachSetAndReadBackByTheNextStart()
+        {
+            var path = Path.Combine(_folder, "ToolKit.properties");
+            var properties = new TestProperties(path);
+            properties.SetProperty("ToolMruList", new ObservableCollection<string> { "Pump.wtool", "Fan.wtool" });
+            properties.SetProperty("PanelWidth", 250.5);
+            properties.SetProperty("CAN 1", CanProperties(BaudRateMode.Baud_500KBit));
+            properties.SetProperty("Removed", "x");
+            properties.RemoveProperty("Removed");
+            properties.SetProperty("ToolMruCount", 6);
+
+            var next = new TestProperties(path);
+            next.Load();
+            Assert.Equal(new[] { "Pump.wtool", "Fan.wtool" }, Assert.IsType<ObservableCollection<string>>(next.GetProperty("ToolMruList")));
+            Assert.Equal(250.5, next.GetProperty("PanelWidth"));
+            Assert.Equal(6, Convert.ToInt32(next.GetProperty("ToolMruCount")));
+            Assert.Null(next.GetProperty("Removed"));
+            Assert.Equal("none", next.GetProperty("Missing", "none"));
+            var network = Assert.IsType<CanNetwork.NetworkProperties>(next.GetNetworkProperties()["CAN 1"]);
+            Assert.Equal(BaudRateMode.Baud_500KBit, network.CurrentBaudRate);
+        }
+
+        [Fact]
+        public void PropertiesFilesOfTheBinaryFormatAreReadAndUnreadableOnesGiveNoProperties()
+        {
+            var legacyPath = Path.Combine(_folder, "Legacy.properties");
+            using (var file = new FileStream(legacyPath, FileMode.Create, FileAccess.Write))
+            {
+                var formatted = new FormattedStream(file, FormattedStream.FormatTypes.ObtanixParameterFileFormat, 8);
+                new BinaryFormatter().Serialize(formatted, new Hashtable { { "LastUsedNetworkName", "TCP" } });
+                formatted.Close();
+            }
+            var legacy = new TestProperties(legacyPath);
+            legacy.Load();
+            Assert.Equal("TCP", legacy.GetProperty("LastUsedNetworkName"));
+
+            var brokenPath = Path.Combine(_folder, "Broken.properties");
+            File.WriteAllText(brokenPath, "{ \"Version\": 9, \"Properties\": [ { \"Name\": ");
+            var broken = new TestProperties(brokenPath);
+            broken.Load();
+            Assert.Null(broken.GetProperty("LastUsedNetworkName"));
+        }
+
+        [Fact]
+        public void DeviceBindingsAreSavedAndRestoredForTheView()
+        {
+            var path = Path.Combine(_folder, "Pump.wbind");
+            using (var sid = new PumpSid())
+            using (var tool = new ToolDocument(sid.Document))
+            {
+                var view = tool.CurrentOnlineView;
+                var device = view.GetDeviceName(string.Empty);
+                var map = view.ToolDeviceToSidSpecificationsMaps[device];
+                var session = Mock.Of<ISession>(s => s.DeviceNetworkId == "127.0.0.1:13400" && s.SidDocument == sid.Document);
+
+                var cache = new BindingCache(path) { OnlineView = view };
+                cache.Add(new DeviceBinding(session, map));
+                cache.Save();
+
+                var reopened = new BindingCache(path) { OnlineView = view };
+                Assert.Equal(device.DefaultName, reopened.GetDesignedDeviceName(session));
+                Assert.Equal(view.Name.DefaultText + ".127.0.0.1:13400", reopened.GetNetworkDeviceId(device.DefaultName));
+                Assert.Same(map, reopened.FindBinding(session).ToolDeviceToSpecificationsMap);
+                DeviceBinding restored = null;
+                reopened.BindingCreated += binding => restored = binding;
+                Assert.True(reopened.RestoreBindings(new[] { session }));
+                Assert.Same(session, restored.Session);
+
+                Assert.True(reopened.Remove(session));
+                Assert.Null(reopened.FindBinding(session));
+            }
+        }
+
+        [Fact]
+        public void BindingFilesOfTheBinaryFormatAreReadAndOthersIgnored()
+        {
+            var session = Mock.Of<ISession>(s => s.DeviceNetworkId == "7");
+            var legacyPath = Path.Combine(_folder, "Legacy.wbind");
+            using (var file = new FileStream(legacyPath, FileMode.Create, FileAccess.Write))
+            {
+                var formatted = new FormattedStream(file, FormattedStream.FormatTypes.BindingCacheFileFormat, 1);
+                new BinaryFormatter().Serialize(formatted, new Dictionary<string, string> { { ".7", "Pump" } });
+                formatted.Close();
+            }
+            Assert.Equal("Pump", new BindingCache(legacyPath).GetDesignedDeviceName(session));
+
+            var otherPath = Path.Combine(_folder, "Other.wbind");
+            using (var file = new FileStream(otherPath, FileMode.Create, FileAccess.Write))
+            {
+                var formatted = new FormattedStream(file, FormattedStream.FormatTypes.Settings, 2);
+                formatted.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                formatted.Close();
+            }
+            Assert.Equal(string.Empty, new BindingCache(otherPath).GetDesignedDeviceName(session));
+        }
+
+        [Fact]
+        public void AFingerprintIsTrustedOrRejectedThroughItsViewModel()
+        {
+            var fingerPrint = new Obtanix.DataAccess.Security.FingerPrint(new byte[] { 0x12, 0xAB }, "ssh-rsa", 2048, "127.0.0.1")
+            {
+                Message = "Unknown host key",
+                HelpMessage = "Compare the key with the device's",
+            };
+            var viewModel = new Security.FingerPrintViewModel(fingerPrint);
+            Assert.Equal("Compare the key with the device's", viewModel.HelpMessage);
+            Assert.False(viewModel.CanAccept());
+
+            viewModel.CanTrust = true;
+            viewModel.CanCache = true;
+            Assert.True(viewModel.CanAccept());
+            Assert.True(fingerPrint.CanCache);
+
+            // A key no longer trusted is not remembered either.
+            viewModel.CanTrust = false;
+            Assert.False(fingerPrint.CanCache);
+            viewModel.CanTrust = true;
+            viewModel.CanCache = true;
+            Assert.True(viewModel.Reject());
+            Assert.False(fingerPrint.CanTrust);
+            Assert.False(fingerPrint.CanCache);
+        }
+
+        [Fact]
+        public void ASeedKeyLoginWithoutAConnectionFails()
+        {
+            var session = Mock.Of<Obtanix.Servlink.ISession>(s => s.SupportsSecurityLogIn == false);
+            var factory = new Obtanix.Servlink.ProgrammingSecurityLoginOperationFactory(session, new byte[] { 0x0F, 0xA0 });
+            using (var viewModel = new Security.SeedKeySecurityLoginViewModel(factory))
+            {
+                Assert.Equal("0FA0", viewModel.Seed);
+                var canLogin = new List<bool>();
+                viewModel.CredentialsChanging += canLogin.Add;
+                Assert.False(viewModel.CanLogin);
+
+                viewModel.Key = "1234";
+                Assert.Equal(Security.SecurityLoginViewModelBase.LoginState.EnteringCredentials, viewModel.State);
+                Assert.Equal(new[] { false, true }, canLogin);
+
+                bool? succeeded = null;
+                viewModel.LogInAttemptCompleted += result => succeeded = result;
+                viewModel.LogIn();
+                Assert.Equal(false, succeeded);
+                Assert.Equal(Security.SecurityLoginViewModelBase.LoginState.LoginFailed, viewModel.State);
+            }
+        }
+    }
+}
