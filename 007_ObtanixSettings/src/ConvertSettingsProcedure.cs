@@ -1,5 +1,6 @@
 using Obtanix.Sid;
 using Obtanix.SettingsConversion;
+using IUserMessages = Obtanix.SettingsConversion.IUserMessages;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -188,7 +189,7 @@ namespace Obtanix.Settings
         {
             _currentState = State.ConversionCancelledOrFailed;
 
-            _conversionFailed.Invoke(reason);
+            _conversionFailed?.Invoke(reason);
 
             // TrySetResult is used because a library callback may already have completed the
             // source.
@@ -200,9 +201,7 @@ namespace Obtanix.Settings
             // reported once failure has been signalled.
             if (_currentState == State.ConversionCancelledOrFailed) return;
 
-            _originalSettingsFile = convertedSettings;
-
-            SignalConverted(_originalSettingsFile, new SettingsFileDifference(_originalSettingsFile.FilePath, _targetSettingsFileName));
+            SignalConverted(convertedSettings, new SettingsFileDifference(_originalSettingsFile.FilePath, _targetSettingsFileName));
 
             _conversionTaskSource?.TrySetResult(true);
         }

@@ -3,6 +3,8 @@ using Obtanix.DataAccess.Serialization;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using System;
+using ArrayParameterValueCache = Obtanix.DataAccess.SettingArrayValueCache;
+using MultiParameterArrayParameterValueCache = Obtanix.DataAccess.SettingArrayValueCache;
 
 namespace Obtanix.Settings
 {

@@ -990,7 +990,7 @@ namespace Obtanix.Settings
                 }
                 catch (Exception ex)
                 {
-                    formattedStream.Close();
+                    (formattedStream ?? (Stream)fileStream).Close();
                     File.Delete(_filePath);
                     IndicateSaveFailure(ex, saveFailed);
                 }
@@ -1927,7 +1927,7 @@ namespace Obtanix.Settings
                     {
                         if (sourceLogicManagerSetting != null && targetSetting != null)
                         {
-                            targetSetting.Value = sourceLogicManagerSetting.Value;
+                            targetSetting.WriteValue(sourceLogicManagerSetting.Value, null, null);
                         }
                     }
                     catch (Exception ex)

@@ -74,7 +74,7 @@ namespace Obtanix.DataExporter
         originalParameter.FormattedValues(NumberFormat, cultureInfo), targetParameter.FormattedValues(NumberFormat, cultureInfo));
       RenderArrayParameterValueDifference(targetParameter.Name, compositeValues, originalParameter.Units);
     }
-    private void RenderArrayParameterValueDifference(ParameterName name, IList<CompositeValueFormatter> compositeValues, string units)
+    public void RenderArrayParameterValueDifference(ParameterName name, IList<CompositeValueFormatter> compositeValues, string units)
     {
       HtmlElement row = Tag.Tr;
       row.Add(GetParameterNameDataCell(name.DisplayName));
@@ -107,7 +107,7 @@ namespace Obtanix.DataExporter
     /// Shows the logic text and the on and off delays, each as an original/target pair, in one cell
     /// spanning both file columns.
     /// </summary>
-    private void RenderLogicManagerParameterValueDifference(ParameterName name, CompositeValueFormatter logicValue, CompositeValueFormatter delayOnText, CompositeValueFormatter delayOnValue, CompositeValueFormatter delayOffText, CompositeValueFormatter delayOffValue, string delayUnits)
+    public void RenderLogicManagerParameterValueDifference(ParameterName name, CompositeValueFormatter logicValue, CompositeValueFormatter delayOnText, CompositeValueFormatter delayOnValue, CompositeValueFormatter delayOffText, CompositeValueFormatter delayOffValue, string delayUnits)
     {
       HtmlElement row = Tag.Tr;
       row.Add(GetParameterNameDataCell(name.DisplayName));
@@ -136,7 +136,7 @@ namespace Obtanix.DataExporter
       // The index and output names and units are taken from the original parameter.
       Render2DLookupTableParameterValueDifference(originalParameter.Name, originalIndex.Name, indexComposite, originalIndex.Units, originalOutput.Name, outputComposite, originalOutput.Units);
     }
-    private void Render2DLookupTableParameterValueDifference(ParameterName name, ParameterName indexName, IList<CompositeValueFormatter> indexValues, string indexUnits, ParameterName outputName, IList<CompositeValueFormatter> outputValues, string outputUnits)
+    public void Render2DLookupTableParameterValueDifference(ParameterName name, ParameterName indexName, IList<CompositeValueFormatter> indexValues, string indexUnits, ParameterName outputName, IList<CompositeValueFormatter> outputValues, string outputUnits)
     {
       HtmlElement row = Tag.Tr;
       row.Add(GetParameterNameDataCell(name.DisplayName));
@@ -174,7 +174,7 @@ namespace Obtanix.DataExporter
         originalParameter.Name, origVertIndex.Name, origHorzIndex.Name, originalParameter.OutputArray.Name,
         vertIndexComposite, origVertIndex.Units, horzIndexComposite, origHorzIndex.Units, outputComposite, targetOutput.Units);
     }
-    private void Render3DLookupTableParameterValueDifference(ParameterName name, ParameterName vertIndexName, ParameterName horzIndexName, ParameterName outputName,
+    public void Render3DLookupTableParameterValueDifference(ParameterName name, ParameterName vertIndexName, ParameterName horzIndexName, ParameterName outputName,
       IList<CompositeValueFormatter> vertIndexValues, string vertIndexUnits, IList<CompositeValueFormatter> horzIndexValues, string horzIndexUnits, IList<CompositeValueFormatter> outputValues, string outputUnits)
     {
       HtmlElement row = Tag.Tr;

@@ -1,6 +1,7 @@
 using System.Globalization;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Formatters;
+using Obtanix.DataExporter;
 
 namespace Obtanix.Settings
 {

@@ -24,13 +24,13 @@ public class TargetArrayElementSetting1 : IBasicSetting1
         {
             // The index is not checked here; an out-of-range index fails when TextValue is
             // indexed.
-            return DataTypeDescriptor.ConvertToPrimitive(_setting.TextValue[_index]);
+            return DataTypeDescriptor.ConvertToPrimitive(_setting.TextValue[(int)_index]);
         }
         set
         {
-            // Writes only the element at _index, built from the value's string form by the array's
-            // data type descriptor.
-            _setting.WriteValues(_index, new [] { _setting.Descriptor.DataTypeDescriptor.CreateValue(value.ToString()) }, null, null);
+            // Writes only the element at _index, built from the value's invariant string form by the
+            // element's data type descriptor.
+            _setting.WriteValues(_index, new [] { DataTypeDescriptor.CreateValue(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)) }, null, null);
         }
     }
 
@@ -60,7 +60,7 @@ public class SourceArrayElementSetting1 : IBasicSetting1
     {
         get
         {
-            return DataTypeDescriptor.ConvertToPrimitive(_setting.TextValue[_index]);
+            return DataTypeDescriptor.ConvertToPrimitive(_setting.TextValue[(int)_index]);
         }
         set
         {

@@ -10,19 +10,27 @@ namespace Obtanix.DataAccess
     internal sealed class DescriptorWriteConstraint : IWriteConstraint
     {
         private readonly ParameterDescriptor _descriptor;
+        private readonly IDataTypeDescriptor _dataType;
 
         public DescriptorWriteConstraint(ParameterDescriptor descriptor)
+            : this(descriptor, descriptor.DataTypeDescriptor)
         {
-            _descriptor = descriptor;
         }
 
-        public TextValue Minimum => Limit(_descriptor.Minimum ?? _descriptor.DataTypeDescriptor?.DefaultMinimumRangeLimit());
+        /// <summary>The values of one element of an array parameter: dataType is the element type.</summary>
+        public DescriptorWriteConstraint(ParameterDescriptor descriptor, IDataTypeDescriptor dataType)
+        {
+            _descriptor = descriptor;
+            _dataType = dataType;
+        }
 
-        public TextValue Maximum => Limit(_descriptor.Maximum ?? _descriptor.DataTypeDescriptor?.DefaultMaximumRangeLimit());
+        public TextValue Minimum => Limit(_descriptor.Minimum ?? _dataType?.DefaultMinimumRangeLimit());
+
+        public TextValue Maximum => Limit(_descriptor.Maximum ?? _dataType?.DefaultMaximumRangeLimit());
 
         public bool IsValid(TextValue value)
         {
-            var dataType = _descriptor.DataTypeDescriptor;
+            var dataType = _dataType;
             if (value == null || dataType == null || !dataType.CanParse(value))
             {
                 return false;

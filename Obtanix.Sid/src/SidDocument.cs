@@ -45,15 +45,30 @@ namespace Obtanix.Sid
             FilePath = filePath;
             using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                var formattedStream = new FormattedStream(fileStream);
-                if (formattedStream.FormatType != FormattedStream.FormatTypes.Sid && formattedStream.FormatType != FormattedStream.FileFormat.SidSpec)
-                    throw new FormatException("'" + filePath + "' is not a SID file (file type " + formattedStream.FormatType + ").");
-                using (var gzip = new GZipStream(formattedStream, CompressionMode.Decompress))
-                {
-                    var xml = new XmlDocument();
-                    xml.Load(gzip);
-                    Load(xml);
-                }
+                Read(fileStream, "'" + filePath + "'");
+            }
+        }
+
+        /// <summary>
+        /// A SID read from a stream, e.g. a file packed in a sealed tool; it has no file path.
+        /// </summary>
+        /// <exception cref="FormatException">The stream holds no SID.</exception>
+        /// <exception cref="XmlException">The SID's XML is malformed.</exception>
+        public SidDocument(Stream stream)
+        {
+            Read(stream, "The stream");
+        }
+
+        private void Read(Stream stream, string source)
+        {
+            var formattedStream = new FormattedStream(stream);
+            if (formattedStream.FormatType != FormattedStream.FormatTypes.Sid && formattedStream.FormatType != FormattedStream.FileFormat.SidSpec)
+                throw new FormatException(source + " is not a SID file (file type " + formattedStream.FormatType + ").");
+            using (var gzip = new GZipStream(formattedStream, CompressionMode.Decompress, true))
+            {
+                var xml = new XmlDocument();
+                xml.Load(gzip);
+                Load(xml);
             }
         }
 

@@ -61,6 +61,12 @@ namespace Obtanix.Sid.Descriptors
 
         public EnumerationElement[] Elements => _elements;
 
+        /// <summary>True when the element (by name and value) is one of this enumeration's.</summary>
+        public bool IsDefined(EnumerationElement element)
+        {
+            return element != null && System.Array.Exists(_elements, e => e.Name == element.Name && e.Value == element.Value);
+        }
+
         /// <summary>Text shown for a value that has no element; null when there is none.</summary>
         public string ElseText { get; }
 

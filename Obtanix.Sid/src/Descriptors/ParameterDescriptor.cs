@@ -113,14 +113,11 @@ namespace Obtanix.Sid.Descriptors
         /// <summary>
         /// This parameter as a setting: itself when it is one, else a copy flagged as a setting.
         /// </summary>
-        /// <exception cref="InvalidOperationException">A read-only parameter cannot be a setting.</exception>
         public ParameterDescriptor ToSettingDescriptor
         {
             get
             {
                 if (IsSetting) return this;
-                if (IsReadOnly)
-                    throw new InvalidOperationException("Parameter " + Name.DisplayName + " is read-only and cannot be a setting.");
                 return new ParameterDescriptor(this) { IsSetting = true };
             }
         }
@@ -259,6 +256,8 @@ namespace Obtanix.Sid.Descriptors
         }
 
         public ParameterName Name { get; }
+
+        public string Description { get; set; }
 
         public CommunicationProperties CommunicationProperties { get; }
 
