@@ -8,7 +8,7 @@ namespace Obtanix.Localize
   [Serializable]
   [TypeConverter(typeof(LocalizedStringConverter))]
   [JsonObject(MemberSerialization.OptIn)]
-  public class LocalizedString : IEquatable<LocalizedString>
+  public partial class LocalizedString : IEquatable<LocalizedString>
   {
     [JsonProperty(PropertyName = "DefaultText")]
     private readonly string _defaultText;

@@ -5,7 +5,6 @@ using System.Globalization;
 
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
-using Obtanix.DataAccess.SettingsStore;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Settings;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
-using Obtanix.DataAccess.SettingsStore;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Settings;
 

@@ -25,7 +25,7 @@ namespace Obtanix.Automation
         {
             // The cast assumes a CAN network; any other network type throws InvalidCastException
             // here.
-            CanNetwork.NetworkProperties properties = (CanNetwork.NetworkProperties)network.Properties;
+            Can.CanNetwork.NetworkProperties properties = (Can.CanNetwork.NetworkProperties)network.Properties;
             properties.CurrentBaudRate = _baudRate;
             properties.CurrentProtocol = new CanOpenProtocolProperties(_timeout);
         }

@@ -225,9 +225,6 @@ namespace Obtanix.Automation
         protected override void ConfigureNetwork(DataAccess.INetwork network)
         {
             eTcp.NetworkProperties properties = (eTcp.NetworkProperties)network.Properties;
-            // Replaces the remembered device list with only this host and port, so the connection
-            // goes to just that device.
-            properties.LastConnectedDeviceIdsForSelectedProtocol = new eTcp.NetworkProperties.DeviceIdentifier[] { new eTcp.NetworkProperties.DeviceIdentifier(_hostAddress, _port) };
             foreach (ITcpApplicationProtocolFactory protocolFactory in properties.Protocols)
             {
                 // The exact runtime type is compared, so a subclass of the factory doesn't match.
@@ -235,9 +232,12 @@ namespace Obtanix.Automation
                 if (protocolFactory.GetType().Equals(_protocol))
                 {
                     properties.SelectedProtocol = protocolFactory;
-                    return;
+                    break;
                 }
             }
+            // Replaces the remembered device list of the selected protocol with only this host and
+            // port, so the connection goes to just that device.
+            properties.LastConnectedDeviceIdsForSelectedProtocol = new eTcp.NetworkProperties.DeviceIdentifier[] { new eTcp.NetworkProperties.DeviceIdentifier(_hostAddress, _port) };
         }
 
         private enum SupportedProtocols

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
-using Obtanix.Servlink;
 using Obtanix.Sid;
 using Obtanix.ToolKit.Wizard;
 using Obtanix.Xcp;

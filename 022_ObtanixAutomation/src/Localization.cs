@@ -20,8 +20,8 @@ namespace Obtanix.Automation
         /// Used when the caller passes an empty add-in path; a null path throws at the Equals call.
         /// </summary>
         private static readonly string _defaultLocalizationAddInsPath =
-            Environment.GetFolderPath(
-                Environment.SpecialFolder.CommonApplicationData) + "\\Obtanix\\ToolKit\\LocalizationAddIn";
+            Path.Combine(Environment.GetFolderPath(
+                Environment.SpecialFolder.CommonApplicationData), "Obtanix", "ToolKit", "LocalizationAddIn");
 
         internal class ToolSaveResult
         {
@@ -180,7 +180,7 @@ namespace Obtanix.Automation
             toolDocument.SetLocalizationIndices();
             // Resources go in a folder named "<tool name>.wtool.Resources" next to the tool file,
             // created if it doesn't exist.
-            var toolDir = new DirectoryInfo(Path.GetDirectoryName(toolFilePath) + "\\" + toolDocument.FileName + ".wtool.Resources");
+            var toolDir = new DirectoryInfo(Path.Combine(Path.GetDirectoryName(toolFilePath), toolDocument.FileName + ".wtool.Resources"));
 
             if (!toolDir.Exists)
             {

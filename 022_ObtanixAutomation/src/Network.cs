@@ -14,7 +14,6 @@ using Obtanix.ToolKit.LegacyUISerialization;
 using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Serialization;
-using Obtanix.ToolKit.Value;
 
 namespace Obtanix.Automation
 {
@@ -153,7 +152,7 @@ namespace Obtanix.Automation
         /// <exception cref="ArgumentNullException">
         /// Thrown when "networkName" or "securityCredentials" are null or empty.
         /// </exception>
-        protected Session CreateSession(string deviceId, string sidPath, string networkName, object securityCredentials)
+        protected Session CreateSession(string deviceId, string sidPath, string networkName, object securityCredentials = null)
         {
             // A path ending in .wstool is opened as a sealed tool file, and any other path must be
             // an existing folder.
@@ -183,7 +182,7 @@ namespace Obtanix.Automation
         /// Thrown when "networkName" or "securityCredentials" are null or empty.
         /// </exception>
         protected Session CreateSession(string deviceId, ISidDocumentProvider sidProvider, string networkName,
-            object securityCredentials)
+            object securityCredentials = null)
         {
             // The network is looked up and configured before the session is built on it.
             INetwork network = CreateNetwork(networkName);
@@ -267,9 +266,9 @@ namespace Obtanix.Automation
             // The tool name is the file name without its extension, so "C:\x\Press.wstool" gives
             // "Press".
             return SealedToolDocument.Open(
-                toolFilePath: sidFilePath,
-                toolName: Path.GetFileNameWithoutExtension(sidFilePath),
-                uiDeserializer: uiDeserializer,
+                toolFileName: sidFilePath,
+                toolDocumentName: Path.GetFileNameWithoutExtension(sidFilePath),
+                legacyDeserializer: uiDeserializer,
                 serviceProvider: serviceProvider);
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using System.Diagnostics;
 using Obtanix.DataAccess;
-using Obtanix.DataAccess.Settings;
 using Obtanix.Settings;
 using Obtanix.Sid;
 

@@ -2,7 +2,6 @@ using System;
 
 using System.Diagnostics;
 using Obtanix.DataAccess;
-using Obtanix.DataAccess.Settings;
 
 namespace Obtanix.Automation
 {

@@ -26,7 +26,7 @@ namespace Obtanix.Automation
             {
                 // This is a machine-wide folder, so creating it may need write access to common
                 // application data.
-                string commonFilesPath = GetFolderPath(SpecialFolder.CommonApplicationData) + "\\Obtanix\\ToolKit";
+                string commonFilesPath = Path.Combine(GetFolderPath(SpecialFolder.CommonApplicationData), "Obtanix", "ToolKit");
                 if (!Directory.Exists(commonFilesPath))
                 {
                     Directory.CreateDirectory(commonFilesPath);

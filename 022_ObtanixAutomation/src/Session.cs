@@ -7,13 +7,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Obtanix.Automation.Properties;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.ToolKit.Wizard;
-using Obtanix.ToolKit.Wizard.DeviceBuilder;
-using Obtanix.Utility.IO;
 using MessageBox = System.Windows.MessageBox;
 
 namespace Obtanix.Automation
@@ -60,11 +58,14 @@ namespace Obtanix.Automation
         private DeviceBuilder _deviceBuilder;
         private CultureInfo _cultureInfo = CultureInfo.CurrentCulture;
 
-        private TaskbarIcon _taskbarIcon;
-        private ContextMenu _closeContextMenu;
-        private ContextMenu _cancelContextMenu;
-        private MenuItem _cancelMenuItem;
-        private MenuItem _closeMenuItem;
+        // The tray icon and its menus (TaskbarIcon, ContextMenu, MenuItem) are held as object and
+        // cast only inside the work posted to _taskBarIconDispatcher, so that Session loads where
+        // WPF is absent (Mono): there only that posted work fails, and the device calls run.
+        private object _taskbarIcon;
+        private object _closeContextMenu;
+        private object _cancelContextMenu;
+        private object _cancelMenuItem;
+        private object _closeMenuItem;
 
         private object _securityCredentials;
         /// <summary>
@@ -155,15 +156,15 @@ namespace Obtanix.Automation
                     _closeMenuItem = new MenuItem {Header = "&Close Session"};
                     // Closing the session from the tray menu runs the same teardown as a Close
                     // call from the program.
-                    _closeMenuItem.Click += (sender, e) => Dispose();
-                    _closeContextMenu.Items.Add(_closeMenuItem);
+                    ((MenuItem)_closeMenuItem).Click += (sender, e) => Dispose();
+                    ((ContextMenu)_closeContextMenu).Items.Add(_closeMenuItem);
 
                     _cancelContextMenu = new ContextMenu();
 
                     _cancelMenuItem = new MenuItem {Header = "&Cancel"};
                     // Cancel releases the waiting caller immediately. See CancelMenuClick.
-                    _cancelMenuItem.Click += CancelMenuClick;
-                    _cancelContextMenu.Items.Add(_cancelMenuItem);
+                    ((MenuItem)_cancelMenuItem).Click += CancelMenuClick;
+                    ((ContextMenu)_cancelContextMenu).Items.Add(_cancelMenuItem);
                 }, 
                 null);
             
@@ -1338,7 +1339,7 @@ namespace Obtanix.Automation
                 _taskBarIconDispatcher.Post(
                     state =>
                         {
-                            ((FrameworkElement)_taskbarIcon).ContextMenu = _closeContextMenu;
+                            ((FrameworkElement)_taskbarIcon).ContextMenu = (ContextMenu)_closeContextMenu;
                         }, null);
             }
         }
@@ -1352,11 +1353,14 @@ namespace Obtanix.Automation
             _taskBarIconDispatcher.Post(
                 state =>
                     {
-                        _taskbarIcon = new TaskbarIcon();
-                        _taskbarIcon.Icon = Resources.ToolKit;
+                        var taskbarIcon = new TaskbarIcon();
+                        _taskbarIcon = taskbarIcon;
+                        taskbarIcon.Icon = Resources.ToolKit;
+                        // An icon made in code, outside a window, shows only once created.
+                        taskbarIcon.ForceCreate();
                         SetTaskbarText(DefaultMessage + " - " + message);
-                        _cancelMenuItem.Header = "&Cancel " + message;
-                        ((FrameworkElement)_taskbarIcon).ContextMenu = _cancelContextMenu;
+                        ((MenuItem)_cancelMenuItem).Header = "&Cancel " + message;
+                        ((FrameworkElement)_taskbarIcon).ContextMenu = (ContextMenu)_cancelContextMenu;
                     }, null);
         }
 
@@ -1368,7 +1372,7 @@ namespace Obtanix.Automation
             _taskBarIconDispatcher.Post(
                 state =>
                 {
-                    _taskbarIcon?.Dispose();
+                    ((IDisposable)_taskbarIcon)?.Dispose();
                     _taskbarIcon = null;
                 }, null);
         }

@@ -10,14 +10,10 @@ using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder;
 using Obtanix.ToolKit;
-using Obtanix.ToolKit.Localization;
 using Obtanix.ToolKit.Diagnostics;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolSpecification;
 using Obtanix.Settings;
-using Obtanix.Sid.Exceptions;
-using Obtanix.ToolKit.CAN;
-using Obtanix.ToolKit.Serial;
 
 namespace Obtanix.Automation
 {
@@ -96,7 +92,7 @@ namespace Obtanix.Automation
             {
                 // Passes null as the last argument; the password provider is the only way a
                 // required password reaches the programming step.
-                network.ProgramDeviceServlink(filePath, securityPasswordProvider, null);
+                network.ProgramDeviceServlink(filePath, securityPasswordProvider, (Action<Progress>)null);
             }
         }
 
@@ -126,41 +122,6 @@ namespace Obtanix.Automation
                 }
 
                 return result;
-            }
-        }
-
-        /// <summary>
-        /// This method generates a ToolSpecification from the given obtanix tool file (wstool).
-        /// </summary>
-        /// <param name="toolPath">The full path for the tool file to deserialize</param>
-        /// <returns>a tool specification document</returns>
-        public static XmlDocument CreateToolSpecification(string toolPath)
-        {
-            // The file is opened read-only and stays open until generation finishes, because the
-            // generator reads from this stream.
-            using (FileStream input = new FileStream(toolPath, FileMode.Open, FileAccess.Read))
-            {
-                // Schema version 0 is passed; the other overload lets the caller choose the
-                // version.
-                ToolSpecificationGenerator generator = new ToolSpecificationGenerator(input, toolPath, 0);
-                generator.Generate(new Obtanix.ToolKit.LegacyUISerialization.LegacyUIDeserializer(), ServiceProvider.Singleton);
-                return generator.ToolSpecification;
-            }
-        }
-
-        /// <summary>
-        /// This method generates a ToolSpecification from the given obtanix tool file (wstool).
-        /// </summary>
-        /// <param name="toolPath">The full path for the tool file to deserialize</param>
-        /// <param name="schemaVersion">Schema version to get the objectid from.</param>
-        /// <returns>a tool specification document</returns>
-        public static XmlDocument CreateToolSpecification(string toolPath, int schemaVersion)
-        {
-            using (FileStream input = new FileStream(toolPath, FileMode.Open, FileAccess.Read))
-            {
-                ToolSpecificationGenerator generator = new ToolSpecificationGenerator(input, toolPath, schemaVersion);
-                generator.Generate(new Obtanix.ToolKit.LegacyUISerialization.LegacyUIDeserializer(), ServiceProvider.Singleton);
-                return generator.ToolSpecification;
             }
         }
 
@@ -362,51 +323,6 @@ namespace Obtanix.Automation
 
             // Flushing after every write keeps the log complete if the process ends abruptly.
             Trace.AutoFlush = true;
-        }
-
-        /// <summary>
-        /// This function localizes the supplied tool
-        /// </summary>
-        /// <param name="sourceToolFilePath"> The path of the tool to localize. </param>
-        /// <param name="localizationAddInName"> The name of the localization AddIn (dll) to used to localize the tool.  The default file extension is '.dll'. The default location for addins is 'C:\ProgramData\Obtanix\AddIns'.  A specify path can be defined as part of this file name. </param>
-        public static void LocalizeTool(string sourceToolFilePath, string localizationAddInName)
-        {
-            // An empty add-in path is passed when the caller supplies no path.
-            Localization.LocalizeTool(sourceToolFilePath, localizationAddInName, "", ServiceProvider.Singleton);
-        }
-
-        /// <summary>
-        /// This function localizes the supplied tool
-        /// </summary>
-        /// <param name="sourceToolFilePath"> The path of the tool to localize. </param>
-        /// <param name="localizationAddInName"> The name of the localization AddIn (dll) to used to localize the tool.  The default file extension is '.dll'. The default location for addins is 'C:\ProgramData\Obtanix\AddIns'.  A specify path can be defined as part of this file name. </param>
-        /// <param name="localizationAddInsPath"> A path to where localization AddIns can be found.</param>
-        public static void LocalizeTool(string sourceToolFilePath, string localizationAddInName, string localizationAddInsPath)
-        {
-            Localization.LocalizeTool(sourceToolFilePath, localizationAddInName, localizationAddInsPath, ServiceProvider.Singleton);
-        }
-
-        /// <summary>
-        /// This function localizes the supplied tool, then writes that tool to a specified path
-        /// </summary>
-        /// <param name="sourceToolFilePath"> The path of the tool to localize. </param>
-        /// <param name="localizationAddInName"> The name of the localization AddIn (dll) to used to localize the tool.  The default file extension is '.dll'. The default location for addins is 'C:\ProgramData\Obtanix\AddIns'.  A specify path can be defined as part of this file name. </param>
-        /// <param name="outputToolFilePath"> The path that the localized tool will be saved to. </param>
-        public static void CreateLocalizedTool(string sourceToolFilePath, string localizationAddInName, string outputToolFilePath)
-        {
-            Localization.CreateLocalizedTool(sourceToolFilePath, localizationAddInName, outputToolFilePath, "", ServiceProvider.Singleton);
-        }
-
-        /// <summary>
-        /// This function localizes the supplied tool, then writes that tool to a specified path
-        /// </summary>
-        /// <param name="sourceToolFilePath"> The path of the tool to localize. </param>
-        /// <param name="localizationAddInName"> The name of the localization AddIn (dll) to used to localize the tool.  The default file extension is '.dll'. The default location for addins is 'C:\ProgramData\Obtanix\AddIns'.  A specify path can be defined as part of this file name. </param>
-        /// <param name="outputToolFilePath"> The path that the localized tool will be saved to. </param>
-        /// <param name="localizationAddInsPath"> A path to where localization AddIns can be found.</param>
-        public static void CreateLocalizedTool(string sourceToolFilePath, string localizationAddInName, string outputToolFilePath, string localizationAddInsPath)
-        {
-            Localization.CreateLocalizedTool(sourceToolFilePath, localizationAddInName, outputToolFilePath, localizationAddInsPath, ServiceProvider.Singleton);
         }
 
         /// <summary>

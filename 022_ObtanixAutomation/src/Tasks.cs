@@ -4,14 +4,10 @@ using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder;
 using Obtanix.ToolKit;
-using Obtanix.ToolKit.Localization;
 using Obtanix.ToolKit.Diagnostics;
 using Obtanix.Settings;
-using Obtanix.Sid.Exceptions;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolSpecification;
-using Obtanix.ToolKit.CAN;
-using Obtanix.ToolKit.Serial;
 
 namespace Obtanix.Automation
 {

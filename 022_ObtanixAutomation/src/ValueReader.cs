@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Obtanix.DataAccess;
 using Obtanix.Settings;
 using Obtanix.Sid.Descriptors;
-using Obtanix.Sid.Exceptions;
 
 namespace Obtanix.Automation
 {

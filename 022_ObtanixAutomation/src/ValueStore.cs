@@ -450,12 +450,22 @@ namespace Obtanix.Automation
 
         public void RemoveSetting(ParameterName name)
         {
-            throw new NotImplementedException();
+            _basicParameters.Remove(name);
+            _arrayParameters.Remove(name);
+            _lookupTableParameters.Remove(name);
+            _logicManagerParameters.Remove(name);
         }
 
+        /// <summary>
+        /// The stored setting of that name, looked up in the basic, array, lookup table and logic
+        /// manager stores in turn; null when none holds it.
+        /// </summary>
         public IParameter GetIParameter(ParameterName paramName)
         {
-            throw new NotImplementedException();
+            return (IParameter)(_basicParameters.TryGetValue(paramName, out var basic) ? basic : null)
+                ?? (_arrayParameters.TryGetValue(paramName, out var array) ? array : null)
+                ?? (_lookupTableParameters.TryGetValue(paramName, out var table) ? (IParameter)table : null)
+                ?? (_logicManagerParameters.TryGetValue(paramName, out var logicManager) ? logicManager : null);
         }
 
         public void AssociateWith(ISidDocument sidDocument)

@@ -101,7 +101,7 @@ namespace Obtanix.Tcp
                 {
                     builder = Network._applicationProtocolFactories.Select(f => f.ParameterBuilder).FirstOrDefault(b => b != null && b.IsCompatibleWithSession(session)) ?? builder;
                 }
-                return new ParameterDocument(toolDeviceToSpecificationsMap, session, builder ?? new NullParameterBuilder(), null, new ChangeStatus());
+                return new ParameterDocument(toolDeviceToSpecificationsMap, session, builder ?? new NullParameterBuilder(), Network.CreateDeviceSettings, new ChangeStatus());
             }
         }
     }

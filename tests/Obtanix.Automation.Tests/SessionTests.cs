@@ -1,0 +1,223 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using LoopbackCan;
+using Obtanix.Can;
+using Xunit;
+
+namespace Obtanix.Automation.Tests
+{
+    /// <summary>
+    /// A script's device sessions on the stand-in devices: an XCP slave (over TCP and on a loopback
+    /// CAN bus), a Servlink device and a CANopen node, through the networks of Tasks.
+    /// </summary>
+    public sealed class SessionTests : IDisposable
+    {
+        private readonly Bench _bench = new Bench();
+        private readonly XcpSlave.XcpSlave _slave;
+
+        public SessionTests()
+        {
+            _slave = _bench.StartXcpSlave();
+        }
+
+        public void Dispose()
+        {
+            _slave.Dispose();
+            _bench.Dispose();
+        }
+
+        [Fact]
+        public void ReadsAndWritesTheValuesOfAnXcpDeviceOverTcp()
+        {
+            using (var network = Tasks.CreateIpNetwork())
+            using (var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder))
+            {
+                Assert.Equal("MyApp_1.0", session.ApplicationIdentifier);
+
+                var errors = session.WriteValues(new[] { "Motor.Speed", "Motor.Gain", "Motor.Hours", "Motor.Nothing" }, new[] { "-1234", "2.5", "9", "1" });
+                var values = session.ReadValues(new[] { "Motor.Speed", "Motor.Gain", "Motor.Hours", "Motor.Nothing" });
+
+                Assert.Equal(new[] { "", "", "Parameter is read-only.", "Parameter cannot be found or is not a supported type." }, errors);
+                Assert.Equal(-1234, BitConverter.ToInt16(_slave.Read(Bench.Speed, 2), 0));
+                Assert.Equal(new object[] { (short)-1234, 2.5f, 7u, null }, values.Select(v => (object)v.Data));
+                Assert.Equal("Parameter cannot be found or is not a supported type.", values[3].ErrorMessage);
+                // The stand-in has no non-volatile memory to save to: the device answers that it cannot, and the call ends.
+                session.SaveToNonvolatileMemory();
+            }
+        }
+
+        [Fact]
+        public void ReadsAndWritesArraysAndLookupTables()
+        {
+            using (var network = Tasks.CreateIpNetwork())
+            using (var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder))
+            {
+                var table = new LookupTableValue(DateTime.Now, "", new[] { new IConvertible[] { 0, 10, 20 } }, new IConvertible[] { 7, 8, 9 });
+                Assert.Equal(new[] { "" }, session.WriteLookupTables(new[] { "CurveY" }, new[] { table }));
+                Assert.Equal(new[] { "" }, session.WriteArrays(new[] { "CurveY" }, new[] { new[] { "4", "5", "6" } }));
+
+                var read = session.ReadLookupTables(new[] { "CurveY" }).Single();
+                Assert.Equal(new[] { 0, 10, 20 }, read.GetVerticalIndexArray<int>());
+                Assert.Equal(new[] { 4, 5, 6 }, read.GetOutputArray<int>());
+                Assert.Equal("4, 5, 6", session.ReadArrays(new[] { "CurveY" }).Single().ToString());
+            }
+        }
+
+        [Fact]
+        public void ReadsTheEventListAndReportsLogicManagersTheDeviceDoesNotHold()
+        {
+            _slave.Write(Bench.EventState, BitConverter.GetBytes(7).Concat(BitConverter.GetBytes((short)2)).ToArray());
+            _slave.Write(Bench.EventList, new ushort[] { 11, 5, 12, 1 }.SelectMany(BitConverter.GetBytes).ToArray());
+            using (var network = Tasks.CreateIpNetwork())
+            using (var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder))
+            {
+                var events = session.ReadEvents("Events.Alarms");
+                var logicManager = session.ReadLogicManagerValues(new[] { "Logic1" }).Single();
+
+                Assert.Equal(new object[] { (ushort)11, (ushort)12 }, events.Data.Select(e => (object)e.GetAttributeValue("Identifier")));
+                Assert.Equal((ushort)5, events.Data[0].GetAttributeValue("Occurrences"));
+                Assert.Equal("Logic Manager parameter cannot be found or is not a supported type.", logicManager.ErrorMessage);
+                Assert.Throws<ArgumentException>(() => session.ReadEvents("Events.Nothing"));
+            }
+        }
+
+        [Fact]
+        public void SavesLoadsAndComparesTheSettingsOfADevice()
+        {
+            string file = _bench.PathOf("pump.wset");
+            using (var network = Tasks.CreateIpNetwork())
+            using (var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder))
+            {
+                session.SaveSettings(file, new[] { "Pump" }, "Commissioning");
+                Assert.True(session.DeviceSettingsMatch(file, new[] { "Pump" }));
+
+                session.WriteValues(new[] { "Motor.Speed" }, new[] { "321" });
+                Assert.False(session.DeviceSettingsMatch(file, new[] { "Pump" }));
+
+                session.LoadSettings(file, true);
+                Assert.Equal((short)100, session.ReadValues(new[] { "Motor.Speed" }).Single().Data);
+                Assert.True(session.DeviceSettingsMatch(file, new[] { "Pump" }));
+
+                var failure = Assert.Throws<Exception>(() => session.SaveSettings(_bench.PathOf("other.wset"), new[] { "Nothing" }, ""));
+                Assert.Equal("Invalid group name: Nothing", failure.Message);
+            }
+        }
+
+        [Fact]
+        public void ReadsAnXcpDeviceOnACanAndACanFdNetwork()
+        {
+            var bus = new LoopbackBus();
+            using (new XcpSlave.CanPort(_slave, bus, new CanIdentifier(false, 0x7E0), new CanIdentifier(false, 0x7E8)))
+            {
+                var adapter = LoopbackCanChannelBuilder.Register(bus, "automation");
+                try
+                {
+                    using (var network = Tasks.CreateCanNetwork("Loopback - automation", CanBaudRate.Baud_500KBit))
+                    using (var session = network.CreateXcpSession(0x7E0, false, 0x7E8, false, _bench.Folder))
+                    {
+                        Assert.Equal((short)100, session.ReadValues(new[] { "Motor.Speed" }).Single().Data);
+                    }
+                    using (var network = Tasks.CreateCanFdNetwork("Loopback - automation", ArbitrationBaudRate.Baud_500KBit, DataBaudRate.Baud_2MBit))
+                    using (var session = network.CreateXcpSession(0x7E0, false, 0x7E8, false, _bench.Folder))
+                    {
+                        Assert.Equal(new[] { "" }, session.WriteValues(new[] { "Motor.Gain" }, new[] { "0.5" }));
+                        Assert.Equal(0.5f, BitConverter.ToSingle(_slave.Read(Bench.Gain, 4), 0));
+                    }
+                }
+                finally
+                {
+                    adapter.Unregister();
+                }
+            }
+        }
+
+        [Fact]
+        public void ReadsAndWritesACanOpenNode()
+        {
+            _bench.WriteSid("pump.sid", @"<?xml version=""1.0""?>
+<ServiceInterfaceDefinition Specification=""Pump Version-1"" Identifier=""5418-1234"">
+  <Namespace Name=""Motor"">
+    <DataItem Name=""Speed"" Access=""ReadWrite""><Integer Size=""16"" IsSigned=""true"" /><CommunicationProperties CANopenMultiplexor=""2097153"" /></DataItem>
+  </Namespace>
+</ServiceInterfaceDefinition>");
+            var bus = new LoopbackBus();
+            using (var node = new CanOpenNode.CanOpenNode(bus, 5, 368, 1234, "5418-1234"))
+            {
+                node.SetObject(0x200001, BitConverter.GetBytes((short)1500), true);
+                var adapter = LoopbackCanChannelBuilder.Register(bus, "automation");
+                node.Start();
+                try
+                {
+                    using (var network = Tasks.CreateCanNetwork("Loopback - automation", CanBaudRate.Baud_250KBit))
+                    using (var session = network.CreateCanOpenSession("", 1.5f, _bench.Folder))
+                    {
+                        Assert.Equal((short)1500, session.ReadValues(new[] { "Motor.Speed" }).Single().Data);
+                        Assert.Equal(new[] { "" }, session.WriteValues(new[] { "Motor.Speed" }, new[] { "-7" }));
+                        Assert.Equal(-7, BitConverter.ToInt16(node.GetObject(0x200001), 0));
+                    }
+                }
+                finally
+                {
+                    adapter.Unregister();
+                }
+            }
+        }
+
+        [Fact]
+        public void ReportsTheErrorOfAWriteToAReadOnlyServlinkValue()
+        {
+            // Servlink's port is fixed (666); the device listens on a loopback address of its own.
+            var device = new ServlinkDevice.ServlinkDevice(Path.Combine(Bench.OutputFolder, "Demo.sid.xml"), IPAddress.Parse("127.0.0.66"), 666);
+            using (device)
+            {
+                device.Start();
+                using (var network = Tasks.CreateIpNetwork())
+                using (var session = network.CreateServlinkTcpSession("127.0.0.66", _bench.Folder, "", 0))
+                {
+                    var errors = session.WriteValues(new[] { "Engine.Speed", "Engine.SpeedSetpoint" }, new[] { "5", "2000" });
+
+                    Assert.Equal(new[] { "Parameter is read-only.", "" }, errors);
+                    Assert.Equal(new object[] { (short)1500, (short)2000 }, session.ReadValues(new[] { "Engine.Speed", "Engine.SpeedSetpoint" }).Select(v => (object)v.Data));
+                }
+            }
+        }
+
+        [Fact]
+        public void FailsToOpenASessionWithoutTheSidOfTheDevicesApplication()
+        {
+            var empty = Directory.CreateDirectory(_bench.PathOf("empty")).FullName;
+            using (var network = Tasks.CreateIpNetwork())
+            {
+                var failure = Assert.Throws<Exception>(() => network.CreateXcpTcpSession("127.0.0.1", _slave.Port, empty));
+                Assert.Equal("Failed to find SID: MyApp_1.0", failure.Message);
+                Assert.Throws<ArgumentException>(() => network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.PathOf("missing")));
+            }
+        }
+
+        [Fact]
+        public void RefusesCallsOnAClosedSession()
+        {
+            using (var network = Tasks.CreateIpNetwork())
+            {
+                var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder);
+                session.Close();
+
+                Assert.Throws<ObjectDisposedException>(() => session.ReadValues(new[] { "Motor.Speed" }));
+            }
+        }
+
+        [Fact]
+        public void RefusesASerialNetworkWithoutTheSharedSerialHost()
+        {
+            // The shared serial host program is not available: no serial network is offered.
+            string port = System.IO.Ports.SerialPort.GetPortNames().FirstOrDefault() ?? "COM1";
+            using (var network = Tasks.CreateSerialNetwork(port, SerialBaudRate.Baud_9600))
+            {
+                Assert.Throws<ArgumentException>(() => network.CreateServlinkSession(_bench.Folder, "", 0));
+            }
+        }
+    }
+}
