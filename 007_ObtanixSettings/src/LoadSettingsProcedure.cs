@@ -248,7 +248,8 @@ namespace Obtanix.Settings
             _parameterDocument.Session.Reset(result =>
             {
                 IsResetting = false;
-                if (result == SessionRequestResult.Succeeded)
+                // A device that offers no reset releases its I/O by itself (or on a power cycle).
+                if (result == SessionRequestResult.Succeeded || result == SessionRequestResult.NotSupported)
                     ExecuteFunction(PostLoadFunction, ExecutingPostLoadFunction, Finish);
                 else
                     Fail("The device could not be reset.");
