@@ -14,6 +14,12 @@ namespace Obtanix.ToolKit
     public class ComponentImageList
     {
         private ImageList _imageList = new ImageList();
+
+        /// <summary>
+        /// The one list the components share, made on first use.
+        /// </summary>
+        public static ComponentImageList Singleton { get; } = new ComponentImageList();
+
         public ImageList Images
         {
             get { return _imageList; }

@@ -1,3 +1,4 @@
+using System.ComponentModel.Design;
 using System.Windows.Forms;
 
 namespace Obtanix.ToolKit
@@ -18,5 +19,12 @@ namespace Obtanix.ToolKit
         /// </summary>
         /// <param name="selection">The control.</param>
         void BringToFront(Control selection);
+
+        /// <summary>
+        /// Selects, in the given selection service, the control after the selected one in this
+        /// collection.
+        /// </summary>
+        /// <param name="selectionService">The selection service of the design surface.</param>
+        void SelectNextControl(ISelectionService selectionService);
     }
 }

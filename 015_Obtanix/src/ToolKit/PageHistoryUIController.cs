@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Obtanix.Localize;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.Editor;
+using Obtanix.ToolKit.Navigation;
 using System.Globalization;
 
 namespace Obtanix.ToolKit

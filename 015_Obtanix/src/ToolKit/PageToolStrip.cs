@@ -5,11 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Linq;
 
-using Obtanix.ToolKit.Localization;
 using Obtanix.ToolKit.Properties;
-using Obtanix.ToolKit.ControlBases.Design;
-using Obtanix.ToolKit.ResourceManagement;
-using Obtanix.ToolKit.ResourceManagement.Exceptions;
 
 namespace Obtanix.ToolKit
 {

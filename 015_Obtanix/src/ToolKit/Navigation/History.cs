@@ -53,6 +53,7 @@ namespace Obtanix.ToolKit.Navigation
             if (this._isRecentNavigation)
             {
                 this._isRecentNavigation = false;
+                this.HistoryAdded?.Invoke(this, historyItem);
                 return;
             }
 
@@ -68,6 +69,7 @@ namespace Obtanix.ToolKit.Navigation
             }
 
             this._currentHistoryItem = historyItem;
+            this.HistoryAdded?.Invoke(this, historyItem);
         }
 
         internal void Remove(IHistoryItem historyItem)
@@ -106,6 +108,8 @@ namespace Obtanix.ToolKit.Navigation
             {
                 this._currentHistoryItem = null;
             }
+
+            this.HistoryDeleted?.Invoke(this, historyItem);
         }
 
         internal void CreateFilteredHistories(Func<IHistoryItem, bool> includeHistoryItem)
@@ -251,6 +255,7 @@ namespace Obtanix.ToolKit.Navigation
             // Clear also drops the current item, whereas Reset keeps it.
             this._currentHistoryItem?.Dispose();
             this._currentHistoryItem = null;
+            this.HistoryCleared?.Invoke(this, null);
         }
 
         private int GetOneBasedItemIndexFromHistory(Guid guid, IEnumerable<IHistoryItem> history)

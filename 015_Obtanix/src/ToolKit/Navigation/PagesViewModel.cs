@@ -13,7 +13,7 @@ namespace Obtanix.ToolKit.Navigation
     /// built without one, it shows the current online view of the tool the
     /// IToolDocumentProvider service holds, following tools as they open and close.
     /// </summary>
-    public class PagesViewModel : INotifyPropertyChanged, IDisposable
+    public partial class PagesViewModel : INotifyPropertyChanged, IDisposable
     {
         private readonly bool _isDesigning;
         private readonly uint _minimumAllowedPages;
@@ -147,27 +147,27 @@ namespace Obtanix.ToolKit.Navigation
 
         public bool CanGotoNextPage()
         {
-            return _currentView != null && _currentView.Pages.HasNext(_currentPage);
+            return _currentView != null && GetNextVisiblePage(_currentPage) != null;
         }
 
         public void GotoNextPage()
         {
             if (CanGotoNextPage())
             {
-                CurrentPage = _currentView.Pages.GetNextPage(_currentPage);
+                CurrentPage = GetNextVisiblePage(_currentPage);
             }
         }
 
         public bool CanGotoPreviousPage()
         {
-            return _currentView != null && _currentView.Pages.HasPrevious(_currentPage);
+            return _currentView != null && GetPreviousVisiblePage(_currentPage) != null;
         }
 
         public void GotoPreviousPage()
         {
             if (CanGotoPreviousPage())
             {
-                CurrentPage = _currentView.Pages.GetPreviousPage(_currentPage);
+                CurrentPage = GetPreviousVisiblePage(_currentPage);
             }
         }
 
@@ -304,6 +304,7 @@ namespace Obtanix.ToolKit.Navigation
             }
 
             SetView(null);
+            Disposing();
         }
 
         /// <summary>
@@ -330,7 +331,7 @@ namespace Obtanix.ToolKit.Navigation
             SetView(view);
             SignalPropertyChanged(nameof(CurrentView));
             PageAvailabilityChanged?.Invoke();
-            CurrentPage = view?.Pages.GetPage(0);
+            CurrentPage = GetNextVisiblePage(null);
         }
 
         protected virtual void ToolDocumentOpened()
@@ -366,6 +367,7 @@ namespace Obtanix.ToolKit.Navigation
 
             _currentView = view;
             _pageEnumerator = view?.Pages.GetEnumerator();
+            ViewSet(view);
             if (_currentView != null)
             {
                 _currentView.Pages.PageNameChanged += PageNameChanged;
@@ -405,16 +407,7 @@ namespace Obtanix.ToolKit.Navigation
 
         private void RebuildPageContainerViewModels()
         {
-            PageContainerViewModels.Clear();
-            if (_currentView == null)
-            {
-                return;
-            }
-
-            for (int index = 0; index < _currentView.Pages.PageCount; index++)
-            {
-                PageContainerViewModels.Add(new PageContainerViewModel(_currentView.Pages.GetPage(index), Designing));
-            }
+            SetPageCollection(PageContainers);
         }
 
         private void PageNameChanged(PageCollection pages, Page page)

@@ -1,4 +1,3 @@
-using Obtanix.ToolKit.OfflineEditor;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
 using System.Collections.Generic;
@@ -28,11 +27,11 @@ namespace Obtanix.ToolKit.Search
                     // Takes the last page container that lies below an offline editor button. With
                     // none, the page name is empty.
                     var pageContainer = _parents.LastOrDefault(parent => parent is IPageContainer && parent.IsParentAtAnyLevelOfType(typeof(OfflineEditorButtonDescriptor))) as IPageContainer;
-                    return pageContainer != null ? ToolKit.OfflineEditor.PageContainerHierarchy.ToString(pageContainer) : string.Empty;
+                    return pageContainer != null ? OfflineEditor.PageContainerHierarchy.ToString(pageContainer) : string.Empty;
                 }
                 else
                 {
-                    return Obtanix.ToolKit.View.PageContainerHierarchy.ToString(_parents.OfType<IPageContainer>().LastOrDefault());
+                    return View.PageContainerHierarchy.ToString(_parents.OfType<IPageContainer>().LastOrDefault());
                 }
             }
         }
@@ -63,7 +62,7 @@ namespace Obtanix.ToolKit.Search
                 // spaces around each bar.
                 return OfflineEditorPageContainer == null ? 
                     View?.Name.ToString() :
-                    string.Format("{0} {1} {2} {3} {4}", View?.Name, '|', Obtanix.ToolKit.View.PageContainerHierarchy.ToString(Page), '|', OfflineEditor.ButtonText);
+                    string.Format("{0} {1} {2} {3} {4}", View?.Name, '|', View.PageContainerHierarchy.ToString(Page), '|', OfflineEditor.ButtonText);
             }
         }
     }

@@ -33,6 +33,12 @@ namespace Obtanix.ToolKit.Search
         /// </summary>
         public BaseView View => NodeToBeSearched as BaseView ?? _parents.OfType<BaseView>().FirstOrDefault();
 
+        /// <summary>
+        /// The offline editor button the node is in, the node itself when it is one; null when
+        /// the node is on no offline editor's pages.
+        /// </summary>
+        public OfflineEditorButtonDescriptor OfflineEditor => NodeToBeSearched as OfflineEditorButtonDescriptor ?? _parents.OfType<OfflineEditorButtonDescriptor>().FirstOrDefault();
+
         public virtual string PageName => Page?.Name?.ToString();
 
         public virtual string ViewName => View?.Name?.ToString();

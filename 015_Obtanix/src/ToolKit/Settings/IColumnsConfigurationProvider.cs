@@ -10,6 +10,6 @@ namespace Obtanix.ToolKit.Settings
     {
         DataGridColumnsConfiguration DataGridColumnsConfiguration { get; }
 
-        DataGridColumnsConfiguration TrendChartColumnsConfiguration { get; }
+        PlotLegendConfiguration TrendChartColumnsConfiguration { get; }
     }
 }

@@ -16,7 +16,7 @@ namespace Obtanix.ToolKit.Tool
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public abstract class BaseView : Node
+    public abstract partial class BaseView : Node, IPageContainerProvider
     {
         [JsonProperty("Name")]
         private LocalizedString _name;
@@ -26,6 +26,9 @@ namespace Obtanix.ToolKit.Tool
 
         [NonSerialized]
         private PageCollection _pages;
+
+        [NonSerialized]
+        private PageContainerCollection _pageContainers;
 
         protected BaseView()
         {
@@ -72,25 +75,25 @@ namespace Obtanix.ToolKit.Tool
         public PageCollection Pages => _pages ?? (_pages = new PageCollection(this));
 
         /// <summary>
-        /// The pages and page folders of the view, at any depth, in order.
+        /// The pages and page folders directly in the view, in order.
         /// </summary>
-        public IEnumerable<IPageContainer> PageContainers
-        {
-            get
-            {
-                var containers = new List<IPageContainer>();
-                ForEachNodeInGraph<IPageContainer>(container =>
-                {
-                    containers.Add(container);
-                    return true;
-                });
-                return containers;
-            }
-        }
+        public PageContainerCollection PageContainers => _pageContainers ?? (_pageContainers = new PageContainerCollection(this));
 
+        /// <summary>
+        /// The page or folder with that guid at any depth of the view; null when there is none.
+        /// </summary>
         public IPageContainer GetPageContainer(Guid guid)
         {
-            return PageContainers.FirstOrDefault(container => container.Guid == guid);
+            IPageContainer found = null;
+            ForEachNodeInGraph<IPageContainer>(container =>
+            {
+                if (container.Guid == guid)
+                {
+                    found = container;
+                }
+                return found == null;
+            });
+            return found;
         }
 
         public override object GetService(Type serviceType)
@@ -99,7 +102,7 @@ namespace Obtanix.ToolKit.Tool
             {
                 return _toolDeviceToSidSpecificationsMaps;
             }
-            if (serviceType == typeof(BaseView) || serviceType == GetType())
+            if (serviceType == typeof(BaseView) || serviceType == typeof(IPageContainerProvider) || serviceType == GetType())
             {
                 return this;
             }

@@ -12,7 +12,6 @@ using Obtanix.DataSerialization;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
-using Obtanix.Sid.XmlBindings.Parameter;
 using Obtanix.ToolKit.Search;
 using Obtanix.ToolKit.Tool.Serialization;
 using Obtanix.ToolKit.Tool.UndoRedo;

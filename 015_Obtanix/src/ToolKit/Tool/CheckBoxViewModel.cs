@@ -2,12 +2,10 @@ using System;
 using System.ComponentModel;
 using System.Globalization;
 using System.Text.RegularExpressions;
-using Serilog;
 using Obtanix.DataAccess;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
-using Obtanix.ToolKit.Tool.ViewModelData;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.Utility;
 

@@ -7,18 +7,11 @@ using Newtonsoft.Json;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
-using Obtanix.Sid.SpecificationStore;
 using Obtanix.Localize;
 using Obtanix.ToolKit.ColorRepresentations;
-using Obtanix.ToolKit.Graphics;
-using Obtanix.ToolKit.Graphics.Renderer.WPF;
-using Obtanix.ToolKit.Graphics.XAML;
 using Obtanix.ToolKit.Search;
-using Obtanix.ToolKit.Tool.Behavior;
-using Obtanix.ToolKit.Tool.ImportExport;
 using Obtanix.ToolKit.Tool.UndoRedo;
 using Obtanix.ToolKit.ToolGraph;
-using Obtanix.ToolKit.Visualization.Elements;
 using Obtanix.Utility;
 
 namespace Obtanix.ToolKit.Tool

@@ -8,10 +8,7 @@ using System.Windows;
 using Obtanix.Localize;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.ColorRepresentations;
-using Obtanix.ToolKit.Graphics.XAML;
-using Obtanix.ToolKit.Tool.Behavior.HighlightBehavior;
 using Obtanix.ToolKit.Tool.UndoRedo;
-using Obtanix.ToolKit.Tool.Command;
 using Obtanix.Utility;
 
 namespace Obtanix.ToolKit.Tool

@@ -15,7 +15,7 @@ namespace Obtanix.ToolKit.Tool
 	/// visible at indexes 0 to 6, and widths are 180 except Help at 50 and DefaultValue at 105.
 	/// Saved as JSON keyed by property names, and through ISerializable keyed by field names.
 	/// </summary>
-	[Serializable, JsonObject(MemberSerialization.OptOut)]
+	[Serializable, JsonObject(MemberSerialization.OptIn)]
 	public class DataGridColumnsConfiguration : INotifyPropertyChanged, ISerializable
 	{
 		#region ColumnsPorperties

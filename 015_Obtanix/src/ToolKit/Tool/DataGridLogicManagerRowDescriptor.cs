@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Obtanix.DataAccess;
 using Obtanix.Localize;
 using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Search;
 using Obtanix.ToolKit.ToolGraph;
 

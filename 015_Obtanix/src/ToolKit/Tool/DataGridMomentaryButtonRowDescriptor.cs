@@ -108,7 +108,7 @@ namespace Obtanix.ToolKit.Tool
 		protected override IParameterDescriptor GetParameterDescriptor(ParameterName parameterName, ToolDeviceToSidSpecificationsMaps toolDeviceToSidSpecificationsMaps)
 		{
 			ToolParameterName newToolParameterName = new ToolParameterName(_toolParameterName.DeviceName, parameterName);
-			return toolDeviceToSidSpecificationsMaps.FunctionDescriptor(newToolParameterName);
+			return toolDeviceToSidSpecificationsMaps.FunctionDescriptor(newToolParameterName) as IParameterDescriptor;
 		}
 
 		/// <inheritdoc/>

@@ -4,7 +4,6 @@ using System.Globalization;
 using Obtanix.DataAccess;
 using Obtanix.Localize;
 using Obtanix.Sid.Descriptors;
-using Obtanix.ToolKit.Trend;
 
 namespace Obtanix.ToolKit.Tool
 {

@@ -5,8 +5,6 @@ using Obtanix.DataAccess;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
-using Obtanix.ToolKit.Chart.ChartLegends;
-using Obtanix.ToolKit.Chart.ChartPoints;
 using Obtanix.ToolKit.Search;
 using Obtanix.ToolKit.ToolGraph;
 

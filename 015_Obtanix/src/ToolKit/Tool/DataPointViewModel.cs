@@ -121,12 +121,12 @@ namespace Obtanix.ToolKit.Tool
         {
             // Status and value notices from X or Y are raised again as this point's Status and
             // ValueChanged.
-            if (e.PropertyName.Equals(nameof(Parameters.Parameter.Status)))
+            if (e.PropertyName.Equals(nameof(DoubleValueSourceViewModel.Status)))
             {
                 SignalPropertyChanged(nameof(Status));
             }
 
-            if (e.PropertyName.Equals(nameof(Parameters.Parameter.Value)))
+            if (e.PropertyName.Equals(nameof(DoubleValueSourceViewModel.Value)))
             {
                 ValueChanged?.Invoke();
             }

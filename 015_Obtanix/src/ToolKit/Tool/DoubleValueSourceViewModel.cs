@@ -80,9 +80,9 @@ namespace Obtanix.ToolKit.Tool
         {
             base.DescriptorPropertyChanged(e);
 
-            if (e.PropertyName.Equals(nameof(DescriptorGroupAndName.Source)) ||
-                e.PropertyName.Equals(nameof(DescriptorGroupAndName.DeviceName)) ||
-                e.PropertyName.Equals(nameof(DescriptorGroupAndName.ParameterName)) ||
+            if (e.PropertyName.Equals(nameof(DoubleValueSourceDescriptor.Source)) ||
+                e.PropertyName.Equals(nameof(DoubleValueSourceDescriptor.DeviceName)) ||
+                e.PropertyName.Equals(nameof(DoubleValueSourceDescriptor.ParameterName)) ||
                 e.PropertyName.Equals(nameof(DoubleValueSourceDescriptor.ValueMappings))
             )
             {

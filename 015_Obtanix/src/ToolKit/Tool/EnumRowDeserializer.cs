@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Serialization;
 using Obtanix.Localize;
-using Obtanix.Localize.Serialization;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool.Serialization;
 using Obtanix.Utility;

@@ -14,5 +14,10 @@ namespace Obtanix.ToolKit.Tool
         LocalizedString Name { get; set; }
 
         string DisplayName { get; }
+
+        /// <summary>
+        /// The pages and folders directly inside this one; always empty for a page.
+        /// </summary>
+        PageContainerCollection PageContainers { get; }
     }
 }

@@ -5,8 +5,6 @@ using Obtanix.Localize;
 using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
-using Obtanix.Sid.FormsIntegration;
-using Obtanix.Sid.Support;
 using System.Text.RegularExpressions;
 
 namespace Obtanix.ToolKit.Tool

@@ -6,7 +6,9 @@ using System.Runtime.Serialization;
 using Obtanix.DataAccess;
 using Obtanix.DataSerialization;
 using Obtanix.Localize;
+using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.ToolKit.Interfaces;
 using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Search;
 using Obtanix.ToolKit.Tool.UndoRedo;
@@ -17,7 +19,7 @@ namespace Obtanix.ToolKit.Tool
 {
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class LookupTable2DChartDescriptor : Node, IControlDescriptor
+    public class LookupTable2DChartDescriptor : Node, IControlDescriptor, IScalePropertyProvider, IParameterNameSynchronizer
     {
         [JsonProperty(PropertyName = "ToolParameterName")]
         private ToolParameterName _toolParameterName;

@@ -24,7 +24,7 @@ namespace Obtanix.ToolKit.Tool
 	/// </summary>
 	[Serializable]
 	[JsonObject(MemberSerialization.OptIn)]
-	public class LookupTable2DDescriptor : Node, IControlDescriptor, ISpecificationChangeListener, ISearchable, ILocalizable, ICompatibleTypesFilterProvider, ILayoutPropertyProvider, IParameterNameSynchronizer
+	public class LookupTable2DDescriptor : Node, IControlDescriptor, IExportable, ISpecificationChangeListener, ISearchable, ILocalizable, ICompatibleTypesFilterProvider, ILayoutPropertyProvider, IParameterNameSynchronizer
 	{
 		/// <summary>
 		/// The size is set at construction from the row count. Afterwards only the width can change
@@ -151,7 +151,7 @@ namespace Obtanix.ToolKit.Tool
 			// The row count comes from the size of the first index array. Read-only arrays default
 			// to continuous updating, since the user cannot edit them and they only show device
 			// values.
-			_rows = _parameterDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor.Size;
+			_rows = ((IArrayDescriptor)_parameterDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor).Size;
 			_updateIndexContinuously = _parameterDescriptor.IndexArrayDescriptors[0].IsReadOnly;
 			_updateOutputContinuously = _parameterDescriptor.OutputArrayDescriptor.IsReadOnly;
 			// Rows must be set before this line, because DefaultLayoutSize derives the height from

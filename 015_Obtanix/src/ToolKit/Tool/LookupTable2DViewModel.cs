@@ -2,7 +2,6 @@ using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.ColorRepresentations;
-using Obtanix.ToolKit.Messaging;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

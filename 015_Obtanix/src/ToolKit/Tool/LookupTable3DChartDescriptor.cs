@@ -11,7 +11,6 @@ using Obtanix.ToolKit.Tool.UndoRedo;
 using Obtanix.ToolKit.ToolGraph;
 
 using Obtanix.DataAccess;
-using Obtanix.DataAccess.Interfaces;
 using Obtanix.DataSerialization;
 using Obtanix.Localize;
 using Obtanix.Sid;
@@ -1154,8 +1153,8 @@ namespace Obtanix.ToolKit.Tool
         private void SetDescriptor(LookupTableDescriptor descriptor)
         {
             _parameterDescriptor = descriptor;
-            Rows = _parameterDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor.Size;
-            Columns = _parameterDescriptor.IndexArrayDescriptors[1].DataTypeDescriptor.Size;
+            Rows = ((IArrayDescriptor)_parameterDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor).Size;
+            Columns = ((IArrayDescriptor)_parameterDescriptor.IndexArrayDescriptors[1].DataTypeDescriptor).Size;
 
             if (!string.IsNullOrEmpty(_parameterDescriptor.IndexArrayDescriptors[0].Units))
             {

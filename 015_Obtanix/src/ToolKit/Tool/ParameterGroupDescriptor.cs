@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Formatters;
 using Obtanix.DataAccess.Serialization;
-using Obtanix.DataAccess.Validator;
 using Obtanix.Localize;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Search;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Design;
 using System.Linq;
 
-using Obtanix.ToolKit.Tool.LookupTable3DChart;
 using Obtanix.ToolKit.Tool.ReferenceLine;
 
 namespace Obtanix.ToolKit.Tool

@@ -166,7 +166,7 @@ namespace Obtanix.ToolKit.Tool
                     throw new FormatException("Unsupported file type.");
                 }
 				// Only format version 1 is read; any other version fails before the zip is parsed.
-				_version = formattedstream.Version;
+				_version = (ushort)formattedstream.Version;
 				if (_version != Version)
 				{
 					throw new FormatException("Unsupported file version: " + _version + ".");

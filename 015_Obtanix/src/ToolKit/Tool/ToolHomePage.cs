@@ -2,8 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Obtanix.DataAccess;
-using Obtanix.ToolKit.Tool.Documentation;
-using Obtanix.ToolKit.Tool.Properties;
 using Obtanix.ToolKit.Tool.UndoRedo;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.Utility;

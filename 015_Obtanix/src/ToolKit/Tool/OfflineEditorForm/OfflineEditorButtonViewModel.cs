@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 
 using Obtanix.DataAccess;
 using Obtanix.Localize;
-using Obtanix.Servlink.DataAccess;
 using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Fonts;
 using Obtanix.ToolKit.ImageRepresentations;

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
+using Obtanix.Utility;
 
 namespace Obtanix.ToolKit.Tool
 {
