@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Obtanix.ToolKit.ToolOptions;
-using Obtanix.ToolKitWpf.Licensing;
+using Obtanix.ToolKit.Licensing;
 
 namespace Obtanix.ToolKitWpf
 {

@@ -6,18 +6,17 @@ using System.Threading;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Servlink.Serial;
-using Obtanix.ServiceToolApi;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Diagnostics;
 using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.Telemetry;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKitWpf.Licensing;
+using Obtanix.ToolKit.Licensing;
+using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKitWpf.Tool;
 using Obtanix.ToolKitWpf.Utility;
 using Obtanix.ToolKitWpf.ViewModels;
 using System.Windows;
-using Obtanix.DataAccess.Network;
 using System.Reflection;
 using Obtanix.ToolKit.Mru;
 
@@ -35,7 +34,11 @@ namespace Obtanix.ToolKitWpf
     
         #region Fields
         private readonly ITelemetry _telemetry;
-        private ServiceContainer _serviceContainer = new ServiceContainer();
+        /// <summary>
+        /// Services are added to (and removed from) the ToolKit library's application root, which
+        /// this container falls back to, so the library's windows find them there too.
+        /// </summary>
+        private ServiceContainer _serviceContainer = new ServiceContainer(Obtanix.ToolKit.ToolKitApplication.Singleton);
         private ILicenseProvider _license;
         #endregion
 
@@ -67,6 +70,9 @@ namespace Obtanix.ToolKitWpf
             // below can always resolve one.
             AddSidDocumentProviderService(DefaultSidProvider);
             AddService(typeof(ISidFileLocationService), this);
+            // A change of the SID file folders in the properties switches to a provider over the
+            // new folders.
+            ApplicationProperties.Singleton.SidFileDirectoriesChanged += SidFileLocationsChanged;
 
             // The log goes under CommonDataPath. On IOException the user is told and startup
             // continues, and the logger is still registered as a service.
@@ -270,7 +276,7 @@ namespace Obtanix.ToolKitWpf
 
         public void AddService(Type serviceType, ServiceCreatorCallback callback)
         {
-            _serviceContainer.AddService(serviceType, callback);
+            _serviceContainer.AddService(serviceType, callback, true);
         }
 
         public void AddService(Type serviceType, object serviceInstance, bool promote)
@@ -280,7 +286,7 @@ namespace Obtanix.ToolKitWpf
 
         public void AddService(Type serviceType, object serviceInstance)
         {
-            _serviceContainer.AddService(serviceType, serviceInstance);
+            _serviceContainer.AddService(serviceType, serviceInstance, true);
         }
 
         public void RemoveService(Type serviceType, bool promote)
@@ -290,7 +296,7 @@ namespace Obtanix.ToolKitWpf
 
         public void RemoveService(Type serviceType)
         {
-            _serviceContainer.RemoveService(serviceType);
+            _serviceContainer.RemoveService(serviceType, true);
         }
 
         public object GetService(Type serviceType)

@@ -5,16 +5,15 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Globalization;
 
-using Obtanix.Can.CanNetwork;
+using static Obtanix.Can.CanNetwork;
 using Obtanix.DataAccess;
 using Obtanix.Localize;
-using Obtanix.ServiceToolApi;
 using Obtanix.Settings;
 using Obtanix.ToolKit;
-using Obtanix.ToolKit.ApplicationProperties;
+using static Obtanix.ToolKit.ApplicationProperties;
 using Obtanix.ToolKit.Search;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.Tool.Plot;
+using static Obtanix.ToolKit.Tool.Plot;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKit.Tool.Trending.Export;
 using Obtanix.ToolKitCore.Settings;
@@ -881,7 +880,7 @@ namespace Obtanix.ToolKitWpf
         {
             get
             {
-                return GetEnumProperty("LastUsedSettingsPreservationOption", SettingsPreservationOption.AllProperties);
+                return GetEnumProperty("LastUsedSettingsPreservationOption", SettingsPreservationOption.PreserveAll);
             }
             set
             {

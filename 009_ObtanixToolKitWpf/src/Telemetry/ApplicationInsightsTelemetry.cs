@@ -12,11 +12,11 @@ using Microsoft.ApplicationInsights.WindowsServer.TelemetryChannel;
 using System.Runtime.InteropServices;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Telemetry;
+using ITelemetry = Obtanix.ToolKit.Telemetry.ITelemetry;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.EventStatusControl;
 using Obtanix.DataAccess;
 using System.IO;
-using Obtanix.ToolKit.ProductSpecification;
 using System.Diagnostics.CodeAnalysis;
 using Obtanix.ToolKitCore.ToolValidation;
 

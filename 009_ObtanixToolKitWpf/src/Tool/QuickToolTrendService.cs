@@ -10,7 +10,7 @@ using Obtanix.ToolKit;
 using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
-using Obtanix.ToolKitWpf.Licensing;
+using Obtanix.ToolKit.Licensing;
 
 #endregion
 

@@ -20,7 +20,7 @@ using Obtanix.ToolKit.Tool.Trending.Export;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKit.ToolOptions;
 using Obtanix.ToolKitWpf.Controls;
-using Obtanix.ToolKitWpf.Licensing;
+using Obtanix.ToolKit.Licensing;
 using Obtanix.ToolKitWpf.ViewModels;
 using Obtanix.ToolKitWpf.ViewModels.Chart;
 

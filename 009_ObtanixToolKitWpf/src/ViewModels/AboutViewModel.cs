@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Windows;
 using Obtanix.ToolKit;
-using Obtanix.ToolKitWpf.Licensing;
+using Obtanix.ToolKit.Licensing;
 
 namespace Obtanix.ToolKitWpf.ViewModels
 {

@@ -1,6 +1,6 @@
 using Obtanix.LicenseAuthorization;
 using Obtanix.ToolKit;
-using Obtanix.ToolKitWpf.Licensing;
+using Obtanix.ToolKit.Licensing;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -9,12 +9,13 @@ using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit;
+using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.EventStatusControl;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKitWpf.Controls;
-using Obtanix.ToolKitWpf.Licensing;
+using Obtanix.ToolKit.Licensing;
 using Obtanix.ToolKitWpf.ToolDesigner.ParameterTree;
 
 namespace Obtanix.ToolKitWpf.ViewModels
@@ -28,7 +29,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
         private readonly SideTabViewModel _sideTabViewModel;
         private readonly IToolDocumentProvider _toolDocumentProvider;
 
-        public QuickToolPageViewModel(Navigation.PagesViewModel pagesViewModel, SideTabViewModel sideTabViewModel, IServiceProvider serviceProvider, IUserInteraction userInteraction) : base(pagesViewModel, serviceProvider, userInteraction)
+        public QuickToolPageViewModel(ToolKit.Navigation.PagesViewModel pagesViewModel, SideTabViewModel sideTabViewModel, IServiceProvider serviceProvider, IUserInteraction userInteraction) : base(pagesViewModel, serviceProvider, userInteraction)
         {
             _sideTabViewModel = sideTabViewModel;
             _toolDocumentProvider = (IToolDocumentProvider)serviceProvider.GetService(typeof(IToolDocumentProvider));

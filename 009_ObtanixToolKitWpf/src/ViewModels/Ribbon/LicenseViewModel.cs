@@ -1,5 +1,5 @@
 using System;
-using Obtanix.ToolKitWpf.Licensing;
+using Obtanix.ToolKit.Licensing;
 
 
 namespace Obtanix.ToolKitWpf.ViewModels.Ribbon
