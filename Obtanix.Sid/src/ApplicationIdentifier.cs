@@ -45,6 +45,9 @@ namespace Obtanix.Sid
             }
         }
 
+        /// <summary>AsFilename without the extension.</summary>
+        public string AsFilenameWithoutExtension => AsFilename.Substring(0, AsFilename.Length - Extension.Length);
+
         public bool Equals(ApplicationIdentifier other)
         {
             if (ReferenceEquals(other, null)) return false;

@@ -8,8 +8,6 @@ using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Images;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.Tool.BufferedEditingPanel;
-using Obtanix.ToolKit.Tool.XYChart;
 
 #endregion
 
@@ -105,7 +103,7 @@ namespace Obtanix.ToolKit
 
       item2 = new ListViewItem("Buffered Editing Panel");
       item2.ImageIndex = 28;
-      ToolKitToolboxItem toolBoxBufferedEditing = new ToolKitToolboxItem(new BufferedEditingPanelDescriptor(), ToolKitCursors.BufferedEditingPanelCursor, _serviceProvider);
+      ToolKitToolboxItem toolBoxBufferedEditing = new ToolKitToolboxItem(new BufferedEditingViewDescriptor(), ToolKitCursors.BufferedEditingPanelCursor, _serviceProvider);
       item2.Tag = toolBoxBufferedEditing;
       _listView.Items.Add(item2);
     }
@@ -206,9 +204,9 @@ namespace Obtanix.ToolKit
       }
       else if (paramDescriptor.DataTypeDescriptor is WgTimeDescriptor)
       {
-        // Only the Time kind is shown as a date and time. Every other WgTime kind is shown as a
+        // Only the TimeOfDay kind is shown as a date and time. Every other WgTime kind is shown as a
         // time span.
-        if ((paramDescriptor.DataTypeDescriptor as WgTimeDescriptor).Type == WgTimeDescriptor.WgTimeType.Time)
+        if ((paramDescriptor.DataTypeDescriptor as WgTimeDescriptor).Type == WgTimeDescriptor.WgTimeType.TimeOfDay)
         {
         _listView.Items.Add(CreateReadOnlyDateTimeItem(toolParameterName, paramDescriptor));
       }
@@ -266,7 +264,7 @@ namespace Obtanix.ToolKit
       }
       else if (paramDescriptor.DataTypeDescriptor is WgTimeDescriptor)
       {
-        if ((paramDescriptor.DataTypeDescriptor as WgTimeDescriptor).Type == WgTimeDescriptor.WgTimeType.Time)
+        if ((paramDescriptor.DataTypeDescriptor as WgTimeDescriptor).Type == WgTimeDescriptor.WgTimeType.TimeOfDay)
         {
           _listView.Items.Add(CreateDateTimeItem(toolParameterName, paramDescriptor));
           _listView.Items.Add(CreateReadOnlyDateTimeItem(toolParameterName, paramDescriptor));

@@ -1,12 +1,10 @@
 using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.CompilerServices;
-using Obtanix.Communications;
 using Obtanix.DataAccess;
 using Obtanix.Localize;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKit.Navigation;
-using Obtanix.ToolKit.Services;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using System;

@@ -12,8 +12,6 @@ using Obtanix.ToolKit.Settings;
 using Obtanix.Settings;
 using Obtanix.SettingsConversionUtility;
 using Obtanix.Sid.Descriptors;
-using Obtanix.Settings.File;
-using Obtanix.Settings.Sid;
 using Obtanix.ToolKit.Comparison;
 using Obtanix.ToolKit.Search;
 using System.Windows.Media;
@@ -757,10 +755,10 @@ namespace Obtanix.ToolKit
 
             // settingsFile_ must already be read; the buttons only become enabled after
             // SaveSettingsFinished has hooked Changed.
-            loadSettingsProcedure_ = new LoadSettingsProcedure(settingsFile_, parameterDocument_, this,
+            loadSettingsProcedure_ = new LoadSettingsProcedure(settingsFile_, parameterDocument_,
                 LoadSettingsFinished, LoadSettingsFailed, null, null,
                 executeShutdownAndReset_,
-                executeSaveValues_);
+                executeSaveValues_, null, false);
 
             loadSettingsProcedure_.GettingRunStatus += GettingRunStatus;
             loadSettingsProcedure_.ShutdownWarning += ShutdownWarning;

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Obtanix.Communications.SaveValues;
 using Obtanix.DataAccess;
 using Obtanix.Utility;
 using System.Runtime.CompilerServices;

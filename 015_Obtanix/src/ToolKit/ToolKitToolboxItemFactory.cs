@@ -4,14 +4,14 @@ using System.Windows.Forms;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Localize;
+using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Images;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.BarChart;
 using Obtanix.ToolKit.Tool.EnumerationView;
 using Obtanix.ToolKit.Tool.EventStatusControl;
-using Obtanix.ToolKit.Tool.LogicManager;
 using Obtanix.ToolKit.Tool.NumericView;
-using Obtanix.ToolKit.Tool.SwitchablePanel;
 using Obtanix.ToolKit.Tool.Trending;
 using RoundGaugePanelDescriptor = Obtanix.ToolKit.Tool.RoundGaugePanelDescriptor;
 using Obtanix.ToolKit.Tool.Structure;
@@ -47,7 +47,7 @@ namespace Obtanix.ToolKit
 		{
 			// Editable fields do not update continuously, so a value being typed is not
 			// overwritten by live device data.
-			return new TextRowDescriptor(toolParameterName, paramDescriptor, descrPrvdr) { UpdateContinuously = false, ReadOnly = false };
+			return ParameterGroupRow.Of(new NumericViewDescriptor(toolParameterName, paramDescriptor, descrPrvdr) { UpdateContinuously = false, ReadOnly = false });
 		}
 
     /// <summary>
@@ -58,7 +58,7 @@ namespace Obtanix.ToolKit
       /// <param name="descrPrvdr">Descriptor Provider</param>
       /// <param name="serviceProvider">serviceProvider</param>
       /// <returns>Toolkit toolbox item</returns>
-		public static object CreateNumericViewToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IDescriptorProvider descrPrvdr, IServiceProvider serviceProvider)
+		public static ToolKitToolboxItem CreateNumericViewToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IDescriptorProvider descrPrvdr, IServiceProvider serviceProvider)
 		{
 			return new ToolKitToolboxItem(CreateNumericViewDescriptor(toolParameterName, paramDescriptor, descrPrvdr), ToolKitCursors.TextCursor, serviceProvider);
 		}
@@ -96,7 +96,7 @@ namespace Obtanix.ToolKit
 		private static IControlDescriptor CreateReadOnlyTextFieldDescriptor(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IDescriptorProvider descrPrvdr)
 		{
 			// Read-only fields refresh continuously because they only display live device values.
-			return new TextRowDescriptor(toolParameterName, paramDescriptor, descrPrvdr) { UpdateContinuously = true, ReadOnly = true };      
+			return ParameterGroupRow.Of(new NumericViewDescriptor(toolParameterName, paramDescriptor, descrPrvdr) { UpdateContinuously = true, ReadOnly = true });      
 		}
 
     /// <summary>
@@ -104,7 +104,7 @@ namespace Obtanix.ToolKit
     /// The cursor stays the text cursor, unlike the read-only text field, which uses the label
     /// cursor.
     /// </summary>
-    public static object CreateReadOnlyNumericViewToolboxItem(ToolParameterName toolParameterName,
+    public static ToolKitToolboxItem CreateReadOnlyNumericViewToolboxItem(ToolParameterName toolParameterName,
                                                                   ParameterDescriptor paramDescriptor,
                                                                   IDescriptorProvider descrPrvdr, IServiceProvider serviceProvider)
 		{
@@ -140,7 +140,7 @@ namespace Obtanix.ToolKit
 		{
 			// Same text row as the editable text field, plus up/down buttons with the large
 			// increment.
-			return new TextRowDescriptor(toolParameterName, paramDescriptor, descrPrvdr) { UpdateContinuously = false, ReadOnly = false, ShowUpDownButtons = SpinEditTextBox.ShowButtons.LargeInc };
+			return ParameterGroupRow.Of(new NumericViewDescriptor(toolParameterName, paramDescriptor, descrPrvdr) { UpdateContinuously = false, ReadOnly = false, AllowFastIncrement = true });
 		}
 
     /// <summary>
@@ -162,9 +162,7 @@ namespace Obtanix.ToolKit
 		/// <returns>String descriptor</returns>
     private static IControlDescriptor CreateStringDescriptor(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
-      // Unlike the other row descriptors, this string row is built from the name alone. The
-      // parameter descriptor passed in is not used for it.
-      return new StringRowDescriptor(toolParameterName) { UpdateContinuously = false, ReadOnly = false };
+      return ParameterGroupRow.Of(new StringViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, paramDescriptor) { UpdateContinuously = false, ReadOnly = false });
     }
 
     /// <summary>
@@ -187,7 +185,7 @@ namespace Obtanix.ToolKit
     private static IControlDescriptor CreateReadOnlyStringDescriptor(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       // Read-only string rows refresh continuously, matching the other read-only display controls.
-      return new StringRowDescriptor(toolParameterName) { UpdateContinuously = true, ReadOnly = true };
+      return ParameterGroupRow.Of(new StringViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, paramDescriptor) { UpdateContinuously = true, ReadOnly = true });
     }
       	/// <summary>
 		/// Create DateTime toolbox item
@@ -210,7 +208,7 @@ namespace Obtanix.ToolKit
     {
       // Editable date/time rows do not refresh continuously, so a date being entered is not
       // replaced by device updates.
-      return new DateTimeRowDescriptor(toolParameterName, paramDescriptor) { UpdateContinuously = false, ReadOnly = false };
+      return ParameterGroupRow.Of(new DateTimeViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, paramDescriptor) { UpdateContinuously = false, ReadOnly = false });
     }
 
     /// <summary>
@@ -233,7 +231,7 @@ namespace Obtanix.ToolKit
     private static IControlDescriptor CreateReadOnlyDateTimeDescriptor(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       // Read-only date/time rows refresh continuously and use their own read-only cursor.
-      return new DateTimeRowDescriptor(toolParameterName, paramDescriptor) { UpdateContinuously = true, ReadOnly = true };
+      return ParameterGroupRow.Of(new DateTimeViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, paramDescriptor) { UpdateContinuously = true, ReadOnly = true });
     }
     /// <summary>
     /// Time spans are only offered as read-only text rows that refresh continuously. Note that the
@@ -254,7 +252,7 @@ namespace Obtanix.ToolKit
     private static IControlDescriptor CreateReadOnlyTimeSpanDescriptor(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IDescriptorProvider descrPrvdr)
     {
       // The time span is shown through the general text row, with no dedicated time control.
-      return new TextRowDescriptor(toolParameterName, paramDescriptor, descrPrvdr) { UpdateContinuously = true, ReadOnly = true };
+      return ParameterGroupRow.Of(new NumericViewDescriptor(toolParameterName, paramDescriptor, descrPrvdr) { UpdateContinuously = true, ReadOnly = true });
     }
     
     /// <summary>
@@ -267,7 +265,7 @@ namespace Obtanix.ToolKit
     /// <returns>Roundgage construction Item</returns>
     public static ToolKitToolboxItem CreateRoundGaugeToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IDescriptorProvider descrPrvdr, IServiceProvider serviceProvider)
     {
-      return new ToolKitToolboxItem(new RoundGaugePanelDescriptor(toolParameterName, paramDescriptor, descrPrvdr), ToolKitCursors.GaugeCursor, serviceProvider);
+      return new ToolKitToolboxItem(new RoundGaugePanelDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, paramDescriptor, descrPrvdr), ToolKitCursors.GaugeCursor, serviceProvider);
     }
     /// <summary>
     /// Create Toolbox item for Image Panel
@@ -278,7 +276,7 @@ namespace Obtanix.ToolKit
     /// <returns>Image Panel Item</returns>
     public static ToolKitToolboxItem CreateImageToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IServiceProvider serviceProvider)
     {
-      return new ToolKitToolboxItem(new ToolKitImagePanelDescriptor(toolParameterName, paramDescriptor), ToolKitCursors.ImageCursor, serviceProvider);
+      return new ToolKitToolboxItem(new SwitchableImageDescriptor(toolParameterName, paramDescriptor), ToolKitCursors.ImageCursor, serviceProvider);
     }
     /// <summary>
     /// Create Toolbox item for Switchable Panel
@@ -312,7 +310,7 @@ namespace Obtanix.ToolKit
     {
       // The list is editable because no ReadOnly flag is set, and it does not refresh continuously
       // while the user picks a value.
-      return new EnumerationRowDescriptor(toolParameterName, paramDescriptor) { UpdateContinuously = false, VisibleControlType = EnumerationRow.ControlType.ComboBox };
+      return ParameterGroupRow.Of(new EnumerationViewDescriptor(toolParameterName, paramDescriptor) { UpdateContinuously = false, ReadOnly = false });
     }
     /// <summary>
     /// Create Toolbox item for Enumeration View
@@ -379,7 +377,7 @@ namespace Obtanix.ToolKit
     {
       // The read-only form of the drop-down list is the same row type shown as a label, refreshed
       // continuously.
-      return new EnumerationRowDescriptor(toolParameterName, paramDescriptor) { UpdateContinuously = true, VisibleControlType = EnumerationRow.ControlType.Label };
+      return ParameterGroupRow.Of(new EnumerationViewDescriptor(toolParameterName, paramDescriptor) { UpdateContinuously = true, ReadOnly = true });
     }
     /// <summary>
     /// Create Toolbox item for Checkbox
@@ -390,8 +388,7 @@ namespace Obtanix.ToolKit
     /// <returns>CheckBox Panel Item</returns>
     public static ToolKitToolboxItem CreateCheckBoxToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IServiceProvider serviceProvider)
     {
-      // The checkbox row is built from the name alone; paramDescriptor is not used for it.
-      CheckBoxRowDescriptor checkBoxrDescriptor = new CheckBoxRowDescriptor(toolParameterName);
+      var checkBoxrDescriptor = ParameterGroupRow.Of(new CheckBoxViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, paramDescriptor, null));
       ToolKitToolboxItem tki = new ToolKitToolboxItem(checkBoxrDescriptor, ToolKitCursors.CheckBoxCursor, serviceProvider);
 
       return tki;
@@ -421,8 +418,7 @@ namespace Obtanix.ToolKit
     /// <returns>LedIndValue Panel Item</returns>
     public static ToolKitToolboxItem CreateLEDToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IServiceProvider serviceProvider)
     {
-      // The LED row is built from the name alone; paramDescriptor is not used for it.
-      LedRowDescriptor ledDescriptor = new LedRowDescriptor(toolParameterName);
+      var ledDescriptor = ParameterGroupRow.Of(new LedViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, paramDescriptor));
       ToolKitToolboxItem tki = new ToolKitToolboxItem(ledDescriptor, ToolKitCursors.LEDCursor, serviceProvider );
 
       return tki;
@@ -458,7 +454,7 @@ namespace Obtanix.ToolKit
       // and any other count gives the 3D table.
       if (lookupTableDescriptor.IndexCount == 1)
       {
-        LookupTable2DDescriptor cdescr = new LookupTable2DDescriptor(toolParameterName, lookupTableDescriptor);
+        LookupTable2DDescriptor cdescr = new LookupTable2DDescriptor(new LocalizedString(lookupTableDescriptor.IndexArrayDescriptors[0].Name.LastSubName), new LocalizedString(lookupTableDescriptor.OutputArrayDescriptor.Name.LastSubName), toolParameterName, lookupTableDescriptor);
         return new ToolKitToolboxItem(cdescr, ToolKitCursors.LookupTable2dCursor, serviceProvider);
       }
       else
@@ -489,7 +485,7 @@ namespace Obtanix.ToolKit
     public static ToolKitToolboxItem CreateLogicManagerToolboxItem(ToolParameterName toolParameterName, LogicManagerDescriptor logicManagerDescriptor, IServiceProvider serviceProvider)
     {
       // The logic manager control is built straight from its descriptor.
-      LogicManagerControlDescriptor cdescr = new LogicManagerControlDescriptor(toolParameterName, logicManagerDescriptor);
+      LogicManagerControlDescriptor cdescr = new LogicManagerControlDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, logicManagerDescriptor);
       return new ToolKitToolboxItem(cdescr, ToolKitCursors.LogicManagerCursor, serviceProvider);
     }
 
@@ -520,14 +516,12 @@ namespace Obtanix.ToolKit
     public static ToolKitToolboxItem CreateFunctionButtonToolboxItem(ToolParameterName toolParameterName, FunctionDescriptor functionDescriptor, IServiceProvider serviceProvider)
     {
       // Function buttons share the toggle button cursor.
-      return new ToolKitToolboxItem(new FunctionButtonDescriptor(toolParameterName, functionDescriptor), ToolKitCursors.ToggleButtonCursor, serviceProvider);
+      return new ToolKitToolboxItem(new FunctionButtonDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, functionDescriptor, new SerializableColor(), new SerializableColor()), ToolKitCursors.ToggleButtonCursor, serviceProvider);
     }
 
     public static ToolKitToolboxItem CreateMomentaryButtonToolboxItem(ToolParameterName toolParameterName, MomentaryFunctionDescriptor functionDescriptor, IServiceProvider serviceProvider)
     {
-      // Only the name reaches the momentary button; the function descriptor argument is not passed
-      // on.
-      return new ToolKitToolboxItem(new MomentaryButtonDescriptor(toolParameterName), ToolKitCursors.ToggleButtonCursor, serviceProvider);
+      return new ToolKitToolboxItem(new MomentaryButtonDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, functionDescriptor, new SerializableColor(), new SerializableColor()), ToolKitCursors.ToggleButtonCursor, serviceProvider);
     }
 
     public static ToolKitToolboxItem Create1DArrayToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IServiceProvider serviceProvider)
@@ -567,20 +561,20 @@ namespace Obtanix.ToolKit
             // An IndexCount of 1 selects the two-dimensional table. Every other count, including
             // zero, selects the three-dimensional one.
             if (tableDescriptor.IndexCount == 1)
-              controlDescriptors.Add(new LookupTable2DDescriptor(toolParameterName, tableDescriptor));
+              controlDescriptors.Add(new LookupTable2DDescriptor(new LocalizedString(tableDescriptor.IndexArrayDescriptors[0].Name.LastSubName), new LocalizedString(tableDescriptor.OutputArrayDescriptor.Name.LastSubName), toolParameterName, tableDescriptor));
             else
               controlDescriptors.Add(new LookupTable3DDescriptor(toolParameterName, tableDescriptor));
           }
           if (pdes is EventStatusDescriptor)
             controlDescriptors.Add(new EventStatusControlDescriptor(toolParameterName, pdes as EventStatusDescriptor));
           if (pdes is LogicManagerDescriptor)
-            controlDescriptors.Add(new LogicManagerControlDescriptor(toolParameterName, pdes as LogicManagerDescriptor));
+            controlDescriptors.Add(new LogicManagerControlDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, pdes as LogicManagerDescriptor));
           if (pdes is StructureParameterDescriptor)
             controlDescriptors.Add(CreateStructureControlDescriptor(toolParameterName, pdes as StructureParameterDescriptor, view));
           if (pdes is FunctionDescriptor)
-            controlDescriptors.Add(new FunctionButtonDescriptor(toolParameterName, pdes as FunctionDescriptor));
+            controlDescriptors.Add(new FunctionButtonDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, pdes as FunctionDescriptor, new SerializableColor(), new SerializableColor()));
           if (pdes is MomentaryFunctionDescriptor)
-            controlDescriptors.Add(new MomentaryButtonDescriptor(toolParameterName));
+            controlDescriptors.Add(new MomentaryButtonDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, pdes as MomentaryFunctionDescriptor, new SerializableColor(), new SerializableColor()));
 
           // The map is keyed by name with Dictionary.Add, so the same name appearing twice in the
           // input throws ArgumentException. The map gets an entry for every resolved descriptor,
@@ -627,7 +621,7 @@ namespace Obtanix.ToolKit
 		  // This has to be checked before the generic numeric branches. Otherwise a time value
 		  // would be caught by the text-field path and lose its date/time editor.
 		  if (parameterDescriptor.DataTypeDescriptor is WgTimeDescriptor)
-			if (((WgTimeDescriptor)parameterDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.DateTime)
+			if (((WgTimeDescriptor)parameterDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.TimeOfDay)
 			{
 			  if (!readOnly)
 				return CreateDateTimeDescriptor(toolParameterName, parameterDescriptor);
@@ -651,7 +645,7 @@ namespace Obtanix.ToolKit
             if (readOnly)
               return CreateReadOnlyTextFieldDescriptor(toolParameterName, parameterDescriptor, view.DeviceApplications);
             else if (parameterDescriptor.DataTypeDescriptor is BooleanDescriptor)
-              return new CheckBoxRowDescriptor(toolParameterName);
+              return ParameterGroupRow.Of(new CheckBoxViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, parameterDescriptor, view.DeviceApplications));
 			// Only writable integer, float and fixed-real values reach this point. A writable
 			// value of any other type falls out and the method returns null.
 			if ((parameterDescriptor.DataTypeDescriptor is IntegerDescriptor) ||

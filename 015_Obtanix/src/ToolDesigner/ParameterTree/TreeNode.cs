@@ -8,7 +8,7 @@ namespace Obtanix.ToolDesigner.ParameterTree
     /// names, folders for the name parts): its name, its parent, its child nodes, and whether it is
     /// expanded or selected. Whoever builds the tree adds a node to its parent's Nodes.
     /// </summary>
-    public class TreeNode : INotifyPropertyChanged
+    public partial class TreeNode : INotifyPropertyChanged
     {
         private bool _isExpanded;
         private bool _isSelected;

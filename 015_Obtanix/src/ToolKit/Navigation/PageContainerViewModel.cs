@@ -8,7 +8,7 @@ namespace Obtanix.ToolKit.Navigation
     /// One page or page folder in the page list: its name, icon and selection, and the entries
     /// it holds.
     /// </summary>
-    public class PageContainerViewModel : INotifyPropertyChanged
+    public partial class PageContainerViewModel : INotifyPropertyChanged
     {
         private bool _designing;
         private bool _isSelected;
@@ -18,6 +18,7 @@ namespace Obtanix.ToolKit.Navigation
             PageContainer = pageContainer;
             _designing = designing;
             Children = new ObservableCollection<PageContainerViewModel>();
+            FollowChildren();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -72,6 +73,8 @@ namespace Obtanix.ToolKit.Navigation
         internal void SignalNameChanged()
         {
             SignalPropertyChanged(nameof(Name));
+            SignalPropertyChanged(nameof(SelectedValuePath));
+            SignalPropertyChanged(nameof(DisplayValuePath));
         }
 
         private void SignalPropertyChanged(string propertyName)

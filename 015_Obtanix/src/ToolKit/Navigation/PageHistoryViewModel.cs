@@ -9,7 +9,7 @@ namespace Obtanix.ToolKit.Navigation
     /// each page shown is recorded, going back or forward shows the page recorded there, and a
     /// new visit after going back drops the forward entries.
     /// </summary>
-    public class PageHistoryViewModel : INotifyPropertyChanged, IDisposable
+    public partial class PageHistoryViewModel : INotifyPropertyChanged, IDisposable
     {
         private readonly History _history = new History();
         private bool _allHistoryShowing;
@@ -152,6 +152,8 @@ namespace Obtanix.ToolKit.Navigation
                     _history.Remove(historyItem);
                 }
             }
+
+            SignalAllHistoryChanged();
         }
 
         private void CurrentPageChanged(Page page)
@@ -159,6 +161,7 @@ namespace Obtanix.ToolKit.Navigation
             if (page != null)
             {
                 _history.Add(new PageHistoryItem(page));
+                SignalAllHistoryChanged();
             }
         }
     }

@@ -190,9 +190,29 @@ namespace Obtanix.ToolKit.Navigation
         }
 
         /// <summary>
-        /// Builds the visibility rules of the view (PagesViewModel.Visibility.cs).
+        /// One controller per visibility rule of the view, registered for the parameter documents
+        /// handed in, and one for the home page when the view shows it. Each tells at once what it
+        /// decides; the page list is built after.
         /// </summary>
-        partial void BuildVisibilityControllers(BaseView view);
+        private void BuildVisibilityControllers(BaseView view)
+        {
+            var guids = Flatten(view.PageContainers).Select(container => container.Guid).ToList();
+            var toolDocument = ToolDocument ?? view.GetService(typeof(ToolDocument)) as ToolDocument;
+            _buildingVisibilityControllers = true;
+            try
+            {
+                _visibilityControllers.AddRange(PageContainersVisibilityControllerFactory.Build(view.PageContainersVisibilityConfigurations, guids,
+                    VisibilityRegistry, VisibilityPollingGroupProvider, toolDocument));
+                foreach (var controller in _visibilityControllers)
+                {
+                    controller.PageContainerVisibilityChanged += PageContainerVisibilityChanged;
+                }
+            }
+            finally
+            {
+                _buildingVisibilityControllers = false;
+            }
+        }
 
         private void Disposing()
         {
@@ -211,11 +231,7 @@ namespace Obtanix.ToolKit.Navigation
 
             SetPageCollection(PageContainers);
             PageAvailabilityChanged?.Invoke();
-            if (_currentPage != null && !VisiblePages.Contains(_currentPage))
-            {
-                CurrentPage = VisiblePages.FirstOrDefault();
-            }
-            else if (_currentPage == null)
+            if (_currentPage == null || !VisiblePages.Contains(_currentPage))
             {
                 CurrentPage = VisiblePages.FirstOrDefault();
             }

@@ -10,6 +10,7 @@ using System.Windows.Forms.Design;
 
 using Obtanix.Settings;
 using Obtanix.DataAccess;
+using Obtanix.DataAccess.Formatters;
 using Obtanix.Localize;
 using Obtanix.ToolKit.Design;
 using Obtanix.ToolKit.Licensing;

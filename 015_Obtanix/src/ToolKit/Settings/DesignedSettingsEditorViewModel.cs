@@ -7,7 +7,6 @@ using Obtanix.DataAccess;
 using Obtanix.DataAccess.Formatters;
 using Obtanix.Localize;
 using Obtanix.Settings;
-using Obtanix.Settings.Behaviors;
 using Obtanix.ToolKit.Design;
 using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Pages.ShowEquation;

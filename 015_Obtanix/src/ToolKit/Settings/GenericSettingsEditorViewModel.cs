@@ -4,6 +4,7 @@ namespace Obtanix.ToolKit.Settings
     using System.ComponentModel;
     using System.Linq;
     using Obtanix.DataAccess;
+    using Obtanix.DataAccess.Formatters;
     using Obtanix.Settings;
     using Obtanix.ToolDesigner.ParameterTree;
     using Obtanix.ToolKit.Search;

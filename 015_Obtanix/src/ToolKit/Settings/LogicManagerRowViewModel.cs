@@ -77,17 +77,20 @@ namespace Obtanix.ToolKit.Settings
             // Instantiate the enumerations
             LocalizedEnumeration[] enumerations = Array.ConvertAll(param.Descriptor.InputEnumerations, enumDescriptor => LocalizedEnumeration.Get(enumDescriptor));
 
-            // The help description is passed as a factory, so it is read from the parameter
-            // descriptor only when the help view needs it.
-            LogicManagerEditPanelViewModel vm = new LogicManagerEditPanelViewModel(param.Name.DisplayName, param, enumerations, new HelpInformationDescriptorViewModel(_descriptor.HelpInformation, ServiceProvider, () => new LocalizedString((param.Descriptor.Description))));
+            // The edit panel reads the setting from the settings file through a registry of its own.
+            var registry = new ParameterDocumentUserRegistry();
+            LogicManagerEditPanelViewModel vm = new LogicManagerEditPanelViewModel(param.Name.DisplayName, _descriptor, registry, () => NullParameterPollingGroupProvider.Singleton, _userInteraction, ServiceProvider);
+            registry.ParametersAvailable(ParameterDocument);
             // The value is written back only when the dialog is confirmed; cancelling leaves the
             // parameter unchanged.
             if (_userInteraction.ShowDialog(vm))
             {
                 // The write result is ignored, so a failed write is not reported to the user from
                 // here.
-                param.WriteValue(vm.Value, success => { }, null);
+                param.WriteValue(vm.EditedValue, success => { }, null);
             }
+            vm.Dispose();
+            registry.Dispose();
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace Obtanix.ToolKit.Tool
     /// removed from its node, and hands its children the page's registry and polling group
     /// provider.
     /// </summary>
-    public class ContainerViewModel : ComponentViewModelBase
+    public partial class ContainerViewModel : ComponentViewModelBase
     {
         public ContainerViewModel(IToolGraphNode containerNode, ParameterDocumentUserRegistry registry,
             ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider, IServiceProvider serviceProvider)

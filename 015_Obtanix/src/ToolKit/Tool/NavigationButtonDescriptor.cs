@@ -24,7 +24,7 @@ namespace Obtanix.ToolKit.Tool
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class NavigationButtonDescriptor : Node, IControlDescriptor, IVisualAttributesProvider, ILocalizable
+    public partial class NavigationButtonDescriptor : Node, IControlDescriptor, IVisualAttributesProvider, ILocalizable
     {
         [JsonProperty("Bounds")]
         private SerializableBounds _bounds = new SerializableBounds(0, 0, 100, 30);

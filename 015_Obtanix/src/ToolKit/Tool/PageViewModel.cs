@@ -10,7 +10,7 @@ namespace Obtanix.ToolKit.Tool
     /// provider they poll through. Subclasses say where the polling group provider comes from
     /// and tell the registry when documents come and go.
     /// </summary>
-    public abstract class PageViewModel : IDisposable
+    public abstract partial class PageViewModel : IDisposable
     {
         private IParameterPollingGroupProvider _pollingGroupProvider;
 
@@ -64,6 +64,7 @@ namespace Obtanix.ToolKit.Tool
             PagesViewModel.CurrentPageChanged -= PagesViewModelCurrentPageChanged;
             ParameterDocumentUserRegistry?.Dispose();
             DeletePollingGroupProvider();
+            DetachContainerPage();
         }
 
         protected void Initialize(ParameterDocumentUserRegistry parameterDocumentUserRegistry)
@@ -101,6 +102,7 @@ namespace Obtanix.ToolKit.Tool
         private void PagesViewModelCurrentPageChanged(Page page)
         {
             CurrentPageChanged?.Invoke(page);
+            SwitchContainerPage(page);
         }
     }
 }

@@ -35,6 +35,16 @@ namespace Obtanix.ToolKit.Tool
             return obj is SerializablePoint other && Equals(other);
         }
 
+        public static bool operator ==(SerializablePoint left, SerializablePoint right)
+        {
+            return left.Equals(right);
+        }
+
+        public static bool operator !=(SerializablePoint left, SerializablePoint right)
+        {
+            return !left.Equals(right);
+        }
+
         public override int GetHashCode()
         {
             return X.GetHashCode() * 397 ^ Y.GetHashCode();

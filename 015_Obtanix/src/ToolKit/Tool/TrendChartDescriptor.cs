@@ -27,7 +27,7 @@ namespace Obtanix.ToolKit.Tool
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class TrendChartDescriptor : Node, IControlDescriptor, IVisualAttributesProvider
+    public partial class TrendChartDescriptor : Node, IControlDescriptor, IVisualAttributesProvider
     {
         public static readonly TimeSpan DefaultTimeSpan = TimeSpan.FromMinutes(1);
         public static readonly TimeSpan DefaultCapacity = TimeSpan.FromMinutes(10);

@@ -24,9 +24,9 @@ namespace Obtanix.ToolKit.Wizard
     /// connected without interface description ends with the restart. Then finished; a failure
     /// goes to failed, a user cancel to cancelled, and nothing is reported after either.
     /// Programming is offered by the XCP protocol; a device of another protocol counts as
-    /// incompatible. Settings are not preserved across the load.
+    /// incompatible. Settings preserved across the load: see FirmwareUpdateProcedure.Settings.cs.
     /// </summary>
-    public class FirmwareUpdateProcedure : IDisposable
+    public partial class FirmwareUpdateProcedure : IDisposable
     {
         private enum State
         {
@@ -39,6 +39,8 @@ namespace Obtanix.ToolKit.Wizard
             Programming,
             WaitForProgrammingLogin,
             Restarting,
+            SavingSettings,
+            LoadingSettings,
             Ended
         }
 
@@ -55,13 +57,14 @@ namespace Obtanix.ToolKit.Wizard
         private ISession _sidRequestSession;
         private bool _communicationsSuspended;
 
-        /// <param name="settingsDirectory">Where settings preserved across the load would be kept; settings are not preserved by this procedure (ContinueLoadWithoutSettingsPreserve).</param>
+        /// <param name="settingsDirectory">Where the settings preserved across the load are kept (ContinueLoadWithSettingsPreserve).</param>
         /// <param name="finished">The application is loaded and the device runs it.</param>
         /// <param name="failed">The load failed, with the reason.</param>
         /// <param name="cancelled">The user cancelled the load.</param>
         /// <param name="isResettingDuringSettingLoad">True while the caller itself resets the device (loading settings), so a lost link is expected.</param>
         public FirmwareUpdateProcedure(string settingsDirectory, Action finished, Action<string> failed, Action cancelled, Func<bool> isResettingDuringSettingLoad)
         {
+            _settingsDirectory = settingsDirectory;
             _finished = finished;
             _failed = failed;
             _cancelled = cancelled;
@@ -235,8 +238,13 @@ namespace Obtanix.ToolKit.Wizard
 
         public void ContinueLoadAfterProductIdAcknowledge()
         {
-            if (_state != State.WaitForProductIdAcknowledge && _state != State.ReadingProductInformation)
+            if (_state != State.WaitForProductIdAcknowledge && _state != State.ReadingProductInformation && _state != State.SavingSettings)
             {
+                return;
+            }
+            if (_preserveSettings && _preservedSettings == null)
+            {
+                SavePreservedSettings();
                 return;
             }
             _state = State.Programming;
@@ -529,6 +537,11 @@ namespace Obtanix.ToolKit.Wizard
             {
                 return;
             }
+            if (_state == State.Restarting && _preservedSettings != null)
+            {
+                RestorePreservedSettings();
+                return;
+            }
             var ended = End();
             ended.Finished?.Invoke();
         }
@@ -552,6 +565,7 @@ namespace Obtanix.ToolKit.Wizard
             _failed = null;
             _cancelled = null;
             _state = State.Ended;
+            EndSettingsPreservation();
             StopListening();
             _loader?.Dispose();
             _loader = null;

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using Obtanix.DataAccess;
 using Obtanix.LicenseAuthorization;
 using Obtanix.Sid.Descriptors;
-using Obtanix.ToolKit.DataModel;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {

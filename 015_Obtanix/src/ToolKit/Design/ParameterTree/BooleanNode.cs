@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolKit.Tool.NumericView;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {
@@ -82,18 +83,18 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         {
             // Read-only booleans default to plain text that refreshes continuously, not to an LED
             // or check box.
-            return new TextRowDescriptor(ToolParameterName, _paramDescriptor, _descriptorProvider)
+            return ParameterGroupRow.Of(new NumericViewDescriptor(ToolParameterName, _paramDescriptor, _descriptorProvider)
                        {
                            UpdateContinuously = true,
                            ReadOnly = true
-                       };
+                       });
         }
 
         public IControlDescriptor CreateDefaultReadWriteControlDescriptor()
         {
             // The editable default is a check box, the same control the Check Box list entry
             // builds.
-            return new CheckBoxRowDescriptor(ToolParameterName);
+            return ParameterGroupRow.Of(new CheckBoxViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _paramDescriptor, _descriptorProvider));
         }
 
         public void AddReadOnlyComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels, ToolboxItemFactory toolboxItemFactory)
@@ -131,7 +132,7 @@ namespace Obtanix.ToolKit.Design.ParameterTree
             // CreateDefaultReadWriteControlDescriptor's result, without calling it.
             return new ComponentListItemViewModel(CheckBoxIdentifier,
                 CheckBoxImageSource,
-                toolboxItemFactory.Build(ToolParameterName, _paramDescriptor, new CheckBoxRowDescriptor(ToolParameterName)));
+                toolboxItemFactory.Build(ToolParameterName, _paramDescriptor, ParameterGroupRow.Of(new CheckBoxViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _paramDescriptor, _descriptorProvider))));
         }
 
         private ComponentListItemViewModel BuildToggleButtonViewModel(ToolboxItemFactory toolboxItemFactory)
@@ -144,11 +145,10 @@ namespace Obtanix.ToolKit.Design.ParameterTree
 
         private ComponentListItemViewModel BuildLedViewModel(ToolboxItemFactory toolboxItemFactory)
         {
-            // LedRowDescriptor takes only the name, so the LED gets its settings from its own
-            // defaults.
+            // The LED gets its settings from its own defaults.
             return new ComponentListItemViewModel(LedIdentifier,
                 LedImageSource,
-                toolboxItemFactory.Build(ToolParameterName, _paramDescriptor, new LedRowDescriptor(ToolParameterName)));
+                toolboxItemFactory.Build(ToolParameterName, _paramDescriptor, ParameterGroupRow.Of(new LedViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _paramDescriptor))));
         }
     }
 }

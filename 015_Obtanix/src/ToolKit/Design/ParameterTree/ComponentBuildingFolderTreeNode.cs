@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Windows.Forms;
+using Obtanix.ToolDesigner.ParameterTree;
+using DataObject = System.Windows.Forms.DataObject;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.ToolKit.Tool;

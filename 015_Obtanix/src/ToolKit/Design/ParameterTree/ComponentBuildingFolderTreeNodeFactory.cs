@@ -1,20 +1,10 @@
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.Tool.DigitalView;
-using Obtanix.ToolKit.Tool.DiscreteText;
+using Obtanix.ToolDesigner.ParameterTree;
+using DelimitedNameTree = Obtanix.ToolDesigner.ParameterTree.DelimitedNameTree;
 using Obtanix.ToolKit.Tool.EnumerationView;
-using Obtanix.ToolKit.Tool.FixedRealView;
-using Obtanix.ToolKit.Tool.FloatView;
-using Obtanix.ToolKit.Tool.HexadecimalView;
-using Obtanix.ToolKit.Tool.IntegerView;
-using Obtanix.ToolKit.Tool.LightIndicator;
 using Obtanix.ToolKit.Tool.NumericView;
-using Obtanix.ToolKit.Tool.PowerOnHours;
-using Obtanix.ToolKit.Tool.TextView;
-using Obtanix.ToolKit.Tool.TimeView;
-using Obtanix.ToolKit.Tool.UtcView;
-using Obtanix.ToolKit.Tool.VersionText;
 using Obtanix.DataAccess;
 namespace Obtanix.ToolKit.Design.ParameterTree
 {internal class ComponentBuildingFolderTreeNodeFactory:DelimitedNameTree.IParameterTreeNodeFactory

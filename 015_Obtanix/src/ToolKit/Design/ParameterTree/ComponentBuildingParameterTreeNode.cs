@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Obtanix.Sid;
-using System.Windows.Forms;
+using Obtanix.ToolDesigner.ParameterTree;
+using DataObject = System.Windows.Forms.DataObject;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.WpfUtility.DragDrop;
@@ -38,6 +39,11 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         }
 
         public virtual ToolParameterName ToolParameterName { get; private set; }
+
+        /// <summary>
+        /// The image of the node in the tree.
+        /// </summary>
+        public abstract string ImageSource { get; }
 
 
         protected abstract IControlDescriptor CreateDefaultControlDescriptor();
@@ -93,7 +99,7 @@ namespace Obtanix.ToolKit.Design.ParameterTree
                 }
                 else if (tn is ComponentBuildingFolderTreeNode)
                 {
-                    ((ComponentBuildingFolderTreeNode)tn).AddLeafControlDescriptors(this, controlDescriptorList, parameterDescriptorDictionary, _descriptorProvider);
+                    ((ComponentBuildingFolderTreeNode)tn).AddLeafControlDescriptors(tn, controlDescriptorList, parameterDescriptorDictionary, _descriptorProvider);
                 }
             }
 

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Obtanix.Settings.Storage;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.Tool.Table;
-using Obtanix.ToolKit.Tool.Table.ThreeDTableView;
-using Obtanix.ToolKit.Tool.Table.TwoDTableView;
-using Obtanix.Utility.Localize;
+using Obtanix.ToolDesigner.ParameterTree;
+using DelimitedNameTree = Obtanix.ToolDesigner.ParameterTree.DelimitedNameTree;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {

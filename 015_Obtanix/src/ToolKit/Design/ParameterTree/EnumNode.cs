@@ -3,7 +3,6 @@ using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.EnumerationView;
-using Obtanix.ToolKit.Tool.SwitchablePanel;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {
@@ -82,22 +81,22 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         public IControlDescriptor CreateDefaultReadOnlyControlDescriptor()
         {
             // Read-only enums show a label that refreshes continuously.
-            return new EnumerationRowDescriptor(ToolParameterName, _paramDescriptor)
+            return ParameterGroupRow.Of(new EnumerationViewDescriptor(ToolParameterName, _paramDescriptor)
                        {
                            UpdateContinuously = true,
-                           VisibleControlType = EnumerationRow.ControlType.Label
-                       };
+                           ReadOnly = true
+                       });
         }
 
         public IControlDescriptor CreateDefaultReadWriteControlDescriptor()
         {
             // Editable enums show a combo box that does not refresh continuously, so a live update
             // does not override the user's pick.
-            return new EnumerationRowDescriptor(ToolParameterName, _paramDescriptor)
+            return ParameterGroupRow.Of(new EnumerationViewDescriptor(ToolParameterName, _paramDescriptor)
                        {
                            UpdateContinuously = false,
-                           VisibleControlType = EnumerationRow.ControlType.ComboBox
-                       };
+                           ReadOnly = false
+                       });
         }
 
         public void AddReadOnlyComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels, ToolboxItemFactory toolboxItemFactory)
@@ -131,18 +130,18 @@ namespace Obtanix.ToolKit.Design.ParameterTree
             // explicitly.
             return new ComponentListItemViewModel(EnumerationIdentifier,
                 EnumerationImageSource,
-                toolboxItemFactory.Build(ToolParameterName, _paramDescriptor, new EnumerationRowDescriptor(ToolParameterName, _paramDescriptor)));
+                toolboxItemFactory.Build(ToolParameterName, _paramDescriptor, ParameterGroupRow.Of(new EnumerationViewDescriptor(ToolParameterName, _paramDescriptor))));
         }
 
         private ComponentListItemViewModel BuildEnumerationReadOnlyViewModel(ToolboxItemFactory toolboxItemFactory)
         {
             // Mirrors CreateDefaultReadOnlyControlDescriptor but builds its own instance, so each
             // toolbox item has its own descriptor.
-            var onlyLabelEnumerationDescriptor = new EnumerationRowDescriptor(ToolParameterName, _paramDescriptor)
+            var onlyLabelEnumerationDescriptor = ParameterGroupRow.Of(new EnumerationViewDescriptor(ToolParameterName, _paramDescriptor)
                                                      {
                                                          UpdateContinuously = true,
-                                                         VisibleControlType = EnumerationRow.ControlType.Label
-                                                     };
+                                                         ReadOnly = true
+                                                     });
             // Listed as text, not as an enumeration, because the label shows only the current
             // value.
             return new ComponentListItemViewModel("Text - Read Only",
@@ -202,7 +201,7 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         {
             return new ComponentListItemViewModel(ImageIdentifier,
                                                   ImageImageSource,
-                                                  toolboxItemFactory.Build(toolParameterName, parameterDescriptor, new ToolKitImagePanelDescriptor(toolParameterName, parameterDescriptor)));
+                                                  toolboxItemFactory.Build(toolParameterName, parameterDescriptor, new SwitchableImageDescriptor(toolParameterName, parameterDescriptor)));
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolDesigner.ParameterTree;
 using Obtanix.ToolKit.Tool.EventStatusControl;
 
 namespace Obtanix.ToolKit.Design.ParameterTree

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
+using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolDesigner.ParameterTree;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 { 
@@ -52,7 +54,7 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         {
             // A function always yields a single button descriptor; there is no read-only or
             // read/write variant.
-            return new FunctionButtonDescriptor(ToolParameterName, _functionDescriptor);
+            return new FunctionButtonDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _functionDescriptor, new SerializableColor(), new SerializableColor());
         }
 
         protected override void AddComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels, ToolboxItemFactory toolboxItemFactory)

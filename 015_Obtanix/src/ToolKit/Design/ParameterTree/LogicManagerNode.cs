@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.Tool.LogicManager;
+using Obtanix.ToolDesigner.ParameterTree;
+using Obtanix.Sid.Descriptors;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {
@@ -30,7 +31,7 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         protected override IControlDescriptor CreateDefaultControlDescriptor()
         {
             // Creates a new descriptor each time, so instances are never shared between callers.
-            return new LogicManagerControlDescriptor(ToolParameterName, _logicMgrDescriptor);
+            return new LogicManagerControlDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _logicMgrDescriptor);
         }
 
         protected override void AddComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels, ToolboxItemFactory toolboxItemFactory)

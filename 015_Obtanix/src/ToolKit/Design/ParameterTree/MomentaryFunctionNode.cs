@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
+using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolDesigner.ParameterTree;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {
@@ -29,9 +31,7 @@ namespace Obtanix.ToolKit.Design.ParameterTree
 
         protected override IControlDescriptor CreateDefaultControlDescriptor()
         {
-            // The button is built from the parameter name alone; the function descriptor is passed
-            // only to the toolbox factory.
-            return new MomentaryButtonDescriptor(ToolParameterName);
+            return new MomentaryButtonDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _functionDescriptor, new SerializableColor(), new SerializableColor());
         }
 
         protected override void AddComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels, ToolboxItemFactory toolboxItemFactory)

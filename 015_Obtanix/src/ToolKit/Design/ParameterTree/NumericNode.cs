@@ -79,22 +79,22 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         {
             // Continuous update keeps a read-only value current on screen; nothing is typed into
             // it, so refreshing cannot overwrite user input.
-            return new TextRowDescriptor(ToolParameterName, _paramDescriptor, _descriptorProvider)
+            return ParameterGroupRow.Of(new NumericViewDescriptor(ToolParameterName, _paramDescriptor, _descriptorProvider)
                 {
                     UpdateContinuously = true,
                     ReadOnly = true
-                };
+                });
         }
 
         public IControlDescriptor CreateDefaultReadWriteControlDescriptor()
         {
             // Continuous update is off so a refresh does not replace a value the user is still
             // typing.
-            return new TextRowDescriptor(ToolParameterName, _paramDescriptor, _descriptorProvider)
+            return ParameterGroupRow.Of(new NumericViewDescriptor(ToolParameterName, _paramDescriptor, _descriptorProvider)
                 {
                     UpdateContinuously = false,
                     ReadOnly = false
-                };
+                });
         }
 
         /// <summary>
@@ -134,22 +134,22 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         internal static ComponentListItemViewModel BuildTextReadOnlyViewModel(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor,
             ToolboxItemFactory toolboxItemFactory)
         {
-            var descriptor = new TextRowDescriptor(toolParameterName, parameterDescriptor, toolboxItemFactory.DescriptorProvider)
+            var descriptor = ParameterGroupRow.Of(new NumericViewDescriptor(toolParameterName, parameterDescriptor, toolboxItemFactory.DescriptorProvider)
             {
                 UpdateContinuously = true,
                 ReadOnly = true
-            };
+            });
             return new ComponentListItemViewModel(TextReadOnlyIdentifier, NumberImageSource, toolboxItemFactory.Build(toolParameterName, parameterDescriptor, descriptor));
         }
 
         internal static ComponentListItemViewModel BuildTextReadWriteViewModel(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor,
             ToolboxItemFactory toolboxItemFactory)
         {
-            var descriptor = new TextRowDescriptor(toolParameterName, parameterDescriptor, toolboxItemFactory.DescriptorProvider)
+            var descriptor = ParameterGroupRow.Of(new NumericViewDescriptor(toolParameterName, parameterDescriptor, toolboxItemFactory.DescriptorProvider)
             {
                 UpdateContinuously = false,
                 ReadOnly = false
-            };
+            });
             return new ComponentListItemViewModel(TextReadWriteIdentifier, TextImageSource, toolboxItemFactory.Build(toolParameterName, parameterDescriptor, descriptor));
         }
 
@@ -159,12 +159,12 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         /// </summary>
         private ComponentListItemViewModel BuildTextWithUpDownButtonsViewModel(ToolboxItemFactory toolboxItemFactory)
         {
-            var descriptor = new TextRowDescriptor(ToolParameterName, _paramDescriptor, _descriptorProvider)
+            var descriptor = ParameterGroupRow.Of(new NumericViewDescriptor(ToolParameterName, _paramDescriptor, _descriptorProvider)
             {
                 UpdateContinuously = false,
                 ReadOnly = false,
-                ShowUpDownButtons = SpinEditTextBox.ShowButtons.LargeInc
-            };
+                AllowFastIncrement = true
+            });
             return new ComponentListItemViewModel(TextWithUpDownButtonsIdentifier, TextWithUpDownButtonsImageSource, toolboxItemFactory.Build(ToolParameterName, _paramDescriptor, descriptor));
         }
 
@@ -200,7 +200,7 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         /// </summary>
         private ComponentListItemViewModel BuildRoundGaugeViewModel(ToolboxItemFactory toolboxItemFactory)
         {
-            return new ComponentListItemViewModel(RoundGaugeIdentifier, RoundGaugeImageSource, toolboxItemFactory.Build(ToolParameterName, _paramDescriptor, new RoundGaugePanelDescriptor(ToolParameterName, _paramDescriptor, _descriptorProvider)));
+            return new ComponentListItemViewModel(RoundGaugeIdentifier, RoundGaugeImageSource, toolboxItemFactory.Build(ToolParameterName, _paramDescriptor, new RoundGaugePanelDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _paramDescriptor, _descriptorProvider)));
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq.Expressions;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
+using Obtanix.Utility;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolDesigner.ParameterTree;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {

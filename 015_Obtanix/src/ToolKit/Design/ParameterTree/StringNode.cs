@@ -44,8 +44,6 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         public StringNode(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
         {
             ToolParameterName = toolParameterName;
-            // Used only for the toolbox item's parameter map; the string row descriptors are built
-            // from the name alone.
             _paramDescriptor = paramDescriptor;
         }
 
@@ -67,18 +65,18 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         public IControlDescriptor CreateDefaultReadOnlyControlDescriptor()
         {
             // A read-only row refreshes continuously so the shown text follows the device value.
-            return new StringRowDescriptor(ToolParameterName)
+            return ParameterGroupRow.Of(new StringViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _paramDescriptor)
                        {
                            UpdateContinuously = true,
                            ReadOnly = true
-                       };
+                       });
         }
 
         public IControlDescriptor CreateDefaultReadWriteControlDescriptor()
         {
             // Left with the StringRowDescriptor defaults, unlike the read-only row, which sets
             // both flags explicitly.
-            return new StringRowDescriptor(ToolParameterName);
+            return ParameterGroupRow.Of(new StringViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _paramDescriptor));
         }
 
         public void AddReadOnlyComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels, ToolboxItemFactory toolboxItemFactory)

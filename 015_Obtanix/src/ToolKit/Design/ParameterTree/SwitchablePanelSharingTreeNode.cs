@@ -1,5 +1,4 @@
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.Tool.SwitchablePanel;
 using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Design.ParameterTree

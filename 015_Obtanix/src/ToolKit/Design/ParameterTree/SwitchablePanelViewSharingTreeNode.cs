@@ -1,4 +1,3 @@
-using Obtanix.ToolKit.Tool.SwitchablePanel;
 using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Design.ParameterTree

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using Obtanix.DataAccess;
+using Obtanix.Localize;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolDesigner.ParameterTree;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {
@@ -44,7 +46,8 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         protected override IControlDescriptor CreateDefaultControlDescriptor()
         {
             // A 2D table always uses this one control, whatever the parameter's access.
-            return new LookupTable2DDescriptor(ToolParameterName, _lookupTableDescriptor);
+            return new LookupTable2DDescriptor(new LocalizedString(_lookupTableDescriptor.IndexArrayDescriptors[0].Name.LastSubName),
+                new LocalizedString(_lookupTableDescriptor.OutputArrayDescriptor.Name.LastSubName), ToolParameterName, _lookupTableDescriptor);
         }
 
         protected override void AddComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels, ToolboxItemFactory toolboxItemFactory)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolKit.Tool.NumericView;
 using ParameterDescriptor = Obtanix.Sid.Descriptors.ParameterDescriptor;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
@@ -56,11 +57,11 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         public IControlDescriptor CreateDefaultReadOnlyControlDescriptor()
         {
             // Time spans are shown as plain read-only text that refreshes continuously.
-            return new TextRowDescriptor(ToolParameterName, _paramDescriptor, _descriptorProvider)
+            return ParameterGroupRow.Of(new NumericViewDescriptor(ToolParameterName, _paramDescriptor, _descriptorProvider)
             {
                 UpdateContinuously = true,
                 ReadOnly = true
-            };
+            });
         }
 
         /// <summary>

@@ -3,6 +3,8 @@ using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolDesigner.ParameterTree;
+using DelimitedNameTree = Obtanix.ToolDesigner.ParameterTree.DelimitedNameTree;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {internal class TouchComponentBuildingTreeNodeFactory:DelimitedNameTree.IParameterTreeNodeFactory

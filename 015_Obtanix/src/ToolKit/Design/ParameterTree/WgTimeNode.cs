@@ -68,22 +68,22 @@ namespace Obtanix.ToolKit.Design.ParameterTree
         {
             // A read-only row refreshes continuously so the displayed time tracks the device
             // value.
-            return new DateTimeRowDescriptor(ToolParameterName, _paramDescriptor)
+            return ParameterGroupRow.Of(new DateTimeViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _paramDescriptor)
                        {
                            UpdateContinuously = true,
                            ReadOnly = true
-                       };
+                       });
         }
 
         public IControlDescriptor CreateDefaultReadWriteControlDescriptor()
         {
             // An editable row does not refresh continuously, so a live update does not overwrite
             // what the user is typing.
-            return new DateTimeRowDescriptor(ToolParameterName, _paramDescriptor)
+            return ParameterGroupRow.Of(new DateTimeViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _paramDescriptor)
                        {
                            UpdateContinuously = false,
                            ReadOnly = false
-                       };
+                       });
         }
 
         public void AddReadOnlyComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels, ToolboxItemFactory toolboxItemFactory)

@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Obtanix.DataSerialization;
+using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
 
@@ -13,7 +14,8 @@ namespace Obtanix.ToolKitCore.Tool.Serialization
     /// Resolves the JSON contracts of a tool document: the default contracts, with each
     /// property of a node type handed to the resolvers of that type, which decide whether it is
     /// written (empty children, help information left out, the properties of an unused value
-    /// source).
+    /// source). The SID's types are [Serializable] classes without JSON attributes: as in a binary
+    /// tool file, their fields are written.
     /// </summary>
     public class ToolDocumentContractResolver : DefaultContractResolver
     {
@@ -27,6 +29,18 @@ namespace Obtanix.ToolKitCore.Tool.Serialization
             new KeyValuePair<Type, IJsonContractResolver>(typeof(LookupTable3DChartDescriptor), new LookupTable3DChartDescriptorContractResolver())
         };
 
+        private readonly FieldsContractResolver _sidTypesResolver = new FieldsContractResolver();
+
+        protected override JsonContract CreateContract(Type objectType)
+        {
+            var contract = base.CreateContract(objectType);
+            if ((contract is JsonObjectContract || contract is JsonStringContract) && objectType.IsSerializable && objectType.Assembly == typeof(ParameterName).Assembly)
+            {
+                return _sidTypesResolver.CreateFieldsContract(objectType);
+            }
+            return contract;
+        }
+
         protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
         {
             var properties = base.CreateProperties(type, memberSerialization);
@@ -38,6 +52,19 @@ namespace Obtanix.ToolKitCore.Tool.Serialization
                 }
             }
             return properties;
+        }
+
+        private class FieldsContractResolver : DefaultContractResolver
+        {
+            public FieldsContractResolver()
+            {
+                IgnoreSerializableAttribute = false;
+            }
+
+            public JsonObjectContract CreateFieldsContract(Type objectType)
+            {
+                return CreateObjectContract(objectType);
+            }
         }
     }
 }

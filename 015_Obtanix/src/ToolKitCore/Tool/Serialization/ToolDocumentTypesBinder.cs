@@ -86,10 +86,10 @@ namespace Obtanix.ToolKitCore.Tool.Serialization
                 typeof (LocalizedEnumeration),
                 typeof (EnumerationDescriptor),
                 typeof (LocalizedEnumeration.Element),
-                typeof (EnumerationView.EnumerationViewDescriptor),
+                typeof (ToolKit.Tool.EnumerationView.EnumerationViewDescriptor),
                 typeof (NumberFormat),
 
-                typeof (NumericView.NumericViewDescriptor),
+                typeof (ToolKit.Tool.NumericView.NumericViewDescriptor),
                 typeof (StaticImageDescriptor),
                 typeof (ParameterGroupDescriptor),
                 typeof (Array1DDescriptor),
