@@ -13,7 +13,7 @@ namespace Obtanix.Settings
     /// differ, settings only one of them holds, and settings that could not be carried from one
     /// to the other. A conversion fills it as it builds the reference from the other file.
     /// </summary>
-    public class SettingsFileDifference
+    public partial class SettingsFileDifference
     {
         private readonly List<ValueDifference> _valueDifferences = new List<ValueDifference>();
         private readonly List<BaseNameDifference> _unmatchedReferenceSettings = new List<BaseNameDifference>();

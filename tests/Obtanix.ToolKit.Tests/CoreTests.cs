@@ -3,10 +3,10 @@ using System.ComponentModel.Design;
 using System.Drawing;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
-using System.Linq;
 using Moq;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Tests;
@@ -18,8 +18,8 @@ using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Serialization;
 using Obtanix.ToolKitCore.Tool.Serialization;
-using Obtanix.Utility;
 using Obtanix.ToolKitCore.ToolValidation;
+using Obtanix.Utility;
 using Xunit;
 
 namespace Obtanix.ToolKit.Tests
@@ -79,6 +79,86 @@ namespace Obtanix.ToolKit.Tests
             var session = new TestSession(_device, _sid);
             session.Connect();
             return new ParameterDocument(new ToolDeviceToSidSpecificationsMap(_deviceName, _sid), session, new TestParameterBuilder(), null, NullChangeStatus.SINGLETON);
+        }
+
+        private sealed class ToolProvider : IToolDocumentProvider
+        {
+            public ToolDocument ToolDocument { get; private set; }
+
+            public event Action NewToolDocumentOpened;
+
+            public event Action ToolDocumentOpened;
+
+            public event Action<ToolDocument> ToolDocumentClosed;
+
+            public void New(ToolDocument toolDocument)
+            {
+                ToolDocument = toolDocument;
+                NewToolDocumentOpened?.Invoke();
+            }
+        }
+
+        /// <summary>The number format class of version 13 files.</summary>
+        [Serializable]
+        private sealed class Version13Format : ISerializable
+        {
+            public void GetObjectData(SerializationInfo info, StreamingContext context)
+            {
+                info.AddValue("_numberFormat", "f3");
+            }
+        }
+
+        /// <summary>A round gauge as version 13 wrote it.</summary>
+        private sealed class Version13RoundGauge : ISerializationSurrogate
+        {
+            public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+            {
+                info.AddValue("_format", new Version13Format());
+                info.AddValue("Bounds", new Rectangle(10, 20, 150, 150));
+                info.AddValue("_identifierLabel.Text", "Pressure");
+                info.AddValue("_roundGauge.Units", "bar");
+                info.AddValue("_roundGauge.ParameterName", new ParameterName("Speed"));
+                info.AddValue("_roundGauge.MaximumValue", 250f);
+                info.AddValue("_roundGauge.MinimumValue", 5f);
+                info.AddValue("_roundGauge.Multiplier", 1f);
+                info.AddValue("_roundGauge.NeedleColor", Color.Red);
+                info.AddValue("_roundGauge.SweepColor", Color.Lime);
+            }
+
+            public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector) => throw new NotSupportedException();
+        }
+
+        private sealed class Version13Names : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName) => throw new NotSupportedException();
+
+            public override void BindToName(Type serializedType, out string assemblyName, out string typeName)
+            {
+                assemblyName = null;
+                typeName = null;
+                if (serializedType == typeof(Version13Format))
+                {
+                    assemblyName = "ToolKit, Version=1.0.13.0, Culture=neutral, PublicKeyToken=null";
+                    typeName = "Obtanix.ToolKit.Tool.FormatClass";
+                }
+            }
+        }
+
+        private static string Json(ToolDocument tool)
+        {
+            using (var stream = new MemoryStream())
+            {
+                new ToolDocumentJsonSerializer().Serialize(tool, tool.ToolProperties, stream);
+                return Encoding.UTF8.GetString(stream.ToArray());
+            }
+        }
+
+        private static MemoryStream Header(FormattedStream.FormatTypes type, int version)
+        {
+            var stream = new MemoryStream();
+            new FormattedStream(stream, type, version).Write(new byte[16], 0, 16);
+            stream.Position = 0;
+            return stream;
         }
 
         [Fact]
@@ -158,86 +238,6 @@ namespace Obtanix.ToolKit.Tests
             Assert.Equal("Page 'Pump' Visibility Configuration parameter '" + new ToolParameterName(_deviceName, missing.Name) + "' not found in sid.", result.ValidationMessage);
             Assert.Equal("Service", result.GroupName);
             Assert.Equal("Online View", result.MainGroupName);
-        }
-    
-        private sealed class ToolProvider : IToolDocumentProvider
-        {
-            public ToolDocument ToolDocument { get; private set; }
-
-            public event Action NewToolDocumentOpened;
-
-            public event Action ToolDocumentOpened;
-
-            public event Action<ToolDocument> ToolDocumentClosed;
-
-            public void New(ToolDocument toolDocument)
-            {
-                ToolDocument = toolDocument;
-                NewToolDocumentOpened?.Invoke();
-            }
-        }
-
-        /// <summary>The number format class of version 13 files.</summary>
-        [Serializable]
-        private sealed class Version13Format : ISerializable
-        {
-            public void GetObjectData(SerializationInfo info, StreamingContext context)
-            {
-                info.AddValue("_numberFormat", "f3");
-            }
-        }
-
-        /// <summary>A round gauge as version 13 wrote it.</summary>
-        private sealed class Version13RoundGauge : ISerializationSurrogate
-        {
-            public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
-            {
-                info.AddValue("_format", new Version13Format());
-                info.AddValue("Bounds", new Rectangle(10, 20, 150, 150));
-                info.AddValue("_identifierLabel.Text", "Pressure");
-                info.AddValue("_roundGauge.Units", "bar");
-                info.AddValue("_roundGauge.ParameterName", new ParameterName("Speed"));
-                info.AddValue("_roundGauge.MaximumValue", 250f);
-                info.AddValue("_roundGauge.MinimumValue", 5f);
-                info.AddValue("_roundGauge.Multiplier", 1f);
-                info.AddValue("_roundGauge.NeedleColor", Color.Red);
-                info.AddValue("_roundGauge.SweepColor", Color.Lime);
-            }
-
-            public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector) => throw new NotSupportedException();
-        }
-
-        private sealed class Version13Names : SerializationBinder
-        {
-            public override Type BindToType(string assemblyName, string typeName) => throw new NotSupportedException();
-
-            public override void BindToName(Type serializedType, out string assemblyName, out string typeName)
-            {
-                assemblyName = null;
-                typeName = null;
-                if (serializedType == typeof(Version13Format))
-                {
-                    assemblyName = "ToolKit, Version=1.0.13.0, Culture=neutral, PublicKeyToken=null";
-                    typeName = "Obtanix.ToolKit.Tool.FormatClass";
-                }
-            }
-        }
-
-        private static string Json(ToolDocument tool)
-        {
-            using (var stream = new MemoryStream())
-            {
-                new ToolDocumentJsonSerializer().Serialize(tool, tool.ToolProperties, stream);
-                return Encoding.UTF8.GetString(stream.ToArray());
-            }
-        }
-
-        private static MemoryStream Header(FormattedStream.FormatTypes type, int version)
-        {
-            var stream = new MemoryStream();
-            new FormattedStream(stream, type, version).Write(new byte[16], 0, 16);
-            stream.Position = 0;
-            return stream;
         }
 
         [Fact]

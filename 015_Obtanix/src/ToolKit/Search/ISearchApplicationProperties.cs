@@ -17,16 +17,6 @@ namespace Obtanix.ToolKit.Search
 
         bool SearchUseRegularExpressions { get; set; }
 
-        /// <summary>
-        /// AllProperties or Identifier: what a search in design mode looks in.
-        /// </summary>
-        SearchScopeEnum SearchDesignModeLookIn { get; set; }
-
-        /// <summary>
-        /// AllProperties or Identifier: what a search in run mode looks in.
-        /// </summary>
-        SearchScopeEnum SearchRunModeLookIn { get; set; }
-
         bool SearchDesignModeAllProperties { get; set; }
 
         bool SearchDesignModeIdentifier { get; set; }

@@ -47,6 +47,7 @@ namespace Obtanix.ToolKit.Tool
         public ToolControlViewModelBase.IdentifierPosition IdentifierPosition => m_descriptor.IdentifierPosition;
         public int MaxCharacterCount => m_descriptor.MaxCharacterCount;
         public bool AutoSizeValue => m_descriptor.AutoSizeValue;
+        public int LayoutVersion => GetService(typeof(ILayoutVersionProvider)) is ILayoutVersionProvider layoutVersionProvider ? layoutVersionProvider.LayoutVersion : -1;
         protected override string GetWriteConstraintString(IBasicOrArrayParameter parameter) => parameter.GetWriteConstraintString(null, null);
         public bool IsRowLayout => m_descriptor.IsParentedBy(typeof(ParameterGroupDescriptor));
         public StringEditorViewModel StringEditorViewModel { get; }
