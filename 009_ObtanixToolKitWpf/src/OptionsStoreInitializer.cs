@@ -51,11 +51,11 @@ namespace Obtanix.ToolKitWpf
 
         private void ResetToolOptionsLoadStatus()
         {
-            UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.NotLoaded;
+            UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.NotInitialized;
 
             if (_isDeveloperLicenseAuthorized)
             {
-                DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.NotLoaded;
+                DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.NotInitialized;
             }
         }
 
@@ -68,7 +68,7 @@ namespace Obtanix.ToolKitWpf
                 if (UserOptionsStore.Singleton.OptionFileExists(filePathAndName))
                 {
                     UserOptionsStore.Singleton.LoadOptionsFromFile(filePathAndName);
-                    UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.Loaded;
+                    UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.InitializedFromOptionFile;
                 }
                 else
                 {
@@ -94,7 +94,7 @@ namespace Obtanix.ToolKitWpf
                 if (DeveloperOptionsStore.Singleton.OptionFileExists(filePathAndName))
                 {
                     DeveloperOptionsStore.Singleton.LoadOptionsFromFile(filePathAndName);
-                    DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.Loaded;
+                    DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.InitializedFromOptionFile;
                 }
                 else
                 {
@@ -114,7 +114,7 @@ namespace Obtanix.ToolKitWpf
         private void LoadDefaultDeveloperOptions()
         {
             DeveloperOptionsStore.Singleton.LoadDefaultOptions();
-            DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.Default;
+            DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.InitializedDefault;
         }
 
         /// <summary>
@@ -137,12 +137,12 @@ namespace Obtanix.ToolKitWpf
                 UserOptionsStore.Singleton.Options.UseDefaultPort = WpfApplicationProperties.Singleton.UseDefaultPort;
                 UserOptionsStore.Singleton.Options.NetworkProperties = GetNetworkProperties();
 
-                UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.Migrated;
+                UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.InitializedFromWpf;
             }
             catch (Exception ex)
             {
                 UserOptionsStore.Singleton.LoadDefaultOptions();
-                UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.Default;
+                UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.InitializedDefault;
                 System.Diagnostics.Trace.WriteLine("Loading User Options file from WpfApplicationProperties failed with message: " + ex.Message + "\n" + ex.StackTrace);
             }
         }

@@ -141,6 +141,10 @@ namespace Obtanix.ToolKitWpf
             FileManagementService.ToolDocumentOpened += ToolDocumentOpened;
             FileManagementService.NewToolDocumentOpened += ToolDocumentOpened;
             AddService(typeof(FileManagementService), FileManagementService);
+            // Settings files and their editors (the settings commands, the comparison, the ToolKit
+            // API) go through it; its editors run on this, the UI, thread.
+            AddService(typeof(ISettingsManagerService), new SettingsManagerService(userInteraction, this,
+                new DispatcherSynchronizeInvoke(System.Windows.Threading.Dispatcher.CurrentDispatcher)));
 
             if(_license.IsAdvancedLicenseAuthorized)
                 AddService(typeof(IGapApiService), new GapApiService());
@@ -148,6 +152,8 @@ namespace Obtanix.ToolKitWpf
             // A path is passed only when there is exactly one argument. Two or more arguments give
             // null.
             MainViewModel = vMBuilder.GetMainViewModel(this, ProductName, FileManagementService, startupArgs.Length == 1 ? startupArgs[0] : null);
+            // The device wizards (settings load, application load) run over the main window.
+            AddService(typeof(ISettingsActionProvider), new Wizard.WizardActions(this, MainViewModel.StatusBarViewModel, _telemetry));
 
             // Activation completes later through one of the two callbacks, and both use
             // MainViewModel, so it must be assigned first. Until then no SharedSerialClient is

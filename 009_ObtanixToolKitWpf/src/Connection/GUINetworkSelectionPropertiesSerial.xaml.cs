@@ -1,12 +1,6 @@
-using Obtanix.ToolKit.ConnectionManagerInterfaces;
-using Obtanix.ToolKitWpf.Parameters;
 using System.Windows;
 using System.Windows.Controls;
-using Obtanix.ToolKit.Serial;
 using Obtanix.ToolKitWpf.Controls;
-using Obtanix.ToolKit.Communications.MDN;
-using Obtanix.Utility.Logging;
-using Obtanix.ToolKit.Connections;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKitWpf.Dialogs;
 

@@ -1,14 +1,8 @@
-using Obtanix.ToolKitWpf.Parameters;
-using Obtanix.ToolKit.MDN;
 using System.Windows;
 using System.Windows.Controls;
-using Obtanix.ToolKit.Communications.MDN;
 using Obtanix.ToolKitWpf.Controls;
 using Obtanix.ToolKit.Communications;
 using System.Windows.Threading;
-using Obtanix.Utility.Logging;
-using Obtanix.ToolKit.Connections;
-using Obtanix.ToolKit.ConnectionManagerInterfaces;
 
 namespace Obtanix.ToolKitWpf.Connection
 {

@@ -1,13 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using Obtanix.ToolKit.Connections;
-using Obtanix.ToolKit.ConnectionManagerInterfaces;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
-using Obtanix.ToolKit.Serial;
 using Obtanix.ToolKitWpf.Controls;
 using Obtanix.ToolKit.Communications;
-using Obtanix.ToolKit.XcpUtility;
 
 namespace Obtanix.ToolKitWpf.Connection
 {    /// <summary>

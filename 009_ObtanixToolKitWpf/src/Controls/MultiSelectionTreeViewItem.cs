@@ -13,6 +13,17 @@ namespace Obtanix.ToolKitWpf.Controls
         private bool _signalOnMouseUp;
 
         /// <summary>
+        /// The children are laid out in the panel the searchable parameter tree brings items into
+        /// view with, at every level of the tree.
+        /// </summary>
+        static MultiSelectionTreeViewItem()
+        {
+            var itemsPanel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(MyVirtualizingStackPanel)));
+            itemsPanel.Seal();
+            ItemsPanelProperty.OverrideMetadata(typeof(MultiSelectionTreeViewItem), new FrameworkPropertyMetadata(itemsPanel));
+        }
+
+        /// <summary>
         /// Gets the immediate parent ItemsControl of this object
         /// </summary>
         public ItemsControl ParentItemsControl

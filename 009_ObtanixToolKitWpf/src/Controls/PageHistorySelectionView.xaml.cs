@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using Obtanix.ToolKit.Navigation;
 
 namespace Obtanix.ToolKitWpf.Controls
 {
@@ -7,12 +9,17 @@ namespace Obtanix.ToolKitWpf.Controls
     /// </summary>
     public partial class PageHistorySelectionView : UserControl
     {
-        /// <summary>
-        /// Only loads the XAML; no behaviour is added here.
-        /// </summary>
         public PageHistorySelectionView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A page chosen in the history is shown.
+        /// </summary>
+        private void HistoryPage_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as PageHistoryViewModel)?.ShowHistoryPage(((FrameworkElement)sender).DataContext);
         }
     }
 }

@@ -1,4 +1,3 @@
-using Obtanix.ToolKitWpf.Common;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

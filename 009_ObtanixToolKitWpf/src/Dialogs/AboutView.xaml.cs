@@ -1,5 +1,4 @@
 using System.Windows;
-using Obtanix.ToolKitWpf.Services;
 
 namespace Obtanix.ToolKitWpf.Dialogs
 {

@@ -1,3 +1,5 @@
+using System.Windows;
+
 namespace Obtanix.ToolKitWpf.Dialogs
 {
     public partial class LocalizationAddInSelectionView : CustomWindow
@@ -10,6 +12,18 @@ namespace Obtanix.ToolKitWpf.Dialogs
         public LocalizationAddInSelectionView()
         {
             InitializeComponent();
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// OK accepts the add-in chosen.
+        /// </summary>
+        private void OkClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
         }
 
         #endregion

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Obtanix.ToolKitWpf.ConfigurationManager.Models;
-using Logger = Obtanix.Utility.Logging.Logger;
 
 namespace Obtanix.ToolKitWpf.Dialogs
 {

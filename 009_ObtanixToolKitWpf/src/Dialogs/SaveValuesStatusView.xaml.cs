@@ -1,7 +1,5 @@
 using System.Windows;
-using System.Windows.Controls;
-using Obtanix.ToolKitWpf.Models;
-using Obtanix.ToolKitWpf.ViewModels;
+using Obtanix.ToolKit;
 
 namespace Obtanix.ToolKitWpf.Dialogs
 {
@@ -10,18 +8,24 @@ namespace Obtanix.ToolKitWpf.Dialogs
 	/// </summary>
 	public partial class SaveValuesStatusView : CustomWindow
 	{
-
 		#region SaveValuesStatusView
-		/// <summary>
-		/// The status layout comes from the XAML that InitializeComponent loads; this class adds no
-		/// behaviour of its own.
-		/// </summary>
+
 		public SaveValuesStatusView()
 		{
 			InitializeComponent();
 		}
+
 		#endregion SaveValuesStatusView
 
-		
+		/// <summary>
+		/// OK closes the dialog as accepted once saving is no longer under way.
+		/// </summary>
+		private void OkClick(object sender, RoutedEventArgs e)
+		{
+			if (DataContext is SaveValuesStatusViewModel viewModel && viewModel.CanCloseByOk())
+			{
+				DialogResult = true;
+			}
+		}
 	}
 }

@@ -1,5 +1,4 @@
 using System.Windows;
-using Obtanix.ToolKitWpf.Models;
 using Obtanix.ToolKitWpf.ViewModels;
 
 namespace Obtanix.ToolKitWpf.Dialogs

@@ -1,8 +1,6 @@
-using Obtanix.ToolKitWpf.Settings;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Ribbon;
-using Obtanix.Utility;
+using Obtanix.ToolKitWpf.ViewModels.Ribbon;
 
 namespace Obtanix.ToolKitWpf.Ribbon
 {
@@ -18,6 +16,17 @@ namespace Obtanix.ToolKitWpf.Ribbon
         public PageNavBar()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A page chosen in the back or forward list is shown by going back or forward to it.
+        /// </summary>
+        private void HistoryPage_Click(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is MainWindowToolBarViewModel toolBarViewModel)
+            {
+                toolBarViewModel.PageHistoryViewModel.ShowHistoryPage(((FrameworkElement)sender).DataContext);
+            }
         }
     }
 }

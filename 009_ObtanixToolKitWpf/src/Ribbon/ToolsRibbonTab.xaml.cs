@@ -1,4 +1,3 @@
-using DataAccess;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Ribbon;

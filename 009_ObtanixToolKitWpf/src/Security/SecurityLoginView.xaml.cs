@@ -19,6 +19,17 @@ namespace Obtanix.ToolKitWpf.Security
       /// Makes the window 500 units tall when it shows a PreconnectionSecurityViewModel. Other view
       /// models keep their height.
       /// </summary>
+      /// <summary>
+      /// Logs in with the credentials entered; the dialog closes once the login is accepted.
+      /// </summary>
+      private void LogInButton_Click(object sender, RoutedEventArgs e)
+      {
+         if (DataContext is SecurityLoginViewModel securityLoginViewModel)
+            securityLoginViewModel.LogIn();
+         else if (DataContext is PreconnectionSecurityViewModel preconnectionSecurityViewModel)
+            preconnectionSecurityViewModel.LogIn();
+      }
+
       void SecurityLoginView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
       {
          if (this.DataContext is PreconnectionSecurityViewModel)

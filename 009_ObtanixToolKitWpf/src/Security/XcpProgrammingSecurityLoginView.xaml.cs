@@ -1,10 +1,10 @@
 #region using
 
 using System.Windows;
+using Obtanix.ToolKit.Security;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Obtanix.Settings;
-using Obtanix.Settings.XCP;
 
 #endregion
 
@@ -89,6 +89,12 @@ namespace Obtanix.ToolKitWpf.Security
         private void PasswordTextBox_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             PasswordTextBox.SelectAll();
+        }
+
+        /// <summary>The user picks the seed-and-key library of the device.</summary>
+        private void BrowseButton_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as XcpProgrammingSecurityLoginViewModel)?.BrowseForSecurityDll();
         }
 
         private void XcpProgrammingSecurityLoginView_Loaded(object sender, RoutedEventArgs e)

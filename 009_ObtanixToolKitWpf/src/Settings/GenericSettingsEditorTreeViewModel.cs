@@ -19,6 +19,9 @@ using Obtanix.Utility;
 
 namespace Obtanix.ToolKitWpf.Settings
 {
+    // The parameter tree of the settings editors is 015's (Obtanix.ToolDesigner), not the designer's of this assembly.
+    using ToolDesigner = Obtanix.ToolDesigner;
+
     public class GenericSettingsEditorTreeViewModel : ToolKit.Tool.ComponentViewModelBase, ToolDesigner.ParameterTree.DelimitedNameTree.IParameterTreeNodeFactory, ISettingsColumnsConfigurationViewModel
     {
         #region Constructors

@@ -191,7 +191,7 @@ namespace Obtanix.ToolKitWpf.Settings
     public bool IsPartialAllowed
     {
       // False when there is no conversion result.
-      get { return _conversionResult?.TargetSidDocument.AllowPartialSettingsCreation == PartialSettingsAllowed.PartialAllowed; }
+      get { return _conversionResult?.TargetSidDocument.AllowPartialSettingsCreation == PartialSettingsAllowed.Allow; }
     }
 #endregion Public properties
 
@@ -213,7 +213,7 @@ namespace Obtanix.ToolKitWpf.Settings
     /// </summary>
     public void AddAllUnmappedSettings()
     {
-      _conversionResult.AddAllUnmappedSettings();
+      _conversionResult.CompleteConversion();
       // Remembered so that a later unmap keeps the added settings instead of removing them from a
       // partial target.
       _unmappedSettingsAddedByUser = true;
@@ -331,7 +331,7 @@ namespace Obtanix.ToolKitWpf.Settings
     public bool CanSaveFile1NameDifferences()
     {
       // Requires at least one unmatched setting and a file that does not forbid partial settings.
-      return _settingsFileDifference.UnmatchedOtherSettings.Count > 0 && _file1.PartialSettingsCreationAllowed != PartialSettingsAllowed.PartialNotAllowed;
+      return _settingsFileDifference.UnmatchedOtherSettings.Count > 0 && _file1.PartialSettingsCreationAllowed != PartialSettingsAllowed.NotAllowed;
     }
 
     /// <summary>
@@ -352,7 +352,7 @@ namespace Obtanix.ToolKitWpf.Settings
 
         // The new partial file is built on file 2 and holds the parameters of file 1's unmatched
         // settings.
-        SettingsFile file = new SettingsFile(_file2, _settingsFileDifference.UnmatchedOtherSettings.Select(nameDifference => nameDifference.Parameter).ToList());
+        SettingsFile file = new SettingsFile(_file2, _settingsFileDifference.UnmatchedOtherSettings.Select(nameDifference => _file1.GetIParameter(nameDifference.Descriptor.Name)).ToList());
         file.FilePath = fileToSave;
         // The wait ends and the recent-files menu updates only on success; the error callback only
         // reports, leaving the wait to the caller's handler.
@@ -379,7 +379,7 @@ namespace Obtanix.ToolKitWpf.Settings
     public bool CanSaveFile2NameDifferences()
     {
       // Same rule as for file 1, applied to the reference side.
-      return _settingsFileDifference.UnmatchedReferenceSettings.Count > 0 && _file2.PartialSettingsCreationAllowed != PartialSettingsAllowed.PartialNotAllowed;
+      return _settingsFileDifference.UnmatchedReferenceSettings.Count > 0 && _file2.PartialSettingsCreationAllowed != PartialSettingsAllowed.NotAllowed;
     }
 
     /// <summary>
@@ -398,7 +398,7 @@ namespace Obtanix.ToolKitWpf.Settings
         }
 
         // Mirrors file 1's save: built on file 1 with the unmatched reference settings.
-        SettingsFile file = new SettingsFile(_file1, _settingsFileDifference.UnmatchedReferenceSettings.Select(nameDifference => nameDifference.Parameter).ToList());
+        SettingsFile file = new SettingsFile(_file1, _settingsFileDifference.UnmatchedReferenceSettings.Select(nameDifference => _file2.GetIParameter(nameDifference.Descriptor.Name)).ToList());
         file.FilePath = fileToSave;
         file.Save(() =>
           {

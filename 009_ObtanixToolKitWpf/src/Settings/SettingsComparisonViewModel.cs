@@ -12,7 +12,7 @@ using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Settings;
-using Obtanix.ToolKitWpf.Controls.StatusDisplay;
+using Obtanix.ToolKitWpf.Controls;
 using Obtanix.ToolKitWpf.Settings.Resolution;
 using Obtanix.ToolKitWpf.ViewModels;
 using Obtanix.ToolKitWpf.Wizard;

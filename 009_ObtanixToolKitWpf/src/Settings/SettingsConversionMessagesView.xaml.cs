@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Obtanix.ToolKitWpf.WSControl;
 using System.Windows.Threading;
 using Obtanix.SettingsConversion;
 using Obtanix.ToolKitWpf.Controls;

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using Obtanix.Localize;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKitWpf.Converters;
 
 namespace Obtanix.ToolKitWpf.Tool
 {

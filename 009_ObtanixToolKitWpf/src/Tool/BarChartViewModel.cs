@@ -234,6 +234,11 @@ namespace Obtanix.ToolKitWpf.Tool
                 ? new Thickness(0, 0, -4, 0)
                 : new Thickness(0, 0, 8, 0);
 
+        /// <summary>
+        /// The tool's layout version; -1 when the services hold no ILayoutVersionProvider.
+        /// </summary>
+        public int LayoutVersion => GetService(typeof(ILayoutVersionProvider)) is ILayoutVersionProvider layoutVersionProvider ? layoutVersionProvider.LayoutVersion : -1;
+
         public Thickness ChartMargin
         {
             get

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using Obtanix.ToolKitWpf.ParameterControl;
 
 using SciChart.Charting.Visuals.Annotations;
 namespace Obtanix.ToolKitWpf.Tool

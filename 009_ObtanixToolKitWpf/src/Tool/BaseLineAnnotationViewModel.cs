@@ -10,6 +10,7 @@ using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit;
+using ValueSource = Obtanix.ToolKit.Tool.ValueSource;
 
 namespace Obtanix.ToolKitWpf.Tool
 {
@@ -102,7 +103,7 @@ namespace Obtanix.ToolKitWpf.Tool
         {
             // Only a waveform parameter with both names set is registered; any other source
             // unregisters and drops the parameter.
-            if( _valueSourceDescriptor.Source == ValueSource.WaveformParameter && 
+            if( _valueSourceDescriptor.Source == ValueSource.Parameter && 
                 _valueSourceDescriptor.ParameterName != null &&
                 _valueSourceDescriptor.DeviceName != null )
             {
@@ -126,7 +127,7 @@ namespace Obtanix.ToolKitWpf.Tool
         {
             get
             {
-                if (_valueSourceDescriptor.Source == ValueSource.ConstantValue)
+                if (_valueSourceDescriptor.Source == ValueSource.Constant)
                 {
                     // A constant source never reads the parameter.
                     return (double)_valueSourceDescriptor.ConstantValue;

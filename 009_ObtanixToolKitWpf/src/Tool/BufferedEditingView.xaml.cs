@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Obtanix.ToolKitWpf.Utility;
 using SciChart.Wpf.UI.Transitionz;
-using ToolKitWin;
 using Obtanix.ToolKitWpf.ToolDesigner.Designers;
 using System.Windows.Automation;
 using System.Windows.Automation.Peers;

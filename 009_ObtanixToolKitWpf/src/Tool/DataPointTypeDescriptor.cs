@@ -33,8 +33,8 @@ namespace Obtanix.ToolKitWpf.Tool
             // Registers providers on the two descriptor instances so the property grid edits each
             // one as a numeric variable or constant. The provider is added each time a descriptor
             // is built.
-            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(pagesViewModel, null, ValueSourceModes.NumericVariableOrConstant), dataPoint.XDescriptor);
-            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(pagesViewModel, null, ValueSourceModes.NumericVariableOrConstant), dataPoint.YDescriptor);
+            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(pagesViewModel), dataPoint.XDescriptor);
+            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(pagesViewModel), dataPoint.YDescriptor);
 
             // The names "XDescriptor" and "YDescriptor" must match DataPoint property names and
             // the mapping keys set in the constructor.

@@ -6,7 +6,7 @@ using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKitWpf.Tool
 {
-    public partial class DateTimeView : UserControl, IParameterGroupRowView
+    public partial class DateTimeView : UserControl, IParameterGroupRowView, IValuePositioner
     {
         private const double DefaultValueWidth = 170;
 

@@ -9,7 +9,7 @@ using Obtanix.ToolKit.Tool.EnumerationView;
 
 namespace Obtanix.ToolKitWpf.Tool
 {
-    public partial class EnumerationViewControl : UserControl, IParameterGroupRowView, IDisposable
+    public partial class EnumerationViewControl : UserControl, IParameterGroupRowView, IValuePositioner, IDisposable
     {
         private const int LegacyDefaultValueWidth = 91;
         private const int EmptyComboBoxWidth = 30;

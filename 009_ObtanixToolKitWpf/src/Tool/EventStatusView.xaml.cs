@@ -77,7 +77,7 @@ namespace Obtanix.ToolKitWpf.Tool
             _movingColumnIndex = e.Column.DisplayIndex;
         }
 
-        EventStatusViewModel EventStatusViewModel { get { return (EventStatusViewModel)DataContext; } }
+        EventStatusViewModel EventStatusViewModel { get { return DataContext as EventStatusViewModel; } }
 
         /// <summary>
         /// Rebuilds the grid columns: the help template column first, then one text column per
@@ -275,6 +275,22 @@ namespace Obtanix.ToolKitWpf.Tool
             }
 
             _dataGrid.Columns.Clear();
+        }
+
+        private void _exportButton_Click( object sender, RoutedEventArgs e )
+        {
+            EventStatusViewModel?.Export();
+        }
+
+        /// <summary>
+        /// A command button sends its command for the selected events (or for all).
+        /// </summary>
+        private void _commandButton_Click( object sender, RoutedEventArgs e )
+        {
+            if ( ( (FrameworkElement)sender ).DataContext is CommandButtonViewModel commandButton && commandButton.CanExecute() )
+            {
+                commandButton.Execute();
+            }
         }
 
         /// <summary>

@@ -10,6 +10,19 @@ namespace Obtanix.ToolKitWpf.Tool
    /// </summary>
    public partial class LogicManagerEditPanel
    {
+      /// <summary>
+      /// Enables the panel's choices while the logic manager is not read only.
+      /// </summary>
+      public static readonly System.Windows.Data.IValueConverter NotConverter = new InverseBooleanConverter();
+
+      /// <summary>
+      /// Takes the delays still being typed into the edited logic, as leaving their boxes would.
+      /// </summary>
+      public void CommitPendingEdits()
+      {
+         System.Windows.Data.BindingOperations.GetBindingExpression(_delayOnTextBox, TextBox.TextProperty)?.UpdateSource();
+         System.Windows.Data.BindingOperations.GetBindingExpression(_delayOffTextBox, TextBox.TextProperty)?.UpdateSource();
+      }
 
       #region event handlers
 

@@ -23,6 +23,19 @@ namespace Obtanix.ToolKitWpf.Tool
       }
 
       #endregion public LogicManagerEditView()
+
+      /// <summary>
+      /// OK closes the dialog as accepted once the edited logic is valid and differs from the
+      /// device's; the caller then writes it. Cancel (IsCancel) closes it as declined.
+      /// </summary>
+      private void _okButton_Click(object sender, System.Windows.RoutedEventArgs e)
+      {
+         var viewModel = DataContext as ToolKit.Tool.LogicManagerEditPanelViewModel;
+         if (viewModel != null && viewModel.CanWriteValue())
+         {
+            DialogResult = true;
+         }
+      }
    }
 
    #endregion public class LogicManagerEditView : CustomWindow

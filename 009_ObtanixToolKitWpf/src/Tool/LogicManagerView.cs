@@ -27,6 +27,17 @@ namespace Obtanix.ToolKitWpf.Tool
 
       #endregion public LogicManagerView()
 
+      /// <summary>
+      /// The edit button opens the logic manager's edit dialog, which writes the edited logic.
+      /// </summary>
+      private void _editButton_Click(object sender, System.Windows.RoutedEventArgs e)
+      {
+         if (DataContext is LogicManagerViewModel viewModel && viewModel.CanEdit())
+         {
+            viewModel.Edit(null);
+         }
+      }
+
       #region IRunModeSelectable Members
 
       /// <summary>

@@ -75,7 +75,7 @@ namespace Obtanix.ToolKitWpf.Tool
 
             // Values are only checked and committed while the parameter status is Okay; otherwise
             // the text is left alone and the event goes on.
-            if (NumericEditorViewModel != null && NumericEditorViewModel.Status == DataAccess.ParameterStatus.Okay)
+            if (NumericEditorViewModel != null && NumericEditorViewModel.Status == DataAccess.ParameterStatus.Connected)
             {
                 if (!NumericEditorViewModel.CanCommitValue(_inputTextBox.Text))
                 {
@@ -150,6 +150,34 @@ namespace Obtanix.ToolKitWpf.Tool
                     e.Handled = true;
                     cmd.Execute(null, this);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The spin buttons step the value by the descriptor's slow or fast percentage of the
+        /// parameter's range; the button's tag names the step.
+        /// </summary>
+        private void _spinButton_Click(object sender, RoutedEventArgs e)
+        {
+            var viewModel = NumericEditorViewModel;
+            if (viewModel == null || viewModel.Status != DataAccess.ParameterStatus.Connected)
+            {
+                return;
+            }
+            switch ((string)((FrameworkElement)sender).Tag)
+            {
+                case "SlowIncrement":
+                    viewModel.IncrementSlow();
+                    break;
+                case "SlowDecrement":
+                    viewModel.DecrementSlow();
+                    break;
+                case "FastIncrement":
+                    viewModel.IncrementFast();
+                    break;
+                case "FastDecrement":
+                    viewModel.DecrementFast();
+                    break;
             }
         }
 

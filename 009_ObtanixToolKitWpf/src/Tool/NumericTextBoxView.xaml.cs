@@ -62,7 +62,7 @@ namespace Obtanix.ToolKitWpf.Tool
             }
 
             // Verify we have our view model
-            if (!(DataContext is NumericTextBoxViewModel viewModel) || viewModel.Status != ParameterStatus.Valid)
+            if (!(DataContext is ArrayGridViewModel viewModel) || viewModel.Status != ParameterStatus.Connected)
             {
                 // No commit happens unless the parameter status is Valid.
                 return true;
@@ -173,7 +173,7 @@ namespace Obtanix.ToolKitWpf.Tool
                 return;
             }
 
-            if (!(DataContext is NumericTextBoxViewModel numericTextBoxViewModel))
+            if (!(DataContext is ArrayGridViewModel numericTextBoxViewModel))
             {
                 return;
             }

@@ -10,7 +10,7 @@ namespace Obtanix.ToolKitWpf.Tool
     public partial class NumericViewControl : IParameterGroupRowView, IValuePositioner, IDisposable
     {
         public static readonly DependencyProperty ValueWidthProperty = DependencyProperty.Register("ValueWidth", typeof(GridLength), typeof(NumericViewControl));
-        public static readonly DependencyProperty IdentifierWidthProperty = DependencyProperty.Register("IdentifierWidth", typeof(GridLength), typeof(NumericViewControl), new PropertyMetadata());
+        public static readonly DependencyProperty IdentifierWidthProperty = DependencyProperty.Register("IdentifierWidth", typeof(GridLength), typeof(NumericViewControl), new PropertyMetadata(new GridLength(1, GridUnitType.Star)));
 
         public NumericViewControl()
         {

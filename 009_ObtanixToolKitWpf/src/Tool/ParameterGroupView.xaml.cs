@@ -70,8 +70,8 @@ namespace Obtanix.ToolKitWpf.Tool
 
             AllowDrop = true;
 
-            _parameterGroupViewModel.ChildAdded += AddVisualChild;
-            _parameterGroupViewModel.ChildRemoved += RemoveVisualChild;
+            ((IContainerViewModel)_parameterGroupViewModel).ChildAdded += AddVisualChild;
+            ((IContainerViewModel)_parameterGroupViewModel).ChildRemoved += RemoveVisualChild;
 
             // Groups saved with a layout version below 1 are always auto-sized on first render,
             // whatever the caller passed.
@@ -87,8 +87,8 @@ namespace Obtanix.ToolKitWpf.Tool
             // the rows.
             if (_isDisposed) return;
             _isDisposed = true;
-            _parameterGroupViewModel.ChildAdded -= AddVisualChild;
-            _parameterGroupViewModel.ChildRemoved -= RemoveVisualChild;
+            ((IContainerViewModel)_parameterGroupViewModel).ChildAdded -= AddVisualChild;
+            ((IContainerViewModel)_parameterGroupViewModel).ChildRemoved -= RemoveVisualChild;
 
             // Bindings are cleared before the rows are disposed, so no binding on this grid
             // updates while its rows' data contexts are being released.
@@ -193,7 +193,7 @@ namespace Obtanix.ToolKitWpf.Tool
         {
             // The insert position is the descriptor's index within the group, so the visual order
             // follows the model order.
-            InsertVisualChild(controlDescriptor, _parameterGroupViewModel.Descriptor.IndexOf((Node)controlDescriptor));
+            InsertVisualChild(controlDescriptor, ((Node)_parameterGroupViewModel.Descriptor).IndexOf((Node)controlDescriptor));
         }
 
         public void InsertVisualChild(IControlDescriptor controlDescriptor, int index)
@@ -209,7 +209,9 @@ namespace Obtanix.ToolKitWpf.Tool
             // every child.
             CreateRowDefinition(childComponent);
             _localAddRemove = true;
-            _rowsGrid.Children.Insert(index, childComponent);
+            // The rows of an existing group come in any order; the grid row, not the place in
+            // the collection, puts each row where its descriptor stands.
+            _rowsGrid.Children.Insert(Math.Min(Math.Max(index, 0), _rowsGrid.Children.Count), childComponent);
             VisualChildAdded?.Invoke(childComponent);
             _localAddRemove = false;
             // Every row is renumbered after an insert, because the new child shifts the grid row
@@ -295,7 +297,7 @@ namespace Obtanix.ToolKitWpf.Tool
             var node = (Node)row.Tag;
             // The grid row comes from the descriptor index, so the row's Tag must be a node of
             // this group.
-            SetRow(row, _parameterGroupViewModel.Descriptor.IndexOf(node));
+            SetRow(row, ((Node)_parameterGroupViewModel.Descriptor).IndexOf(node));
         }
 
         #endregion

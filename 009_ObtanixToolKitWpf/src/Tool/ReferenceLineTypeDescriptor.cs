@@ -10,8 +10,8 @@ using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.ReferenceLine;
 using Obtanix.ToolKit.ToolGraph;
-using Obtanix.ToolKitWpf.Helpers;
 using Obtanix.Utility;
+using ValueSource = Obtanix.ToolKit.Tool.ValueSource;
 
 namespace Obtanix.ToolKitWpf.Tool
 {

@@ -1,11 +1,8 @@
 using System.ComponentModel;
 using Obtanix.Localize;
-using Obtanix.ServiceToolApi;
-using Obtanix.ServiceToolApi.Helpers;
 using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Tool;
 using Obtanix.Utility;
-using Obtanix.Utility.License;
 
 namespace Obtanix.ToolKitWpf.Tool
 {

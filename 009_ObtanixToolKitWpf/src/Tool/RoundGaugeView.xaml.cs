@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKitWpf.Tool
 {
@@ -43,6 +44,38 @@ namespace Obtanix.ToolKitWpf.Tool
             this.SweepStartAngle = 45;
             this.SweepDegrees = 270;
             this.FontFamily = new FontFamily("Segoe UI");
+            this.DataContextChanged += this.OnDataContextChanged;
+            this.Loaded += (sender, e) => this.Redraw();
+        }
+
+        private RoundGaugeViewModel _viewModel;
+
+        /// <summary>
+        /// The gauge is drawn again whenever its view model says the value, the scale or the
+        /// colours changed.
+        /// </summary>
+        private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (_viewModel != null)
+            {
+                _viewModel.GaugeChanged -= this.Redraw;
+            }
+            _viewModel = e.NewValue as RoundGaugeViewModel;
+            if (_viewModel != null)
+            {
+                _viewModel.GaugeChanged += this.Redraw;
+            }
+            this.Redraw();
+        }
+
+        private void Redraw()
+        {
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.BeginInvoke(new System.Action(this.Redraw));
+                return;
+            }
+            this._surface.Draw(this, _viewModel);
         }
 
         public string TemplateName

@@ -1,8 +1,6 @@
 using System.ComponentModel;
 using Obtanix.Localize;
-using Obtanix.ServiceToolApi;
 using Obtanix.ToolKit.Tool;
-using Obtanix.Utility.License;
 
 namespace Obtanix.ToolKitWpf.Tool
 {

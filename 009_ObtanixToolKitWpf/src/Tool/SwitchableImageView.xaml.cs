@@ -3,9 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKitWpf.Controls;
-using Obtanix.ToolKitWpf.DotNetCore;
-using Obtanix.ToolKitWpf.ToolServices;
-using Obtanix.ToolKitWpf.Utility.Serialization;
 
 namespace Obtanix.ToolKitWpf.Tool
 {

@@ -12,10 +12,6 @@ using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKitWpf.Converters;
 using Obtanix.ToolKitWpf.Controls;
-using Obtanix.ToolKitWpf.DotNetCore;
-using Obtanix.ToolKitWpf.ToolServices;
-using Obtanix.ToolKitWpf.ToolServices.ToolDesignerServices;
-using Obtanix.ToolKitWpf.Utility.Serialization;
 
 namespace Obtanix.ToolKitWpf.Tool
 {

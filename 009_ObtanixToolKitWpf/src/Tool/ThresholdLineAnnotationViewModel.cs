@@ -6,6 +6,7 @@ using Obtanix.DataAccess;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
 using Color = System.Windows.Media.Color;
+using ColorRepresentations = Obtanix.ToolKit.ColorRepresentations;
 
 namespace Obtanix.ToolKitWpf.Tool
 {

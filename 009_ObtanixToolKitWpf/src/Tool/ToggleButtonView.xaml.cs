@@ -4,8 +4,6 @@ using System.Windows.Controls.Primitives;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKitWpf.Controls;
-using Obtanix.ToolKitWpf.DotNetCore;
-using Obtanix.ToolKitWpf.ToolServices;
 using Obtanix.ToolKitWpf.Utility;
 
 namespace Obtanix.ToolKitWpf.Tool

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKitWpf.Controls;
-using Obtanix.ToolKitWpf.DotNetCore;
 using Obtanix.ToolKitWpf.Utility;
 
 namespace Obtanix.ToolKitWpf.Tool

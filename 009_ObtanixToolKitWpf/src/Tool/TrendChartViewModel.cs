@@ -706,11 +706,9 @@ namespace Obtanix.ToolKitWpf.Tool
                 // properties are read separately through TypeDescriptor. PlotRemoved removes the
                 // same pair.
                 TypeDescriptor.AddProvider(
-                    TypeDescriptorFactoryProvider.GetFactoryFor(_pagesViewModel, ServiceProvider,
-                        TypeDescriptorFactory.TypeDescriptionType.Coercive), plot);
+                    TypeDescriptorFactoryProvider.GetFactoryFor(_pagesViewModel, ServiceProvider), plot);
                 TypeDescriptor.AddProvider(
-                    TypeDescriptorFactoryProvider.GetFactoryFor(_pagesViewModel, ServiceProvider,
-                        TypeDescriptorFactory.TypeDescriptionType.Coercive), plot.PlotScale);
+                    TypeDescriptorFactoryProvider.GetFactoryFor(_pagesViewModel, ServiceProvider), plot.PlotScale);
             }
             // The live flag is passed as a delegate, so each plot view model reads the current
             // value instead of the value at the moment the plot was added.

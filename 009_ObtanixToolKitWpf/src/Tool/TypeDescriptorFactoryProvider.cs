@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Navigation;
+using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKitWpf.Tool
 {

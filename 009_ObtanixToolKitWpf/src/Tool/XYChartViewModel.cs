@@ -12,7 +12,6 @@ using Obtanix.ToolKit;
 using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Gradients;
 using Obtanix.ToolKit.LineStyles;
-using Obtanix.ToolKit.SettingsXml;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.PlottingData;
 using Orientation = System.Windows.Controls.Orientation;

@@ -11,7 +11,6 @@ using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Search;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
-using Obtanix.ToolKit.ToolScripting;
 using Obtanix.ToolKitWpf.Commands;
 using Obtanix.ToolKitWpf.Tool;
 using Obtanix.ToolKitWpf.ToolDesigner.Designers;

@@ -5,7 +5,6 @@ using Obtanix.ToolKit;
 using Obtanix.ToolKit.Design;
 using Obtanix.ToolKit.Telemetry;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKitWpf.ToolDesigner.Layout.Providers;
 using Obtanix.ToolKitWpf.ToolDesigner.ToolTree;
 using Obtanix.ToolKitWpf.ToolDesigner.ViewModels;
 

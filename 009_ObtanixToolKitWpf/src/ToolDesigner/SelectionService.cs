@@ -590,8 +590,8 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             // afterwards.
             if (!_isResizingLeft)
             {
-                // Begin is called on every resize step but End only once on completion; Designer
-                // is relied on to fold repeated begins into one operation.
+                // Begin is called on every resize step but End only once on completion; only the
+                // first step begins the undo step.
                 BeginAggregatingChangeOperations(ResizeOperationText);
                 if (RightResizeRequested != null) RightResizeRequested(args);
                 if (ResizeRequestFinished != null) ResizeRequestFinished(args);
@@ -720,35 +720,41 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
         #region Begin/End Aggregate Methods (Private)
 
         /// <summary>
-        /// Only the parent of the first selected designer that has one is used, so all selected
-        /// items share one undo group even when their parents differ.
+        /// The parent designer whose undo step a resize or rotation is recorded in, from its first
+        /// step until it completes.
+        /// </summary>
+        private IContainerDesigner _aggregatingParentDesigner;
+
+        /// <summary>
+        /// Every resize or rotation step calls this and only completion ends it, so the step is
+        /// begun once: on the parent of the first selected designer that has one, so all selected
+        /// items share one undo step even when their parents differ.
         /// </summary>
         private void BeginAggregatingChangeOperations(string operationText)
         {
+            if (_aggregatingParentDesigner != null)
+            {
+                return;
+            }
             foreach (Designer designer in CurrentSelectedDesigners)
             {
                 if (designer.ParentDesigner != null)
                 {
-                    designer.ParentDesigner.BeginAggregatingChangeOperations(operationText);
+                    _aggregatingParentDesigner = designer.ParentDesigner;
+                    _aggregatingParentDesigner.BeginAggregatingChangeOperations(operationText);
                     break;
                 }
             }
         }
 
         /// <summary>
-        /// Must pick the same parent as BeginAggregatingChangeOperations; if the selection changes
-        /// between the two calls, a different parent may receive the End.
+        /// Ends the step on the parent that began it, even if the selection changed meanwhile.
         /// </summary>
         private void EndAggregatingChangeOperations()
         {
-            foreach (Designer designer in CurrentSelectedDesigners)
-            {
-                if (designer.ParentDesigner != null)
-                {
-                    designer.ParentDesigner.EndAggregatingChangeOperations();
-                    break;
-                }
-            }
+            var parentDesigner = _aggregatingParentDesigner;
+            _aggregatingParentDesigner = null;
+            parentDesigner?.EndAggregatingChangeOperations();
         }
 
         #endregion

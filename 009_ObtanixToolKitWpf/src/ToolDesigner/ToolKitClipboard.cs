@@ -216,7 +216,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
         Obtanix.DataAccess.Serialization.DocumentSerializationContext,
         ISerializationEngineTypeProvider
     {
-        public ToolKitClipboardSerializationContext() : base() { }
+        public ToolKitClipboardSerializationContext() : base(ToolDocument.CurrentVersion) { }
 
         /// <summary>
         /// Reports the engine type used while deserializing from the clipboard.

@@ -423,7 +423,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             return (offlineEditorNode != null) && (System.Array.IndexOf(navigationNodes, offlineEditorNode) != (navigationNodes.Length -1));
         }
 
-        public void Select(object owner, object selection)
+        public void Select(object owner, object selection = null)
         {
             _navigationOrClearInProcess = true;
 

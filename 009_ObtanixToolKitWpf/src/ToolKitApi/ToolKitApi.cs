@@ -198,7 +198,7 @@ namespace Obtanix.ToolKitWpf.ToolKitApi
             // ReSharper disable once PossibleNullReferenceException
             if (_network.OwnsSession(device.Session))
             {
-                if (device.Session.Security.AuthenticationType == SecurityDescriptor.AuthenticationTypes.AccountBased)
+                if (device.Session.Security.AuthenticationType == SecurityDescriptor.AuthenticationTypes.Account)
                 {
                     var operation = new AccountBasedSecurityLoginOperation(device.Session, new AccountBasedSecurityCredentials(_connectToTcpIpCommand.UserName, _connectToTcpIpCommand.Password));
                     // The success and failure callbacks are empty. The result of the login is not
@@ -206,14 +206,14 @@ namespace Obtanix.ToolKitWpf.ToolKitApi
                     device.Security.LogIn(operation, () => { }, _ => { });
                     return true;
                 }
-                if (device.Session.Security.AuthenticationType == SecurityDescriptor.AuthenticationTypes.PasswordBased)
+                if (device.Session.Security.AuthenticationType == SecurityDescriptor.AuthenticationTypes.Password)
                 {
                     var operation = ((IPasswordLevelSecurityLoginOperationFactory)device.Session.Security).CreateLoginOperation();
                     // If several security levels share the requested name, the last one wins. If
                     // none matches, Level stays null and false is returned.
                     foreach (var securityLevel in device.Session.SidDocument.SecurityDescriptor.SecurityLevels)
                     {
-                        if (securityLevel.Name.Equals(_connectToTcpIpCommand.UserName))
+                        if (securityLevel.Value.Equals(_connectToTcpIpCommand.UserName))
                         {
                             operation.Level = securityLevel;
                         }
@@ -228,7 +228,7 @@ namespace Obtanix.ToolKitWpf.ToolKitApi
             return false;
         }
 
-        private AccountBasedSecurityCredentials ProvideAccountBasedSecurityCredentials(ISession session)
+        private AccountBasedSecurityCredentials ProvideAccountBasedSecurityCredentials(DataAccess.ISession session)
         {
             // ReSharper disable once PossibleNullReferenceException
             if (_network.OwnsSession(session))
@@ -274,7 +274,7 @@ namespace Obtanix.ToolKitWpf.ToolKitApi
                     // ReSharper disable PossibleNullReferenceException (Won't be null)
                     isConnectedToTcpIpCommand.IsConnected = _network != null && _network.Devices.Count() > 0 && _network.Devices[0].Session != null
                         && _network.Devices[0].Session is Session session && session.IsConnected
-                        && session.Connection is Connection connection && connection.IpAddress.Equals(isConnectedToTcpIpCommand.IpAddress);
+                        && session.Connection is Servlink.Tcp.Connection connection && connection.IpAddress.Equals(isConnectedToTcpIpCommand.IpAddress);
                     // ReSharper restore PossibleNullReferenceException
                     isConnectedToTcpIpCommand.Result = ResultCode.Success;
                 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Obtanix.ServiceToolApi.Helpers;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKit.ToolOptions;

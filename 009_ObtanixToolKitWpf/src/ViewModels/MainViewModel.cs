@@ -7,13 +7,18 @@ using System.IO;
 using System.Windows.Input;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit;
+using Obtanix.ToolKit.Communications;
+using Obtanix.ToolKit.Interfaces;
+using Obtanix.ToolKit.Licensing;
 using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Telemetry;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKit.ToolGraph;
+using Obtanix.ToolKitWpf.Settings;
 using Obtanix.ToolKitWpf.ToolDesigner;
+using Obtanix.ToolKitWpf.ViewModels.Ribbon;
 
 namespace Obtanix.ToolKitWpf.ViewModels
 {
@@ -23,7 +28,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
     /// read through the services. It follows the tools the file management service opens and
     /// closes, and opens the file the application was started with once the window is up.
     /// </summary>
-    public class MainViewModel : INotifyPropertyChanged, IServiceProvider, IApplicationStateService, INetworkProvider, IComponentSelectionService, IDisposable
+    public partial class MainViewModel : INotifyPropertyChanged, IServiceProvider, IApplicationStateService, INetworkProvider, IComponentSelectionService,
+        IConnectionViewModel, ILicenseAuthorizationViewModel, IDisposable
     {
         private readonly IServiceContainer _serviceContainer;
         private readonly string _productName;
@@ -79,6 +85,16 @@ namespace Obtanix.ToolKitWpf.ViewModels
             _serviceContainer.AddService(typeof(PagesViewModel), PagesViewModel);
             SideTabViewModel = new SideTabViewModel(PagesViewModel, this, _userInteraction);
             StatusBarViewModel = new MainViewStatusBarViewModel(this);
+
+            // The ribbon and the bar below it: the tool files and their recently used lists, the
+            // page history, connecting, design mode, trend chart configurations and help.
+            ToolHelpProvider = new ToolHelpProvider(_fileManagementService);
+            _serviceContainer.AddService(typeof(IToolHelpProvider), ToolHelpProvider);
+            TrendingViewModel = new TrendingViewModel(_fileManagementService, () => (ITrendService)GetService(typeof(ITrendService)), _userInteraction);
+            RibbonViewModel = new MainWindowRibbonViewModel(_serviceContainer, () => Designing, CanReplace, _userInteraction, this,
+                SideTabViewModel.PageHistoryViewModel, PagesViewModel, _fileManagementService.ToolMruViewModel, _fileManagementService.SettingsMruViewModel,
+                _fileManagementService.DataLogMruViewModel, TrendingViewModel, this, ToolHelpProvider, AssociateSettings);
+            ToolBarViewModel = new MainWindowToolBarViewModel(_serviceContainer, _userInteraction, this, SideTabViewModel.PageHistoryViewModel, PagesViewModel);
 
             _fileManagementService.ToolDocumentOpened += ToolDocumentOpened;
             _fileManagementService.NewToolDocumentOpened += NewToolDocumentOpened;
@@ -165,6 +181,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 _userInteraction.Wait();
                 try
                 {
+                    // What was found in one mode is not what the other mode shows.
+                    CloseSearchView();
                     if (value)
                     {
                         GoToDesignMode();
@@ -178,6 +196,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 {
                     _userInteraction.StopWaiting();
                     SignalPropertyChanged(nameof(Designing));
+                    RibbonViewModel.DesigningChanged();
                     CommandManager.InvalidateRequerySuggested();
                 }
             }
@@ -192,6 +211,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
             set
             {
                 _configuringCommunications = value;
+                ConfiguringCommunicationsChanged();
                 SignalPropertyChanged(nameof(ConfiguringCommunications));
             }
         }
@@ -368,6 +388,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 PagesViewModel, _pageViewModel, this);
             SetMainWindowTitle(toolDocument.FileName);
             SignalPropertyChanged(nameof(IsQuickToolOpen));
+            // The side tabs are offered while a tool is open.
+            SideTabViewModel.ShowTabs = true;
             ToolOpen = true;
         }
 
@@ -378,6 +400,9 @@ namespace Obtanix.ToolKitWpf.ViewModels
         private void ToolDocumentClosing(ToolDocument toolDocument)
         {
             Designing = false;
+            CloseSearchView();
+            // The devices of the tool are disconnected with it.
+            Disconnect();
             ToolOpen = false;
             _pageViewModel?.Dispose();
             _pageViewModel = null;
@@ -390,6 +415,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
 
         private void ToolDocumentClosed(ToolDocument toolDocument)
         {
+            SideTabViewModel.ActiveTab = SideTab.None;
+            SideTabViewModel.ShowTabs = false;
             SideTabViewModel.ClearParameters();
             SetMainWindowTitle(null);
             SignalPropertyChanged(nameof(IsQuickToolOpen));
@@ -461,6 +488,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
             _fileManagementService.ToolDocumentClosing -= ToolDocumentClosing;
             _fileManagementService.ToolDocumentClosed -= ToolDocumentClosed;
             GoToRunMode();
+            ConfiguringCommunications = false;
+            DisposeRibbon();
             _pageViewModel?.Dispose();
             SideTabViewModel.Dispose();
             PagesViewModel.Dispose();

@@ -254,15 +254,15 @@ namespace Obtanix.ToolKitWpf.ViewModels
             // A 1 by 3 grid with the table, a 3-pixel splitter and the chart. Only the chart
             // column is set to star width.
             GridLayoutDescriptor gridLayoutDescriptor = new GridLayoutDescriptor(1, 3);
-            gridLayoutDescriptor.Rows[0].Height = new GridCellSize(1, GridCellSize.GridLengthUnit.Star);
-            gridLayoutDescriptor.Columns[2].Width = new GridCellSize(1, GridCellSize.GridLengthUnit.Star);
+            gridLayoutDescriptor.Rows[0].Height = new GridCellSize(1, GridCellSize.GridLengthUnit.Proportional);
+            gridLayoutDescriptor.Columns[2].Width = new GridCellSize(1, GridCellSize.GridLengthUnit.Proportional);
             gridLayoutDescriptor.AddChild(lookupTable2DDescriptor, 0, 0);
             gridLayoutDescriptor.AddChild(new GridSplitterDescriptor(new SerializableSize(3, Double.NaN)), 0, 1);
             gridLayoutDescriptor.AddChild(lookupTable2DChartDescriptor, 0, 2);
 
             // Links the table and chart through parameter name synchronization, so both are tied
             // to the same parameter.
-            gridLayoutDescriptor.AddParameterNameSynchronization(new List<Interfaces.IParameterNameSynchronizer>() { lookupTable2DDescriptor, lookupTable2DChartDescriptor });
+            gridLayoutDescriptor.AddParameterNameSynchronization(new List<IParameterNameSynchronizer>() { lookupTable2DDescriptor, lookupTable2DChartDescriptor });
 
 
             return gridLayoutDescriptor;
@@ -310,7 +310,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 gridLayoutDescriptor = CreateVerticalLayout(lookupTable3DDescriptor, lookupTable3DChartDescriptor);
             }
 
-            gridLayoutDescriptor.AddParameterNameSynchronization(new List<Interfaces.IParameterNameSynchronizer>() { lookupTable3DDescriptor, lookupTable3DChartDescriptor });
+            gridLayoutDescriptor.AddParameterNameSynchronization(new List<IParameterNameSynchronizer>() { lookupTable3DDescriptor, lookupTable3DChartDescriptor });
 
             return gridLayoutDescriptor;
         }
@@ -356,9 +356,9 @@ namespace Obtanix.ToolKitWpf.ViewModels
         public GridLayoutDescriptor CreateHorizontalLayout(ILayoutPropertyProvider lookupTableDescr, ILayoutPropertyProvider lookupTableChartDescr)
         {
             GridLayoutDescriptor gridLayoutDescriptor = new GridLayoutDescriptor(1, 3);
-            gridLayoutDescriptor.Columns[0].Width = new GridCellSize(0.5, GridCellSize.GridLengthUnit.Star);
-            gridLayoutDescriptor.Columns[2].Width = new GridCellSize(0.5, GridCellSize.GridLengthUnit.Star);
-            gridLayoutDescriptor.Rows[0].Height = new GridCellSize(1, GridCellSize.GridLengthUnit.Star);
+            gridLayoutDescriptor.Columns[0].Width = new GridCellSize(0.5, GridCellSize.GridLengthUnit.Proportional);
+            gridLayoutDescriptor.Columns[2].Width = new GridCellSize(0.5, GridCellSize.GridLengthUnit.Proportional);
+            gridLayoutDescriptor.Rows[0].Height = new GridCellSize(1, GridCellSize.GridLengthUnit.Proportional);
             gridLayoutDescriptor.AddChild(lookupTableDescr, 0, 0);
             gridLayoutDescriptor.AddChild(new GridSplitterDescriptor(new SerializableSize(3, Double.NaN)), 0, 1);
             gridLayoutDescriptor.AddChild(lookupTableChartDescr, 0, 2);
@@ -372,9 +372,9 @@ namespace Obtanix.ToolKitWpf.ViewModels
         public GridLayoutDescriptor CreateVerticalLayout(ILayoutPropertyProvider lookupTableDescr, ILayoutPropertyProvider lookupTableChartDescr)
         {
             GridLayoutDescriptor gridLayoutDescriptor = new GridLayoutDescriptor(3, 1);
-            gridLayoutDescriptor.Rows[0].Height = new GridCellSize(0.5, GridCellSize.GridLengthUnit.Star);
-            gridLayoutDescriptor.Rows[2].Height = new GridCellSize(0.5, GridCellSize.GridLengthUnit.Star);
-            gridLayoutDescriptor.Columns[0].Width = new GridCellSize(1, GridCellSize.GridLengthUnit.Star);
+            gridLayoutDescriptor.Rows[0].Height = new GridCellSize(0.5, GridCellSize.GridLengthUnit.Proportional);
+            gridLayoutDescriptor.Rows[2].Height = new GridCellSize(0.5, GridCellSize.GridLengthUnit.Proportional);
+            gridLayoutDescriptor.Columns[0].Width = new GridCellSize(1, GridCellSize.GridLengthUnit.Proportional);
             gridLayoutDescriptor.AddChild(lookupTableDescr, 0, 0);
             gridLayoutDescriptor.AddChild(new GridSplitterDescriptor(new SerializableSize(Double.NaN, 3)), 1, 0);
             gridLayoutDescriptor.AddChild(lookupTableChartDescr, 2, 0);

@@ -143,6 +143,26 @@ namespace Obtanix.ToolKitWpf.Views
             content.InputBindings.AddRange(MoveResize.MoveResizeInputBindings);
         }
 
+        private void Find_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = ViewModel != null && ViewModel.CanSearch();
+        }
+
+        private void Find_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ViewModel.Search();
+        }
+
+        private void Replace_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = ViewModel != null && ViewModel.CanReplace();
+        }
+
+        private void Replace_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ViewModel.Replace();
+        }
+
         /// <summary>
         /// A click anywhere in the scroll area returns focus to the page view so its key bindings
         /// stay active.

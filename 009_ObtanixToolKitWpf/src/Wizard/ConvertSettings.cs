@@ -69,7 +69,7 @@ namespace Obtanix.ToolKitWpf.Wizard
             _conversionFinished = conversionFinished;
             _conversionFailed = conversionFailed;
             _settingsConversionMessagesView = new SettingsConversionMessagesView();
-            _settingsConversionMessagesViewModel = new SettingsConversionMessagesViewModel(terminatePollingWhenErrorsFound: false);
+            _settingsConversionMessagesViewModel = new SettingsConversionMessagesViewModel(showOkButton: false);
             _settingsViewFactory = (ISettingsViewFactory)serviceProvider.GetService(typeof(ISettingsViewFactory));
             _wizardUI = wizardUI;
             _sidPrompter = new SidPrompter(_serviceProvider, _wizardUI);

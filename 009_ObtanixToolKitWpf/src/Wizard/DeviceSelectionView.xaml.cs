@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using Obtanix.ToolKit.Wizard;
 
 
 namespace Obtanix.ToolKitWpf.Wizard
@@ -15,6 +17,12 @@ namespace Obtanix.ToolKitWpf.Wizard
         public DeviceSelectionView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>A double click on a device goes on with it, as Next does.</summary>
+        private void DeviceSelectionListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            (deviceSelectionListView.SelectedItem as DeviceViewModel)?.DoubleClicked();
         }
     }
 }

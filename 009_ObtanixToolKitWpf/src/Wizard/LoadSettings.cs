@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using Obtanix.DataAccess;
-using Obtanix.DataAccess.SettingsProcedure;
 using Obtanix.Settings;
-using Obtanix.Settings.Serialize;
-using Obtanix.Settings.Serialize.DataSerialization;
 using Obtanix.Sid;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Navigation;
@@ -15,12 +12,10 @@ using Obtanix.ToolKit.Security;
 using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKitWpf.Controls;
-using Obtanix.ToolKitWpf.Updates;
 using Obtanix.ToolKitWpf.Settings;
 using Obtanix.Utility;
 using Obtanix.ToolKitWpf.Security;
 using Obtanix.ToolKitWpf.Tool;
-using Obtanix.ServiceTool.Api;
 using Obtanix.SettingsConversion;
 using System.Windows.Controls;
 namespace Obtanix.ToolKitWpf.Wizard
@@ -96,7 +91,7 @@ namespace Obtanix.ToolKitWpf.Wizard
             _serviceProvider = serviceProvider;
             _settingsViewFactory = (ISettingsViewFactory)serviceProvider.GetService(typeof(ISettingsViewFactory));
             _settingsConversionMessagesView = new SettingsConversionMessagesView();
-            _settingsConversionMessagesViewModel = new SettingsConversionMessagesViewModel(flatList: false);
+            _settingsConversionMessagesViewModel = new SettingsConversionMessagesViewModel(showOkButton: false);
             _loadProcedure = new LoadSettingsProcedure(_settingsFile, parameterDocument, loadFinished, loadFailed, this, ToolKitApplication.SettingsConversionDirectory, true, true, _settingsConversionMessagesViewModel, writeNonDefaultSettingsOnly);
 
             _wizardUI = wizardUI;
@@ -248,7 +243,7 @@ namespace Obtanix.ToolKitWpf.Wizard
             _nextAction = NextAction_ContinueLoadAfterConversion;
             _wizardUI.NextButtonEnabled = _conversionResult.TargetIsComplete;
             var parameterDocumentUserRegistry = new ParameterDocumentUserRegistry();
-            var pagesViewModel = new PagesViewModel(_serviceProvider, _wizardUI.UserInteraction, uiDescriptorLocation: 0u);
+            var pagesViewModel = new PagesViewModel(_serviceProvider, _wizardUI.UserInteraction, minimumAllowedPages: 0u);
 
             var settingsPageViewModel =
                 new SettingsPageViewModel(pagesViewModel,

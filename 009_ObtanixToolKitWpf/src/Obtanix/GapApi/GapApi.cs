@@ -36,15 +36,19 @@ namespace Obtanix.GapApi
         /// Only blocks whose name ends with this are followed backwards by GetNextInput.
         /// </summary>
         private const string NameBlockName = "NAME";
-        private const string GapProgramPath = @"C:\Program Files (x86)\Obtanix\GAP4\GAP4.exe";
+        /// <summary>
+        /// GAP's install path under the 32-bit Program Files folder (C:\Program Files (x86)\Obtanix\GAP4\GAP4.exe
+        /// on Windows); elsewhere the folder is where the ProgramFiles(x86) environment variable points.
+        /// </summary>
+        private static readonly string GapProgramPath = Path.Combine(Environment.ExpandEnvironmentVariables("%ProgramFiles(x86)%"), "Obtanix", "GAP4", "GAP4.exe");
 
         private string _projectFileName;
         private GAPAPI.GAPAPIClient _gapApiClient;
         private IUserInteraction _userInteraction;
         private bool _createdNewGapInstance;
         /// <summary>
-        /// The factory is bound to the fixed install path, so a GAP installed elsewhere is neither
-        /// found by IsGapInstalled nor launched.
+        /// The factory is bound to the install path, so a GAP installed elsewhere is neither found
+        /// by IsGapInstalled nor launched.
         /// </summary>
         private readonly GAPAPI.GAPAPIClientFactory _gapApiClientFactory = new GAPAPI.GAPAPIClientFactory(GapProgramPath);
 
@@ -234,7 +238,7 @@ namespace Obtanix.GapApi
 
             // Any non-success code becomes an exception, unlike the unavailable case, which
             // returns null.
-            if (result.Result.ResultCode != GAPAPI.ResultCode.Success)
+            if (result.Result.ResultCode != GAPAPI.ResultCode.SUCCESS)
             {
                 throw new Exception(string.Format("GetBlockInputField for {0} failed with result code {1}", blockName, result.Result.ResultCode));
             }
@@ -275,7 +279,7 @@ namespace Obtanix.GapApi
 
             var result = await _gapApiClient.GetBlockNameAsync(fullFieldName);
 
-            if (result.Result.ResultCode != GAPAPI.ResultCode.Success)
+            if (result.Result.ResultCode != GAPAPI.ResultCode.SUCCESS)
             {
                 throw new Exception(string.Format("GetBlockName for {0} failed with result code {1}", fullFieldName, result.Result.ResultCode));
             }
@@ -295,7 +299,7 @@ namespace Obtanix.GapApi
 
             var result = await _gapApiClient.GetInputValueAsync(fullInputFieldName);
 
-            if (result.Result.ResultCode != GAPAPI.ResultCode.Success)
+            if (result.Result.ResultCode != GAPAPI.ResultCode.SUCCESS)
             {
                 throw new Exception(string.Format("GetInputValue for {0} failed with result code {1}", fullInputFieldName, result.Result.ResultCode));
             }
@@ -319,7 +323,7 @@ namespace Obtanix.GapApi
 
             var result = await _gapApiClient.GetBlockPropertiesAsync(blockName);
 
-            if (result.Result.ResultCode != GAPAPI.ResultCode.Success)
+            if (result.Result.ResultCode != GAPAPI.ResultCode.SUCCESS)
             {
                 throw new Exception(string.Format("GetBlockProperties for {0} failed with result code {1}", blockName, result.Result.ResultCode));
             }

@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using ToolKit;
 using Obtanix.ToolKitWpf.Settings;
-using Obtanix.Utility.CollectionTools;
 using Obtanix.ToolKitWpf.Controls;
 using ActiproSoftware.Windows.Controls.PropertyGrid.Editors;
 

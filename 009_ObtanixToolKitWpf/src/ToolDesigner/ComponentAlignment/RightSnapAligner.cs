@@ -1,7 +1,6 @@
 using Obtanix.ToolKitWpf.ToolDesigner.Adorners;
 using System.Windows;
 using System.Windows.Documents;
-using ToolKit;
 
 namespace Obtanix.ToolKitWpf.ToolDesigner.ComponentAlignment
 {

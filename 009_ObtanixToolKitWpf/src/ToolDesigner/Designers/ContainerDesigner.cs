@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
-using Obtanix.Sid.UserAccessLevel;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Fonts;
 using Obtanix.ToolKit.Tool;
@@ -20,6 +19,7 @@ using Obtanix.ToolKitWpf.ToolDesigner.ComponentAlignment;
 using Obtanix.ToolKitWpf.ToolDesigner.DragDrop;
 using Obtanix.ToolKitWpf.ViewModels;
 using Point = System.Windows.Point;
+using Page = Obtanix.ToolKit.Tool.Page;
 
 namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
 {

@@ -11,7 +11,6 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
     using ToolKit.ToolGraph;
 
     using Tool;
-    using ToolKit.ToolGraph.Serialization;
     using System.Windows.Documents;
 
     using ToolKit;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.Tool.Extensions;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKitWpf.ToolDesigner.Designers;
 

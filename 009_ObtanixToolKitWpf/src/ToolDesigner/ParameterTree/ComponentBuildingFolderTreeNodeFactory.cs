@@ -1,6 +1,7 @@
 using System.Windows;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolDesigner.ParameterTree;
+using DelimitedNameTree = Obtanix.ToolDesigner.ParameterTree.DelimitedNameTree;
 using Obtanix.DataAccess;
 using Obtanix.ToolKitWpf.ToolDesigner.DragDrop;
 

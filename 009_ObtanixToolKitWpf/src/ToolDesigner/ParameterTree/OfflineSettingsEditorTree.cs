@@ -152,11 +152,63 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ParameterTree
             parent.ChildNodes.Add(newNode);
         }
 
+        /// <summary>
+        /// The view reports the node that changed; the tree works on the path from the view down to
+        /// it: for an added node the path through its parents, for a removed one (no longer in the
+        /// view) the path of its tree node.
+        /// </summary>
+        private void ViewDescendantChanged(IToolGraphNode node, NodeChangeType changeType)
+        {
+            var nodeHierarchy = changeType == NodeChangeType.Removed ? GetTreeHierarchy(node) : GetGraphHierarchy(node);
+            if (nodeHierarchy != null)
+            {
+                ViewDescendantChanged(nodeHierarchy, changeType);
+            }
+        }
+
+        private IToolGraphNode[] GetGraphHierarchy(IToolGraphNode node)
+        {
+            var hierarchy = new List<IToolGraphNode>();
+            for (var current = node; current != null; current = current.Parents.FirstOrDefault())
+            {
+                hierarchy.Insert(0, current);
+                if (current == _currentView)
+                {
+                    return hierarchy.ToArray();
+                }
+            }
+            return null;
+        }
+
+        private IToolGraphNode[] GetTreeHierarchy(IToolGraphNode node)
+        {
+            foreach (var treeNode in this)
+            {
+                var path = new List<IToolGraphNode> { _currentView };
+                if (FindTreePath(treeNode, node, path))
+                {
+                    return path.ToArray();
+                }
+            }
+            return null;
+        }
+
+        private static bool FindTreePath(OfflineSettingsEditorTreeNode treeNode, IToolGraphNode node, List<IToolGraphNode> path)
+        {
+            path.Add(treeNode.GraphNode);
+            if (treeNode.GraphNode == node || treeNode.ChildNodes.Any(child => FindTreePath(child, node, path)))
+            {
+                return true;
+            }
+            path.RemoveAt(path.Count - 1);
+            return false;
+        }
+
         private void ViewDescendantChanged(IToolGraphNode[] nodeHierarchy, NodeChangeType changeType)
         {
             switch (changeType)
             {
-                case NodeChangeType.NodeAdded:
+                case NodeChangeType.Added:
                     // Only buttons trigger an insert; adding a container with no buttons leaves
                     // the tree unchanged.
                     if (!(nodeHierarchy[nodeHierarchy.Length - 1] is OfflineEditorButtonDescriptor))
@@ -167,7 +219,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ParameterTree
                     // view, is never turned into a node.
                     AddChild(nodeHierarchy);
                     return;
-                case NodeChangeType.NodeRemoved:
+                case NodeChangeType.Removed:
                     RemoveChild(nodeHierarchy);
                     return;
             }

@@ -4,6 +4,7 @@ using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolDesigner.ParameterTree;
+using DelimitedNameTree = Obtanix.ToolDesigner.ParameterTree.DelimitedNameTree;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Fonts;

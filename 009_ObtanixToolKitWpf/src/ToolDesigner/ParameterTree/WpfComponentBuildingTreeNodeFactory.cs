@@ -5,7 +5,6 @@ using Obtanix.DataAccess;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
-using Obtanix.ToolKit.Base;
 using Obtanix.ToolKit.Fonts;
 using Obtanix.ToolKit.Tool;
 

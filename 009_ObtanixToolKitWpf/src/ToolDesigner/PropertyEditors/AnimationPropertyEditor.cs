@@ -9,7 +9,6 @@ using ActiproSoftware.Windows.Input;
 using Obtanix.ToolKit.ImageRepresentations;
 using Obtanix.ToolKit.Design;
 using System.Reflection;
-using Obtanix.ToolKitWpf.Design;
 
 namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
 {

@@ -1,5 +1,4 @@
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKitWpf.ToolDesigner.Editor;
 using Obtanix.ToolKitWpf.Utility;
 using System;
 using System.ComponentModel;

@@ -108,8 +108,8 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         {
             get
             {
-                // True only for a single item whose action is SetPage.
-                return this._isMergedPropertyModel == false && this.NavigationAction == PageNavigationAction.SetPage;
+                // True only for a single item whose action is going to a page.
+                return this._isMergedPropertyModel == false && this.NavigationAction == PageNavigationAction.Page;
             }
         }
 

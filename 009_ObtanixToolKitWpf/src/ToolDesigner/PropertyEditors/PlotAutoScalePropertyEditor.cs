@@ -1,6 +1,5 @@
 using ActiproSoftware.Windows.Controls.Grids.PropertyData;
 using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
-using Obtanix.ToolKit.Assets;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKit.Tool;
 

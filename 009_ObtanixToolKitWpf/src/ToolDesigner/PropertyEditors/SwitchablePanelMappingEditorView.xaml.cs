@@ -14,5 +14,13 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Closes the dialog keeping the mapping as edited.
+        /// </summary>
+        private void OkButton_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 }

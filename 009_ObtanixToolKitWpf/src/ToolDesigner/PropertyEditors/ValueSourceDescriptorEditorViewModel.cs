@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using ActiproSoftware.Windows.Controls.Grids.PropertyData;
 using Obtanix.DataAccess;
-using Obtanix.Localize_Device;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolOptions;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.Tool.DescriptionVisitor;
 using Obtanix.ToolKit.Tool.ReferenceLine;
 using Obtanix.ToolKit.Tool.UndoRedo;
 

@@ -85,7 +85,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 
 			UserOptionsStore.Singleton.Options.CleanExpandedTreeItems(editorTreeNode.SettingsEditor);
 
-			_toolDocument.RemoveSettingsView(editorTreeNode.SettingsEditor);
+			_toolDocument.RemoveSettingsView((SettingsView)editorTreeNode.SettingsEditor);
 		}
 
 		public override bool IsImportViewsSupported => true;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.Tool.DescriptionVisitor;
 using Obtanix.ToolKitWpf.Tool;
 
 namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree

@@ -1,7 +1,6 @@
 using System.Linq;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.Tool.DescriptionVisitor;
 using Obtanix.ToolKit.Tool.UndoRedo;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKitWpf.Tool;

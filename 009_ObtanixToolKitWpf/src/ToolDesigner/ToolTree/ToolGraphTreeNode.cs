@@ -235,7 +235,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 
 			if ((Parent == null) || (!(Parent is IDesignerSelection)))
 			{
-				ToolKitSelectionService.NavigateToAndSelect(navigationStack, expandToolTreeNode: false);
+				ToolKitSelectionService.NavigateToAndSelect(navigationStack, initiatedOutsideToolTree: false);
 				return;
 			}
 
@@ -473,7 +473,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 			{
 			}
 
-			public VisualAttributes(Func<string> displayNameProvider, string imageResourceKey)
+			public VisualAttributes(Func<string> displayNameProvider, string imageResourceKey = null)
 			{
 				DisplayNameProvider = displayNameProvider;
 				ImageResourceKey = imageResourceKey;

@@ -6,6 +6,7 @@ using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.ReferenceLine;
 using Obtanix.ToolKit.ToolGraph;
+using EventStatusControl = Obtanix.ToolKit.Tool.EventStatusControl;
 
 namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 {

@@ -18,7 +18,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 		/// The parent is fixed for the node's lifetime; pass null only for a root, since
 		/// IsDeleteSupported reads Parent without a null check.
 		/// </summary>
-		public ToolTreeNode(Func<string> displayNameProvider, string imageResourceKey, ToolTreeNode parent)
+		public ToolTreeNode(Func<string> displayNameProvider, string imageResourceKey, ToolTreeNode parent = null)
 		{
 			_displayNameProvider = displayNameProvider;
 			ImageResourceKey = imageResourceKey;

@@ -5,20 +5,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
-using Obtanix.Sid.UserPreferences;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKit.Design;
-using Obtanix.ToolKit.Extensibility.Business;
-using Obtanix.ToolKit.Extensibility.Hardware;
 using Obtanix.ToolKit.Interfaces;
 using Obtanix.ToolKit.Mru;
 using Obtanix.ToolKit.Navigation;
-using Obtanix.ToolKit.OneClickLog;
-using Obtanix.ToolKit.Root;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolOptions;
-using Obtanix.ToolKit.Tracing;
 using Obtanix.ToolKitWpf.Commands;
 using Obtanix.ToolKitWpf.Tool;
 
@@ -120,6 +114,15 @@ namespace Obtanix.ToolKitWpf.ViewModels.Ribbon
         public void AssociateSettings()
         {
             _associateSettings?.Invoke();
+        }
+
+        /// <summary>
+        /// Shows the About dialog: the version, the part number and the licence, which can be
+        /// verified from there.
+        /// </summary>
+        public void ShowAbout()
+        {
+            _userInteraction.ShowDialog(new AboutViewModel(_serviceProvider));
         }
 
         /// <summary>

@@ -5,14 +5,11 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows;
-using Obtanix.DataAccess.Logging;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolOptions;
 using Obtanix.ToolKit.ToolOptions.Services;
-using Obtanix.ToolKit.Tracing;
 using Obtanix.ToolKitWpf.Commands;
-using Obtanix.ToolKitWpf.DataLogging;
 using Obtanix.ToolKitWpf.Tool;
 
 namespace Obtanix.ToolKitWpf.ViewModels.Ribbon

@@ -6,6 +6,7 @@ using Obtanix.ToolKit;
 using Obtanix.ToolKit.Design;
 using Obtanix.Sid;
 using Obtanix.DataAccess;
+using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKitWpf.ViewModels.Ribbon
 {

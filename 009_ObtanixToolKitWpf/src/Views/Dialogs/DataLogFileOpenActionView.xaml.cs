@@ -1,5 +1,4 @@
 using System.Windows;
-using DataAccess.Library;
 
 namespace Obtanix.ToolKitWpf.Views.Dialogs
 {

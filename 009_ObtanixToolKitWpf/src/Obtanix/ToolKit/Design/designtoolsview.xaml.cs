@@ -2,7 +2,6 @@ using Obtanix.ToolKit.ToolOptions;
 using Obtanix.ToolKitWpf;
 using Obtanix.ToolKitWpf.ToolDesigner;
 using Wpf=System.Windows;
-using Obtanix.ToolKitWpf.Controls.Diagram;
 using System.ComponentModel;
 using System.Windows.Controls;
 

@@ -9,6 +9,8 @@ using Obtanix.ToolKitWpf.Dialogs;
 using Obtanix.ToolKitWpf.Tool;
 using Obtanix.ToolKitWpf.ViewModels;
 using Obtanix.ToolDesigner.ParameterTree;
+using Obtanix.ToolKit.Settings;
+using SearchViewModel = Obtanix.ToolKitWpf.ViewModels.SearchViewModel;
 
 namespace Obtanix.ToolKit.Tool
 {
