@@ -13,6 +13,8 @@ using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.EnumerationView;
 using Obtanix.ToolKit.Tool.EventStatusControl;
 using Obtanix.ToolKit.Tool.NumericView;
+using Obtanix.ToolKit.Tool.OfflineEditorForm;
+using Obtanix.ToolKit.Tool.WpfToggleButton;
 using Obtanix.ToolKitWpf.Tool;
 
 namespace Obtanix.ToolKitWpf

@@ -42,7 +42,7 @@ namespace Obtanix.DataAccess
         public string LocalizedName
         {
             get { return _localizedName ?? _defaultName; }
-            set { _localizedName = value; }
+            set { _localizedName = value; OnRenamed(); }
         }
 
         public bool Equals(DeviceName other)

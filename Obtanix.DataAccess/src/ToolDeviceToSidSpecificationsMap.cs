@@ -46,7 +46,23 @@ namespace Obtanix.DataAccess
 
         public List<SidDescriptionToSidDocumentMap> SidDescriptionToSidDocumentMaps => _maps;
 
-        public SidDescriptionToSidDocumentMap DefaultSidDescriptionToSidDocumentMap => _maps.FirstOrDefault();
+        /// <summary>
+        /// The first map; a map made the default moves to the front.
+        /// </summary>
+        public SidDescriptionToSidDocumentMap DefaultSidDescriptionToSidDocumentMap
+        {
+            get { return _maps.FirstOrDefault(); }
+            set
+            {
+                if (value == null || ReferenceEquals(value, _maps.FirstOrDefault()))
+                {
+                    return;
+                }
+                _maps.Remove(value);
+                _maps.Insert(0, value);
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DefaultSidDescriptionToSidDocumentMap)));
+            }
+        }
 
         public IEnumerable<string> SidSpecifications => _maps.Select(map => map.Specification).Where(s => s != null);
 

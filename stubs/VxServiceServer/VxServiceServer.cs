@@ -113,6 +113,7 @@ namespace VxServiceServer
         private sealed class Link
         {
             public bool IsLoggedIn;
+            public string Account;
             public MemoryStream Update;
             public long UpdateLength;
         }
@@ -123,6 +124,7 @@ namespace VxServiceServer
             if (request[0] == "LOGIN" && request.Length == 3)
             {
                 link.IsLoggedIn = Accounts.TryGetValue(Uri.UnescapeDataString(request[1]), out password) && password == Uri.UnescapeDataString(request[2]);
+                link.Account = link.IsLoggedIn ? Uri.UnescapeDataString(request[1]) : null;
                 return link.IsLoggedIn ? "OK" : "ERROR Unknown account or wrong password";
             }
             if (!link.IsLoggedIn)
@@ -131,6 +133,13 @@ namespace VxServiceServer
             }
             switch (request[0])
             {
+                case "CHANGEPASSWORD":
+                    if (request.Length != 2)
+                    {
+                        break;
+                    }
+                    Accounts[link.Account] = Uri.UnescapeDataString(request[1]);
+                    return "OK";
                 case "GETCONTROLINFO":
                     string value;
                     return request.Length == 2 && ControlInfo.TryGetValue(request[1], out value) ? "OK " + Uri.EscapeDataString(value) : "ERROR No such control information";

@@ -32,7 +32,7 @@ namespace Obtanix.ToolKit.Tests
     /// thread, as on the application's UI thread.
     /// </summary>
     [Collection("SynchronizationContext")]
-    public class CommunicationsTests : IDisposable
+    public partial class CommunicationsTests : IDisposable
     {
         private static readonly TimeSpan Patience = TimeSpan.FromSeconds(30);
         private static readonly string OutputFolder = Path.GetDirectoryName(new Uri(typeof(CommunicationsTests).Assembly.CodeBase).LocalPath);

@@ -229,6 +229,23 @@ namespace Obtanix.ToolKit.Tests
         }
 
         [Fact]
+        public void TheToolPropertiesPanelOfTheHomePageIsCheckedForItsHeightOnly()
+        {
+            _tool.IncludeHomePageInOnlineViews();
+            _tool.ShowPropertiesOnHomePage = true;
+            var panel = _tool.ToolHomePage.Children.OfType<ToolPropertiesPanelDescriptor>().Single();
+            var rule = new InvalidSizeToolValidationRule(_tool, true, true);
+            // The panel spans the page: no width of its own.
+            Assert.Equal(0, panel.Size.Width);
+            Assert.Empty(rule.Validate());
+
+            panel.Height = 0;
+            Assert.Contains("Height value is set to '0'", Assert.Single(rule.Validate()).ValidationMessage);
+            _tool.ShowPropertiesOnHomePage = false;
+            Assert.Empty(_tool.ToolHomePage.Children);
+        }
+
+        [Fact]
         public void AVisibilityRuleOnAParameterTheSidLacksIsReportedWithItsFolder()
         {
             var missing = TestSid.Basic("Stopped", 0x600, new BooleanDescriptor(8));

@@ -80,7 +80,7 @@ namespace Obtanix.ToolKitWpf.Tool
             // A missing provider or missing document counts as not a quick tool, so the chart
             // falls back to the embedded type.
             bool isQuickTool = _toolDocumentProvider?.ToolDocument != null && _toolDocumentProvider.ToolDocument.IsQuickTool;
-            var type = isQuickTool ? TrendChartViewModel.TrendType.Quick : TrendChartViewModel.TrendType.Embedded;
+            var type = isQuickTool ? TrendChartViewModel.TrendType.QuickTrend : TrendChartViewModel.TrendType.Embedded;
             viewModel = new TrendChartViewModel(trendChartDescriptor
                                                 , userInteraction
                                                 , serviceProvider

@@ -135,7 +135,7 @@ namespace Obtanix.ToolKitWpf.Tool
       private ListSortDirection? GetSortDirection()
       {
          // Unknown maps to null, which clears the sort arrow from the column.
-         return DataGridViewModel.SortDirection == SortDirection.Unknown ? (ListSortDirection?)null :
+         return DataGridViewModel.SortDirection == SortDirection.NotSet ? (ListSortDirection?)null :
             DataGridViewModel.SortDirection == SortDirection.Ascending ? ListSortDirection.Ascending :
             ListSortDirection.Descending;
       }
@@ -158,7 +158,7 @@ namespace Obtanix.ToolKitWpf.Tool
       /// </summary>
       public IEnumerable<Node> GetSelectedNodes(MouseButtonEventArgs e)
       {
-         return DataGridViewModel.SelectedRowDescriptors.Select(row => row.Descriptor);
+         return DataGridViewModel.SelectedRowDescriptors.Select(row => (Node)row.Descriptor);
 
       }
 

@@ -4,6 +4,7 @@ using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.DataAccess;
+using Obtanix.Localize;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -450,7 +451,7 @@ namespace Obtanix.ToolKitWpf.Tool {
                 List<Node> selectedRowDescriptors = new List<Node>();
                 foreach (DataGridRowDescriptorViewModel rowDescriptorViewModel in _allRowDescriptorViewModels) {
                     if (rowDescriptorViewModel.IsSelected)
-                        selectedRowDescriptors.Add(rowDescriptorViewModel.Descriptor);
+                        selectedRowDescriptors.Add((Node)rowDescriptorViewModel.Descriptor);
                 }
 
                 _allRowDescriptorViewModels.Clear();

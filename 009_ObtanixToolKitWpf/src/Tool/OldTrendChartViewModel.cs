@@ -2,8 +2,6 @@ using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Alignment;
-using Obtanix.ToolKit.DevicePickers;
-using Obtanix.ToolKit.ToolLink;
 using Obtanix.ToolKit.Tool.Trending;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKit.Tool.Trending.Export;
@@ -20,12 +18,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.ToolEditors;
 using Obtanix.ToolKit.ToolOptions;
 using Obtanix.Utility;
 using ActiproSoftware.Windows.Controls.Grids;
 using System.Windows.Threading;
-using Obtanix.ToolKit.DevicePickers.Providers;
 using System.Windows.Media.Animation;
 
 namespace Obtanix.ToolKitWpf.Tool
@@ -63,7 +59,7 @@ namespace Obtanix.ToolKitWpf.Tool
         {
             // The export window begins at the left edge of the visible range and spans the chart's
             // TimeSpan; for example, a 10:00 start with a 5 minute span exports 10:00 to 10:05.
-            DateTime timeSpanStart = ((Range<DateTime>)ChartViewModel.HorizontalRange).Min;
+            DateTime timeSpanStart = ChartViewModel.HorizontalRange.Min;
             DateTime timeSpanEnd = timeSpanStart + ChartViewModel.TimeSpan;
 
             ExportDescriptor exportDescriptor = new ExportDescriptor(timeSpanStart,

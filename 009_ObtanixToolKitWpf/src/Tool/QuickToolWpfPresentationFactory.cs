@@ -82,8 +82,8 @@ namespace Obtanix.ToolKitWpf.Tool
          // The trend type follows the open document: quick-tool documents get QuickTool behaviour,
          // any other document gets Normal.
          var viewModel = new TrendChartViewModel(trendChartDescriptor, userInteraction, serviceProvider, _toolDocumentProvider.ToolDocument.IsQuickTool
-             ? TrendChartViewModel.TrendType.QuickTool
-             : TrendChartViewModel.TrendType.Normal, IsDesigning, _getPageViewModel.Invoke().PagesViewModel);
+             ? TrendChartViewModel.TrendType.QuickTrend
+             : TrendChartViewModel.TrendType.Embedded, IsDesigning, _getPageViewModel.Invoke().PagesViewModel);
          InitializeFrameworkElement(trendChartDescriptor, viewModel, view, "TrendChart");
 
          // Adding the same view twice to the adorner map throws, so each view must be built only

@@ -10,14 +10,14 @@ namespace Obtanix.ToolKitWpf.Tool
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Every position except Hidden converts to true.
-            return !((Plot.VerticalAxisPosition)value == Plot.VerticalAxisPosition.Hidden);
+            return !((Plot.VerticalAxisPosition)value == Plot.VerticalAxisPosition.None);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Unchecking gives Hidden and checking always gives Left, so a Right position is not
             // kept through a round trip.
-            return ((bool)value) ? Plot.VerticalAxisPosition.Left : Plot.VerticalAxisPosition.Hidden;
+            return ((bool)value) ? Plot.VerticalAxisPosition.Left : Plot.VerticalAxisPosition.None;
         }
     }
 }

@@ -46,10 +46,12 @@ namespace Obtanix.ToolKitWpf.Tool
         /// <param name="descriptor">The descriptor.</param>
         /// <param name="allowPlotRemoval">If plots can be removed.</param>
         /// <param name="plotViewModels">The plot view models.</param>
+        /// <param name="serviceProvider">The services a calculated plot's expression editor works with.</param>
         public TrendChartPropertiesViewModel(Obtanix.ToolKit.Tool.TrendChartDescriptor descriptor,
                                              bool allowPlotRemoval,
-                                             ObservableCollection<Obtanix.ToolKitWpf.ViewModels.PlotViewModelBase> plotViewModels)
-            : base(descriptor, allowPlotRemoval, true, plotViewModels)
+                                             ObservableCollection<Obtanix.ToolKitWpf.ViewModels.PlotViewModelBase> plotViewModels,
+                                             System.IServiceProvider serviceProvider)
+            : base(descriptor, allowPlotRemoval, true, plotViewModels, serviceProvider)
         {
             TrendChartDescriptor = descriptor;
 
@@ -79,7 +81,7 @@ namespace Obtanix.ToolKitWpf.Tool
             // Undoes the swap made in the constructor by putting a service-tool factory back; if
             // this is skipped, the descriptor keeps the run-mode sheet.
             TypeDescriptor.RemoveProvider(_trendChartPropertiesViewTypeDescriptorFactory, TrendChartDescriptor);
-            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(null, null, Obtanix.ToolKit.ConstructTypeDescriptorFactoryProviderFor.ServiceTool), TrendChartDescriptor);
+            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(null), TrendChartDescriptor);
         }
 
         #endregion

@@ -1,5 +1,4 @@
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKitWpf.Tool.ContextMenu;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

@@ -21,7 +21,7 @@ namespace Obtanix.ToolKitWpf.Tool
         /// calls return the cached factory whatever service provider they pass. With no service
         /// provider, a standard factory is made.
         /// </summary>
-        public static TypeDescriptorFactory GetFactoryFor(PagesViewModel pagesViewModel, IServiceProvider serviceProvider = null, int layoutVersion = 1)
+        public static TypeDescriptorFactory GetFactoryFor(PagesViewModel pagesViewModel = null, IServiceProvider serviceProvider = null, int layoutVersion = 1)
         {
             var factory = Factories.FirstOrDefault(f => f.PagesViewModel == pagesViewModel && f.LayoutVersion == layoutVersion);
             if (factory == null)

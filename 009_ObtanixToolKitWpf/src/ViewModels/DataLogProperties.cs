@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Obtanix.ToolKit.Tool;
-using Obtanix.ToolKit.ToolOptions.DataLogOptions;
+using Obtanix.ToolKit.ToolOptions;
 
 namespace Obtanix.ToolKitWpf.ViewModels
 {

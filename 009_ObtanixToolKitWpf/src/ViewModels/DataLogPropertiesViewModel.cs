@@ -6,7 +6,7 @@ using System.Linq;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.ToolOptions;
-using Obtanix.ToolKit.Tool.Trending.BinaryDataLog;
+using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKitWpf.Controls;
 using Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors;
 
@@ -44,7 +44,7 @@ public class DataLogPropertiesViewModel : IDisposable, INotifyPropertyChanged, I
 		DataLogParameterSelectorViewModel.DataLogSource = SelectedSource;
 		DataLogParameterSelectorViewModel.SelectedParametersChanged += AddPlots;
 		_dataLogOptions.PropertyChanged += DataLogOptions_PropertyChanged;
-		PlotPropertiesPanelViewModel = new PlotPropertiesPanelViewModel(_dataLogOptions, showVisibilityButton: true, allowAddingUnlimitedPlots, plotViewModels, this);
+		PlotPropertiesPanelViewModel = new PlotPropertiesPanelViewModel(_dataLogOptions, allowPlotRemoval: true, allowAddingUnlimitedPlots, plotViewModels, this);
 		TimeSpanEditorViewModel = new TrendChartTimeSpanEditorViewModel(_dataLogOptions);
 	}
 
@@ -258,7 +258,7 @@ public class DataLogPropertiesViewModel : IDisposable, INotifyPropertyChanged, I
 		{
 			// Only binary buffers carry file info. The first one whose path equals the parameter
 			// (ordinal, case-sensitive) is shown.
-			if (dataLogBuffer is BinaryDataLogBuffer { FilePath: var filePath } binaryDataLog && filePath.Equals((string)parameter))
+			if (dataLogBuffer is FileBackedDataLogBuffer { FilePath: var filePath } binaryDataLog && filePath.Equals((string)parameter))
 			{
 				UserInteraction.ShowDialog(new DataLogSourceFileInfoViewModel(binaryDataLog));
 				break;

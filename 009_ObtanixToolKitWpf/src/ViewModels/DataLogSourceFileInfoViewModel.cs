@@ -1,7 +1,13 @@
+using System;
 using System.IO;
-using Obtanix.ToolKit.Tool.Trending.BinaryDataLog;
+using System.Linq;
+using Obtanix.ToolKit.Tool.Trending.DataLogging;
 
 namespace Obtanix.ToolKitWpf.ViewModels;
+/// <summary>
+/// What the file information dialog shows of one binary data log file of a source: its name, when
+/// it starts and stops, and the parameters it logs.
+/// </summary>
 public class DataLogSourceFileInfoViewModel
 {
 	/// <summary>
@@ -9,14 +15,16 @@ public class DataLogSourceFileInfoViewModel
 	/// </summary>
 	private const string DateFormat = "yyyy-MM-dd HH:mm:ss.fff";
 
-	public DataLogSourceFileInfoViewModel(BinaryDataLogBuffer dataLogBuffer)
+	public DataLogSourceFileInfoViewModel(FileBackedDataLogBuffer dataLogBuffer)
 	{
 		FileName = Path.GetFileName(dataLogBuffer.FilePath);
-		// The start time comes from OriginalStartTime, while the stop time is read from the file
-		// header.
 		StartTime = dataLogBuffer.OriginalStartTime.ToString(DateFormat);
-		StopTime = dataLogBuffer.Header.StopTime.ToString(DateFormat);
-		InformationBlob = dataLogBuffer.Header.InformationBlob;
+		StopTime = dataLogBuffer.LastUpdateTime.ToString(DateFormat);
+		// One line per logged parameter: its label, its name and its units.
+		InformationBlob = string.Join(Environment.NewLine, dataLogBuffer.DataLogParameterDescriptors
+			.Select(descriptor => string.IsNullOrEmpty(descriptor.Units)
+				? string.Format("{0} ({1})", descriptor.Label, descriptor.Name)
+				: string.Format("{0} ({1}) [{2}]", descriptor.Label, descriptor.Name, descriptor.Units)));
 	}
 
 	public string FileName { get; }

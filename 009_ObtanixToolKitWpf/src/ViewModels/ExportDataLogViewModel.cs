@@ -1,47 +1,38 @@
 using System;
-using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using System.IO;
-using Obtanix.ToolKit;
+using System.Threading;
 using System.Threading.Tasks;
+using Obtanix.ToolKit;
+using Obtanix.ToolKit.Tool.Trending.Export;
 
 namespace Obtanix.ToolKitWpf.ViewModels
 {
     /// <summary>
-    /// Runs the HTML export of logged data ranges; the range source is a delegate so the ranges are
+    /// Runs the HTML export of logged data; the export descriptor (range and sample providers) is
     /// read fresh on each check and each export.
     /// </summary>
     public class ExportDataLogViewModel
     {
-        private Func<ExportRange[]> _getExportRanges;
-        private IUserInteraction _userInteraction;
+        private Func<ExportDescriptor> _getExportDescriptor;
+        private readonly IUserInteraction _userInteraction;
 
-        public ExportDataLogViewModel(Func<ExportRange[]> getExportRanges, IUserInteraction userInteraction)
+        public ExportDataLogViewModel(Func<ExportDescriptor> getExportDescriptor, IUserInteraction userInteraction)
         {
-            _getExportRanges = getExportRanges;
+            _getExportDescriptor = getExportDescriptor;
             _userInteraction = userInteraction;
         }
 
         internal void Dispose()
         {
-            _getExportRanges = null;
+            _getExportDescriptor = null;
         }
 
         /// <summary>
-        /// False after Dispose, when the delegate returns null, or when any range lacks a provider
-        /// or disallows export. An empty range array yields true.
+        /// False after Dispose, or when there is nothing to export.
         /// </summary>
         public bool CanExport()
         {
-            if (_getExportRanges == null
-                || _getExportRanges() == null)
-                return false;
-
-            foreach (ExportRange exportRange in _getExportRanges())
-            {
-                if (exportRange.ExportInformationProvider == null || !exportRange.ExportInformationProvider.ExportAllowed)
-                    return false;
-            }
-           return true;
+            return _getExportDescriptor?.Invoke() != null;
         }
 
         public void Export()
@@ -59,6 +50,11 @@ namespace Obtanix.ToolKitWpf.ViewModels
         {
             try
             {
+                var exportDescriptor = _getExportDescriptor?.Invoke();
+                if (exportDescriptor == null)
+                {
+                    return;
+                }
                 // FileMode.Create truncates an existing file, so a failed export can leave a
                 // partial or empty file behind.
                 using (FileStream fileStream = new FileStream(fileName, FileMode.Create))
@@ -66,8 +62,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
                     // The yield lets Export return and the UI repaint before the synchronous write
                     // starts; the write itself still runs on the calling context.
                     await Task.Delay(1); //changed to not block GUI on small data sets
-                    DataLogHtmlFormatter htmlFormatter = new DataLogHtmlFormatter();
-                    htmlFormatter.WriteHTMLPlotData(fileStream, _getExportRanges());
+                    var exporter = new DataLogExporter(exportDescriptor, fileStream, new DataLogHtmlFormatter(), false, CancellationToken.None, new Progress<int>(progressCount => { }));
+                    exporter.Export();
                 }
             }
             catch (OutOfMemoryException)

@@ -46,17 +46,16 @@ namespace Obtanix.ToolKitWpf.ViewModels
             }
         }
 
-        private SearchWindowService SearchWindowService
-        {
-            get
-            {
-                if (_searchWindowService == null)
-                {
-                    _searchWindowService = new SearchWindowService(this, this, RetargetSearchView, CreateSearchNavigationService, _telemetry, _serviceContainer);
-                }
+        private SearchWindowService SearchWindowService => _searchWindowService;
 
-                return _searchWindowService;
-            }
+        /// <summary>
+        /// Called from the constructor: the search window service is registered, so the settings
+        /// editors open their searches through it too.
+        /// </summary>
+        private void CreateSearchWindowService()
+        {
+            _searchWindowService = new SearchWindowService(this, this, RetargetSearchView, CreateSearchNavigationService, _telemetry, _serviceContainer);
+            _serviceContainer.AddService(typeof(ToolKit.Settings.ISearchWindowService), _searchWindowService);
         }
 
         private void ShowSearchView(bool replacing)
@@ -97,6 +96,12 @@ namespace Obtanix.ToolKitWpf.ViewModels
         private void CloseSearchView()
         {
             _searchWindowService?.CloseSearchView();
+        }
+
+        private void DisposeSearch()
+        {
+            CloseSearchView();
+            _serviceContainer.RemoveService(typeof(ToolKit.Settings.ISearchWindowService));
         }
 
         #region IToolGraphSearchProvider

@@ -95,6 +95,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 SideTabViewModel.PageHistoryViewModel, PagesViewModel, _fileManagementService.ToolMruViewModel, _fileManagementService.SettingsMruViewModel,
                 _fileManagementService.DataLogMruViewModel, TrendingViewModel, this, ToolHelpProvider, AssociateSettings);
             ToolBarViewModel = new MainWindowToolBarViewModel(_serviceContainer, _userInteraction, this, SideTabViewModel.PageHistoryViewModel, PagesViewModel);
+            CreateSearchWindowService();
 
             _fileManagementService.ToolDocumentOpened += ToolDocumentOpened;
             _fileManagementService.NewToolDocumentOpened += NewToolDocumentOpened;
@@ -490,6 +491,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
             GoToRunMode();
             ConfiguringCommunications = false;
             DisposeRibbon();
+            DisposeSearch();
             _pageViewModel?.Dispose();
             SideTabViewModel.Dispose();
             PagesViewModel.Dispose();

@@ -10,7 +10,7 @@ using Obtanix.ToolKitWpf.Tool;
 using System.Threading.Tasks;
 using System.ComponentModel;
 using SciChart.Charting.Visuals.RenderableSeries;
-using Obtanix.ServiceToolApi;
+
 using Obtanix.ToolKit.ToolOptions;
 using Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors;
 using Obtanix.ToolKitWpf.ToolDesigner.ParameterTree;

@@ -1,7 +1,5 @@
 using System.Runtime.CompilerServices;
 using Obtanix.DataAccess;
-using Obtanix.ToolKit.Services;
-using Obtanix.Servlink;
 using Obtanix.VxService.Operations;
 using System;
 using System.ComponentModel;

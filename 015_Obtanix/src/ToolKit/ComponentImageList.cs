@@ -18,7 +18,7 @@ namespace Obtanix.ToolKit
         /// <summary>
         /// The one list the components share, made on first use.
         /// </summary>
-        public static ComponentImageList Singleton { get; } = new ComponentImageList();
+        public static ImageList Singleton { get; } = new ComponentImageList().Images;
 
         public ImageList Images
         {

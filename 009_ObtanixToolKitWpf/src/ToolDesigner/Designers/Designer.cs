@@ -164,35 +164,28 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
         }
 
         /// <summary>
-        /// The element leaves its container for the drag: its adorners go, and the callback is run
-        /// whenever Ctrl is pressed or released during the drag, so the container can switch
-        /// between moving and copying.
+        /// The control is about to be dragged: while the drag lasts, the callback is run whenever
+        /// the keys change (drag and drop asks whether to go on), so the container can switch
+        /// between moving and copying as Ctrl is pressed or released.
         /// </summary>
         public void PrepareForDrag(Action requestToCopyOnDragChanged)
         {
-            RemoveAdorners();
-            KeyEventHandler keyChanged = (sender, e) =>
+            var window = Window.GetWindow(_element);
+            if (window == null)
             {
-                if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl)
-                {
-                    requestToCopyOnDragChanged();
-                }
-            };
+                return;
+            }
             QueryContinueDragEventHandler continueDrag = null;
             continueDrag = (sender, e) =>
             {
                 if (e.Action != DragAction.Continue)
                 {
-                    Keyboard.RemovePreviewKeyDownHandler(_element, keyChanged);
-                    Keyboard.RemovePreviewKeyUpHandler(_element, keyChanged);
-                    Application.Current?.MainWindow?.RemoveHandler(System.Windows.DragDrop.QueryContinueDragEvent, continueDrag);
+                    window.RemoveHandler(System.Windows.DragDrop.QueryContinueDragEvent, continueDrag);
                     return;
                 }
                 requestToCopyOnDragChanged();
             };
-            Keyboard.AddPreviewKeyDownHandler(_element, keyChanged);
-            Keyboard.AddPreviewKeyUpHandler(_element, keyChanged);
-            Application.Current?.MainWindow?.AddHandler(System.Windows.DragDrop.QueryContinueDragEvent, continueDrag, true);
+            window.AddHandler(System.Windows.DragDrop.QueryContinueDragEvent, continueDrag, true);
         }
 
         public void EnableDragDropAdorner()

@@ -23,7 +23,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 
 			// Registers a type description provider on this threshold instance so the property
 			// editor shows the properties chosen by the factory for its type.
-			TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(threshold.GetType()), threshold);
+			TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(null, null, 1), threshold);
 		}
 
 		public override void Dispose()

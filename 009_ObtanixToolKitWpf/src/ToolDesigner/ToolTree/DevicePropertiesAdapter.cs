@@ -36,12 +36,12 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 		[DisplayName("Name")]
 		public LocalizedString DeviceName
 		{
-			get => _toolDeviceToSpecificationsMap.Name.LocalizedName;
+			get => new LocalizedString(_toolDeviceToSpecificationsMap.Name.LocalizedName);
 			set
 			{
 				// Setting an equal value returns early, so no duplicate-name error is raised for
 				// the device's own name.
-				if (_toolDeviceToSpecificationsMap.Name.LocalizedName.Equals(value))
+				if (_toolDeviceToSpecificationsMap.Name.LocalizedName.Equals(value?.DefaultText))
 				{
 					return;
 				}
@@ -54,7 +54,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 					{
 						throw new ArgumentException("Empty Device name. Please try a valid name.");
 					}
-					_toolDeviceToSpecificationsMap.Name.LocalizedName = value;
+					_toolDeviceToSpecificationsMap.Name.LocalizedName = value.DefaultText;
 				}
 				else throw new ArgumentException("Another device is already named " + value.DefaultText + ". Please try a different name.");
 			}

@@ -21,7 +21,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 
 			// Registers the type description provider for this column instance so the property
 			// editor shows the right properties.
-			TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(eventStatusColumn.GetType()), eventStatusColumn);
+			TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(null, null, 1), eventStatusColumn);
 		}
 
 		public override bool IsCopySupported => false;

@@ -177,7 +177,7 @@ namespace Obtanix.ToolKitWpf.ViewModels.DataLog
 
         public bool CanRetargetDataLogSource(object parameter)
         {
-            return parameter is IList<object> && (parameter as IList<object>).Count > 0 ;
+            return parameter is System.Collections.IList selectedItems && selectedItems.Count > 0;
         }
 
         public void RetargetDataLogSource(object parameter)
@@ -185,7 +185,7 @@ namespace Obtanix.ToolKitWpf.ViewModels.DataLog
             // Only DataLogSourceFile items count. The prompt takes its folder and extension from
             // the first one. Every selected file is then replaced by the picked files, and
             // cancelling changes nothing.
-            IList<object> selectedItems = parameter as IList<object>;
+            var selectedItems = parameter as System.Collections.IList;
             if (selectedItems != null)
             {
                 List<string> selectedDataLogFilePaths = new List<string>();

@@ -5,12 +5,17 @@ namespace Obtanix.ToolKitWpf.Views.Dialogs
     public partial class DataLogSourceFileInfoView
     {
         /// <summary>
-        /// Builds the window from its markup; the file name, times and info are shown in text
-        /// blocks declared there.
+        /// Shows the file name, times and logged parameters of a data log file
+        /// (DataLogSourceFileInfoViewModel).
         /// </summary>
         public DataLogSourceFileInfoView()
         {
             InitializeComponent();
+        }
+
+        private void OkClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Obtanix.ToolKitWpf.Views.Dialogs
         {
             // Elapsed runs on a thread-pool thread, so the text block is changed through the
             // dispatcher.
-            this.Dispatcher.Invoke(new Action(() => _closingWarningTextBlock.IsEnabled = false));
+            this.Dispatcher.Invoke(new Action(() => _closingWarningTextBlock.Visibility = Visibility.Collapsed));
         }
 
         private void _openOptionsButton_Click(object sender, RoutedEventArgs e)
@@ -46,7 +46,10 @@ namespace Obtanix.ToolKitWpf.Views.Dialogs
                         _closingWarningTextBlock.Visibility = Visibility.Visible;
                         _closingWarningTextBlock.IsEnabled = true;
                         _closingWarningTimer.Enabled = true;
+                        return;
                     }
+                    // Every file is found again (or removed): the options are opened.
+                    DialogResult = true;
                 }
             }
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-using Obtanix.ToolKit.Parameters;
+using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;
 

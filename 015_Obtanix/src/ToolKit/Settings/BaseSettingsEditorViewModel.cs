@@ -14,7 +14,7 @@ namespace Obtanix.ToolKit.Settings
     /// picks), exporting to an HTML report, and closing after asking to save changes. The
     /// editors say what their report holds.
     /// </summary>
-    public abstract class BaseSettingsEditorViewModel : INotifyPropertyChanged, IServiceProvider, IWriteConstraintChangeService, IDisposable
+    public abstract partial class BaseSettingsEditorViewModel : INotifyPropertyChanged, IServiceProvider, IWriteConstraintChangeService, IDisposable
     {
         private const string SaveChangesQuestion = "Do you want to save changes to the settings file?";
 
@@ -159,6 +159,10 @@ namespace Obtanix.ToolKit.Settings
             SettingsFile.Save(() => saved = true, failure =>
                 UserInteraction.DisplayError(ToolKitApplication.ProductName, "Cannot save the file '" + Path.GetFileName(filePath) + "': \n\n" + failure));
             SignalPropertyChanged(nameof(EditorTitle));
+            if (saved)
+            {
+                _onSaved?.Invoke(filePath);
+            }
             return saved;
         }
     }

@@ -9,7 +9,6 @@ using Obtanix.Localize;
 using Obtanix.Settings;
 using Obtanix.ToolKit.Design;
 using Obtanix.ToolKit.Navigation;
-using Obtanix.ToolKit.Pages.ShowEquation;
 using Obtanix.ToolKit.Search;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;

@@ -7,7 +7,7 @@ namespace Obtanix.ToolKit.Settings
     /// Opens the search window on a settings editor's tree and the values of its settings file.
     /// The application hands it in as a service.
     /// </summary>
-    public interface ISearchWindowService
+    public partial interface ISearchWindowService
     {
         void DisplaySearchView(GenericSettingsTree settingsTree, ISearchableParameterDocument searchableParameterDocument);
     }

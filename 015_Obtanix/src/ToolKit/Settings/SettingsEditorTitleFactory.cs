@@ -8,7 +8,7 @@ namespace Obtanix.ToolKit.Settings
     /// The title of a settings editor, read again each time it is shown, so that it follows the
     /// file the editor saves to.
     /// </summary>
-    public class SettingsEditorTitleFactory
+    public partial class SettingsEditorTitleFactory
     {
         private const string EditorName = "Settings Editor";
 

@@ -8,7 +8,7 @@ namespace Obtanix.ToolKit.Tool
     /// Base of the view models of a tool's components: follows the descriptor's property changes,
     /// raises its own, and owns the help popup of the component.
     /// </summary>
-    public abstract class ComponentViewModelBase : ToolControlViewModelBase, INotifyPropertyChanged, IDisposable, IServiceProvider
+    public abstract partial class ComponentViewModelBase : ToolControlViewModelBase, INotifyPropertyChanged, IDisposable, IServiceProvider
     {
         private HelpInformationDescriptorViewModel _helpInformationDescriptorViewModel;
         private bool _helpInformationDescriptorViewModelCreated;
@@ -29,7 +29,7 @@ namespace Obtanix.ToolKit.Tool
         /// <summary>
         /// The descriptor this view model presents.
         /// </summary>
-        public INotifyPropertyChanged Descriptor { get; }
+        public INotifyPropertyChanged Descriptor { get; private set; }
 
         public IServiceProvider ServiceProvider { get; }
 

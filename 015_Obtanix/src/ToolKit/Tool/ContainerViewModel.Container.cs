@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Tool
@@ -21,6 +22,12 @@ namespace Obtanix.ToolKit.Tool
                     ChildAdded += OnControlAdded;
                 }
                 _controlAdded += value;
+                // A new listener is first given the controls already in the node, as the page's
+                // view model does (PageViewModel.Container), so the view shows them.
+                foreach (var child in ContainerNode.Children.OfType<IControlDescriptor>().Reverse().ToArray())
+                {
+                    value(child);
+                }
             }
             remove
             {

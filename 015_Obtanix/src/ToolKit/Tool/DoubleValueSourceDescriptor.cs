@@ -173,7 +173,7 @@ namespace Obtanix.ToolKit.Tool
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class DoubleValueSourceDescriptor : Node, ICompatibleTypesFilterProvider, IParameterAssociate, IDeviceAssociate, IUpdateOptionsProvider
+    public partial class DoubleValueSourceDescriptor : Node, ICompatibleTypesFilterProvider, IParameterAssociate, IDeviceAssociate, IUpdateOptionsProvider
     {
         [JsonProperty("Source")]
         [JsonConverter(typeof(StringEnumConverter))]

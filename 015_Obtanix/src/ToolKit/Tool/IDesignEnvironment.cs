@@ -15,6 +15,11 @@ namespace Obtanix.ToolKit.Tool
         void ShotelnoLiaToolsWindow(IToolDocumentProvider toolDocProvider, IServiceProvider serviceProvider);
 
         /// <summary>
+        /// Designs the view from now on (the window of an editor that became active).
+        /// </summary>
+        void ChangeDesigningView(IUserInteraction userInteraction, BaseView view);
+
+        /// <summary>
         /// The selected controls, each with the path to it.
         /// </summary>
         ToolGraphNodeSearchInfo[] GetCurrentSelection();

@@ -19,7 +19,7 @@ namespace Obtanix.ToolKit.Tool
 {
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class LookupTable2DChartDescriptor : Node, IControlDescriptor, IScalePropertyProvider, IParameterNameSynchronizer
+    public class LookupTable2DChartDescriptor : Node, IControlDescriptor, ILayoutPropertyProvider, IScalePropertyProvider, IParameterNameSynchronizer
     {
         [JsonProperty(PropertyName = "ToolParameterName")]
         private ToolParameterName _toolParameterName;

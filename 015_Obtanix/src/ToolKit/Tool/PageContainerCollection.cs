@@ -9,7 +9,7 @@ namespace Obtanix.ToolKit.Tool
     /// The pages and folders directly inside a view, a folder or a page, in order. It holds none
     /// itself: it works on the owner's children, so the owner stays the one parent.
     /// </summary>
-    public class PageContainerCollection : IPageContainerCollection
+    public partial class PageContainerCollection : IPageContainerCollection
     {
         private readonly IToolGraphNode _owner;
 

@@ -73,8 +73,12 @@ namespace Obtanix.ToolKit.Tool
             {
                 LoadingContainerNode = false;
             }
-            ContainerNodeChanged?.Invoke(page);
-            ContainerNodeLoaded?.Invoke(page);
+            // With no page shown there is no node to follow.
+            if (page != null)
+            {
+                ContainerNodeChanged?.Invoke(page);
+                ContainerNodeLoaded?.Invoke(page);
+            }
         }
 
         private void AttachContainerPage(Page page)

@@ -26,7 +26,7 @@ namespace Obtanix.ToolKit.Tool
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
     [TypeConverter(typeof(PlotConverter))]
-    public class Plot : Node, IScalePropertyProvider, IParameterAssociate, IDeviceAssociate
+    public partial class Plot : Node, IScalePropertyProvider, IParameterAssociate, IDeviceAssociate
     {
         /// <summary>
         /// Where the plot's scale is drawn, if at all.

@@ -268,6 +268,18 @@ namespace Obtanix.ToolKit.Tool
             }
         }
 
+        /// <summary>
+        /// Polls the parameter anew, at the update options the component has now.
+        /// </summary>
+        protected void UpdatePollingGroup()
+        {
+            if (Parameter != null)
+            {
+                RemoveFromPollingGroup();
+                SetupParameterPolling();
+            }
+        }
+
         protected virtual void SetValue(IBasicOrArrayParameter parameter)
         {
             SetValue(ValueAsString(parameter));
@@ -412,11 +424,7 @@ namespace Obtanix.ToolKit.Tool
                     break;
                 case nameof(UpdateContinuously):
                 case nameof(UpdatePriority):
-                    if (Parameter != null)
-                    {
-                        RemoveFromPollingGroup();
-                        SetupParameterPolling();
-                    }
+                    UpdatePollingGroup();
                     break;
                 case nameof(ReadOnly):
                     if (Status == ParameterStatus.Connected)

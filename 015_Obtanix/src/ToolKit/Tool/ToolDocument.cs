@@ -155,10 +155,22 @@ namespace Obtanix.ToolKit.Tool
             set { _toolProperties.ShowPropertiesOnHomePage = value; }
         }
 
+        /// <summary>
+        /// Setting it loads that add-in of the add-in folder (none for null or empty).
+        /// </summary>
+        /// <exception cref="ArgumentException">The add-in folder holds no localization add-in of that name.</exception>
         public string LocalizationAddInName
         {
             get { return _toolProperties.LocalizationAddInName; }
-            set { _toolProperties.LocalizationAddInName = value; }
+            set
+            {
+                LocalizationProvider.CreateLocalizationAddIn(value);
+                if (!string.IsNullOrEmpty(value) && !LocalizationProvider.AddInAssigned)
+                {
+                    throw new ArgumentException("'" + value + "' is not a localization add-in.");
+                }
+                _toolProperties.LocalizationAddInName = value;
+            }
         }
 
         /// <summary>

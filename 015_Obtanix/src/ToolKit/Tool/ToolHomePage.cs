@@ -135,10 +135,11 @@ namespace Obtanix.ToolKit.Tool
         public override void RemoveChild(IToolGraphNode child)
         {
             // Removing the panel from the page also clears the setting, so the page and the
-            // properties stay in agreement.
+            // properties stay in agreement. A setting already cleared is left alone: clearing it
+            // again would come back here through the settings' change notice.
             if ((child is ToolPropertiesPanelDescriptor) && Children.Contains(child))
             {
-                if (_toolProperties != null)
+                if (_toolProperties != null && _toolProperties.ShowPropertiesOnHomePage)
                 {
                     _toolProperties.ShowPropertiesOnHomePage = false;
                 }

@@ -11,7 +11,7 @@ namespace Obtanix.ToolKit.Tool
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class ToolProperties
+    public partial class ToolProperties
     {
         [JsonProperty("ToolName")]
         private LocalizedString _toolName = new LocalizedString(string.Empty);

@@ -105,6 +105,7 @@ namespace Obtanix.ToolKit.Tool
             _timeSpan = other._timeSpan;
             _capacity = other._capacity;
             _legendHeight = other._legendHeight;
+            _isOldTrendChart = other._isOldTrendChart;
             UpdateMaxSampleCount();
             foreach (var plot in other.Plots)
             {
@@ -164,6 +165,7 @@ namespace Obtanix.ToolKit.Tool
             _bounds = documentContext == null || documentContext.Version >= 68
                 ? info.Get<SerializableBounds>("Bounds")
                 : documentContext.LegacyUIDeserializer.DeserializeWindowsBounds(info, "Bounds");
+            MarkOldTrendChart(documentContext);
             AddHelpInformationDescriptor();
         }
 

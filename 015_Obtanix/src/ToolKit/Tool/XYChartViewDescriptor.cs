@@ -24,7 +24,7 @@ namespace Obtanix.ToolKit.Tool
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class XYChartViewDescriptor : Node, IControlDescriptor
+    public class XYChartViewDescriptor : Node, IControlDescriptor, IVisualAttributesProvider
     {
         /// <summary>
         /// Cache of the DataSeries children. It is not serialized, and it is rebuilt on first

@@ -16,7 +16,8 @@ namespace Obtanix.ToolKit.Wizard
     /// ContinueLoadWithGroups; SaveSettingsStarted and SettingRead tell the progress). After the
     /// restart the file is converted where the new application differs (RequestToConvertSettings,
     /// answered with ContinueLoadWithConvertedSettings) and loaded into the device
-    /// (RequestToLoadSettings, whose callback ends the load).
+    /// (RequestToLoadSettings, whose callback ends the load). A device that comes back as
+    /// another application (a new session) is asked for again (RequestForNetworkAndSession).
     /// </summary>
     public partial class FirmwareUpdateProcedure
     {
@@ -120,11 +121,9 @@ namespace Obtanix.ToolKit.Wizard
                 return;
             }
             var sidDocument = parameterDocument.SidDocument;
-            var settingsFile = new SettingsFile(sidDocument)
-            {
-                FilePath = Path.Combine(_settingsDirectory ?? string.Empty,
-                    sidDocument.Identifier.AsFilenameWithoutExtension + " " + DateTime.Now.ToString("yyyy-MMM-dd HH.mm.ss") + SettingsFile.SettingsFileExt)
-            };
+            // Filled with what the device holds (a file made from the SID would start from its defaults).
+            var settingsFile = new SettingsFile(Path.Combine(_settingsDirectory ?? string.Empty,
+                sidDocument.Identifier.AsFilenameWithoutExtension + " " + DateTime.Now.ToString("yyyy-MMM-dd HH.mm.ss") + SettingsFile.SettingsFileExt));
             _saveSettingsProcedure = new SaveSettingsProcedure(parameterDocument, settingsFile, true, false,
                 () => SettingsSaved(settingsFile), reason => Fail("The settings could not be saved: " + reason));
             if (ReadyForSettingsGroups != null)
@@ -150,6 +149,29 @@ namespace Obtanix.ToolKit.Wizard
         /// <summary>The device runs the loaded application: the saved settings go back into it.</summary>
         private void RestorePreservedSettings()
         {
+            // The settings are written through the network's communications, quiet while programming.
+            if (_communicationsSuspended)
+            {
+                _communicationsSuspended = false;
+                _network.RestoreCommunications();
+            }
+            if (!_session.IsConnected)
+            {
+                // The device runs another application: its session ends, and the settings go to
+                // the device as the caller connects to it again (RequestForNetworkAndSession).
+                StopListening();
+                _session = null;
+                _state = State.WaitForSession;
+                if (RequestForNetworkAndSession != null)
+                {
+                    RequestForNetworkAndSession();
+                }
+                else
+                {
+                    Fail("The application was loaded, but the device was not connected again to load the settings. They were saved in " + _preservedSettings.FilePath + ".");
+                }
+                return;
+            }
             _state = State.LoadingSettings;
             var parameterDocument = DeviceParameterDocument(out Device device);
             if (parameterDocument == null)

@@ -215,6 +215,12 @@ namespace Obtanix.ToolKit.Wizard
                 Listen();
             }
             _network = network;
+            if (_preservedSettings != null)
+            {
+                // The device is back after the load, connected again: its settings go back.
+                RestorePreservedSettings();
+                return;
+            }
 
             _state = State.ReadingProductInformation;
             GettingProductInformation?.Invoke(_application.TotalByteCount);

@@ -116,6 +116,47 @@ namespace Obtanix.ToolKit.Tool
         _openGenericSearchViews.Add(genericSettingsTreeRootNode, searchView);
       }
     }
+    /// <summary>
+    /// A generic settings editor's search: its own window on the tree, and a hit is shown by
+    /// selecting its node in the tree.
+    /// </summary>
+    public void DisplaySearchView(GenericSettingsTree settingsTree, ISearchableParameterDocument searchableParameterDocument)
+    {
+      DisplaySearchView(settingsTree.RootNode, new TreeNodeNavigationService(), searchableParameterDocument);
+    }
+
+    /// <summary>
+    /// Shows a hit of a generic settings tree: its node is expanded into view and selected.
+    /// </summary>
+    private sealed class TreeNodeNavigationService : ISearchNavigationService
+    {
+      private TreeNode _selectedNode;
+
+      public void NavigateTo(ISearchResultItem searchResultItem)
+      {
+        ClearNavigationSelection();
+        _selectedNode = searchResultItem?.NavigationObject as TreeNode;
+        if (_selectedNode == null)
+        {
+          return;
+        }
+        for (var parent = _selectedNode.Parent; parent != null; parent = parent.Parent)
+        {
+          parent.IsExpanded = true;
+        }
+        _selectedNode.IsSelected = true;
+      }
+
+      public void ClearNavigationSelection()
+      {
+        if (_selectedNode != null)
+        {
+          _selectedNode.IsSelected = false;
+          _selectedNode = null;
+        }
+      }
+    }
+
     public void RetargetSearchView(IToolGraphSearchProvider searchProvider, ISearchableParameterDocument searchableParameterDocument, ISearchNavigationService searchNavigationService)
     {
       // Nothing to retarget when no shared window is open; same-provider calls are skipped to
@@ -177,7 +218,7 @@ namespace Obtanix.ToolKit.Tool
     {
       // Built once per engine and captured by the lambda, so property name lookups reuse the same
       // factory.
-      TypeDescriptorFactory typeDescriptorFactory = TypeDescriptorFactoryProvider.GetFactoryFor(null, _serviceProvider, TypeDescriptorUsage.Migrated);
+      TypeDescriptorFactory typeDescriptorFactory = TypeDescriptorFactoryProvider.GetFactoryFor(null, _serviceProvider);
       return new ToolGraphSearchAndReplaceEngine(searchProvider, searchableParameterDocument, IsInDesignMode, (controlDescriptor, propertyName) =>
       {
         // Falls back to the raw property name when the descriptor is not a

@@ -39,7 +39,7 @@ namespace Obtanix.ToolKit.Tool.WpfToggleButton
         private readonly ToggleButtonDescriptor _descriptor;
 
         public ToggleButtonViewModel(ToggleButtonDescriptor descriptor, ParameterDocumentUserRegistry registry, ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider, IServiceProvider serviceProvider)
-            : base((INotifyPropertyChanged)descriptor, registry, pollingGroupProvider, serviceProvider)
+            : base((INotifyPropertyChanged)descriptor, registry, pollingGroupProvider, serviceProvider, null)
         {
             _descriptor = descriptor;
             Initialize();
@@ -149,9 +149,9 @@ namespace Obtanix.ToolKit.Tool.WpfToggleButton
             }
         }
 
-        public override Func<IParameterDescriptor, bool> CompatibleDescriptorFilter => _descriptor.CompatibleDescriptorFilter;
+        public Func<IParameterDescriptor, bool> CompatibleDescriptorFilter => _descriptor.CompatibleDescriptorFilter;
 
-        protected override void SetValue(IBasicParameter parameter)
+        protected override void SetValue(IBasicOrArrayParameter parameter)
         {
             // Every incoming parameter update refreshes all value-dependent properties, not just
             // ValueIsTrue.
@@ -159,7 +159,7 @@ namespace Obtanix.ToolKit.Tool.WpfToggleButton
             this.SignalValueChanged();
         }
 
-        protected override void ParameterAssigned(IBasicParameter parameter)
+        protected override void ParameterAssigned(IBasicOrArrayParameter parameter)
         {
             this.SignalValueChanged();
         }
@@ -170,7 +170,7 @@ namespace Obtanix.ToolKit.Tool.WpfToggleButton
         }
 
         /// <summary>
-        /// Always writable: the setter throws so a designer cannot mark it read-only.
+        /// Always writable.
         /// </summary>
         public override bool ReadOnly
         {
@@ -178,18 +178,11 @@ namespace Obtanix.ToolKit.Tool.WpfToggleButton
             {
                 return false;
             }
-
-            set
-            {
-                throw new InvalidOperationException("Toggle button cannot be set to readonly.");
-            }
         }
 
-        protected override bool ParameterIsCompatible(IBasicParameter parameter)
+        protected override bool ParameterIsCompatible(IBasicOrArrayParameter parameter)
         {
-            // Casts assume every parameter given here implements both IBasicOrArrayParameter and
-            // IParameter; otherwise an InvalidCastException is thrown.
-            return ((IBasicOrArrayParameter)parameter).Descriptor.DataTypeDescriptor is BooleanDescriptor && ((IParameter)parameter).IsWriteable;
+            return parameter.Descriptor.DataTypeDescriptor is BooleanDescriptor && parameter.IsWriteable;
         }
 
         protected override void DescriptorPropertyChanged(PropertyChangedEventArgs e)

@@ -21,7 +21,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public abstract class DataLogBase : Node
+    public abstract partial class DataLogBase : Node
     {
         /// <summary>
         /// Where the samples go while logging.
