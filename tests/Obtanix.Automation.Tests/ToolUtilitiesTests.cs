@@ -127,27 +127,7 @@ namespace Obtanix.Automation.Tests
         }
 
         [Fact]
-        public void ZzScratchDefaultFolder()
-        {
-            string tool = WriteTool("pump.wtool");
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Obtanix", "ToolKit", "LocalizationAddIn");
-            Directory.CreateDirectory(folder);
-            File.Copy(typeof(Translator).Assembly.Location, Path.Combine(folder, "Translator.dll"), true);
-            try
-            {
-                Tasks.LocalizeTool(tool, "Translator.dll");
-                Tasks.CreateLocalizedTool(tool, "Translator.dll", _bench.PathOf("copy.wtool"));
-                Console.WriteLine("DBG " + folder + " " + string.Join(",", Directory.GetFiles(_bench.Folder, "*", SearchOption.AllDirectories)));
-                Console.WriteLine("DBG " + Tasks.CreateToolSpecification(tool, 3).OuterXml);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
-
-        [Fact]
-        public void RefusesAMissingToolOrAddInAndLeavesTheToolAsItWas()
+        public void RefusesAMissingToolOrAddInOrCopyAndLeavesTheToolAsItWas()
         {
             string tool = WriteTool("pump.wtool");
             string addIns = WriteAddInFolder();
@@ -157,8 +137,13 @@ namespace Obtanix.Automation.Tests
             var noAddIn = Assert.Throws<FileNotFoundException>(() => Tasks.LocalizeTool(tool, "Missing.dll", addIns));
             Assert.Equal("Localization AddIn library Missing.dll not found", noAddIn.Message);
             File.Copy(tool, Path.Combine(addIns, "NotAnAddIn.dll"));
-            Assert.ThrowsAny<Exception>(() => Tasks.LocalizeTool(tool, "NotAnAddIn.dll", addIns));
+            Assert.Throws<ArgumentException>(() => Tasks.LocalizeTool(tool, "NotAnAddIn.dll", addIns));
             Assert.Equal(before, File.ReadAllBytes(tool));
+            Assert.False(Directory.Exists(tool + ".Resources"));
+
+            // A copy that cannot be written is reported and nothing is localized.
+            var noCopy = Assert.Throws<Exception>(() => Tasks.CreateLocalizedTool(tool, "Translator.dll", _bench.PathOf(Path.Combine("missing", "pump.wtool")), addIns));
+            Assert.StartsWith("Failed to create localized tool working copy.", noCopy.Message);
         }
 
         [Fact]

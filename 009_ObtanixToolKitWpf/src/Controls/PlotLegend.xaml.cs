@@ -1,7 +1,9 @@
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.RenderableSeries;
+using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Obtanix.ToolKitWpf.ViewModels;
 
 namespace Obtanix.ToolKitWpf.Controls
 {
@@ -30,6 +32,17 @@ namespace Obtanix.ToolKitWpf.Controls
 		public void CommitPlotLegendEditOperations()
 		{
 			this._plotsLegendDataGrid.CommitEdit(DataGridEditingUnit.Row, true);
+		}
+
+		/// <summary>
+		/// The rows selected are the legend's selected plots.
+		/// </summary>
+		private void PlotsLegendDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			if (DataContext is PlotLegendViewModel plotLegendViewModel)
+			{
+				plotLegendViewModel.SelectedPlots = _plotsLegendDataGrid.SelectedItems.OfType<PlotViewModelBase>().ToList();
+			}
 		}
 
 		internal void DeselectAllPlots()

@@ -20,6 +20,8 @@
 //                                                                     so far)
 //             LOADEND <sha-256 hex>           -> OK                 (all bytes received and the
 //                                                                     digest matches: installed)
+//             CHANGEPASSWORD <password>       -> OK                 (the logged-in account's
+//                                                                     password becomes the new one)
 using System;
 using System.Globalization;
 using System.IO;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -11,6 +12,7 @@ namespace Obtanix.ToolKitWpf.Views.Dialogs
     public partial class DataLogPropertiesView
     {
         private TextBox _comboTextBoxChild;
+        private Obtanix.ToolKit.ToolOptions.DataLogSource _renamingSource;
         bool _isLoaded = false;
 
         public DataLogPropertiesView ()
@@ -47,6 +49,19 @@ namespace Obtanix.ToolKitWpf.Views.Dialogs
         /// </summary>
         void CommitDataLogSourceName()
         {
+            // The text typed names the source being renamed, unless it is empty or names another
+            // source; that source stays selected.
+            if (_comboTextBoxChild != null && _renamingSource != null && DataContext is DataLogPropertiesViewModel viewModel)
+            {
+                var newName = _comboTextBoxChild.Text?.Trim();
+                if (!string.IsNullOrEmpty(newName) && !viewModel.Sources.Any(source => source != _renamingSource && source.SourceName == newName))
+                {
+                    _renamingSource.SourceName = newName;
+                }
+                viewModel.SelectedSource = _renamingSource;
+            }
+            _renamingSource = null;
+
             // Detach the key handler before dropping the reference so a later rename does not
             // attach a second one.
             if(_comboTextBoxChild != null)
@@ -77,6 +92,11 @@ namespace Obtanix.ToolKitWpf.Views.Dialogs
                 return;
             }
 
+            _renamingSource = (DataContext as DataLogPropertiesViewModel)?.SelectedSource;
+            if (_renamingSource == null)
+            {
+                return;
+            }
             _sourceNameComboBox.IsEditable = true;
             _sourceNameComboBox.IsTextSearchEnabled = false;
 
@@ -109,6 +129,17 @@ namespace Obtanix.ToolKitWpf.Views.Dialogs
             CommitDataLogSourceName();
         }
         #endregion
+
+        /// <summary>
+        /// A double click on a parameter of the list adds its plot.
+        /// </summary>
+        private void ParameterListDoubleClicked(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is DataLogPropertiesViewModel viewModel && viewModel.DataLogParameterSelectorViewModel.CanAddSelectedParameter())
+            {
+                viewModel.DataLogParameterSelectorViewModel.AddSelectedParameter();
+            }
+        }
 
         private void _dataLogParameterSelector_SizeChanged(object sender, SizeChangedEventArgs e)
         {

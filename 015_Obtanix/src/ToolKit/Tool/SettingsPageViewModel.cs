@@ -1,14 +1,13 @@
 using System;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Navigation;
-using Obtanix.ToolKit.Tool;
 
-namespace Obtanix.ToolKit.Settings
+namespace Obtanix.ToolKit.Tool
 {
     /// <summary>
-    /// The page of a designed settings editor: the current page of its PagesViewModel, its
-    /// controls bound to the settings of a settings file (or another parameter document). A file
-    /// is not polled, so the controls read the values once.
+    /// The page shown by a settings editor or a settings wizard: the current page of its
+    /// PagesViewModel, its controls bound to the settings of a settings file (or another parameter
+    /// document). A file is not polled, so the controls read the values once.
     /// </summary>
     public class SettingsPageViewModel : PageViewModel
     {
