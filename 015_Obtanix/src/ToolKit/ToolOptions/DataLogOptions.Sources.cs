@@ -173,6 +173,11 @@ namespace Obtanix.ToolKit.ToolOptions
                     CopyPresentation(map.Plot.ParameterValueLog, log);
                     map.Plot.UseParameterValueLog(log);
                 }
+                else
+                {
+                    // A calculated plot reads its variables from the sources.
+                    ((CalculatedParameterValueLog)map.Plot.ParameterValueLog).ExpressionEvaluator?.Initialize(options._sources);
+                }
                 map.DataLogSource = source;
                 options._plotDataLogSourceMaps.Add(map);
                 map.Plot.PlotChanged += options.PlotChanged;
@@ -383,6 +388,10 @@ namespace Obtanix.ToolKit.ToolOptions
         public void Save(string filePathWithoutExtension)
         {
             _selectedSourceName = _selectedSource?.SourceName;
+            // A map keeps its source's name as it was made: sources renamed since are named anew.
+            _plotDataLogSourceMaps = _plotDataLogSourceMaps.Select(map => map.DataLogSource != null && map.SourceName != map.DataLogSource.SourceName
+                ? new PlotDataLogSourceMap(map.Plot, map.DataLogSource)
+                : map).ToList();
             new JsonFileService().SaveOptions(OptionsType.DataLog, this, filePathWithoutExtension + JsonFileService.DataLogOptionsFileExtension);
             ClearChanges();
         }

@@ -39,6 +39,10 @@ namespace Obtanix.ToolKit.ToolOptions
 
         private MergedDataLog _dataLog;
 
+        private bool _opening;
+
+        private bool _reopenRequested;
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
@@ -191,7 +195,12 @@ namespace Obtanix.ToolKit.ToolOptions
             {
                 return;
             }
-            if (_dataLog != null && _filePaths.Count > 0)
+            if (_opening)
+            {
+                // The files are read again once the reading going on has finished.
+                _reopenRequested = true;
+            }
+            else if (_dataLog != null && _filePaths.Count > 0)
             {
                 try
                 {
@@ -240,16 +249,31 @@ namespace Obtanix.ToolKit.ToolOptions
         /// </summary>
         public async Task OpenAsync(int fileCount, IProgress<OpenDataLogSourceProgressInfo> progress, CancellationToken cancellationToken, Action<string> informUser)
         {
-            CheckFiles();
-            foreach (var missing in _missingFilePaths)
+            _opening = true;
+            try
             {
-                informUser?.Invoke(string.Format("The data log file {0} of {1} was not found.", missing, _sourceName));
+                var dataLog = _dataLog ?? new MergedDataLog();
+                do
+                {
+                    // The file list is read here, on the caller's thread, each time: files taken
+                    // out while the files were read are left out when they are read again.
+                    _reopenRequested = false;
+                    CheckFiles();
+                    foreach (var missing in _missingFilePaths)
+                    {
+                        informUser?.Invoke(string.Format("The data log file {0} of {1} was not found.", missing, _sourceName));
+                    }
+                    var filePaths = _filePaths.Where(path => !_missingFilePaths.Contains(path)).ToList();
+                    await Task.Run(() => dataLog.Open(filePaths, cancellationToken, informUser,
+                        filePath => progress?.Report(new OpenDataLogSourceProgressInfo(fileCount, _sourceName))), cancellationToken);
+                }
+                while (_reopenRequested && _filePaths.Count > 0);
+                _dataLog = dataLog;
             }
-            var filePaths = _filePaths.Where(path => !_missingFilePaths.Contains(path)).ToList();
-            var dataLog = _dataLog ?? new MergedDataLog();
-            await Task.Run(() => dataLog.Open(filePaths, cancellationToken, informUser,
-                filePath => progress?.Report(new OpenDataLogSourceProgressInfo(fileCount, _sourceName))), cancellationToken);
-            _dataLog = dataLog;
+            finally
+            {
+                _opening = false;
+            }
         }
 
         /// <summary>

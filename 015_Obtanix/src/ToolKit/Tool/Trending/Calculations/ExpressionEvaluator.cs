@@ -15,7 +15,7 @@ namespace Obtanix.ToolKit.Tool.Trending.Calculations
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class ExpressionEvaluator
+    public partial class ExpressionEvaluator
     {
         [JsonProperty(PropertyName = "Expression")]
         private string _expression;

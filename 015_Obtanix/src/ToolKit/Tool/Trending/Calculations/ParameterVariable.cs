@@ -10,7 +10,7 @@ namespace Obtanix.ToolKit.Tool.Trending.Calculations
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
-    public class ParameterVariable
+    public partial class ParameterVariable
     {
         [NonSerialized]
         private IBasicParameter _parameter;
