@@ -69,7 +69,7 @@ namespace Obtanix.ToolKitWpf
         /// <param name="serviceProvider">The services of the page.</param>
         /// <param name="userInteraction">The window's user interaction.</param>
         /// <param name="smoothLayout">True to let a parameter group size its rows to their contents.</param>
-        public FrameworkElement BuildFrameworkElement(IControlDescriptor controlDescriptor, ParameterDocumentUserRegistry registry,
+        public virtual FrameworkElement BuildFrameworkElement(IControlDescriptor controlDescriptor, ParameterDocumentUserRegistry registry,
             ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider, IServiceProvider serviceProvider,
             IUserInteraction userInteraction, bool smoothLayout)
         {
@@ -244,7 +244,7 @@ namespace Obtanix.ToolKitWpf
         {
             if (subObject != null)
             {
-                TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(_getPageViewModel().PagesViewModel, serviceProvider), subObject);
+                TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(_getPageViewModel?.Invoke()?.PagesViewModel, serviceProvider), subObject);
             }
         }
 
@@ -274,7 +274,7 @@ namespace Obtanix.ToolKitWpf
 
         private void AddTypeDescriptorProvider(IControlDescriptor controlDescriptor, IServiceProvider serviceProvider)
         {
-            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(_getPageViewModel().PagesViewModel, serviceProvider), controlDescriptor);
+            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(_getPageViewModel?.Invoke()?.PagesViewModel, serviceProvider), controlDescriptor);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
+using Obtanix.ToolKitWpf.ViewModels;
 
 namespace Obtanix.ToolKitWpf.Dialogs
 {
@@ -27,6 +29,26 @@ namespace Obtanix.ToolKitWpf.Dialogs
             {
                 // Collapses the top row of that grid to zero height.
                 ribbonGrid.RowDefinitions[0].Height = new GridLength(0);
+            }
+        }
+
+        /// <summary>
+        /// Open with a file path (an item of the recent list) reads that file in place of the open
+        /// log; without one the user picks the files.
+        /// </summary>
+        private void OpenExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (!(DataContext is DataLogViewModel viewModel))
+            {
+                return;
+            }
+            if (e.Parameter is string fileName && !string.IsNullOrEmpty(fileName))
+            {
+                viewModel.ReadFile(fileName);
+            }
+            else
+            {
+                viewModel.OpenFile();
             }
         }
 

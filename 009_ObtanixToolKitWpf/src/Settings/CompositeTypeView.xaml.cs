@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;
 using System;
 using System.Windows;
@@ -39,5 +40,17 @@ namespace Obtanix.ToolKitWpf.Settings
             }
         }
 
+
+        /// <summary>
+        /// The launch button opens the editor of the composite setting (an array, a lookup table,
+        /// a logic manager or a structure), when its settings can be edited.
+        /// </summary>
+        private void LaunchButtonClick(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is CompositeTypeViewModel viewModel && viewModel.CanEditValue())
+            {
+                viewModel.EditValue(null);
+            }
+        }
     }
 }

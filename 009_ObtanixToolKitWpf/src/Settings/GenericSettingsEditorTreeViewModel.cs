@@ -553,31 +553,31 @@ namespace Obtanix.ToolKitWpf.Settings
                         if (descriptor is DataGridNumericRowDescriptor)
                         {
                             viewModel = new DataGridNumericRowDescriptorViewModel((DataGridNumericRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                               InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, minMaxVisible: false);
+                               InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else if (descriptor is DataGridEnumerationRowDescriptor)
                         {
                             viewModel = new DataGridEnumerationRowDescriptorViewModel((DataGridEnumerationRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, minMaxVisible: false);
+                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else if (descriptor is DataGridStringRowDescriptor)
                         {
                             viewModel = new DataGridStringRowDescriptorViewModel((DataGridStringRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, minMaxVisible: false);
+                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else if (descriptor is DataGridDateTimeRowDescriptor)
                         {
                             viewModel = new DataGridDateTimeRowDescriptorViewModel((DataGridDateTimeRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, minMaxVisible: false);
+                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else if (descriptor is DataGridTimespanRowDescriptor)
                         {
                             viewModel = new DataGridTimespanRowDescriptorViewModel((DataGridTimespanRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, minMaxVisible: false);
+                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else if (descriptor is DataGridArrayRowDescriptor)
@@ -585,50 +585,50 @@ namespace Obtanix.ToolKitWpf.Settings
                             // This constructor and the button ones take the polling provider
                             // before the visibility callback, unlike the others.
                             viewModel = new DataGridArrayRowDescriptorViewModel((DataGridArrayRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                                _pollingGroupProvider, InvalidateRowsVisibilityRequested, ServiceProvider, _userInteraction, minMaxVisible: false);
+                                _pollingGroupProvider, InvalidateRowsVisibilityRequested, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else if (descriptor is DataGridFunctionButtonRowDescriptor)
                         {
                             viewModel = new DataGridFunctionButtonRowDescriptorViewModel((DataGridFunctionButtonRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                                _pollingGroupProvider, InvalidateRowsVisibilityRequested, ServiceProvider, _userInteraction, minMaxVisible: false);
+                                _pollingGroupProvider, InvalidateRowsVisibilityRequested, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else if (descriptor is DataGridMomentaryButtonRowDescriptor)
                         {
                             viewModel = new DataGridMomentaryButtonRowDescriptorViewModel((DataGridMomentaryButtonRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                                _pollingGroupProvider, InvalidateRowsVisibilityRequested, ServiceProvider, _userInteraction, minMaxVisible: false);
+                                _pollingGroupProvider, InvalidateRowsVisibilityRequested, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else if (descriptor is DataGridLookupTable2DRowDescriptor)
                         {
                             viewModel = new DataGridLookupTable2DRowDescriptorViewModel((DataGridLookupTable2DRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, minMaxVisible: false);
+                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else if (descriptor is DataGridLookupTable3DRowDescriptor)
                         {
                             viewModel = new DataGridLookupTable3DRowDescriptorViewModel((DataGridLookupTable3DRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, minMaxVisible: false);
+                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else if (descriptor is DataGridLogicManagerRowDescriptor)
                         {
                             viewModel = new DataGridLogicManagerRowDescriptorViewModel((DataGridLogicManagerRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, minMaxVisible: false);
+                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else if (descriptor is DataGridStructureRowDescriptor)
                         {
                             viewModel = new DataGridStructureRowDescriptorViewModel((DataGridStructureRowDescriptor)descriptor, 0, DataGridDescriptor, _registry,
-                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, minMaxVisible: false);
+                                InvalidateRowsVisibilityRequested, _pollingGroupProvider, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         else
                         {
                             // Fallback for row types with no dedicated view model.
                             viewModel = new DataGridRowDescriptorViewModel(descriptor, 0, DataGridDescriptor, _registry, _pollingGroupProvider,
-                                InvalidateRowsVisibilityRequested, ServiceProvider, _userInteraction, minMaxVisible: false, isCloseButtonVisible: true);
+                                InvalidateRowsVisibilityRequested, ServiceProvider, _userInteraction, false, false);
                             viewModel.PropertyChanged += RowDescriptorViewModel_PropertyChanged;
                         }
                         // Build reads _addingViewModel while AddNode creates the leaf, so it must

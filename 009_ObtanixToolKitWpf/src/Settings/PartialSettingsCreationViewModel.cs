@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Obtanix.DataAccess;
 using Obtanix.Settings;
 using Obtanix.ToolDesigner.ParameterTree;
+using Obtanix.ToolDesigner.ParameterTree.DelimitedNameTree;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
 

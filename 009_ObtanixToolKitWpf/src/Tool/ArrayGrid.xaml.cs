@@ -29,6 +29,7 @@ namespace Obtanix.ToolKitWpf.Tool
         /// left button extends the selection from it.
         /// </summary>
         private Label _mouseSelectionAnchorLabel;
+        private bool _editStartedByTyping;
         private Border _selectionBorder;
         private Border _selectionHighlightBorder;
 
@@ -122,6 +123,7 @@ namespace Obtanix.ToolKitWpf.Tool
                     arrayGridViewModel.LayoutChanged -= ArrayGridViewModel_ArrayGridLayoutChanged;
                     arrayGridViewModel.SelectionCleared -= ArrayGridViewModel_SelectionCleared;
                     arrayGridViewModel.SelectionChanged -= ArrayGridViewModel_SelectionChanged;
+                    arrayGridViewModel.PropertyChanged -= ArrayGridViewModel_PropertyChanged;
                 }
             }
 
@@ -133,6 +135,7 @@ namespace Obtanix.ToolKitWpf.Tool
                     viewModel.LayoutChanged += ArrayGridViewModel_ArrayGridLayoutChanged;
                     viewModel.SelectionCleared += ArrayGridViewModel_SelectionCleared;
                     viewModel.SelectionChanged += ArrayGridViewModel_SelectionChanged;
+                    viewModel.PropertyChanged += ArrayGridViewModel_PropertyChanged;
 
                     // Build the grid of label and static text blocks
                     ArrayGridViewModel_ArrayGridLayoutChanged();
@@ -309,6 +312,12 @@ namespace Obtanix.ToolKitWpf.Tool
                     index++;
                 }
             }
+
+            // The status shows over the whole array; the edit box starts on the first cell.
+            Grid.SetRowSpan(_statusImage, Math.Max(1, ArrayGridViewModel.RowCount));
+            Grid.SetColumnSpan(_statusImage, Math.Max(1, ArrayGridViewModel.ColumnCount));
+            Grid.SetRow(_movableTextBox, 0);
+            Grid.SetColumn(_movableTextBox, 0);
         }
 
         /// <summary>
@@ -323,6 +332,11 @@ namespace Obtanix.ToolKitWpf.Tool
             }
 
             _currentLabel = GetLabel(startRow, startColumn);
+
+            // The edit box sits on the upper left cell of the selection; its value goes to every
+            // selected cell.
+            Grid.SetRow(_movableTextBox, startRow);
+            Grid.SetColumn(_movableTextBox, startColumn);
             // GetLabel throws if the start cell lies outside the layout, so this dereference
             // always has a label.
             CurrentLabelViewModel.HasFocus = true;
@@ -353,6 +367,39 @@ namespace Obtanix.ToolKitWpf.Tool
             Grid.SetColumnSpan(_selectionBorder, columnCount);
             // The outline is added last so it draws above every cell.
             _rootGrid.Children.Add(_selectionBorder);
+        }
+
+        /// <summary>
+        /// An edit that starts moves the keyboard to the edit box: with the whole value selected
+        /// when it starts from the cell's value (a double click), after the text when it starts
+        /// from a key typed on the grid.
+        /// </summary>
+        private void ArrayGridViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != nameof(ArrayGridViewModel.IsEditingCell))
+            {
+                return;
+            }
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                var viewModel = ArrayGridViewModel;
+                if (viewModel == null || !viewModel.IsEditingCell)
+                {
+                    _editStartedByTyping = false;
+                    return;
+                }
+                _movableTextBox.Focus();
+                if (_editStartedByTyping)
+                {
+                    _movableTextBox.SelectionLength = 0;
+                    _movableTextBox.CaretIndex = _movableTextBox.Text?.Length ?? 0;
+                }
+                else
+                {
+                    _movableTextBox.SelectAll();
+                }
+                _editStartedByTyping = false;
+            }), System.Windows.Threading.DispatcherPriority.Input);
         }
 
         private void ArrayGridViewModel_SelectionCleared()
@@ -504,14 +551,26 @@ namespace Obtanix.ToolKitWpf.Tool
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
             // Don't do this if the control key or the Alt key are pressed, or if the viewmodel isn't present.
-            if (Keyboard.Modifiers != ModifierKeys.None || ArrayGridViewModel == null)
+            // While a cell is edited the keys go to the edit box.
+            if (Keyboard.Modifiers != ModifierKeys.None || ArrayGridViewModel == null || ArrayGridViewModel.IsEditingCell
+                || string.IsNullOrEmpty(e.Text) || e.Text == "\r" || e.Text == "\t" || e.Text == " ")
             {
+                base.OnPreviewTextInput(e);
                 return;
             }
 
             // The typed text is handed to the view model so the new edit begins with that
             // character.
+            _editStartedByTyping = true;
             ArrayGridViewModel.RequestStartEditing(e.Text);
+            if (ArrayGridViewModel.IsEditingCell)
+            {
+                e.Handled = true;
+            }
+            else
+            {
+                _editStartedByTyping = false;
+            }
 
             base.OnPreviewTextInput(e);
         }

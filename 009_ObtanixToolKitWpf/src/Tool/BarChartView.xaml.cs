@@ -1,5 +1,7 @@
+using System.ComponentModel;
 using System.Windows;
 using SciChart.Charting.Visuals.Annotations;
+using SciChart.Charting.Visuals.Axes;
 
 namespace Obtanix.ToolKitWpf.Tool
 {
@@ -22,6 +24,11 @@ namespace Obtanix.ToolKitWpf.Tool
         {
             // Series, providers and axes are cleared on disposal so that the chart surface lets go
             // of the parts it holds.
+            if (BarChartViewModel is BarChartViewModel viewModel)
+            {
+                viewModel.RefreshBarChart -= RefreshBarChart;
+                viewModel.PropertyChanged -= BarChartViewModel_PropertyChanged;
+            }
             _sciChartSurface.RenderableSeries = null;
             _xAxis.LabelProvider = null;
             _yAxis.TickProvider = null;
@@ -36,23 +43,54 @@ namespace Obtanix.ToolKitWpf.Tool
                 // Unhooking the old view model stops a replaced context from still driving redraws
                 // of this view.
                 oldVm.RefreshBarChart -= RefreshBarChart;
+                oldVm.PropertyChanged -= BarChartViewModel_PropertyChanged;
             }
 
-            // A null context means there is nothing to subscribe to.
-            if (e.NewValue == null)
+            var viewModel = BarChartViewModel;
+            if (viewModel == null)
             {
                 return;
             }
 
-            // If the new context is not a BarChartViewModel, the property is null and this line
-            // throws.
-            BarChartViewModel.RefreshBarChart += RefreshBarChart;
+            viewModel.RefreshBarChart += RefreshBarChart;
+            viewModel.PropertyChanged += BarChartViewModel_PropertyChanged;
+            ApplyAxes();
+        }
+
+        private void BarChartViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(BarChartViewModel.VisibleRange) || string.IsNullOrEmpty(e.PropertyName))
+            {
+                Dispatcher.BeginInvoke(new System.Action(ApplyAxes));
+            }
+        }
+
+        /// <summary>
+        /// The bars' axis names the parameters (the view model's label provider); the value axis
+        /// shows the chart's low to high value with its grid ticks.
+        /// </summary>
+        private void ApplyAxes()
+        {
+            var viewModel = BarChartViewModel;
+            if (viewModel == null)
+            {
+                return;
+            }
+            _xAxis.LabelProvider = viewModel.BarsLabelProvider;
+            _yAxis.TickProvider = viewModel.TickProvider;
+            _yAxis.AutoRange = AutoRange.Never;
+            _yAxis.VisibleRange = viewModel.VisibleRange;
         }
 
         private void RefreshBarChart()
         {
-            // This only requests a redraw of the existing surface; it does not rebuild series or
-            // axes.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new System.Action(RefreshBarChart));
+                return;
+            }
+            // The range and providers may be new; then the surface draws again.
+            ApplyAxes();
             _sciChartSurface.InvalidateElement();
         }
     }

@@ -25,9 +25,14 @@ namespace Obtanix.ToolKitWpf.Tool
         {
             // Uses bounds in the modifier surface's coordinates so that overflow past its edges
             // can be measured.
+            var barViewModel = BarLabelAnnotationViewModel?.BarViewModel;
+            if (barViewModel == null || ModifierSurface == null)
+            {
+                return base.ArrangeOverride(arrangeBounds);
+            }
             Rect annotationRect = GetBoundsRelativeTo(ModifierSurface);
             // If the chart is rotated so the labels are on the bottom try to keep the labels fully in view.
-            if (BarLabelAnnotationViewModel.BarViewModel.ChartRotated)
+            if (barViewModel.ChartRotated)
             {
                 _translateTransform.Y = 0;
 

@@ -62,7 +62,7 @@ namespace Obtanix.ToolKitWpf.Tool
             }
 
             // Verify we have our view model
-            if (!(DataContext is ArrayGridViewModel viewModel) || viewModel.Status != ParameterStatus.Connected)
+            if (!(DataContext is ArrayGridViewModel viewModel) || viewModel.Status != ParameterStatus.Connected || !viewModel.IsEditingCell)
             {
                 // No commit happens unless the parameter status is Valid.
                 return true;
@@ -75,7 +75,14 @@ namespace Obtanix.ToolKitWpf.Tool
                     e.Handled = true;
                 }
 
-                UserInteraction.InformUser("Error", viewModel.Error);
+                if (UserInteraction != null)
+                {
+                    UserInteraction.InformUser("Error", viewModel.Error);
+                }
+                else
+                {
+                    MessageBox.Show(Window.GetWindow(this), viewModel.Error, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
 
                 // Set focus back to the textbox after the user had dismissed the messsage box.
                 this.Dispatcher.BeginInvoke(new Action(() => this.Focus()));

@@ -101,9 +101,11 @@ namespace Obtanix.ToolKitWpf.Tool
         public void Dispose()
         {
             ApplicationProperties.Singleton.PropertyChanged -= AppProperties_PropertyChanged;
-            // This assumes the DataContext is still a TrendChartViewModel; if it is null, Dispose
-            // throws before the chart view is disposed.
-            TrendChartViewModel.PlotLegendViewModel.SelectedPlotsChanged -= PlotLegendViewModel_SelectedPlotsChanged;
+            var plotLegendViewModel = TrendChartViewModel?.PlotLegendViewModel;
+            if (plotLegendViewModel != null)
+            {
+                plotLegendViewModel.SelectedPlotsChanged -= PlotLegendViewModel_SelectedPlotsChanged;
+            }
             DataContextChanged -= TrendChartView_DataContextChanged;
             _chartView.Dispose();
         }
@@ -130,7 +132,12 @@ namespace Obtanix.ToolKitWpf.Tool
         {
             List<Node> selectedNodes = new List<Node>();
             // The result keeps legend order and is empty when no plot is selected.
-            foreach (PlotViewModelBase plotVm in TrendChartViewModel.PlotLegendViewModel.PlotViewModels)
+            var plotLegendViewModel = TrendChartViewModel?.PlotLegendViewModel;
+            if (plotLegendViewModel == null)
+            {
+                return selectedNodes;
+            }
+            foreach (PlotViewModelBase plotVm in plotLegendViewModel.PlotViewModels)
             {
                 if(plotVm.IsSelected)
                 {
@@ -165,7 +172,7 @@ namespace Obtanix.ToolKitWpf.Tool
             // 385 after the offset.
             var dpi = 96 * presentationSource.CompositionTarget.TransformToDevice.M11;
             var dpiy = 96 * presentationSource.CompositionTarget.TransformToDevice.M22;
-            TrendChartViewModel.OpenInWindow((mousePosition.X * 96 / dpi) - offset.X, (mousePosition.Y * 96 / dpiy) - offset.Y);
+            TrendChartViewModel?.OpenInWindow((mousePosition.X * 96 / dpi) - offset.X, (mousePosition.Y * 96 / dpiy) - offset.Y);
         }
 
         private void AppProperties_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -191,7 +198,36 @@ namespace Obtanix.ToolKitWpf.Tool
             {
                 oldViewModel.PlotLegendViewModel.SelectedPlotsChanged -= PlotLegendViewModel_SelectedPlotsChanged;
             }
-            TrendChartViewModel.PlotLegendViewModel.SelectedPlotsChanged += PlotLegendViewModel_SelectedPlotsChanged;
+            var plotLegendViewModel = TrendChartViewModel?.PlotLegendViewModel;
+            if (plotLegendViewModel != null)
+            {
+                plotLegendViewModel.SelectedPlotsChanged += PlotLegendViewModel_SelectedPlotsChanged;
+            }
+        }
+
+        /// <summary>
+        /// Back to the chart's default scales and ranges.
+        /// </summary>
+        private void RestoreDefaultsButtonClick(object sender, RoutedEventArgs e)
+        {
+            var zoomRibbonViewModel = TrendChartViewModel?.ZoomRibbonViewModel;
+            if (zoomRibbonViewModel != null && zoomRibbonViewModel.CanRestoreDefaults())
+            {
+                zoomRibbonViewModel.RestoreDefaults();
+            }
+        }
+
+        /// <summary>
+        /// Deletes the configuration chosen in the configurations box.
+        /// </summary>
+        private void DeleteConfigurationClick(object sender, RoutedEventArgs e)
+        {
+            var viewModel = TrendChartViewModel;
+            var configuration = _configurationsComboBox.SelectedItem ?? viewModel?.CurrentConfiguration;
+            if (viewModel != null && configuration != null && viewModel.CanDeleteConfig(configuration))
+            {
+                viewModel.DeleteConfig(configuration);
+            }
         }
 
         private void PlotLegendViewModel_SelectedPlotsChanged()

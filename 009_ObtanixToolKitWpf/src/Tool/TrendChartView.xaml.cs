@@ -1,3 +1,4 @@
+using System;
 using Obtanix.ToolKit.Tool;
 using System.Windows;
 using System.Windows.Controls;
@@ -8,7 +9,7 @@ namespace Obtanix.ToolKitWpf.Tool
     /// <summary>
     /// Interaction logic for OldTrendChartView.xaml
     /// </summary>
-    public partial class OldTrendChartView : UserControl
+    public partial class OldTrendChartView : UserControl, IDisposable
     {
         /// <summary>
         /// Identifies the <see cref="OldTrendChartView.OldChartBorderThickness"/> dependency property.
@@ -34,6 +35,14 @@ namespace Obtanix.ToolKitWpf.Tool
         public OldTrendChartView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Lets go of the chart's view model events.
+        /// </summary>
+        public void Dispose()
+        {
+            _chartView.Dispose();
         }
 
         /// <summary>

@@ -9,6 +9,7 @@ using System.Windows.Input;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Search;
+using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKitWpf.Commands;
@@ -30,6 +31,9 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
 
         private readonly PageDesigner _pageDesigner;
         private readonly DesignCommandsAdapter _designCommandsAdapter;
+        private readonly ToolDocument _toolDocument;
+        private readonly IUserInteraction _userInteraction;
+        private readonly SidDocumentAssigner _sidDocumentAssigner;
 
         public DesignEnvironment(Window hostWindow, Func<BaseView> currentViewProvider, Panel pageView, PageViewModel pageViewModel, PagesViewModel pagesViewModel, IServiceContainer serviceContainer, WpfPresentationFactoryBase presentationFactory, IUserInteraction userInteraction, ToolDocument toolDocument, ToolKitSelectionService toolKitSelectionService, DesignToolsViewProvider designToolsViewProvider)
         {
@@ -63,10 +67,19 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             // Subscription happens before this call, so the initial page selection already raises
             // SelectionServiceSelectionChanged.
             SelectionService.Select(_pageDesigner);
+
+            // The devices of a tool read from its file get their SID documents before the design
+            // tools list their parameters, and again when the SID file folders change.
+            _toolDocument = toolDocument;
+            _userInteraction = userInteraction;
+            _sidDocumentAssigner = new SidDocumentAssigner(_serviceContainer);
+            ApplicationProperties.Singleton.SidFileDirectoriesChanged += SidFileDirectoriesChanged;
+            _sidDocumentAssigner.AssignSidDocuments(userInteraction, toolDocument);
         }
 
         public void Dispose()
         {
+            ApplicationProperties.Singleton.SidFileDirectoriesChanged -= SidFileDirectoriesChanged;
             // Selection is cleared while the handler is still attached, so listeners see the empty
             // selection before the service is disposed.
             SelectionService.ClearSelection();
@@ -81,6 +94,11 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             KeyboardNavigation.SetTabNavigation(_pageView, KeyboardNavigationMode.Cycle);
             _pageDesigner?.Dispose();
             _presentationFactory.IsDesigning = false;
+        }
+
+        private void SidFileDirectoriesChanged()
+        {
+            _sidDocumentAssigner.AssignSidDocuments(_userInteraction, _toolDocument);
         }
 
         public SelectionService SelectionService { get; }

@@ -180,7 +180,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 ToolDocument toolDocument;
                 try
                 {
-                    _sealedToolDocument = SealedToolDocument.Open(fileName, toolName, new LegacyUIDeserializer(), _serviceContainer);
+                    _sealedToolDocument = SealedToolDocument.Open(fileName, toolName, new Obtanix.ToolKit.LegacyUISerialization.LegacyUIDeserializer(), _serviceContainer);
                     toolDocument = _sealedToolDocument.ToolDocument;
                     // A sealed tool brings its own SID files.
                     _sidDocumentProviderOpened(_sealedToolDocument);
@@ -190,7 +190,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                     // Not a sealed tool: read it as a plain tool file.
                     using (var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                     {
-                        toolDocument = ToolDocument.Open(stream, toolName, new LegacyUIDeserializer(), _serviceContainer);
+                        toolDocument = ToolDocument.Open(stream, toolName, new Obtanix.ToolKit.LegacyUISerialization.LegacyUIDeserializer(), _serviceContainer);
                     }
                 }
 

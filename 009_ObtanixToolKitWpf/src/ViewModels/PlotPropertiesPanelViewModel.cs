@@ -228,13 +228,15 @@ namespace Obtanix.ToolKitWpf.ViewModels
             var dataLogSources = _serviceProvider.GetService(typeof(ICollection<DataLogSource>)) as ICollection<DataLogSource>;
             // Name and label are made unique separately, because a plot's label and its parameter
             // name can differ.
-            ParameterValueLog paramValueLog = new CalculatedParameterValueLog(GetUniqueCalculatedPlotToolParameterName(), new LocalizedString(GetUniqueCalculatedPlotLabel()));
-            ExpressionEvaluator expr = new ExpressionEvaluator(true);
+            // The plot's expression is that of its calculated log; it reads its variables from
+            // the data log sources.
+            ExpressionEvaluator expr = new ExpressionEvaluator();
             expr.Initialize(dataLogSources);
-            Plot plot = new Plot(PlotProvider.GetNextColor(), paramValueLog, PlotProvider.EarliestOriginalStartTime, WpfApplicationProperties.Singleton.DefaultNumberFormat, WpfApplicationProperties.Singleton.AnalogPlotLinearInterpolationOnByDefault, WpfApplicationProperties.Singleton.ShowPlotSamplesByDefault, WpfApplicationProperties.Singleton.DefaultPlotScalePosition)
+            var paramValueLog = new CalculatedParameterValueLog(GetUniqueCalculatedPlotToolParameterName(), new LocalizedString(GetUniqueCalculatedPlotLabel()))
             {
-               Expression = expr
+               ExpressionEvaluator = expr
             };
+            Plot plot = new Plot(PlotProvider.GetNextColor(), paramValueLog, PlotProvider.EarliestOriginalStartTime, WpfApplicationProperties.Singleton.DefaultNumberFormat, WpfApplicationProperties.Singleton.AnalogPlotLinearInterpolationOnByDefault, WpfApplicationProperties.Singleton.ShowPlotSamplesByDefault, WpfApplicationProperties.Singleton.DefaultPlotScalePosition);
             PlotProvider.AddPlot(plot);
             // The expression builder opens only after the plot is on the chart, so the plot stays
             // even if the dialog is cancelled.
@@ -349,7 +351,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
          // Moving down walks the selection in reverse so the lowest selected plot moves first and
          // does not get blocked by, or swap with, another selected plot below it. MoveUp walks
          // forward for the same reason.
-         foreach (Plot plot in selectedPlots.Reverse())
+         foreach (Plot plot in Enumerable.Reverse(selectedPlots))
          {
             PlotProvider.MovePlotDown(plot);
             SignalPlotActionsChanged();
@@ -499,16 +501,16 @@ namespace Obtanix.ToolKitWpf.ViewModels
                return GetUniqueCalculatedPlotToolParameterName(startSuffix += 1);
             }
          }
-         return new ToolParameterName(plotLabel);
+         return new ToolParameterName(new DeviceName(string.Empty), new ParameterName(new[] { plotLabel }));
       }
 
       private void ShowExpressionBuilder(Plot plot, ICollection<DataLogSource> dataLogSources)
       {
          ExpressionBuilderViewModel exprBuilderVM = new ExpressionBuilderViewModel(plot.Expression, dataLogSources, UserInteraction.Telemetry);
          UserInteraction.ShowDialog(exprBuilderVM);
-         // The expression is evaluated after the dialog closes, whatever the user chose, so the
-         // plot shows data for its final expression.
-         exprBuilderVM.Expression.Evaluate();
+         // The expression is checked again after the dialog closes, whatever the user chose, so
+         // the plot is calculated for its final expression.
+         exprBuilderVM.Expression.Validate();
          exprBuilderVM.Dispose();
       }
 

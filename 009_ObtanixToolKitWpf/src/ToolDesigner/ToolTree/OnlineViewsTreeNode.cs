@@ -68,10 +68,6 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
                 return;
             }
 
-            // Stored expanded-state entries for the view are cleared before removal so they do not
-            // outlive it.
-            Obtanix.ToolKit.ToolOptions.UserOptionsStore.Singleton.Options.CleanExpandedTreeItems(childNode.OnlineView);
-
             // The child node is not removed here; OnlineViewRemoved does that when the document
             // raises its event.
             _toolDocument.RemoveOnlineView(childNode.OnlineView);
@@ -81,7 +77,10 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 
         public override void ImportViews()
         {
-            _userInteraction.ShowDialog(new ImportViewsViewModel(_toolDocument, _serviceProvider));
+            using (var viewModel = new ImportViewsViewModel(_toolDocument, _serviceProvider))
+            {
+                _userInteraction.ShowDialog(viewModel);
+            }
         }
 
         public override bool IsMoveUpSupported => false;

@@ -69,8 +69,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 		public override bool IsDeleteSupported => true;
 
 		/// <summary>
-		/// Closes an open editor before its view is removed, and clears saved expand state so stale
-		/// entries are not kept.
+		/// Closes an open editor before its view is removed.
 		/// </summary>
 		public override void Delete(ToolTreeNode node)
 		{
@@ -83,8 +82,6 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
             ISettingsManagerService manager = (ISettingsManagerService)_serviceProvider.GetService(typeof(ISettingsManagerService));
 			manager.CloseSettingsEditor(editorTreeNode.SettingsEditor);
 
-			UserOptionsStore.Singleton.Options.CleanExpandedTreeItems(editorTreeNode.SettingsEditor);
-
 			_toolDocument.RemoveSettingsView((SettingsView)editorTreeNode.SettingsEditor);
 		}
 
@@ -92,8 +89,10 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 
 		public override void ImportViews()
 		{
-			ImportViewsViewModel viewModel = new ImportViewsViewModel(_toolDocument, _serviceProvider);
-			_userInteraction.ShowDialog(viewModel);
+			using (ImportViewsViewModel viewModel = new ImportViewsViewModel(_toolDocument, _serviceProvider))
+			{
+				_userInteraction.ShowDialog(viewModel);
+			}
 		}
 
 		public override bool IsMoveUpSupported => false;

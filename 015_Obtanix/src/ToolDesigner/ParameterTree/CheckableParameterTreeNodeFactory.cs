@@ -1,11 +1,12 @@
 using Obtanix.DataAccess;
+using Obtanix.ToolDesigner.ParameterTree.DelimitedNameTree;
 
 namespace Obtanix.ToolDesigner.ParameterTree
 {
     /// <summary>
     /// Makes the checkable tree node of one setting (in the trees where settings are picked).
     /// </summary>
-    public class CheckableParameterTreeNodeFactory
+    public class CheckableParameterTreeNodeFactory : IParameterTreeNodeFactory
     {
         public CheckableParameterTreeNodeFactory(IParameter parameter)
         {
@@ -13,5 +14,10 @@ namespace Obtanix.ToolDesigner.ParameterTree
         }
 
         public IParameter Parameter { get; }
+
+        public TreeNode Build(string name, TreeNode parent)
+        {
+            return new CheckableParameterTreeNode(name, parent, Parameter);
+        }
     }
 }

@@ -66,6 +66,7 @@ namespace Obtanix.ToolKit.Tool
                     }
                 }
 
+                toolDocument.FormatVersion = version;
                 toolDocument.Opened(toolProperties ?? new ToolProperties(), toolDocumentName, serviceProvider);
                 context.SignalDeserializationFinished();
             }
@@ -116,6 +117,7 @@ namespace Obtanix.ToolKit.Tool
             }
             stream.Flush();
             FileName = fileName;
+            FormatVersion = CurrentVersion;
             ClearChanged();
         }
 

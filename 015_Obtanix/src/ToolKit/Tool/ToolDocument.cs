@@ -361,7 +361,7 @@ namespace Obtanix.ToolKit.Tool
         /// </summary>
         public object GetService(Type serviceType)
         {
-            if (serviceType == typeof(ToolDocument) || serviceType == GetType())
+            if (serviceType == typeof(ToolDocument) || serviceType == GetType() || serviceType == typeof(ILayoutVersionProvider))
             {
                 return this;
             }
