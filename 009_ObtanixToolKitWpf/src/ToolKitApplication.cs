@@ -143,8 +143,12 @@ namespace Obtanix.ToolKitWpf
             AddService(typeof(FileManagementService), FileManagementService);
             // Settings files and their editors (the settings commands, the comparison, the ToolKit
             // API) go through it; its editors run on this, the UI, thread.
-            AddService(typeof(ISettingsManagerService), new SettingsManagerService(userInteraction, this,
-                new DispatcherSynchronizeInvoke(System.Windows.Threading.Dispatcher.CurrentDispatcher)));
+            var settingsManagerService = new SettingsManagerService(userInteraction, this,
+                new DispatcherSynchronizeInvoke(System.Windows.Threading.Dispatcher.CurrentDispatcher));
+            AddService(typeof(ISettingsManagerService), settingsManagerService);
+            // The windows and panels of the settings editors, and the editors of new partial files.
+            AddService(typeof(ISettingsViewFactory), new Settings.SettingsViewFactory());
+            AddService(typeof(SettingsEditorFactory), new SettingsEditorFactory(settingsManagerService));
 
             if(_license.IsAdvancedLicenseAuthorized)
                 AddService(typeof(IGapApiService), new GapApiService());

@@ -9,6 +9,7 @@ namespace Obtanix.Sid
     /// (CommunicationProperties by default) with Handle, XcpAddress and CANopenMultiplexor attributes.
     /// </summary>
     [Serializable]
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public class CommunicationProperties
     {
         public CommunicationProperties(uint servlinkHandle)

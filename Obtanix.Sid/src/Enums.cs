@@ -58,6 +58,11 @@ namespace Obtanix.Sid
         AnySizedFile,
     }
 
+    /// <summary>
+    /// A parameter, table, function or event list of a SID. Json.NET writes one by its fields, as
+    /// the binary formatter does (most of its properties are get-only or computed).
+    /// </summary>
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public interface IParameterDescriptor
     {
         Descriptors.ParameterName Name { get; }

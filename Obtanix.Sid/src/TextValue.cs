@@ -8,9 +8,11 @@ namespace Obtanix.Sid
     /// <summary>
     /// A parameter value as text, culture-neutral (invariant culture numbers, "True"/"False").
     /// A value is either a single text or a list of element values (arrays, structures, tables).
+    /// Json.NET writes it by its fields: the text a property grid edits has no elements.
     /// </summary>
     [Serializable]
     [System.ComponentModel.TypeConverter(typeof(TextValueConverter))]
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public class TextValue : IEquatable<TextValue>
     {
         private readonly string _text;

@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Resources;
 using System.Runtime.Serialization.Formatters.Binary;
+using Newtonsoft.Json;
+using Obtanix.DataSerialization;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Xunit;
@@ -170,6 +172,39 @@ namespace Obtanix.Localize.Tests
             Assert.Equal("Surchauffe", ((LocalizedEventStatusConstantString)reopened[1]).GetLocalizedText(1, null).AsString());
             Assert.Equal("Dry run", ((LocalizedEventStatusConstantString)reopened[1]).GetLocalizedText(2, null).AsString());
             Assert.Equal("Démarrer la pompe ?", reopened[2].ToString());
+        }
+
+        [Fact]
+        public void LocalizedEnumerationsAndMessages_SurviveAJsonSaveAndReopen()
+        {
+            UseTranslatorAddIn();
+            var enumeration = new EnumerationDescriptor("Pump.Mode", new[]
+            {
+                new EnumerationDescriptor.EnumerationElement("On", 1), new EnumerationDescriptor.EnumerationElement("Off", 0)
+            }, "Other");
+            var modes = LocalizedEnumeration.Get(new ParameterDescriptor("Pump.Mode", null, 4, AccessType.ReadWrite, false, new EnumeratedIntegerDescriptor(8, enumeration, false)));
+            modes.AssignLocalizationIndices();
+            var function = new FunctionDescriptor(new ParameterName("Pump.Start"), null, 1, null, null, "Start the pump?");
+            var message = LocalizedFunctionConfirmationMessage.Get(null, function);
+            message = new LocalizedFunctionConfirmationMessage(message, LocalizationProvider.GetLocalizationIndex(message.Name.AsArray, message.DefaultText));
+            var indices = new HashSet<string> { message.LocalizationIndex };
+            modes.AddLocalizationIndicesTo(indices);
+            LocalizationProvider.ResourcesFolder = new DirectoryInfo(Path.Combine(_dir, "Pump.wtool.Resources"));
+            LocalizationProvider.CreateLocalizations(indices);
+
+            var serializer = JsonSerializationService.CreateJsonSerializer(null);
+            var text = new StringWriter();
+            serializer.Serialize(text, new object[] { modes, message });
+            var reopened = serializer.Deserialize<object[]>(new JsonTextReader(new StringReader(text.ToString())));
+
+            LocalizationProvider.CurrentCulture = new CultureInfo("de-DE");
+            var reopenedModes = (LocalizedEnumeration)reopened[0];
+            Assert.Equal(enumeration.Name, reopenedModes.Name);
+            Assert.Equal("Ein, Aus : Andere", reopenedModes.ToString());
+            Assert.Equal("Off", reopenedModes.GetWritableValue(reopenedModes.GetDisplayValue("Off")).AsString());
+            var reopenedMessage = (LocalizedFunctionConfirmationMessage)reopened[1];
+            Assert.Equal(function.Name, reopenedMessage.Name);
+            Assert.Equal("Pumpe starten?", reopenedMessage.ToString());
         }
     }
 }

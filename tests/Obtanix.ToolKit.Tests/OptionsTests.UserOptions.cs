@@ -1,8 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using Moq;
 using Obtanix.Can;
 using Obtanix.DataAccess;
+using Obtanix.Localize;
+using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
+using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolOptions;
 using Xunit;
 
@@ -73,6 +78,34 @@ namespace Obtanix.ToolKit.Tests
             error = Assert.Throws<Exception>(() => store.LoadOptionsFromFile(badPath));
             Assert.Contains("Schema not found", error.Message);
             Assert.Same(options, store.Options);
+        }
+
+        [Fact]
+        public void ATrendChartSavedInTheUserOptionsIsLoadedBackWithItsPlots()
+        {
+            var toolPath = Path.Combine(_folder, "Trend.wtool");
+            var store = UserOptionsStore.Singleton;
+            store.LoadDefaultOptions();
+            var modes = new EnumerationDescriptor("Modes", new[] { new EnumerationDescriptor.EnumerationElement("Off", 0), new EnumerationDescriptor.EnumerationElement("On", 1) });
+            var mode = new ParameterDescriptor("Motor.Mode", new CommunicationProperties(7), null, AccessType.ReadWrite, false, new EnumeratedIntegerDescriptor(8, modes, false));
+            var name = new ToolParameterName(new DeviceName("Engine"), mode.Name);
+            var chart = new TrendChartDescriptor(new PlotLegendConfiguration());
+            var log = chart.DataLog.AddParameterValueLog(new LocalizedString("Mode"), name, mode, LocalizedEnumeration.Get(mode));
+            chart.AddPlot(new Plot(chart.GetNextColor(), log, chart.EarliestOriginalStartTime, new NumberFormat(), true, false, Plot.VerticalAxisPosition.Left));
+            store.Options.TrendChartConfigurations.Add(new TrendChartConfiguration("Modes", false, chart));
+            store.Options.NotifyChanges();
+            store.SaveOptionsToFile(toolPath);
+
+            store.LoadDefaultOptions();
+            store.LoadOptionsFromFile(toolPath);
+            var configuration = store.Options.TrendChartConfigurations.Single();
+            Assert.False(configuration.HasConfigurationChanges(chart));
+            var plot = configuration.TrendChartDescriptor.Plots.Single();
+            var descriptor = plot.ParameterValueLog.ParameterDescriptor;
+            Assert.Equal(mode.Name, descriptor.Name);
+            Assert.Equal(7u, descriptor.CommunicationProperties.ServlinkHandle);
+            Assert.Equal(modes, ((EnumeratedIntegerDescriptor)descriptor.DataTypeDescriptor).Enumeration);
+            Assert.Equal("Off, On", plot.Enumeration.ToString());
         }
     }
 }

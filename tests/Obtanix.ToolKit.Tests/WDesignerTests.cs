@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Moq;
@@ -8,7 +10,10 @@ using Obtanix.DataAccess.Tests;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.ToolKit.LegacyUISerialization;
 using Obtanix.ToolKit.Navigation;
+using Obtanix.ToolKit.Settings;
+using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.UndoRedo;
 using Xunit;
@@ -138,6 +143,195 @@ namespace Obtanix.ToolKit.Tests
             Assert.Same(longMap, map.SidDescriptionToSidDocumentMaps.First());
             Assert.Equal(((StringDescriptor)longLabel.DataTypeDescriptor).MaxSize, text.MaxCharacterCount);
             Assert.NotEqual(((StringDescriptor)shortLabel.DataTypeDescriptor).MaxSize, text.MaxCharacterCount);
+        }
+        [Fact]
+        public void DevicesAreAddedToAndRemovedFromEveryOnlineViewUnderNamesOfTheirOwn()
+        {
+            using (var sid = new PumpSid())
+            using (var tool = new ToolDocument(sid.Document))
+            {
+                tool.AddOnlineView();
+                var added = tool.AddDevice(sid.Document);
+                Assert.Equal("Device 2", added.DefaultName);
+                Assert.All(tool.OnlineViews, view => Assert.Equal(new[] { "Device", "Device 2" }, view.ToolDeviceToSidSpecificationsMaps.Select(map => map.Name.DefaultName)));
+                Assert.Single(tool.SettingsViews[0].ToolDeviceToSidSpecificationsMaps);
+                Assert.True(tool.HasChanged);
+
+                // A device is found by the name it is shown under.
+                var shown = tool.OnlineViews[0].ToolDeviceToSidSpecificationsMaps[1].Name;
+                shown.LocalizedName = "Feed pump";
+                Assert.Same(shown, tool.GetDeviceName("Feed pump"));
+                Assert.Null(tool.GetDeviceName("Device 2"));
+
+                // The last device stays.
+                Assert.False(tool.CanRemoveDevices(new[] { new DeviceName("Device"), added }));
+                Assert.True(tool.CanRemoveDevices(new[] { added }));
+                tool.RemoveDevice(added);
+                Assert.All(tool.OnlineViews, view => Assert.Equal(new[] { "Device" }, view.ToolDeviceToSidSpecificationsMaps.Select(map => map.Name.DefaultName)));
+                Assert.Equal("Device 2", tool.AddDevice(sid.Document).DefaultName);
+
+                // A new settings editor is named after the specification its settings follow.
+                SettingsView addedView = null;
+                tool.SettingsViewAdded += view => addedView = view;
+                var editorView = tool.AddSettingsView(sid.Document.Specification);
+                Assert.Same(addedView, editorView);
+                Assert.Equal("Pump Version-2", editorView.ToString());
+                Assert.Equal("Pump Version-2 2", tool.AddSettingsView(sid.Document.Specification).ToString());
+                Assert.Null(editorView.ToolDeviceToSidSpecificationsMaps.Single().DefaultSidDescriptionToSidDocumentMap.SidDocument);
+            }
+        }
+
+        [Fact]
+        public void ViewsOfAnotherToolFileAreImportedUnderNamesOfTheirOwn()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "wdesigner-" + Guid.NewGuid().ToString("N") + ".wtool");
+            try
+            {
+                using (var sid = new PumpSid())
+                using (var tool = new ToolDocument(sid.Document))
+                {
+                    using (var source = new ToolDocument(sid.Document))
+                    {
+                        source.CurrentOnlineView.Name = new LocalizedString("Service");
+                        source.CurrentOnlineView.PageContainers.AddPage(new Page("Overview"));
+                        source.AddDevice(sid.Document);
+                        using (var file = File.Create(path))
+                        {
+                            source.SaveTo(path, file);
+                        }
+                    }
+                    tool.CurrentOnlineView.Name = new LocalizedString("Service");
+                    string[] fileNames = { path };
+                    var userInteraction = new Mock<IUserInteraction>();
+                    userInteraction.Setup(ui => ui.PromptForFileName(out fileNames, It.IsAny<string>(), It.IsAny<string>(), It.IsAny<string>(), It.IsAny<string>(), It.IsAny<bool>())).Returns(true);
+
+                    using (var importViews = new ImportViewsViewModel(tool, new ServiceContainer()))
+                    {
+                        importViews.SetUserInteraction(userInteraction.Object);
+                        importViews.Browse();
+                        Assert.Equal(path, importViews.FileName);
+                        Assert.Equal(new[] { "Service", "Settings View" }, importViews.Views.Select(view => view.Name));
+                        Assert.False(importViews.CanImport());
+                        importViews.Views[0].IsSelected = true;
+                        importViews.Import();
+
+                        Assert.Equal(new[] { "Settings View" }, importViews.Views.Select(view => view.Name));
+                        var imported = tool.OnlineViews[1];
+                        Assert.Equal("Service 2", imported.Name.ToString());
+                        Assert.Equal("Overview", imported.Pages.GetPage(0).DisplayName);
+                        // The view takes the devices of the tool it joins.
+                        Assert.Equal(new[] { "Device" }, imported.ToolDeviceToSidSpecificationsMaps.Select(map => map.Name.DefaultName));
+                        Assert.Same(tool, imported.GetService(typeof(ToolDocument)));
+
+                        importViews.Views[0].IsSelected = true;
+                        importViews.Import();
+                        Assert.Equal(new[] { "Settings View", "Settings View 2" }, tool.SettingsViews.Select(view => view.ToString()));
+                    }
+                    Assert.Equal("Overview", tool.OnlineViews[1].Pages.GetPage(0).DisplayName);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void APageFolderIsSharedWithTheViewsOfItsKindThatDoNotHoldIt()
+        {
+            using (var sid = new PumpSid())
+            using (var tool = new ToolDocument(sid.Document))
+            {
+                var second = tool.AddOnlineView();
+                var folder = tool.CurrentOnlineView.PageContainers.AddFolder();
+                folder.PageContainers.AddPage(new Page("Overview"));
+                bool sharingUpdated = false;
+                tool.SharingUpdated += () => sharingUpdated = true;
+
+                using (var sharing = new SharingSelectionViewModel(tool, folder, Mock.Of<IUserInteraction>()))
+                {
+                    Assert.Equal(new[] { "Online View 2" }, sharing.Views.Select(view => view.Name));
+                    Assert.False(sharing.CanShare());
+                    sharing.Views[0].IsSelected = true;
+                    sharing.Share();
+                    Assert.Empty(sharing.Views);
+                }
+
+                Assert.Contains(folder, second.PageContainers);
+                Assert.True(folder.IsShared);
+                Assert.Equal("Overview", second.PageContainers.Pages.Single().DisplayName);
+                Assert.True(sharingUpdated);
+            }
+        }
+
+        [Fact]
+        public void TheDevicesOfAnOpenedToolGetTheSidFilesOfTheirSpecifications()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wdesigner-" + Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                using (var sid = new PumpSid())
+                {
+                    File.Copy(((SidDocument)sid.Document).FilePath, Path.Combine(folder, "pump.sid"));
+                    var stream = new MemoryStream();
+                    using (var tool = new ToolDocument(sid.Document))
+                    {
+                        tool.AddDevice(Mock.Of<ISidDocument>(fan => fan.Specification == "Fan Version-1"));
+                        tool.SaveTo("pump.wtool", stream);
+                    }
+                    stream.Position = 0;
+                    using (var opened = ToolDocument.Open(stream, "pump", new LegacyUIDeserializer(), null))
+                    {
+                        var maps = opened.ToolDeviceToSidSpecificationsMaps.SelectMany(map => map.SidDescriptionToSidDocumentMaps).ToList();
+                        Assert.All(maps, map => Assert.Null(map.SidDocument));
+                        var services = new ServiceContainer();
+                        services.AddService(typeof(ISidDocumentProvider), new SidFileStore(null, new[] { folder }));
+                        var userInteraction = new Mock<IUserInteraction>();
+
+                        new SidDocumentAssigner(services).AssignSidDocuments(userInteraction.Object, opened);
+
+                        Assert.All(maps.Where(map => map.Specification == "Pump Version-2"), map => Assert.Equal("Pump Version-2", map.SidDocument.Specification));
+                        Assert.Equal(2, maps.Count(map => map.SidDocument != null));
+                        Assert.Null(maps.Single(map => map.Specification == "Fan Version-1").SidDocument);
+                        userInteraction.Verify(ui => ui.WarnUser(It.IsAny<string>(), It.Is<string>(message => message.Contains("Fan Version-1") && !message.Contains("Pump"))), Times.Once);
+                        maps.Where(map => map.SidDocument != null).Select(map => map.SidDocument).Distinct().ToList().ForEach(document => document.Dispose());
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The designed editor of a settings view closes as the designer removes the view.
+    /// </summary>
+    [Collection("SynchronizationContext")]
+    public class WDesignerSettingsEditorTests
+    {
+        [Fact]
+        public void TheEditorOfASettingsViewClosesAsTheViewIsRemoved()
+        {
+            using (var sid = new PumpSid())
+            using (var tool = new ToolDocument(sid.Document))
+            {
+                var view = tool.SettingsViews.Single();
+                var viewFactory = new Mock<ISettingsViewFactory>();
+                viewFactory.Setup(factory => factory.GetView(It.IsAny<object>(), It.IsAny<object>())).Returns(new Mock<IWindowView>().Object);
+                var services = new ServiceContainer();
+                services.AddService(typeof(ISettingsViewFactory), viewFactory.Object);
+                services.AddService(typeof(IToolDocumentProvider), Mock.Of<IToolDocumentProvider>(provider => provider.ToolDocument == tool));
+                var manager = new SettingsManagerService(Mock.Of<IUserInteraction>(), services, null);
+                manager.ActivateDesignedSettingsEditorToPage(view, null, null);
+                Assert.NotNull(manager.ActivateDesignedSettingsEditorIfOpen(view));
+
+                manager.CloseSettingsEditor(view);
+
+                Assert.Null(manager.ActivateDesignedSettingsEditorIfOpen(view));
+                Assert.Empty(manager.SettingsEditors);
+            }
         }
     }
 }

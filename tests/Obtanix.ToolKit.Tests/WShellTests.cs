@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Tests;
+using Obtanix.Localize;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Trending.Calculations;
@@ -219,6 +220,32 @@ namespace Obtanix.ToolKit.Tests
             expression.Validate();
             Assert.Contains("Source 9", expression.ValidationMessage);
             options.Dispose();
+        }
+
+        [Fact]
+        public async Task OptionsSavedWithACalculatedPlotOpenAgainWithItsExpressionOverTheSource()
+        {
+            var path = WriteLog("double.wlog", Start, 3, 1);
+            var options = await DataLogOptions.CreateAsync(new[] { path }, 1, null, CancellationToken.None, _messages.Add);
+            var expression = new ExpressionEvaluator { Expression = "x1 * 2" };
+            expression.ParameterVariables.Add(new ParameterVariable("x1", Speed) { DataLogSourceName = "Source 1" });
+            var name = new ToolParameterName(new DeviceName(string.Empty), new ParameterName(new[] { "Calc.1" }));
+            var log = new CalculatedParameterValueLog(name, new LocalizedString("Double speed")) { ExpressionEvaluator = expression };
+            options.AddPlot(new Plot(options.GetNextColor(), log, options.EarliestOriginalStartTime, NumberFormat.Auto, true, false, Plot.VerticalAxisPosition.Left));
+            options.Save(Path.Combine(_folder, "double"));
+            options.Dispose();
+
+            var read = await DataLogOptions.OpenAsync(Path.Combine(_folder, "double.wdlop"));
+            var loaded = await DataLogOptions.InitializeAsync(read, null, CancellationToken.None, _messages.Add, true);
+            var plot = loaded.Plots.Single();
+            Assert.Equal(name, plot.ToolParameterName);
+            Assert.Equal("Double speed", plot.Label.DefaultText);
+            var evaluator = ((CalculatedParameterValueLog)plot.ParameterValueLog).ExpressionEvaluator;
+            Assert.Equal(Speed, evaluator.ParameterVariables.Single().ParameterName);
+            Assert.True(evaluator.IsValid, evaluator.ValidationMessage);
+            Assert.Equal(new double[] { 2, 4, 6 }, evaluator.Evaluate().Select(sample => sample.Value));
+            Assert.Empty(_messages);
+            loaded.Dispose();
         }
 
         private class SynchronousProgress : IProgress<OpenDataLogSourceProgressInfo>

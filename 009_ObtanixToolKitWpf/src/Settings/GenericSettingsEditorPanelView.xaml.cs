@@ -65,9 +65,8 @@ namespace Obtanix.ToolKitWpf.Settings
             if (_pagesVm != null)
                 _pagesVm.Dispose();
 
-            // Disposed through the base type, so the base class disposal is the one that runs.
             if (_pageVm != null)
-                ((ComponentViewModelBase)_pageVm).Dispose();
+                _pageVm.Dispose();
 
             _pagesVm = null;
             _pageVm = null;

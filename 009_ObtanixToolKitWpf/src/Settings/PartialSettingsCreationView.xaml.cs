@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Obtanix.ToolKitWpf.Settings
@@ -11,6 +12,18 @@ namespace Obtanix.ToolKitWpf.Settings
         public PartialSettingsCreationView()
         {
             this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Create makes the partial settings file of the ticked settings and opens its editor;
+        /// the dialog then closes. With nothing ticked the user is told and the dialog stays.
+        /// </summary>
+        private void OnCreateClick(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is PartialSettingsCreationViewModel viewModel && viewModel.CreatePartialSettingsFile())
+            {
+                DialogResult = true;
+            }
         }
     }
 }

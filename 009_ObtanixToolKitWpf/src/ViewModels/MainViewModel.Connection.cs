@@ -73,6 +73,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
             {
                 _network = network;
                 _network.DeviceCreated += DeviceCreated;
+                _network.SessionCreated += SessionCreated;
                 _network.Disconnected += NetworkDisconnected;
                 _network.Disposed += NetworkDisconnected;
                 NetworkChangedNotify();
@@ -174,6 +175,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
 
             Trace.WriteLine("Disconnected from " + network + ".");
             _network.DeviceCreated -= DeviceCreated;
+            _network.SessionCreated -= SessionCreated;
             _network.Disconnected -= NetworkDisconnected;
             _network.Disposed -= NetworkDisconnected;
             foreach (var device in _network.Devices)

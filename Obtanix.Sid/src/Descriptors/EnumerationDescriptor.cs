@@ -8,9 +8,10 @@ namespace Obtanix.Sid.Descriptors
 {
     /// <summary>
     /// Named integer values. Values with no element are shown as <see cref="ElseText"/> when
-    /// the enumeration has one.
+    /// the enumeration has one. Json.NET writes it by its fields, as the binary formatter does.
     /// </summary>
     [Serializable]
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public class EnumerationDescriptor
     {
         [Serializable]

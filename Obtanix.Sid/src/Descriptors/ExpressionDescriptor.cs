@@ -9,6 +9,7 @@ namespace Obtanix.Sid.Descriptors
     /// it to the value of the parameter <see cref="ParameterName"/>.
     /// </summary>
     [Serializable]
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public class ExpressionDescriptor
     {
         public ExpressionDescriptor()

@@ -6,8 +6,11 @@ namespace Obtanix.Sid.Descriptors
 {
     /// <summary>
     /// The type of a parameter value: how its text is checked and parsed, how it is encoded to
-    /// and decoded from device bytes, and its default range.
+    /// and decoded from device bytes, and its default range. Json.NET writes a type by its fields,
+    /// as the binary formatter does: its properties are computed (<see cref="DeviceDataType"/> may
+    /// be the type itself).
     /// </summary>
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public interface IDataTypeDescriptor
     {
         /// <summary>Bytes the value takes on the device.</summary>

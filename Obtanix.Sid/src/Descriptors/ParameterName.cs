@@ -9,9 +9,11 @@ namespace Obtanix.Sid.Descriptors
     /// A hierarchical parameter name such as "Motor.Speed": a list of sub-names.
     /// In the escaped form the sub-names are joined with '.', and a '.' inside a sub-name is
     /// written twice ("ctrl..c._Gain" is the two sub-names "ctrl.c" and "_Gain").
-    /// Names compare by their sub-names, so they can key a Hashtable.
+    /// Names compare by their sub-names, so they can key a Hashtable. Json.NET writes a name by
+    /// its sub-names, as the binary formatter does (its properties are computed).
     /// </summary>
     [Serializable]
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public class ParameterName : IEquatable<ParameterName>, IComparable<ParameterName>, IComparable, ICloneable
     {
         public static readonly ParameterName NullParameterName = new ParameterName(new string[0]);

@@ -3,10 +3,12 @@ using System;
 namespace Obtanix.Sid.Descriptors
 {
     /// <summary>
-    /// One end of a parameter's range: a constant, or the value of another parameter.
+    /// One end of a parameter's range: a constant, or the value of another parameter. Json.NET
+    /// writes it by its fields: the text a property grid edits does not tell whether it is inclusive.
     /// </summary>
     [Serializable]
     [System.ComponentModel.TypeConverter(typeof(RangeLimitDescriptorConverter))]
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public class RangeLimitDescriptor : IEquatable<RangeLimitDescriptor>
     {
         public RangeLimitDescriptor(bool inclusive, TextValue constantValue)

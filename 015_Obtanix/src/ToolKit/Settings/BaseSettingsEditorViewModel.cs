@@ -119,11 +119,11 @@ namespace Obtanix.ToolKit.Settings
 
         /// <summary>
         /// Closes the editor once changes are saved or given up; false when the user cancels or
-        /// the save fails.
+        /// the save fails. A designed editor opened for designing has no settings file to save.
         /// </summary>
         public bool Close()
         {
-            if (SettingsFile.HasChanged)
+            if (SettingsFile != null && SettingsFile.HasChanged)
             {
                 var answer = UserInteraction.AskUserYesNoCancel(ToolKitApplication.ProductName, SaveChangesQuestion);
                 if (answer == UserSelection.Cancel || (answer == UserSelection.Yes && !Save()))

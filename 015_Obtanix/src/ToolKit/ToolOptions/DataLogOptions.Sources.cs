@@ -35,14 +35,6 @@ namespace Obtanix.ToolKit.ToolOptions
         [JsonProperty("PlotDataLogSourceMaps")]
         private List<PlotDataLogSourceMap> _plotDataLogSourceMaps = new List<PlotDataLogSourceMap>();
 
-        /// <summary>
-        /// The escaped parameter name of each plot, in the order of the maps: a parameter name
-        /// does not come back from JSON on its own (Obtanix.Sid.Descriptors.ParameterName has no
-        /// JSON form), so the plots' names are put back from these when the file is read.
-        /// </summary>
-        [JsonProperty("PlotParameterNames")]
-        private List<string> _plotParameterNames;
-
         [JsonProperty("WindowTitle")]
         private string _windowTitle;
 
@@ -128,7 +120,6 @@ namespace Obtanix.ToolKit.ToolOptions
         public static async Task<DataLogOptions> OpenAsync(string optionsFilePath)
         {
             var options = await Task.Run(() => (DataLogOptions)new JsonFileService().LoadOptions(OptionsType.DataLog, optionsFilePath));
-            options.RestorePlotParameterNames();
             var folder = Path.GetDirectoryName(optionsFilePath);
             foreach (var source in options._sources)
             {
@@ -404,7 +395,6 @@ namespace Obtanix.ToolKit.ToolOptions
             // The file keeps each plot with the name of its parameter only: the parameter's
             // description comes from the data log file when the options are opened again.
             var maps = _plotDataLogSourceMaps;
-            _plotParameterNames = maps.Select(map => Escape(map.Plot.ToolParameterName?.ParameterName)).ToList();
             _plotDataLogSourceMaps = maps.Select(map => map.DataLogSource == null ? map : new PlotDataLogSourceMap(GetSavedPlot(map.Plot), map.DataLogSource)).ToList();
             try
             {
@@ -632,31 +622,6 @@ namespace Obtanix.ToolKit.ToolOptions
                 BoldLineThickness = plot.BoldLineThickness,
                 LabelOrientation = plot.LabelOrientation
             };
-        }
-
-        private static string Escape(Obtanix.Sid.Descriptors.ParameterName parameterName)
-        {
-            return parameterName == null ? string.Empty : string.Join(".", parameterName.AsArray.Select(Obtanix.Sid.Descriptors.ParameterName.Escape));
-        }
-
-        /// <summary>
-        /// Gives the plots read from the file their parameter names again (see
-        /// <see cref="_plotParameterNames"/>).
-        /// </summary>
-        private void RestorePlotParameterNames()
-        {
-            if (_plotParameterNames == null || _plotParameterNames.Count != _plotDataLogSourceMaps.Count)
-            {
-                return;
-            }
-            for (int index = 0; index < _plotDataLogSourceMaps.Count; index++)
-            {
-                var toolParameterName = _plotDataLogSourceMaps[index]?.Plot?.ToolParameterName;
-                if (toolParameterName != null && !string.IsNullOrEmpty(_plotParameterNames[index]))
-                {
-                    toolParameterName.ParameterName = new Obtanix.Sid.Descriptors.ParameterName(_plotParameterNames[index]);
-                }
-            }
         }
 
         private int IndexOf(Plot plot)

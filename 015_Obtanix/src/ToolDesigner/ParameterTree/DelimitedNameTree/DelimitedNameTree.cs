@@ -88,7 +88,7 @@ namespace Obtanix.ToolDesigner.ParameterTree.DelimitedNameTree
             return leaf;
         }
 
-        public IEnumerator<TreeNode> GetEnumerator()
+        public virtual IEnumerator<TreeNode> GetEnumerator()
         {
             yield return RootNode;
         }

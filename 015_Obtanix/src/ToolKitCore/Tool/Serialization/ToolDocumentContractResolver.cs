@@ -14,8 +14,8 @@ namespace Obtanix.ToolKitCore.Tool.Serialization
     /// Resolves the JSON contracts of a tool document: the default contracts, with each
     /// property of a node type handed to the resolvers of that type, which decide whether it is
     /// written (empty children, help information left out, the properties of an unused value
-    /// source). The SID's types are [Serializable] classes without JSON attributes: as in a binary
-    /// tool file, their fields are written.
+    /// source). The SID's [Serializable] types are written by their fields, as in a binary tool
+    /// file: most of them declare that themselves, the others are written so here.
     /// </summary>
     public class ToolDocumentContractResolver : DefaultContractResolver
     {

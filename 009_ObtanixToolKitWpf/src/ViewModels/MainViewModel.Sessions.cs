@@ -1,0 +1,94 @@
+using System;
+using System.Diagnostics;
+using Obtanix.DataAccess;
+using Obtanix.DataAccess.Security;
+using Obtanix.Sid;
+using Obtanix.ToolKitWpf.Utility;
+
+namespace Obtanix.ToolKitWpf.ViewModels
+{
+    /// <summary>
+    /// The requests of the sessions of the network in use, answered on the UI thread: the SID of
+    /// the device's application (from the SID files, from the device, or from a file the user
+    /// locates), the login of a secured device and the confirmation of an unknown host key.
+    /// </summary>
+    public partial class MainViewModel
+    {
+        private void SessionCreated(ISession session)
+        {
+            session.SidRequested += SessionSidRequested;
+            session.CredentialsRequested += SessionCredentialsRequested;
+            session.FingerPrintConfirmationRequested += SessionFingerPrintConfirmationRequested;
+            session.Disposed += SessionDisposed;
+        }
+
+        private void SessionDisposed(ISession session)
+        {
+            session.SidRequested -= SessionSidRequested;
+            session.CredentialsRequested -= SessionCredentialsRequested;
+            session.FingerPrintConfirmationRequested -= SessionFingerPrintConfirmationRequested;
+            session.Disposed -= SessionDisposed;
+        }
+
+        private void SessionSidRequested(ISession session)
+        {
+            SynchronizationContextProvider.Singleton.Context.Post(state =>
+            {
+                if (session.IsDisposed)
+                {
+                    return;
+                }
+
+                var sidProvider = (ISidDocumentProvider)GetService(typeof(ISidDocumentProvider));
+                ISidDocument sidDocument = null;
+                try
+                {
+                    sidDocument = sidProvider?.GetSidDocument(session.ApplicationId);
+                }
+                catch (FormatException e)
+                {
+                    Trace.WriteLine("The SID of " + session.ApplicationId + " could not be opened: " + e.Message);
+                }
+
+                if (sidDocument == null && session.GetSidFromDevice(sidProvider, failure => SidFailed(session, failure)))
+                {
+                    return;
+                }
+
+                sidDocument = sidDocument ?? ((WpfUserInteraction)_userInteraction).PromptForSid(session.ApplicationId, this);
+                if (sidDocument == null)
+                {
+                    SidFailed(session, "no SID file was selected");
+                    return;
+                }
+
+                try
+                {
+                    session.SidDocument = sidDocument;
+                }
+                catch (InvalidOperationException)
+                {
+                    SidFailed(session, "the SID " + sidDocument.Identifier + " does not describe the application " + session.ApplicationId);
+                }
+            }, null);
+        }
+
+        private void SidFailed(ISession session, string failure)
+        {
+            SynchronizationContextProvider.Singleton.Context.Post(state =>
+                _userInteraction.DisplayError(_productName, "The device " + session.DeviceNetworkId + " cannot be connected: " + failure + "."), null);
+        }
+
+        private void SessionCredentialsRequested(ISession session, Action<AccountBasedSecurityCredentials> credentialsSupplied)
+        {
+            SynchronizationContextProvider.Singleton.Context.Post(state =>
+                credentialsSupplied(((WpfUserInteraction)_userInteraction).PromptForSecurityCredentials(session.Identifier)), null);
+        }
+
+        private void SessionFingerPrintConfirmationRequested(ISession session, FingerPrint fingerPrint, Action<FingerPrint> fingerPrintConfirmed)
+        {
+            SynchronizationContextProvider.Singleton.Context.Post(state =>
+                fingerPrintConfirmed(((WpfUserInteraction)_userInteraction).PromptForFingerPrintConfirmation(fingerPrint)), null);
+        }
+    }
+}
