@@ -102,6 +102,9 @@ namespace Obtanix.ToolKitWpf
             LibraryImageProvider = new LibraryImageProvider(Path.Combine(CommonDataPath, "ImageLibraries"), _telemetry);
             AddService(typeof(LibraryImageProvider), LibraryImageProvider);
             AddService(typeof(WpfApplicationProperties), WpfApplicationProperties.Singleton);
+            // Tools are shown in the language the user chose before (in the options, or as a tool
+            // with resource files opened).
+            Obtanix.Localize.LocalizationProvider.CurrentCulture = WpfApplicationProperties.Singleton.CurrentCulture;
             AddService(typeof(INetworkPropertiesStore), NetworkPropertiesStore.Singleton);
             AddService(typeof(SynchronizationContext), SynchronizationContextProvider.Singleton.Context);
             AddService(typeof(IColumnsConfigurationProvider), new ColumnsConfigurationProvider());
@@ -146,6 +149,8 @@ namespace Obtanix.ToolKitWpf
             var settingsManagerService = new SettingsManagerService(userInteraction, this,
                 new DispatcherSynchronizeInvoke(System.Windows.Threading.Dispatcher.CurrentDispatcher));
             AddService(typeof(ISettingsManagerService), settingsManagerService);
+            // The page lists of the offline editors ask for it by its class.
+            AddService(typeof(SettingsManagerService), settingsManagerService);
             // The windows and panels of the settings editors, and the editors of new partial files.
             AddService(typeof(ISettingsViewFactory), new Settings.SettingsViewFactory());
             AddService(typeof(SettingsEditorFactory), new SettingsEditorFactory(settingsManagerService));

@@ -329,6 +329,22 @@ namespace Obtanix.ToolKitWpf
 				return aboutView.ShowDialog().GetValueOrDefault();
 			}
 
+			OptionsViewModel optionsViewModel = viewModel as OptionsViewModel;
+			if (optionsViewModel != null)
+			{
+				var optionsView = new OptionsView() { Owner = _owner, DataContext = viewModel };
+				optionsViewModel.SetUserInteraction(new WpfUserInteraction(optionsView, "ToolKit", Telemetry));
+				return optionsView.ShowDialog().GetValueOrDefault();
+			}
+
+			DiagnosticsViewModel diagnosticsViewModel = viewModel as DiagnosticsViewModel;
+			if (diagnosticsViewModel != null)
+			{
+				var diagnosticsView = new DiagnosticsView() { Owner = _owner, DataContext = viewModel };
+				diagnosticsViewModel.SetUserInteraction(new WpfUserInteraction(diagnosticsView, "ToolKit", Telemetry));
+				return diagnosticsView.ShowDialog().GetValueOrDefault();
+			}
+
 			FoldersViewModel foldersViewModel = viewModel as FoldersViewModel;
 			if (foldersViewModel != null)
 			{
@@ -355,10 +371,22 @@ namespace Obtanix.ToolKitWpf
 				return importViewsView.ShowDialog().GetValueOrDefault();
 			}
 
+			if (viewModel is LanguageSelectionViewModel)
+			{
+				var languageSelectionView = new LanguageSelectionView() { Owner = _owner, DataContext = viewModel };
+				return languageSelectionView.ShowDialog().GetValueOrDefault();
+			}
+
 			if (viewModel is OnlineViewSelectionViewModel)
 			{
 				var viewSelectionView = new OnlineViewSelectionView() { Owner = _owner, DataContext = viewModel };
 				return viewSelectionView.ShowDialog().GetValueOrDefault();
+			}
+
+			if (viewModel is SealedToolFileCreationViewModel)
+			{
+				var toolDeploymentView = new ToolDeploymentView() { Owner = _owner, DataContext = viewModel };
+				return toolDeploymentView.ShowDialog().GetValueOrDefault();
 			}
 
 			if (viewModel is ToolPropertiesViewModel)
@@ -373,10 +401,24 @@ namespace Obtanix.ToolKitWpf
 				return networkPropertiesView.ShowDialog().GetValueOrDefault();
 			}
 
+			if (viewModel is EditorSelectionViewModel)
+			{
+				var editorSelectionView = new EditorSelectionView() { Owner = _owner, DataContext = viewModel };
+				return editorSelectionView.ShowDialog().GetValueOrDefault();
+			}
+
 			if (viewModel is EditPartialSettingsFileLoadMessagePropertiesViewModel)
 			{
 				var editPartialSettingsFileLoadMessagePropertiesView = new EditPartialSettingsFileLoadMessagePropertiesView() { Owner = _owner, DataContext = viewModel };
 				return editPartialSettingsFileLoadMessagePropertiesView.ShowDialog().GetValueOrDefault();
+			}
+
+			ExportViewModel exportViewModel = viewModel as ExportViewModel;
+			if (exportViewModel != null)
+			{
+				var exportView = new ExportView() { Owner = _owner, DataContext = viewModel };
+				exportViewModel.SetUserInteraction(new WpfUserInteraction(exportView, "ToolKit", Telemetry));
+				return exportView.ShowDialog().GetValueOrDefault();
 			}
 
 			ExportOptionsViewModel exportOptionsViewModel = viewModel as ExportOptionsViewModel;
@@ -385,6 +427,12 @@ namespace Obtanix.ToolKitWpf
 				var exportOptionsView = new TrendExportOptionsView() { Owner = _owner, DataContext = viewModel };
 				exportOptionsViewModel.UserInteraction = new WpfUserInteraction(exportOptionsView, "ToolKit", Telemetry);
 				return exportOptionsView.ShowDialog().GetValueOrDefault();
+			}
+
+			if (viewModel is SettingsFilePropertiesViewModel)
+			{
+				var settingsFilePropertiesView = new SettingsFilePropertiesView() { Owner = _owner, DataContext = viewModel };
+				return settingsFilePropertiesView.ShowDialog().GetValueOrDefault();
 			}
 
 			TrendChartPropertiesViewModel trendChartPropertiesViewModel = viewModel as TrendChartPropertiesViewModel;
@@ -511,6 +559,13 @@ namespace Obtanix.ToolKitWpf
 			{
 				var exportView = new SharingSelectionView() { Owner = _owner, DataContext = viewModel };
 				return exportView.ShowDialog().GetValueOrDefault();
+			}
+
+			if (viewModel is ArrayGridEditViewModel)
+			{
+				var arrayGridEditView = new ArrayGridEditView() { Owner = _owner, DataContext = viewModel };
+
+				return arrayGridEditView.ShowDialog().GetValueOrDefault();
 			}
 
 			if (viewModel is LogicManagerEditPanelViewModel)

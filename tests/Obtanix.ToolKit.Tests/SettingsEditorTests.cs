@@ -101,8 +101,10 @@ namespace Obtanix.ToolKit.Tests
             Assert.False(editor.SettingsFile.HasChanged);
             Assert.Equal("250", Open(path).Parameter(new ParameterName("Motor.Speed")).TextValue.AsString());
 
+            // The export dialog offers the report beside the settings file, as a table.
             string report = _files.PathOf("pump.htm");
-            _userInteraction.Setup(ui => ui.PromptToSaveHTMLFile(out report, "pump")).Returns(true);
+            _userInteraction.Setup(ui => ui.ShowDialog(It.IsAny<ExportViewModel>()))
+                .Returns<ExportViewModel>(dialog => { Assert.Equal(report, dialog.FileName); dialog.Export(); return dialog.DialogResult == true; });
             Assert.True(editor.Export());
             string html = File.ReadAllText(report);
             Assert.Contains("pump.wset", html);

@@ -27,6 +27,10 @@ namespace Obtanix.ToolKitWpf.Ribbon
             {
                 toolBarViewModel.PageHistoryViewModel.ShowHistoryPage(((FrameworkElement)sender).DataContext);
             }
+            else if (DataContext is Obtanix.ToolKit.Tool.OfflineSettingsEditorViewModel offlineSettingsEditor)
+            {
+                offlineSettingsEditor.PageHistoryViewModel.ShowHistoryPage(((FrameworkElement)sender).DataContext);
+            }
         }
     }
 }

@@ -392,6 +392,9 @@ namespace Obtanix.ToolKitWpf.Settings
                     return;
                 }
                 AppliedFilterCriteria = FilterCriteria;
+                // The settings whose parameter name holds the text applied stay in the filtered list.
+                var treeNodeFilter = new TreeNodeFilter { Value = AppliedFilterCriteria };
+                _genericSettingsEditorTree.AllLeafNodes.ForEach(leafNode => leafNode.IncludedInFiltering = treeNodeFilter.Filter(leafNode, null) == treeNodeFilter.IncludedFilterResult);
                 _filterTimer.Stop();
                 // Remembering the applied text lets CanClearFilterCriteria tell an applied filter
                 // from one still being typed.

@@ -244,7 +244,8 @@ namespace Obtanix.ToolKitWpf.Settings
         private void InitializePartialSettingsFileLoadMessagePropertiesPanel()
         {
             this.ShowMessageOnLoad = true;
-            this.MessageText = InitialPartialSettingsFileLoadMessage;
+            // The default message of the options, as the user last set it.
+            this.MessageText = WpfApplicationProperties.Singleton.DefaultLoadSettingsMessage ?? InitialPartialSettingsFileLoadMessage;
             this.ShowWarningIcon = true;
         }
     }

@@ -6,6 +6,7 @@ using Obtanix.Settings;
 using Obtanix.Sid;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Settings;
+using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKitWpf.Settings
 {
@@ -13,7 +14,8 @@ namespace Obtanix.ToolKitWpf.Settings
     /// The application's views of the settings view models (the ISettingsViewFactory the settings
     /// manager and the settings editors ask for): the generic editor window, the dialog of an
     /// array or lookup table, the panel that asks for missing settings, the window of the
-    /// differences of a composite setting, and the designed editor of a settings view.
+    /// differences of a composite setting, the designed editor of a settings view and the offline
+    /// editor of an offline editor button.
     /// </summary>
     public class SettingsViewFactory : ISettingsViewFactory
     {
@@ -31,6 +33,9 @@ namespace Obtanix.ToolKitWpf.Settings
                     break;
                 case DesignedSettingsEditorViewModel _:
                     view = new DesignedSettingsEditorView();
+                    break;
+                case OfflineSettingsEditorViewModel _:
+                    view = new Tool.OfflineSettingsEditorView();
                     break;
                 case SettingsLookupTableEditorViewModel _:
                     view = new SettingsLookupTableEditorView();

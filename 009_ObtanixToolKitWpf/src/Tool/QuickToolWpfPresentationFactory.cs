@@ -64,6 +64,9 @@ namespace Obtanix.ToolKitWpf.Tool
          dropTextBlock.SetBinding(UIElement.VisibilityProperty, isPageEmptyBinding);
 
          gridPageView.DataContext = viewModel;
+         // Parameters dragged from the parameter tree are dropped on the page.
+         GongSolutions.Wpf.DragDrop.DragDrop.SetIsDropTarget(gridPageView, true);
+         GongSolutions.Wpf.DragDrop.DragDrop.SetDropHandler(gridPageView, viewModel as GongSolutions.Wpf.DragDrop.IDropTarget);
          return gridPageView;
       }
 

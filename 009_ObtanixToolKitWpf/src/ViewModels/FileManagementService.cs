@@ -40,6 +40,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
         private readonly ITelemetry _telemetry;
         private readonly OptionsStoreInitializer _optionsStoreInitializer;
         private SealedToolDocument _sealedToolDocument;
+        private ToolDocument _toolDocument;
 
         /// <param name="productName">Caption of the messages shown.</param>
         /// <param name="sidDocumentProviderOpened">Told the SID provider a sealed tool brings.</param>
@@ -71,7 +72,23 @@ namespace Obtanix.ToolKitWpf.ViewModels
 
         #region IToolDocumentProvider
 
-        public ToolDocument ToolDocument { get; private set; }
+        /// <summary>
+        /// The open tool; null while none is. It is also the application's layout version
+        /// service, which the page and control view models read.
+        /// </summary>
+        public ToolDocument ToolDocument
+        {
+            get { return _toolDocument; }
+            private set
+            {
+                _toolDocument = value;
+                _serviceContainer.RemoveService(typeof(ILayoutVersionProvider));
+                if (value != null)
+                {
+                    _serviceContainer.AddService(typeof(ILayoutVersionProvider), value);
+                }
+            }
+        }
 
         /// <summary>
         /// A new (custom or quick) tool was created.
@@ -228,7 +245,29 @@ namespace Obtanix.ToolKitWpf.ViewModels
             }
 
             ToolDocumentOpened?.Invoke();
+            PromptForLanguageSelection();
             return true;
+        }
+
+        /// <summary>
+        /// The first time a tool with resource files in several languages opens, the user is
+        /// asked which language to show tools in; the choice is kept for later starts. The user
+        /// is asked once, also when the question is dismissed.
+        /// </summary>
+        private void PromptForLanguageSelection()
+        {
+            if (!LocalizationProvider.ResourceLocalesAvailable || WpfApplicationProperties.Singleton.UserPromptedToSetCurrentCulture)
+            {
+                return;
+            }
+
+            var languageSelection = new LanguageSelectionViewModel();
+            if (_userInteraction.ShowDialog(languageSelection))
+            {
+                languageSelection.AssignSelectedLanguage();
+                WpfApplicationProperties.Singleton.CurrentCulture = LocalizationProvider.CurrentCulture;
+            }
+            WpfApplicationProperties.Singleton.UserPromptedToSetCurrentCulture = true;
         }
 
         /// <summary>
@@ -331,7 +370,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
         }
 
         /// <summary>
-        /// Opens the settings file in the settings editor.
+        /// Opens the settings file in the settings editor chosen for it: the generic editor, or a
+        /// designed editor of the open tool made for the file's SID.
         /// </summary>
         public async void OpenSettingsFile(string fileName)
         {
@@ -343,7 +383,10 @@ namespace Obtanix.ToolKitWpf.ViewModels
             }
 
             UpdateSettingsMruMenu(fileName);
-            settingsManagerService.OpenGenericEditor(settingsFile, SettingsEditorTitleFactory.CreatedFromFile(settingsFile));
+            if (!settingsManagerService.EditSettingsFile(settingsFile, SettingsEditorTitleFactory.CreatedFromFile(settingsFile)))
+            {
+                settingsFile.Dispose();
+            }
         }
 
         /// <summary>

@@ -17,6 +17,7 @@ using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKitWpf.Settings;
+using Obtanix.ToolKitWpf.Tool;
 using Obtanix.ToolKitWpf.ToolDesigner;
 using Obtanix.ToolKitWpf.ViewModels.Ribbon;
 
@@ -43,6 +44,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
         private DesignEnvironment _designEnvironment;
         private DesignToolsViewProvider _designToolsViewProvider;
         private DataLogProvider _dataLogProvider;
+        private TrendServiceBase _trendService;
         private DataLogBase.LoggingState _dataLoggingState = DataLogBase.LoggingState.NotLogging;
         private INetwork _network;
         private Action<INetwork> _networkChanged;
@@ -85,6 +87,12 @@ namespace Obtanix.ToolKitWpf.ViewModels
             _serviceContainer.AddService(typeof(PagesViewModel), PagesViewModel);
             SideTabViewModel = new SideTabViewModel(PagesViewModel, this, _userInteraction);
             StatusBarViewModel = new MainViewStatusBarViewModel(this);
+            // Subscribed before the ribbon's view models, so the trend service of the tool just
+            // opened is registered when they look for it.
+            _fileManagementService.ToolDocumentOpened += ToolDocumentOpened;
+            _fileManagementService.NewToolDocumentOpened += NewToolDocumentOpened;
+            _fileManagementService.ToolDocumentClosing += ToolDocumentClosing;
+            _fileManagementService.ToolDocumentClosed += ToolDocumentClosed;
 
             // The ribbon and the bar below it: the tool files and their recently used lists, the
             // page history, connecting, design mode, trend chart configurations and help.
@@ -96,11 +104,6 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 _fileManagementService.DataLogMruViewModel, TrendingViewModel, this, ToolHelpProvider, AssociateSettings);
             ToolBarViewModel = new MainWindowToolBarViewModel(_serviceContainer, _userInteraction, this, SideTabViewModel.PageHistoryViewModel, PagesViewModel);
             CreateSearchWindowService();
-
-            _fileManagementService.ToolDocumentOpened += ToolDocumentOpened;
-            _fileManagementService.NewToolDocumentOpened += NewToolDocumentOpened;
-            _fileManagementService.ToolDocumentClosing += ToolDocumentClosing;
-            _fileManagementService.ToolDocumentClosed += ToolDocumentClosed;
 
             SetMainWindowTitle(null);
         }
@@ -387,6 +390,13 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 : new OnlinePageViewModel(PagesViewModel, this, _userInteraction);
             ToolKitSelectionService = new ToolKitSelectionService(toolDocument, (ISettingsManagerService)GetService(typeof(ISettingsManagerService)),
                 PagesViewModel, _pageViewModel, this);
+            // Parameters are trended on a page of a quick tool, and in a trend-on-the-fly window
+            // over the page's devices otherwise; tear-off windows come from either.
+            _trendService = toolDocument.IsQuickTool
+                ? new QuickToolTrendService(PagesViewModel, _userInteraction, this)
+                : (TrendServiceBase)new TrendChartWindowService(
+                    new DataLogActivator(_pageViewModel.ParameterDocumentUserRegistry, _pageViewModel.PollingGroupProvider), this);
+            _serviceContainer.AddService(typeof(ITrendService), _trendService);
             SetMainWindowTitle(toolDocument.FileName);
             SignalPropertyChanged(nameof(IsQuickToolOpen));
             // The side tabs are offered while a tool is open.
@@ -405,6 +415,10 @@ namespace Obtanix.ToolKitWpf.ViewModels
             // The devices of the tool are disconnected with it.
             Disconnect();
             ToolOpen = false;
+            // The trend windows close while the page's devices they log still stand.
+            _serviceContainer.RemoveService(typeof(ITrendService));
+            _trendService?.Dispose();
+            _trendService = null;
             _pageViewModel?.Dispose();
             _pageViewModel = null;
             ToolKitSelectionService = null;
@@ -492,6 +506,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
             ConfiguringCommunications = false;
             DisposeRibbon();
             DisposeSearch();
+            _trendService?.Dispose();
             _pageViewModel?.Dispose();
             SideTabViewModel.Dispose();
             PagesViewModel.Dispose();

@@ -21,7 +21,10 @@ namespace Obtanix.ToolKit.Diagnostics
         public DiagnosticLogger(string filePath)
             : base(new StreamWriter(new FileStream(filePath, FileMode.Append, FileAccess.Write, FileShare.Read)), Path.GetFileName(filePath))
         {
+            FilePath = filePath;
         }
+
+        public string FilePath { get; }
 
         public override void Write(string message)
         {

@@ -84,19 +84,12 @@ namespace Obtanix.ToolKit.Settings
         public abstract void Export(SettingsFile settingsFile, IExportFormatter formatter);
 
         /// <summary>
-        /// Exports the settings file to an HTML file the user picks (a table with a column per
-        /// name space level); false when the user cancels.
+        /// Exports the settings file to an HTML file the user picks, as a table or as a name space
+        /// tree (ExportViewModel); false when the user cancels.
         /// </summary>
         public bool Export()
         {
-            if (!UserInteraction.PromptToSaveHTMLFile(out string fileName, Path.GetFileNameWithoutExtension(SettingsFile.FilePath)))
-            {
-                return false;
-            }
-
-            int nameSpaceLevels = SettingsFile.SortedSettings.Select(setting => setting.Name.Count - 1).DefaultIfEmpty(0).Max();
-            Export(SettingsFile, new HtmlTabularSettingsFormatter(fileName, nameSpaceLevels));
-            return true;
+            return UserInteraction.ShowDialog(new ExportViewModel(SettingsFile, Export));
         }
 
         /// <summary>

@@ -10,13 +10,11 @@ namespace Obtanix.ToolKit.Settings
     /// <summary>
     /// The designed editors: one per settings view of the tool, opened for designing from the
     /// designer (its view made by the application's ISettingsViewFactory), brought up again while
-    /// open. The offline settings editor of an offline editor button has no screen in this
-    /// library (its former WinForms window is not built), so asking for it tells the user so.
+    /// open. Likewise the offline settings editor of an offline editor button: one per button,
+    /// on the device's parameters, or for designing the button's pages.
     /// </summary>
     public partial class SettingsManagerService
     {
-        private const string OfflineEditorUnavailable = "The offline settings editor is not available.";
-
         public Page GetCurrentSettingsEditorPage(SettingsView settingsView)
         {
             return DesignedEditorOf(settingsView)?.PagesViewModel?.CurrentPage;
@@ -36,22 +34,41 @@ namespace Obtanix.ToolKit.Settings
 
         public void ActivateDesignedSettingsEditorToPage(OfflineEditorButtonDescriptor button, Page page)
         {
-            _userInteraction.InformUser(ToolKitApplication.ProductName, OfflineEditorUnavailable);
+            ActivateOfflineSettingsEditorForDesigning(button, page);
         }
 
         public void ActivateOfflineSettingsEditor(OfflineEditorButtonDescriptor button, IParameterDocument parameterDocument, Page page)
         {
-            _userInteraction.InformUser(ToolKitApplication.ProductName, OfflineEditorUnavailable);
+            var editor = OfflineEditorOf(button) ?? OpenOfflineEditor(button, parameterDocument, false);
+            editor.GoToPage(page);
         }
 
+        /// <summary>
+        /// An editor already open stays on its page unless another is asked for.
+        /// </summary>
         public void ActivateOfflineSettingsEditorForDesigning(OfflineEditorButtonDescriptor button, Page page = null, Action<IComponentSelectionService> activated = null)
         {
-            _userInteraction.InformUser(ToolKitApplication.ProductName, OfflineEditorUnavailable);
+            var editor = OfflineEditorOf(button);
+            if (editor == null)
+            {
+                editor = OpenOfflineEditor(button, null, true);
+                editor.GoToPage(page);
+            }
+            else if (page != null)
+            {
+                editor.GoToPage(page);
+            }
+            activated?.Invoke(editor);
         }
 
         public IComponentSelectionService ActivateOfflineSettingsEditorIfOpen(OfflineEditorButtonDescriptor button, Page page)
         {
-            return null;
+            var editor = OfflineEditorOf(button);
+            if (editor != null && page != null)
+            {
+                editor.GoToPage(page);
+            }
+            return editor;
         }
 
         private DesignedSettingsEditorViewModel DesignedEditorOf(SettingsView settingsView)

@@ -1,5 +1,6 @@
 // Stand-in for ActiproSoftware.Windows.Controls.Grids.PropertyData.PropertyModelBase (not served): the
 // common part of the property models: name, parent, children, selection, editor, and change notice.
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
@@ -53,16 +54,23 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
         /// <summary>Tells bindings to read the value again (and, for Structure, the children).</summary>
         public virtual void Refresh(PropertyRefreshReason reason)
         {
-            OnPropertyChanged(nameof(Value));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value)));
             if (reason == PropertyRefreshReason.Structure)
             {
                 OnPropertyChanged(nameof(Children));
             }
         }
 
+        /// <summary>Raised when the value is set (not when it is only refreshed); the grid handles it.</summary>
+        internal event EventHandler ValueChanged;
+
         private protected void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            if (propertyName == nameof(Value))
+            {
+                ValueChanged?.Invoke(this, EventArgs.Empty);
+            }
         }
     }
 }

@@ -15,5 +15,10 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyEditors
         {
             return null;
         }
+
+        internal bool? IsReadOnlyFor(IPropertyModel propertyModel)
+        {
+            return GetIsReadOnly(propertyModel);
+        }
     }
 }
