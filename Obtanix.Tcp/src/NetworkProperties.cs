@@ -48,9 +48,10 @@ namespace Obtanix.Tcp
                 return (Host ?? string.Empty).ToLowerInvariant().GetHashCode() ^ Port;
             }
 
+            /// <summary>The host: the sessions' identifier, which the factories look up by host.</summary>
             public override string ToString()
             {
-                return Host + ":" + Port;
+                return Host;
             }
         }
 

@@ -55,6 +55,19 @@ namespace Obtanix.Servlink.Tests
         }
 
         [Fact]
+        public void ConnectingAgainToTheConnectedDeviceOpensNoSecondSession()
+        {
+            using (var rig = new Rig())
+            {
+                rig.WaitForDocument();
+
+                Loop.Instance.Invoke(() => rig.Network.Connect(true, deviceId => rig.ConnectFailed.TrySetResult(deviceId)));
+
+                Assert.Single(Loop.Instance.Invoke(() => rig.Network.Sessions));
+            }
+        }
+
+        [Fact]
         public void PollsAGroupInOneRequestAndFallsBackToSingleReadsWhenTheDeviceRefusesIt()
         {
             foreach (var multiRead in new[] { true, false })

@@ -65,8 +65,9 @@ namespace Obtanix.VxService.Tests
 
     /// <summary>
     /// The application's side of the pre-check: its TCP/IP network, last connected to the device
-    /// at host (no session open), and a user who answers the login prompt with the given account
-    /// and accepts a platform mismatch only when the test calls AcceptMismatch.
+    /// at host (no session open), or connected with the given session open, and a user who answers
+    /// the login prompt with the given account and accepts a platform mismatch only when the test
+    /// calls AcceptMismatch.
     /// </summary>
     internal sealed class Application : IUpdateLoaderFactoryServiceProvider, IDisposable
     {
@@ -76,18 +77,31 @@ namespace Obtanix.VxService.Tests
         public readonly TaskCompletionSource<Action> Mismatch = new TaskCompletionSource<Action>();
         public readonly UpdateLoaderFactory Factory;
         private readonly AccountBasedSecurityCredentials _account;
+        private readonly ISession _session;
 
         public Application(string host, string platformId, AccountBasedSecurityCredentials account)
+            : this(CreateNetwork(host), null, platformId, account)
+        {
+        }
+
+        public Application(TcpNetwork network, ISession session, string platformId, AccountBasedSecurityCredentials account)
         {
             _account = account;
-            var protocol = new Tcp.ApplicationProtocolFactory();
-            Network = new TcpNetwork(new MemoryPropertiesStore(), new ITcpApplicationProtocolFactory[] { protocol });
-            ((NetworkProperties)Network.Properties).LastConnectedDeviceIdsForSelectedProtocol = new[] { protocol.CreateDeviceIdentifier(host, Tcp.ApplicationProtocolFactory.DefaultPortNumber) };
+            _session = session;
+            Network = network;
             Factory = new UpdateLoaderFactory(new ImmutableUpdateInfo(platformId), loader => Loader.TrySetResult(loader), this);
             Loop.Instance.Post(state => Factory.Build(), null);
         }
 
-        public void GetNetwork(Action<INetwork, ISession> networkSupplied) => networkSupplied(Network, null);
+        private static TcpNetwork CreateNetwork(string host)
+        {
+            var protocol = new Tcp.ApplicationProtocolFactory();
+            var network = new TcpNetwork(new MemoryPropertiesStore(), new ITcpApplicationProtocolFactory[] { protocol });
+            ((NetworkProperties)network.Properties).LastConnectedDeviceIdsForSelectedProtocol = new[] { protocol.CreateDeviceIdentifier(host, Tcp.ApplicationProtocolFactory.DefaultPortNumber) };
+            return network;
+        }
+
+        public void GetNetwork(Action<INetwork, ISession> networkSupplied) => networkSupplied(Network, _session);
 
         public void GetSessionCredentials(ISession session, Action<AccountBasedSecurityCredentials> credentialsSupplied) => credentialsSupplied(_account);
 

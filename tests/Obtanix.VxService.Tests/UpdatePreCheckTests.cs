@@ -4,7 +4,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
+using Obtanix.Tcp;
 using Obtanix.Update;
 using Xunit;
 
@@ -30,6 +32,29 @@ namespace Obtanix.VxService.Tests
                 Assert.Equal(update.Length, written);
                 Assert.False(application.Network.IsCommunicationSuspended);
                 Assert.False(application.Failure.Task.IsCompleted);
+            }
+        }
+
+        /// <summary>With an application session open, the check goes to the host of that session's device.</summary>
+        [SkippableFact]
+        public void OpenServlinkSessionLeadsTheCheckToItsDevice()
+        {
+            using (Device.Start("127.0.0.8", "5418-1234"))
+            using (var servlink = new ServlinkDevice.ServlinkDevice(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Demo.sid.xml"), IPAddress.Parse("127.0.0.8"), 0))
+            {
+                servlink.Start();
+                var context = Loop.Instance; // set before the protocol, which takes the context when created
+                var protocol = new Servlink.Tcp.ApplicationProtocolFactory();
+                var network = new TcpNetwork(new MemoryPropertiesStore(), new ITcpApplicationProtocolFactory[] { protocol });
+                ((NetworkProperties)network.Properties).LastConnectedDeviceIdsForSelectedProtocol = new[] { protocol.CreateDeviceIdentifier("127.0.0.8", servlink.Port) };
+                var connected = new TaskCompletionSource<ISession>();
+                network.SessionCreated += session => session.Connected += (s, reconnecting) => connected.TrySetResult(s);
+                context.Post(state => network.Connect(false, deviceId => connected.TrySetException(new Exception(deviceId + " refused"))), null);
+
+                using (var application = new Application(network, Loop.Wait(connected.Task), "5418-1234", Device.Account))
+                {
+                    Assert.NotNull(Loop.Wait(application.Loader.Task));
+                }
             }
         }
 
