@@ -20,6 +20,7 @@ namespace GAPAPI.Tests
             .Single(attribute => attribute.Key == "Gap4Program").Value;
 
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "GapApiTests-" + Guid.NewGuid().ToString("N"));
+        private Task<string> _gapOutput; // GAP's console, read to its end so that GAP can go on writing to it
         private readonly int[] _gapProcessesBefore = Process.GetProcessesByName("GAP4").Select(process => process.Id).ToArray();
 
         public GapApiTests()
@@ -102,12 +103,13 @@ namespace GAPAPI.Tests
         /// <summary>
         /// Starts GAP as a user would and waits until it has loaded the project.
         /// </summary>
-        private static void StartGap(string projectFile)
+        private void StartGap(string projectFile)
         {
             var process = Process.Start(new ProcessStartInfo(Gap4Program, "\"" + projectFile + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
             while (!process.StandardOutput.ReadLine().StartsWith("Loaded"))
             {
             }
+            _gapOutput = process.StandardOutput.ReadToEndAsync();
         }
     }
 }
