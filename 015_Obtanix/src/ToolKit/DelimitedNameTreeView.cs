@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Sid;
+using Obtanix.SidBuilder;
 
 
 namespace Obtanix.ToolKit
