@@ -131,7 +131,8 @@ namespace Obtanix.Servlink
 
         public bool SupportsSecurityLogIn => _security != null;
 
-        public bool SupportsSaveValues => false;
+        /// <summary>The SID holds a SaveValues function of its non-volatile protocol (see SaveValuesOperation).</summary>
+        public bool SupportsSaveValues => SaveValuesOperation.IsSupported(_sidDocument);
 
         /// <summary>I/O is locked with the Shutdown request (see ShutdownOperation).</summary>
         public bool SupportsLockIO => true;
@@ -173,7 +174,7 @@ namespace Obtanix.Servlink
 
         public IDisposable SaveValues(Action<SessionRequestResult> saveFinished, Action<string> saveFailed)
         {
-            throw new NotSupportedException("Servlink sessions do not save values.");
+            return new SaveValuesOperation(this, () => saveFinished?.Invoke(SessionRequestResult.Succeeded), saveFailed);
         }
 
         /// <summary>

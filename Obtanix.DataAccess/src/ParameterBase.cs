@@ -9,8 +9,8 @@ namespace Obtanix.DataAccess
 {
     /// <summary>
     /// What the parameter classes share: the value-updated event (re-raised with the parameter as
-    /// sender, and called at once for a handler added to a valued parameter), change tracking, and
-    /// writes queued through the document's write scheduler.
+    /// sender; a handler added hears the next read or write, not the value already held), change
+    /// tracking, and writes queued through the document's write scheduler.
     /// </summary>
     public abstract partial class ParameterBase : IParameter
     {
@@ -33,14 +33,7 @@ namespace Obtanix.DataAccess
 
         public event Action<IUpdateValue> ValueUpdated
         {
-            add
-            {
-                _valueUpdated += value;
-                if (IsValued)
-                {
-                    value(this);
-                }
-            }
+            add { _valueUpdated += value; }
             remove { _valueUpdated -= value; }
         }
 

@@ -4,8 +4,10 @@
 // the Servlink requests as 006_ObtanixServlink/src/Request/Request.cs defines them, computing each reply
 // from the request and the table. It refuses what a device refuses: unknown handles, writes to read-only
 // items, values of the wrong type or out of the SID's constant range, levels too low, requests larger than
-// its receive buffer. Functions (LegacyFunction1/2) run for FunctionDuration after their invoke value is
-// written and then return to ready.
+// its receive buffer. Functions (Function, LegacyFunction1/2) run for FunctionDuration after their invoke
+// value is written and then return to ready; while one runs, its invoke value reads busy. The SID's
+// SaveValues function (its NonVolatileProtocol) copies the settings of the group it is given (its input, or
+// its invoke value when it has none) into the device's non-volatile memory (GetSavedValue).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,6 +52,7 @@ namespace ServlinkDevice
         {
             public IFunctionDescriptor Descriptor;
             public DateTime? CompletesAt;
+            public uint Group;
         }
 
         private sealed class RefusedException : Exception
@@ -64,6 +67,7 @@ namespace ServlinkDevice
         private readonly List<Function> _functions = new List<Function>();
         private readonly List<TcpClient> _clients = new List<TcpClient>();
         private readonly Dictionary<string, int> _requestCounts = new Dictionary<string, int>();
+        private readonly Dictionary<string, string> _nonVolatileValues = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly byte[] _sidBytes;
         private readonly TcpListener _listener;
         private volatile bool _isDisposed;
@@ -174,7 +178,21 @@ namespace ServlinkDevice
             lock (_lock)
             {
                 var item = _items[_handlesByName[name]];
-                item.Elements = item.IsArray ? TextValue.FromSpaceDelimited(value).Elements : new[] { new TextValue(value) };
+                if (item.IsArray)
+                    item.Elements = TextValue.FromSpaceDelimited(value).Elements;
+                else
+                    Store(item, new TextValue(value)); // as a write from elsewhere: it may start a function
+            }
+        }
+
+        /// <summary>The value of a setting in non-volatile memory (as text), null if never saved.</summary>
+        public string GetSavedValue(string name)
+        {
+            lock (_lock)
+            {
+                CompleteFunctions();
+                string value;
+                return _nonVolatileValues.TryGetValue(name, out value) ? value : null;
             }
         }
 
@@ -212,12 +230,8 @@ namespace ServlinkDevice
                 if (function is LegacyFunction1Descriptor legacy1)
                 {
                     descriptors.Add(legacy1.ResultParameterDescriptor);
-                    descriptors.AddRange(legacy1.ParameterDescriptors.Values.Cast<ParameterDescriptor>());
                 }
-                else if (function is FunctionDescriptor plain)
-                {
-                    descriptors.AddRange(plain.ParameterDescriptors);
-                }
+                descriptors.AddRange(Inputs(function));
             }
             foreach (var descriptor in descriptors)
             {
@@ -554,27 +568,37 @@ namespace ServlinkDevice
 
         #region Functions
 
-        /// <summary>Stores a written value; an invoke value written to a ready function starts it.</summary>
+        /// <summary>
+        /// Stores a written value; an invoke value written while none of the functions on that invoke
+        /// item runs starts the function it invokes.
+        /// </summary>
         private void Store(Item item, TextValue value)
         {
             item.Elements[0] = value;
-            var function = _functions.FirstOrDefault(f => ReferenceEquals(ItemOf(f.Descriptor.InvokeParameterDescriptor), item));
-            if (function == null || function.CompletesAt != null)
-            {
-                return;
-            }
-            bool invoked = function.Descriptor is LegacyFunction1Descriptor
-                ? value.AsInt() == LegacyFunction1Descriptor.InvokeValue
-                : value.AsInt() != LegacyFunction2Descriptor.ReadyValue && value.AsInt() != LegacyFunction2Descriptor.ErrorValue;
-            if (!invoked)
+            var functions = _functions.Where(f => ReferenceEquals(ItemOf(f.Descriptor.InvokeParameterDescriptor), item)).ToList();
+            var function = functions.FirstOrDefault(f => IsInvokedBy(f.Descriptor, value.AsInt()));
+            if (function == null || functions.Any(f => f.CompletesAt != null))
             {
                 return;
             }
             function.CompletesAt = DateTime.Now + FunctionDuration;
-            var inputs = (function.Descriptor as LegacyFunction1Descriptor)?.ParameterDescriptors.Values.Cast<ParameterDescriptor>()
-                .Select(d => d.Name.DisplayName + "=" + ItemOf(d).Elements[0].AsString()) ?? new string[0];
+            var inputs = Inputs(function.Descriptor).Select(d => ItemOf(d).Elements[0]).ToList();
+            function.Group = (uint)(inputs.FirstOrDefault() ?? value).AsInt();
             FunctionLog.Add(function.Descriptor.Name.DisplayName + "(" + value.AsString() + ")" +
-                            (inputs.Any() ? " " + string.Join(" ", inputs) : string.Empty));
+                            string.Concat(Inputs(function.Descriptor).Select((d, i) => " " + d.Name.DisplayName + "=" + inputs[i].AsString())));
+        }
+
+        private static bool IsInvokedBy(IFunctionDescriptor descriptor, int value)
+        {
+            if (descriptor is LegacyFunction1Descriptor) return value == LegacyFunction1Descriptor.InvokeValue;
+            if (descriptor is FunctionDescriptor plain) return value == plain.InvokeValue;
+            return value != LegacyFunction2Descriptor.ReadyValue && value != LegacyFunction2Descriptor.ErrorValue;
+        }
+
+        private static IEnumerable<ParameterDescriptor> Inputs(IFunctionDescriptor descriptor)
+        {
+            return (descriptor as LegacyFunction1Descriptor)?.ParameterDescriptors.Values.Cast<ParameterDescriptor>()
+                ?? (descriptor as FunctionDescriptor)?.ParameterDescriptors ?? Enumerable.Empty<ParameterDescriptor>();
         }
 
         private void CompleteFunctions()
@@ -582,6 +606,13 @@ namespace ServlinkDevice
             foreach (var function in _functions.Where(f => f.CompletesAt != null && f.CompletesAt <= DateTime.Now))
             {
                 function.CompletesAt = null;
+                if (ReferenceEquals(function.Descriptor, Sid.NonVolatileGroupSaveFunction))
+                {
+                    foreach (var item in _items.Values.Where(i => i.Descriptor.IsSetting && i.Descriptor.NonVolatileGroupId == function.Group))
+                    {
+                        _nonVolatileValues[item.Descriptor.Name.DisplayName] = string.Join(" ", item.Elements.Select(e => e.AsString()));
+                    }
+                }
                 if (function.Descriptor is LegacyFunction1Descriptor legacy1)
                 {
                     ItemOf(legacy1.InvokeParameterDescriptor).Elements[0] = new TextValue(LegacyFunction1Descriptor.InvokeReadyValue.ToString());

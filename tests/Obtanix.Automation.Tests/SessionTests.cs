@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -182,6 +183,57 @@ namespace Obtanix.Automation.Tests
                     Assert.Equal(new[] { "Parameter is read-only.", "" }, errors);
                     Assert.Equal(new object[] { (short)1500, (short)2000 }, session.ReadValues(new[] { "Engine.Speed", "Engine.SpeedSetpoint" }).Select(v => (object)v.Data));
                 }
+            }
+        }
+
+        /// <summary>The stand-in Servlink device serving one of its SIDs, on a loopback address of its own (the port is fixed).</summary>
+        private static ServlinkDevice.ServlinkDevice StartServlinkDevice(string sid, string address)
+        {
+            var device = new ServlinkDevice.ServlinkDevice(Path.Combine(Bench.OutputFolder, sid + ".sid.xml"), IPAddress.Parse(address), 666);
+            device.Start();
+            return device;
+        }
+
+        [Theory]
+        [InlineData("NonVolatileGroup", "ToolCmdNonVolatileRequest")]
+        [InlineData("LegacyNonVolatile1", "UpdateRequest")]
+        [InlineData("LegacyNonVolatile2", "WRITE_OK")]
+        public void SavesToNonvolatileMemoryByTheProtocolOfTheSidAndReportsABusyDevice(string protocol, string saveRequest)
+        {
+            string file = _bench.PathOf("pump.wset");
+            using (var device = StartServlinkDevice(protocol, "127.0.0.67"))
+            using (var network = Tasks.CreateIpNetwork())
+            using (var session = network.CreateServlinkTcpSession("127.0.0.67", _bench.Folder, "", 0))
+            {
+                session.SaveSettings(file, new[] { "Pump" }, "");
+                session.WriteValues(new[] { "SpeedSetpoint" }, new[] { "1800" });
+                session.SaveToNonvolatileMemory();
+                Assert.Equal("1800", device.GetSavedValue("SpeedSetpoint"));
+
+                // A settings load saves the values it wrote.
+                session.LoadSettings(file, true);
+                Assert.Equal("1500", device.GetSavedValue("SpeedSetpoint"));
+
+                // A save the device is running already (started from elsewhere) refuses another.
+                device.FunctionDuration = TimeSpan.FromMinutes(1);
+                device.SetValue(saveRequest, "1");
+                var busy = Assert.Throws<Exception>(() => session.SaveToNonvolatileMemory());
+                Assert.EndsWith("The device is currently performing a SaveValues function: 1.", busy.Message);
+            }
+        }
+
+        [Fact]
+        public void WritesAnArrayOfDoublesInChunksThatFitTheServlinkDeviceAndReadsItBack()
+        {
+            using (var device = StartServlinkDevice("NonVolatileGroup", "127.0.0.68"))
+            using (var network = Tasks.CreateIpNetwork())
+            using (var session = network.CreateServlinkTcpSession("127.0.0.68", _bench.Folder, "", 0))
+            {
+                var values = Enumerable.Range(0, 40).Select(i => (i * 0.25 - 3).ToString(CultureInfo.InvariantCulture)).ToArray();
+
+                Assert.Equal(new[] { "" }, session.WriteArrays(new[] { "Table" }, new[] { values }));
+                Assert.Equal(2, device.RequestCount("WriteArray"));
+                Assert.Equal(values.Select(v => double.Parse(v, CultureInfo.InvariantCulture)), session.ReadArrays(new[] { "Table" }).Single().Data.Cast<double>());
             }
         }
 

@@ -158,6 +158,14 @@ namespace Obtanix.Servlink.Tests
                 Assert.Equal("finished", Loop.Wait(finished2.Task));
                 Assert.Equal(new[] { "Calibrate(1) Calibrate.Offset=5", "ResetCounters(3)" }, rig.Device.FunctionLog);
                 Assert.Equal("0", rig.Device.GetValue("Calibrate.Result"));
+
+                // The document still holds the invoke value read as ready: a device busy again refuses the function.
+                rig.Device.FunctionDuration = TimeSpan.FromMinutes(1);
+                rig.Device.SetValue("ResetCounters.Invoke", "4");
+                var busy = new TaskCompletionSource<string>();
+                Loop.Instance.Invoke(() => new LegacyFunction2Write(reset, new TextValue("3"),
+                    () => busy.TrySetResult("finished"), error => busy.TrySetResult(error), document, null));
+                Assert.EndsWith("The device is currently performing a ResetCounters function: 4.", Loop.Wait(busy.Task));
             }
         }
 

@@ -38,9 +38,9 @@ namespace Obtanix.Servlink.Parameter
 
 		private void WriteSubArray()
 		{
-			// Assumes four bytes per value; for example a 400-byte value budget gives 100 values
-			// per request.
-			var maxValuesPerRequest = Request.WriteArray.ValuesByteCountLimit(_session.Connection.RequestByteCountLimit)/BYTE_COUNT_PER_VALUE;
+			// Sized by the element's bytes; for example a 400-byte value budget gives 100 four-byte
+			// values or 50 doubles per request.
+			var maxValuesPerRequest = Request.WriteArray.ValuesByteCountLimit(_session.Connection.RequestByteCountLimit)/_descriptor.ByteCount;
 			var valuesToWrite = new TextValue[Math.Min(_values.Length - _currentIndex, maxValuesPerRequest)];
 			Array.Copy(_values, _currentIndex, valuesToWrite, 0, valuesToWrite.Length);
 			_writeRequest = new Request.WriteArray(_handle, _descriptor, _beginIndex + _currentIndex, valuesToWrite, ReplyReceived);
@@ -79,7 +79,6 @@ namespace Obtanix.Servlink.Parameter
 			WriteSubArray();
 		}
 
-		private const int BYTE_COUNT_PER_VALUE = 4;
 		private readonly ISession _session;
 		private readonly uint _handle;
 		private readonly IDataTypeDescriptor _descriptor;

@@ -255,7 +255,6 @@ namespace Obtanix.ToolKit.Tool
                 SetUnvaluedState();
             }
 
-            // A valued parameter calls the new handler at once.
             Parameter.ValueUpdated += ValueUpdated;
             if (UpdateContinuously && _pollingGroupProvider != null)
             {
