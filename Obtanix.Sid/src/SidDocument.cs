@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -17,8 +18,8 @@ namespace Obtanix.Sid
     /// A SID file read into memory. The file is a <see cref="FormattedStream"/> header (type Sid,
     /// or Compress as the SID builder writes it) followed by gzip'd XML: a ServiceInterfaceDefinition
     /// root holding the non-volatile protocol, security levels, settings policies, enumerations,
-    /// data items nested in Namespace elements, arrays, lookup tables, groups, functions and
-    /// event lists.
+    /// data items nested in Namespace elements, arrays, lookup tables, groups, functions,
+    /// event lists, logic managers, structures and the XCP seed-and-key libraries.
     /// </summary>
     public class SidDocument : ISidDocument
     {
@@ -37,6 +38,7 @@ namespace Obtanix.Sid
         private readonly Dictionary<int, string> _securityLevels = new Dictionary<int, string>();
         private int _schemaVersion = 17;
         private bool _hasSecurityProtocol;
+        private SecurityDescriptor.AuthenticationTypes _authenticationType;
 
         /// <exception cref="FormatException">The file is not a SID file.</exception>
         /// <exception cref="XmlException">The SID's XML is malformed.</exception>
@@ -131,6 +133,15 @@ namespace Obtanix.Sid
                     case "EventStatus":
                         ReadEventStatus(element, null);
                         break;
+                    case "LogicManager":
+                        ReadLogicManager(element);
+                        break;
+                    case "Structure":
+                        ReadStructure(element);
+                        break;
+                    case "XcpApplicationProtocolConfiguration":
+                        ReadXcpApplicationProtocolConfiguration(element);
+                        break;
                     default:
                         Trace.WriteLine("Unexpected element (" + element.Name + ") in SID file.", TraceCategory);
                         break;
@@ -149,6 +160,9 @@ namespace Obtanix.Sid
         private void ReadSecurityProtocol(XmlElement element)
         {
             _hasSecurityProtocol = true;
+            // The SID builder writes Type="Servlink", the level-password login; other types are named as the login they need.
+            _authenticationType = Enum.TryParse(Attribute(element, "Type"), out SecurityDescriptor.AuthenticationTypes type)
+                ? type : SecurityDescriptor.AuthenticationTypes.Password;
             foreach (XmlElement level in element.ChildNodes.OfType<XmlElement>().Where(e => e.Name == "Level"))
                 _securityLevels[XmlConvert.ToInt32(Attribute(level, "Number"))] = Attribute(level, "Name");
         }
@@ -252,9 +266,7 @@ namespace Obtanix.Sid
         {
             var nameText = Attribute(element, "Name") ?? throw new FormatException("A DataItem has no Name.");
             var name = fullName || parent == null ? new ParameterName(nameText) : new ParameterName(parent, nameText);
-            var access = Attribute(element, "Access") is string accessText
-                ? (AccessType)Enum.Parse(typeof(AccessType), accessText)
-                : AccessType.ReadOnly;
+            var access = ReadAccess(element);
 
             IDataTypeDescriptor dataType = null;
             CommunicationProperties communication = null;
@@ -332,6 +344,9 @@ namespace Obtanix.Sid
                 ExpressionDescriptor = dataType is IArrayDescriptor ? null : expression,
             };
         }
+
+        private static AccessType ReadAccess(XmlElement element)
+            => Attribute(element, "Access") is string accessText ? (AccessType)Enum.Parse(typeof(AccessType), accessText) : AccessType.ReadOnly;
 
         private static RangeLimitDescriptor ReadRange(XmlElement element)
         {
@@ -504,7 +519,8 @@ namespace Obtanix.Sid
                     return new MomentaryFunctionDescriptor(name, invoke, Attribute(element, "DefaultValue"),
                         Attribute(element, "InvokeValue"), XmlConvert.ToDouble(Attribute(element, "TimeoutTime") ?? "0"));
                 case "LegacyFunction1":
-                    var table = new Hashtable();
+                    // In the SID's order: the inputs are written to the device in this order.
+                    var table = new OrderedDictionary();
                     foreach (var p in parameters) table[p.Name] = p;
                     return new LegacyFunction1Descriptor(name, invoke, result, table);
                 case "LegacyFunction2":
@@ -514,6 +530,71 @@ namespace Obtanix.Sid
                     return new FunctionDescriptor(name, invoke, XmlConvert.ToUInt32(Attribute(element, "InvokeValue") ?? "1"),
                         parameters, errorMessages, Attribute(element, "ConfirmationMessage"));
             }
+        }
+
+        /// <summary>
+        /// A LogicManager element: Name, DelayOnText, DelayOffText and DelayUnits attributes; CommunicationProperties,
+        /// one Input (Enumeration attribute) per input, InitialValue (the ten fields space-delimited), Security and Description children.
+        /// </summary>
+        private void ReadLogicManager(XmlElement element)
+        {
+            var inputs = element.ChildNodes.OfType<XmlElement>().Where(e => e.Name == "Input")
+                .Select(e => (EnumerationDescriptor)_enumerationDescriptors[new ParameterName(Attribute(e, "Enumeration") ?? string.Empty)]
+                    ?? throw new FormatException("Enumeration " + Attribute(e, "Enumeration") + " is not defined in the SID."))
+                .ToArray();
+            var communication = Child(element, "CommunicationProperties") is XmlElement c ? CommunicationProperties.Parse(c) : null;
+            var initialValue = Child(element, "InitialValue") is XmlElement i ? TextValue.FromSpaceDelimited(i.InnerText) : null;
+            var logicManager = new LogicManagerDescriptor(new ParameterName(Attribute(element, "Name") ?? throw new FormatException("A LogicManager has no Name.")),
+                communication, inputs, Attribute(element, "DelayOnText"), Attribute(element, "DelayOffText"), Attribute(element, "DelayUnits"), initialValue)
+            {
+                Description = Child(element, "Description")?.InnerText,
+            };
+            foreach (XmlElement security in element.ChildNodes.OfType<XmlElement>().Where(e => e.Name == "Security"))
+            {
+                int level = XmlConvert.ToInt32(Attribute(security, "Level"));
+                if (Attribute(security, "Operation") == "Write") logicManager.WriteSecurityLevel = level; else logicManager.ReadSecurityLevel = level;
+            }
+            _logicManagerDescriptors[logicManager.Name] = logicManager;
+        }
+
+        /// <summary>
+        /// A Structure element: Name and Access attributes; CommunicationProperties, one DataItem per field (named within
+        /// the structure, in order) and NonVolatileGroupId (a setting) children. Each field is also a parameter.
+        /// </summary>
+        private void ReadStructure(XmlElement element)
+        {
+            var name = new ParameterName(Attribute(element, "Name") ?? throw new FormatException("A Structure has no Name."));
+            var fields = element.ChildNodes.OfType<XmlElement>().Where(e => e.Name == "DataItem").Select(e => ParseDataItem(e, name, false))
+                .Select(d => new StructureFieldParameterDescriptor(d.Name, name, d.Access, d.DataTypeDescriptor, d.Minimum, d.Maximum, d.InitialValue)
+                {
+                    Units = d.Units,
+                    Description = d.Description,
+                    ReadSecurityLevel = d.ReadSecurityLevel,
+                    WriteSecurityLevel = d.WriteSecurityLevel,
+                })
+                .ToArray();
+            var communication = Child(element, "CommunicationProperties") is XmlElement c ? CommunicationProperties.Parse(c) : null;
+            var initialValue = fields.All(f => f.InitialValue != null) ? new TextValue(fields.Select(f => f.InitialValue).ToArray()) : null;
+            var structure = new StructureParameterDescriptor(name, communication, ReadAccess(element), fields, initialValue)
+            {
+                IsSetting = Child(element, "NonVolatileGroupId") != null,
+            };
+            _structureParameterDescriptors[name] = structure;
+            foreach (var field in fields)
+                _parameterDescriptors[field.Name] = field;
+        }
+
+        /// <summary>
+        /// The seed-and-key libraries (x64SeedAndKeyFunctionDllPath, x86SeedAndKeyFunctionDllPath attributes); a relative
+        /// name is beside the SID file. A SID read from a stream keeps the names as written (a sealed tool extracts them).
+        /// </summary>
+        private void ReadXcpApplicationProtocolConfiguration(XmlElement element)
+        {
+            string Resolve(string library) => string.IsNullOrEmpty(library) || FilePath == null
+                ? library
+                : Path.Combine(Path.GetDirectoryName(Path.GetFullPath(FilePath)), library);
+            XcpApplicationProtocolConfiguration.x64SeedAndKeyFunctionDllPath = Resolve(Attribute(element, "x64SeedAndKeyFunctionDllPath"));
+            XcpApplicationProtocolConfiguration.x86SeedAndKeyFunctionDllPath = Resolve(Attribute(element, "x86SeedAndKeyFunctionDllPath"));
         }
 
         private void ReadEventStatus(XmlElement element, ParameterName parent)
@@ -619,7 +700,7 @@ namespace Obtanix.Sid
         }
 
         public SecurityDescriptor SecurityDescriptor
-            => new SecurityDescriptor(_hasSecurityProtocol ? SecurityDescriptor.AuthenticationTypes.Password : SecurityDescriptor.AuthenticationTypes.None,
+            => new SecurityDescriptor(_hasSecurityProtocol ? _authenticationType : SecurityDescriptor.AuthenticationTypes.None,
                 _hasSecurityProtocol ? _securityLevels : null);
 
         public bool SupportsServlinkSecurity => _hasSecurityProtocol;

@@ -93,7 +93,7 @@ namespace Obtanix.Servlink.Tests
     }
 
     /// <summary>
-    /// A stand-in device serving the demo SID, and the TCP/IP network with the Servlink protocol
+    /// A stand-in device serving the demo SID (or the one given), and the TCP/IP network with the Servlink protocol
     /// pointed at it, connected as the application connects: the SID is read from the device when
     /// the session asks for it, and the device's parameter document comes with Connected.
     /// </summary>
@@ -110,9 +110,9 @@ namespace Obtanix.Servlink.Tests
         public TaskCompletionSource<bool> Connected = new TaskCompletionSource<bool>();
 
         public Rig(string host = "127.0.0.1", Action<ServlinkDevice.ServlinkDevice> configure = null,
-            SessionCredentialsRequiredDelegate credentials = null, SessionFingerPrintConfirmationRequiredDelegete fingerPrint = null)
+            SessionCredentialsRequiredDelegate credentials = null, SessionFingerPrintConfirmationRequiredDelegete fingerPrint = null, string sidPath = null)
         {
-            Device = new ServlinkDevice.ServlinkDevice(DemoSidXml, IPAddress.Parse(host), 0);
+            Device = new ServlinkDevice.ServlinkDevice(sidPath ?? DemoSidXml, IPAddress.Parse(host), 0);
             configure?.Invoke(Device);
             Device.Start();
             var factory = new ServlinkTcp.ApplicationProtocolFactory();

@@ -143,6 +143,8 @@ namespace Obtanix.Sid.Tests
             Assert.Equal(PartialSettingsAllowed.Allow, sid.AllowPartialSettingsCreation);
             Assert.False(sid.AllowSettingsGroupCombinations);
             Assert.True(sid.SupportsServlinkSecurity);
+            // Type="Servlink" is the level-password login.
+            Assert.Equal(SecurityDescriptor.AuthenticationTypes.Password, sid.SecurityDescriptor.ServlinkAuthenticationType);
             Assert.Equal("Service", sid.SecurityDescriptor.SecurityLevels[2]);
 
             var speed = (ParameterDescriptor)sid.ParameterDescriptors[new ParameterName("Motor.Speed")];

@@ -117,7 +117,14 @@ namespace Obtanix.ToolKit.Tests
         [Fact]
         public void ThePasswordOfTheLoggedInAccountIsChangedOnTheDevice()
         {
-            var device = new ServlinkDevice.ServlinkDevice(Path.Combine(OutputFolder, "Demo.sid.xml"), IPAddress.Loopback, 0);
+            // A device whose SID asks for account logins.
+            string sid = Path.Combine(_sidFolder, "secure.sid.xml");
+            File.WriteAllText(sid, @"<?xml version=""1.0""?>
+<ServiceInterfaceDefinition Specification=""Secure Version-1"" Identifier=""Secure-1"">
+  <SecurityProtocol Type=""Account"" />
+  <DataItem Name=""Trip""><Integer Size=""16"" IsSigned=""true"" /><CommunicationProperties Handle=""257"" /></DataItem>
+</ServiceInterfaceDefinition>");
+            var device = new ServlinkDevice.ServlinkDevice(sid, IPAddress.Loopback, 0);
             _cleanUp.Add(device);
             device.Accounts["service"] = Tuple.Create("old pass", 5);
             device.Start();
@@ -125,19 +132,16 @@ namespace Obtanix.ToolKit.Tests
             _cleanUp.Add(vxService);
             vxService.Accounts["service"] = "old pass";
             vxService.Start();
-            var result = Build(TcpNetwork(typeof(Obtanix.Servlink.Tcp.ApplicationProtocolFactory), device.Port), true);
-            // The session of a device whose SID asks for account logins, logged in with the account.
-            var security = _loop.Run(() => new Obtanix.Servlink.AccountBasedSecurity((Obtanix.Servlink.ISession)result.Session));
-            var loggedIn = new TaskCompletionSource<string>();
-            _loop.Run(() => security.LogIn(new AccountBasedSecurityCredentials("service", "old pass"), () => loggedIn.TrySetResult(null), failure => loggedIn.TrySetResult(failure)));
-            Assert.Null(Wait(loggedIn.Task));
-            var session = new Mock<ISession>();
-            session.Setup(s => s.Identifier).Returns(result.Session.Identifier);
-            session.Setup(s => s.Security).Returns(security);
+            // Logged in with the account, as the application's device selector logs in with known credentials.
+            var result = Build(TcpNetwork(typeof(Obtanix.Servlink.Tcp.ApplicationProtocolFactory), device.Port), true, builder =>
+                builder.RequestForSecurityLogin += d => d.Security.LogIn(new AccountBasedSecurityLoginOperation(d.Session,
+                    new AccountBasedSecurityCredentials("service", "old pass")), builder.ContinueWithSecurity, failure => builder.ContinueWithSecurity()));
+            var security = (Obtanix.Servlink.AccountBasedSecurity)result.Session.Security;
+            Assert.True(_loop.Run(() => security.IsLoggedInWithCredentials));
 
             var ready = new TaskCompletionSource<bool>();
             var userInteraction = new Mock<IUserInteraction>();
-            var viewModel = _loop.Run(() => new ChangePasswordViewModel(result.Network, session.Object, security, userInteraction.Object));
+            var viewModel = _loop.Run(() => new ChangePasswordViewModel(result.Network, result.Session, security, userInteraction.Object));
             _cleanUp.Add(new Disposal(viewModel.Dispose));
             viewModel.PropertyChanged += (sender, e) =>
             {
