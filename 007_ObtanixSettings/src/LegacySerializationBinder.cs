@@ -4,6 +4,7 @@ using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using System;
 using ArrayParameterValueCache = Obtanix.DataAccess.SettingArrayValueCache;
+using BasicParameterValueCache = Obtanix.DataAccess.SettingValueCache;
 using MultiParameterArrayParameterValueCache = Obtanix.DataAccess.SettingArrayValueCache;
 
 namespace Obtanix.Settings

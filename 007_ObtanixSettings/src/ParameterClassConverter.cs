@@ -1,7 +1,9 @@
 using System;
 using System.Globalization;
 using System.Runtime.Serialization;
+using System.Text.RegularExpressions;
 using Obtanix.DataAccess;
+using Obtanix.DataAccess.Formatters;
 using Obtanix.DataAccess.Serialization;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
@@ -66,16 +68,101 @@ namespace Obtanix.Settings
         IArrayParameter Parameter { get; }
     }
 
-    /// <summary>An array setting of a file before format version 15.</summary>
+    /// <summary>
+    /// An array setting of a file before format version 15. In a lookup table of such a file it
+    /// stands for the array it holds, until the file is read and the table takes that array.
+    /// </summary>
     [Serializable]
-    public class ArrayParameterClassConverter : ParameterClassConverter, IArrayParameterClassConverter
+    public class ArrayParameterClassConverter : ParameterClassConverter, IArrayParameterClassConverter, IArrayParameter
     {
         protected ArrayParameterClassConverter(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
         }
 
-        IArrayParameter IArrayParameterClassConverter.Parameter => (IArrayParameter)Parameter;
+        private IArrayParameter Array => (IArrayParameter)Parameter;
+
+        IArrayParameter IArrayParameterClassConverter.Parameter => Array;
+
+        public event Action<IUpdateValue> ValueUpdated { add { Array.ValueUpdated += value; } remove { Array.ValueUpdated -= value; } }
+
+        public event Action Changed { add { Array.Changed += value; } remove { Array.Changed -= value; } }
+
+        public void SubscribeValueUpdatedNoImmediateCallback(Action<IUpdateValue> valueUpdated) => Array.SubscribeValueUpdatedNoImmediateCallback(valueUpdated);
+
+        public ISession Session => Array.Session;
+
+        public DateTime ValueUpdatedTime { get => Array.ValueUpdatedTime; set => Array.ValueUpdatedTime = value; }
+
+        public void UpdateValue() => Array.UpdateValue();
+
+        public void UpdateValue(int priority) => Array.UpdateValue(priority);
+
+        public void AbortReadRequest() => Array.AbortReadRequest();
+
+        public ParameterName Name => Array.Name;
+
+        public bool IsHidden => Array.IsHidden;
+
+        public bool IsValued => Array.IsValued;
+
+        public bool IsReadRestricted => Array.IsReadRestricted;
+
+        public bool IsWriteRestricted => Array.IsWriteRestricted;
+
+        public bool IsWriting => Array.IsWriting;
+
+        public bool IsDifferentFromInitialValue => Array.IsDifferentFromInitialValue;
+
+        public bool HasChanges => Array.HasChanges;
+
+        public void ClearChanges() => Array.ClearChanges();
+
+        public void BeUnvalued() => Array.BeUnvalued();
+
+        public void AbortWriteRequest() => Array.AbortWriteRequest();
+
+        public bool HasSameValueAs(IParameter other) => Array.HasSameValueAs(other);
+
+        public string[] GetMatchingValues(Regex regex) => Array.GetMatchingValues(regex);
+
+        public void Export(IExportFormatter formatter, string numberFormat, CultureInfo cultureInfo) => Array.Export(formatter, numberFormat, cultureInfo);
+
+        public ParameterDescriptor Descriptor => Array.Descriptor;
+
+        public TextValue TextValue => Array.TextValue;
+
+        public string Units => Array.Units;
+
+        public IParameterDocument ParameterDocument => Array.ParameterDocument;
+
+        public void AddToPollingGroup(IParameterPollingGroup pollingGroup, object user) => Array.AddToPollingGroup(pollingGroup, user);
+
+        public void RemoveFromPollingGroup(IParameterPollingGroup pollingGroup, object user) => Array.RemoveFromPollingGroup(pollingGroup, user);
+
+        public bool IsWriteable => Array.IsWriteable;
+
+        public string GetWriteConstraintString(string numberFormat, IFormatProvider formatProvider) => Array.GetWriteConstraintString(numberFormat, formatProvider);
+
+        public uint Size => Array.Size;
+
+        public TextValue GetElementValue(uint index) => Array.GetElementValue(index);
+
+        public bool IsMultiParameterArray => Array.IsMultiParameterArray;
+
+        public bool CanWriteAtomically => Array.CanWriteAtomically;
+
+        public string[] FormattedValues(string numberFormat, IFormatProvider formatProvider) => Array.FormattedValues(numberFormat, formatProvider);
+
+        public void WriteValues(uint beginIndex, TextValue[] values, WriteFinishedDelegate writeFinished, object writeLock) => Array.WriteValues(beginIndex, values, writeFinished, writeLock);
+
+        public int AscendingLookup(TextValue value, bool inclusive) => Array.AscendingLookup(value, inclusive);
+
+        public int[] GetDifferenceIndexes(IArrayParameter other) => Array.GetDifferenceIndexes(other);
+
+        public IWriteConstraint GetWriteConstraint(uint index) => Array.GetWriteConstraint(index);
+
+        public string GetWriteConstraintString(uint index, string numberFormat, IFormatProvider formatProvider) => Array.GetWriteConstraintString(index, numberFormat, formatProvider);
     }
 
     /// <summary>An array of separate device parameters, in a file before format version 15.</summary>

@@ -3,7 +3,7 @@ namespace Obtanix.Settings
     public partial class SettingsFileDifference
     {
         /// <summary>
-        /// The user paired a setting only the other file holds with one only the reference file
+        /// The user paired a setting only the reference file holds with one only the other file
         /// holds (the value of the first goes to the second): neither is unmatched any longer.
         /// </summary>
         public void ResolveNameDifference(SettingsMap map)

@@ -11,7 +11,8 @@ namespace Obtanix.Settings
     /// <summary>
     /// How a settings file (the other file) differs from a reference file: settings whose values
     /// differ, settings only one of them holds, and settings that could not be carried from one
-    /// to the other. A conversion fills it as it builds the reference from the other file.
+    /// to the other. A conversion fills it as it builds the other file, for the target SID, from
+    /// the reference (the original file).
     /// </summary>
     public partial class SettingsFileDifference
     {
@@ -20,21 +21,21 @@ namespace Obtanix.Settings
         private readonly List<BaseNameDifference> _unmatchedOtherSettings = new List<BaseNameDifference>();
         private readonly List<string> _dataTypeDifferences = new List<string>();
 
-        public SettingsFileDifference(string otherFileName, string referenceFileName)
+        public SettingsFileDifference(string referenceFileName, string otherFileName)
         {
-            OtherFileName = otherFileName;
             ReferenceFileName = referenceFileName;
+            OtherFileName = otherFileName;
         }
 
-        public SettingsFileDifference(SettingsFile otherFile, SettingsFile referenceFile)
-            : this(otherFile.FilePath, referenceFile.FilePath)
+        public SettingsFileDifference(SettingsFile referenceFile, SettingsFile otherFile)
+            : this(referenceFile.FilePath, otherFile.FilePath)
         {
             foreach (var parameter in referenceFile.GetParameterValueDifferences(otherFile))
                 _valueDifferences.Add(ValueDifference.Create(otherFile.GetIParameter(parameter.Name), parameter));
-            foreach (var name in referenceFile.GetSettingsMissingFrom(otherFile))
-                _unmatchedReferenceSettings.Add(NameDifferenceFactory.BuildNameDifference(referenceFile.GetIParameter(name), OtherFileName));
             foreach (var name in otherFile.GetSettingsMissingFrom(referenceFile))
-                _unmatchedOtherSettings.Add(NameDifferenceFactory.BuildNameDifference(otherFile.GetIParameter(name), ReferenceFileName));
+                _unmatchedReferenceSettings.Add(NameDifferenceFactory.BuildNameDifference(otherFile.GetIParameter(name), ReferenceFileName));
+            foreach (var name in referenceFile.GetSettingsMissingFrom(otherFile))
+                _unmatchedOtherSettings.Add(NameDifferenceFactory.BuildNameDifference(referenceFile.GetIParameter(name), OtherFileName));
         }
 
         public string OtherFileName { get; }
@@ -43,10 +44,10 @@ namespace Obtanix.Settings
 
         public IList<ValueDifference> ValueDifferences => _valueDifferences;
 
-        /// <summary>Settings of the reference file that the other file lacks.</summary>
+        /// <summary>Settings of the other file that the reference file lacks (in a conversion, target settings the original has no value for).</summary>
         public IList<BaseNameDifference> UnmatchedReferenceSettings => _unmatchedReferenceSettings;
 
-        /// <summary>Settings of the other file that the reference file lacks.</summary>
+        /// <summary>Settings of the reference file that the other file lacks (in a conversion, original settings the target drops).</summary>
         public IList<BaseNameDifference> UnmatchedOtherSettings => _unmatchedOtherSettings;
 
         public bool HasUnmatchedReferenceSettings => _unmatchedReferenceSettings.Count > 0;
@@ -56,12 +57,12 @@ namespace Obtanix.Settings
 
         public void AddReferenceSettingDifference(IParameterDescriptor descriptor, ISidDocument sidDocument, object value)
         {
-            AddNameDifference(_unmatchedReferenceSettings, descriptor, value, OtherFileName);
+            AddNameDifference(_unmatchedReferenceSettings, descriptor, value, ReferenceFileName);
         }
 
         public void AddOtherSettingDifference(IParameterDescriptor descriptor, object value)
         {
-            AddNameDifference(_unmatchedOtherSettings, descriptor, value, ReferenceFileName);
+            AddNameDifference(_unmatchedOtherSettings, descriptor, value, OtherFileName);
         }
 
         private static void AddNameDifference(List<BaseNameDifference> differences, IParameterDescriptor descriptor, object value, string missingFileName)

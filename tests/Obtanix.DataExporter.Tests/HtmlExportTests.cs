@@ -21,7 +21,7 @@ namespace Obtanix.DataExporter.Tests
         {
             using (var files = new TestFiles())
             {
-                var settings = new SettingsFile(files.PumpSid(1)) { FilePath = files.PathOf("pump.wset"), Notes = "bench" };
+                var settings = new SettingsFile(files.PumpSid(1)) { FilePath = files.PathOf("pump.wset"), Notes = "R&D <night>" };
                 settings.Parameter(Name("Motor.Speed")).WriteValue(new TextValue("250"), null, null);
 
                 settings.Export(new HtmlTabularSettingsFormatter(files.PathOf("tabular.htm"), 1), "F1");
@@ -31,7 +31,7 @@ namespace Obtanix.DataExporter.Tests
                 Assert.StartsWith("<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.0 Transitional//EN\"><html lang=", tabular);
                 Assert.Contains("<h1>pump.wset</h1>", tabular);
                 Assert.Contains("<tr><td>SID Specification</td><td>Pump Version-1</td></tr>", tabular);
-                Assert.Contains("<tr><td>Notes</td><td>bench</td></tr>", tabular);
+                Assert.Contains("<tr><td>Notes</td><td>R&amp;D &lt;night&gt;</td></tr>", tabular);
                 Assert.Contains("<p>8 Total Settings</p>", tabular);
                 Assert.Contains("<tr><td width=\"200\" class=\"ParameterName\">Motor</td><td>Speed</td><td width=\"100\" class=\"BasicParameter\">250.0</td><td>rpm</td></tr>", tabular);
                 Assert.Contains("<tr><td class=\"LookupTableHeader\" colspan=\"2\">Limits</td></tr><tr><td class=\"LookupTableCell\">5.0</td><td class=\"LookupTableCell\">10.0</td></tr>", tabular);
@@ -53,7 +53,7 @@ namespace Obtanix.DataExporter.Tests
                 edited.GetArrayParameter(Name("Limits")).WriteValues(0, new[] { new TextValue("6") }, null, null);
                 var reference = new SettingsFile(files.PumpSid(2)) { FilePath = "reference.wset" };
 
-                new SettingsFileDifference(edited, reference).Export(files.PathOf("differences.htm"), "F0");
+                new SettingsFileDifference(reference, edited).Export(files.PathOf("differences.htm"), "F0");
 
                 var report = Read(files.PathOf("differences.htm"));
                 Assert.Contains("<h1>Settings File Differences</h1>", report);

@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Utility;
@@ -33,6 +35,36 @@ namespace Obtanix.Settings.Tests
             }
         }
 
+        /// <summary>An array setting as the settings assembly of format version 12 wrote it.</summary>
+        [Serializable]
+        private class OldArray : OldParameter
+        {
+            public OldArray(ParameterDescriptor descriptor, params string[] values)
+                : base(descriptor, new TextValue(values.Select(value => new TextValue(value)).ToArray()))
+            {
+            }
+        }
+
+        /// <summary>A lookup table as the settings assembly of format version 12 wrote it.</summary>
+        [Serializable]
+        private class OldLookupTable : ISerializable
+        {
+            private readonly LookupTableDescriptor _descriptor;
+            private readonly OldArray[] _arrays;
+
+            public OldLookupTable(LookupTableDescriptor descriptor, params OldArray[] arrays)
+            {
+                _descriptor = descriptor;
+                _arrays = arrays;
+            }
+
+            public void GetObjectData(SerializationInfo info, StreamingContext context)
+            {
+                info.AddValue("Descriptor", _descriptor);
+                info.AddValue("Arrays", _arrays);
+            }
+        }
+
         /// <summary>Names the types as the old settings assembly did.</summary>
         private class OldNames : SerializationBinder
         {
@@ -46,6 +78,14 @@ namespace Obtanix.Settings.Tests
                     typeName = "Obtanix.Settings.Parameter.Float32Parameter+FloatValue";
                 else if (serializedType == typeof(OldParameter))
                     typeName = "Obtanix.Settings.Parameter.Float32Parameter";
+                else if (serializedType == typeof(OldArray))
+                    typeName = "Obtanix.Settings.Parameter.Integer16ArrayParameter";
+                else if (serializedType == typeof(OldArray[]))
+                    typeName = "Obtanix.Settings.Parameter.Integer16ArrayParameter[]";
+                else if (serializedType == typeof(OldLookupTable))
+                    typeName = "Obtanix.Settings.Parameter.LookupTableParameter";
+                else if (serializedType == typeof(SettingValueCache))
+                    typeName = "Obtanix.Settings.BasicParameterValueCache";
                 else
                     return;
                 assemblyName = "Settings, Version=1.0.14.0, Culture=neutral, PublicKeyToken=null";
@@ -76,6 +116,58 @@ namespace Obtanix.Settings.Tests
                 Assert.Equal("Pump Version-1", settings.SidSpecification);
                 Assert.Equal("old", settings.Notes);
                 Assert.Equal("2.5", settings.Parameter(Name("Motor.Gain")).TextValue.AsString());
+            }
+        }
+
+        /// <summary>An old file: the format header, then the settings header and the settings, each by BinaryFormatter.</summary>
+        private static void WriteOldFile(string path, int version, SidDocument sid, Hashtable settings)
+        {
+            using (var file = new FileStream(path, FileMode.Create))
+            using (var formatted = new FormattedStream(file, FormattedStream.FormatTypes.Settings, version))
+            {
+                var formatter = new BinaryFormatter { Binder = new OldNames() };
+                formatter.Serialize(formatted, new SettingsHeader { SidSpecification = sid.Specification, SidIdentifier = sid.Identifier });
+                formatter.Serialize(formatted, settings);
+            }
+        }
+
+        [Fact]
+        public void ALookupTableOfABinaryFileOfFormatVersion12Opens()
+        {
+            using (var files = new TestFiles())
+            {
+                var sid = files.PumpSid(1);
+                var path = files.PathOf("table.wset");
+                var table = (LookupTableDescriptor)sid.LookupTableDescriptors[Name("CurveY")];
+                WriteOldFile(path, 12, sid, new Hashtable
+                {
+                    [table.Name] = new OldLookupTable(table, new OldArray(table.IndexArrayDescriptors[0], "0", "40", "90"), new OldArray(table.OutputArrayDescriptor, "3", "5", "8"))
+                });
+
+                var curve = Open(path).GetTableParameter(Name("CurveY"));
+
+                Assert.Equal(new[] { "0", "40", "90" }, curve.IndexArrays[0].TextValue.Elements.Select(e => e.AsString()));
+                Assert.Equal(new[] { "3", "5", "8" }, curve.OutputArray.TextValue.Elements.Select(e => e.AsString()));
+                Assert.IsType<ArrayParameter>(curve.OutputArray);
+            }
+        }
+
+        [Fact]
+        public void ABasicSettingOfABinaryFileOfFormatVersion20Opens()
+        {
+            using (var files = new TestFiles())
+            {
+                var sid = files.PumpSid(1);
+                var path = files.PathOf("basic.wset");
+                var speed = (ParameterDescriptor)sid.ParameterDescriptors[Name("Motor.Speed")];
+                WriteOldFile(path, 20, sid, new Hashtable { [speed.Name] = new BasicParameter(new SettingValueCache(speed, new TextValue("321")), speed, null) });
+
+                var settings = Open(path);
+
+                Assert.Equal(20, settings.Version);
+                var read = settings.Parameter(Name("Motor.Speed"));
+                Assert.Equal("321", read.TextValue.AsString());
+                Assert.Same(settings, read.ParameterDocument);
             }
         }
     }

@@ -71,15 +71,15 @@ namespace Obtanix.Settings.Tests
                 edited.GetTableParameter(Name("CurveY")).IndexArrays[0].WriteValues(2, new[] { new TextValue("120") }, null, null);
                 var reference = new SettingsFile(files.PumpSid(2)) { FilePath = files.PathOf("reference.wset") };
 
-                var difference = new SettingsFileDifference(edited, reference);
+                var difference = new SettingsFileDifference(reference, edited);
 
                 Assert.Equal(edited.FilePath, difference.OtherFileName);
                 Assert.Equal(reference.FilePath, difference.ReferenceFileName);
                 Assert.Equal(new[] { "CurveY <Table> <Table>", "Limits <Array> <Array>", "Motor.Speed 250 100" },
                     difference.ValueDifferences.Select(d => d.Name + " " + d.Value1 + " " + d.Value2).OrderBy(d => d));
                 Assert.Same(edited.GetIParameter(Name("Motor.Speed")), difference.ValueDifferences.Single(d => d.Name == "Motor.Speed").Parameter1);
-                Assert.Equal("Motor.Ramp", Assert.Single(difference.UnmatchedReferenceSettings).Name.DisplayName);
-                Assert.Equal("Motor.Gain", Assert.Single(difference.UnmatchedOtherSettings).Name.DisplayName);
+                Assert.Equal("Motor.Gain", Assert.Single(difference.UnmatchedReferenceSettings).Name.DisplayName);
+                Assert.Equal("Motor.Ramp", Assert.Single(difference.UnmatchedOtherSettings).Name.DisplayName);
                 Assert.True(difference.HasUnmatchedReferenceSettings);
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Moq;
 using Obtanix.Can;
 using Obtanix.DataAccess;
@@ -78,6 +79,25 @@ namespace Obtanix.ToolKit.Tests
             error = Assert.Throws<Exception>(() => store.LoadOptionsFromFile(badPath));
             Assert.Contains("Schema not found", error.Message);
             Assert.Same(options, store.Options);
+        }
+
+        [Fact]
+        public void DeveloperOptionsAndDefaultDataLogOptionsAreSavedAndLoadedBack()
+        {
+            var toolPath = Path.Combine(_folder, "Design.wtool");
+            var store = DeveloperOptionsStore.Singleton;
+            store.LoadDefaultOptions();
+            store.Options.DesignToolsWindow.SelectedTab = "Components";
+            store.SaveOptionsToFile(toolPath);
+
+            store.LoadDefaultOptions();
+            store.LoadOptionsFromFile(toolPath);
+            Assert.Equal("Components", store.Options.DesignToolsWindow.SelectedTab);
+
+            var dataLogPath = Path.Combine(_folder, "Run");
+            new DataLogOptions().Save(dataLogPath);
+            var dataLog = Task.Run(() => DataLogOptions.OpenAsync(dataLogPath + ".wdlop")).GetAwaiter().GetResult();
+            Assert.Empty(dataLog.Sources);
         }
 
         [Fact]

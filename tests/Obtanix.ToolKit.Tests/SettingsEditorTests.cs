@@ -189,8 +189,8 @@ namespace Obtanix.ToolKit.Tests
             Assert.Equal(editedPath, difference.OtherFileName);
             var speed = Assert.Single(difference.ValueDifferences);
             Assert.Equal("Motor.Speed 250 100", speed.Name + " " + speed.Value1 + " " + speed.Value2);
-            Assert.Equal("Motor.Ramp", Assert.Single(difference.UnmatchedReferenceSettings).Name.DisplayName);
-            Assert.Equal("Motor.Gain", Assert.Single(difference.UnmatchedOtherSettings).Name.DisplayName);
+            Assert.Equal("Motor.Gain", Assert.Single(difference.UnmatchedReferenceSettings).Name.DisplayName);
+            Assert.Equal("Motor.Ramp", Assert.Single(difference.UnmatchedOtherSettings).Name.DisplayName);
         }
 
         [Fact]

@@ -144,5 +144,46 @@ namespace ToolKit.Tests
             Assert.Equal(new[] { withoutOptions, withOptions }, properties.ToolMRUList);
             userInteraction.Verify(ui => ui.InformUser(It.IsAny<string>(), It.IsAny<string>()), Times.Never());
         }
+
+        [Fact]
+        public void OptionsChangedWithAToolOpenAreSavedAsItClosesAndAFailedSaveIsReported()
+        {
+            WpfApplicationProperties.Singleton.Load();
+            var services = new ServiceContainer();
+            var license = new WgcLicense();
+            services.AddService(typeof(ILicenseProvider), license);
+            var userInteraction = new Mock<IUserInteraction>();
+            var dataLogs = new MruMenuViewModel<FileMruItem>(WpfApplicationProperties.Singleton.DataLogMRUList, WpfApplicationProperties.Singleton.DataLogMruCount, services);
+            var files = new FileManagementService(ToolKitApplication.ProductName, provider => { }, tool => { }, userInteraction.Object,
+                services, new NullTelemetry(), new OptionsStoreInitializer(SynchronizationContext.Current, license), dataLogs);
+            string path = Path.Combine(Directory.CreateDirectory(Path.Combine(_user.Path, "Closing")).FullName, "Boiler.wtool");
+            using (var tool = new ToolDocument(new NullSidDocument(new ApplicationIdentifier("Boiler_1.0", ".sid"))))
+            using (var file = File.Create(path))
+            {
+                tool.SaveTo(path, file);
+            }
+            var store = UserOptionsStore.Singleton;
+
+            files.OpenFile(path);
+            store.Options.LastUsedCanNetworkName = "CAN 7";
+            files.CloseTool(false);
+            files.OpenFile(path);
+            Assert.Equal(OptionsInitalizationStatus.InitializedFromOptionFile, store.OptionsInitializationStatus);
+            Assert.Equal("CAN 7", store.Options.LastUsedCanNetworkName);
+
+            // A folder where the options file goes: the tool closes and the user is told.
+            string optionsPath = Path.ChangeExtension(path, ".wusop");
+            File.Delete(optionsPath);
+            Directory.CreateDirectory(optionsPath);
+            store.Options.LastUsedCanNetworkName = "CAN 8";
+            Assert.True(files.CloseTool(false));
+            Assert.Null(files.ToolDocument);
+            userInteraction.Verify(ui => ui.DisplayError(ToolKitApplication.ProductName, It.Is<string>(text => text.StartsWith("Error saving the options of the tool 'Boiler.wtool'"))));
+
+            // The recently used tools are left as the other tests of the user folder expect them.
+            var recentTools = WpfApplicationProperties.Singleton.ToolMRUList;
+            recentTools.Remove(path);
+            WpfApplicationProperties.Singleton.ToolMRUList = recentTools;
+        }
     }
 }

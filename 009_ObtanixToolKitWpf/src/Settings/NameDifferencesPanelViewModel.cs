@@ -96,8 +96,8 @@ namespace Obtanix.ToolKitWpf.Settings
       File1DifferenceMessage = "Settings from " + Path.GetFileNameWithoutExtension(settingsFileDifference.ReferenceFileName) + " not in " + Path.GetFileNameWithoutExtension(settingsFileDifference.OtherFileName);
       File2DifferenceMessage = "Settings from " + Path.GetFileNameWithoutExtension(settingsFileDifference.OtherFileName) + " not in " + Path.GetFileNameWithoutExtension(settingsFileDifference.ReferenceFileName);
 
-      // The source column lists the settings only in the other file, and the target column those
-      // only in the reference file.
+      // The source column lists the settings only in the reference file, and the target column
+      // those only in the other file.
       UnresolvedSourceSettings = new ObservableCollection<BaseNameDifference>(settingsFileDifference.UnmatchedOtherSettings);
       UnresolvedTargetSettings = new ObservableCollection<BaseNameDifference>(settingsFileDifference.UnmatchedReferenceSettings);
     }
@@ -350,9 +350,8 @@ namespace Obtanix.ToolKitWpf.Settings
           return;
         }
 
-        // The new partial file is built on file 2 and holds the parameters of file 1's unmatched
-        // settings.
-        SettingsFile file = new SettingsFile(_file2, _settingsFileDifference.UnmatchedOtherSettings.Select(nameDifference => _file1.GetIParameter(nameDifference.Descriptor.Name)).ToList());
+        // The new partial file is built on file 2 and holds its settings that file 1 lacks.
+        SettingsFile file = new SettingsFile(_file2, _settingsFileDifference.UnmatchedOtherSettings.Select(nameDifference => _file2.GetIParameter(nameDifference.Descriptor.Name)).ToList());
         file.FilePath = fileToSave;
         // The wait ends and the recent-files menu updates only on success; the error callback only
         // reports, leaving the wait to the caller's handler.
@@ -397,8 +396,8 @@ namespace Obtanix.ToolKitWpf.Settings
           return;
         }
 
-        // Mirrors file 1's save: built on file 1 with the unmatched reference settings.
-        SettingsFile file = new SettingsFile(_file1, _settingsFileDifference.UnmatchedReferenceSettings.Select(nameDifference => _file2.GetIParameter(nameDifference.Descriptor.Name)).ToList());
+        // Mirrors file 1's save: built on file 1 with its settings that file 2 lacks.
+        SettingsFile file = new SettingsFile(_file1, _settingsFileDifference.UnmatchedReferenceSettings.Select(nameDifference => _file1.GetIParameter(nameDifference.Descriptor.Name)).ToList());
         file.FilePath = fileToSave;
         file.Save(() =>
           {

@@ -89,8 +89,8 @@ namespace Obtanix.ToolKitWpf.Settings
         {
             var settingsManagerService = (ISettingsManagerService)_serviceProvider.GetService(typeof(ISettingsManagerService));
             settingsManagerService.ShowCompositeDifferences(compositeValueDifference,
-                _conversionResult.OriginalSettingsFile, Path.GetFileNameWithoutExtension(_conversionResult.SettingsFileDifference.OtherFileName),
-                _conversionResult.SettingsFile, Path.GetFileNameWithoutExtension(_conversionResult.SettingsFileDifference.ReferenceFileName),
+                _conversionResult.OriginalSettingsFile, Path.GetFileNameWithoutExtension(_conversionResult.SettingsFileDifference.ReferenceFileName),
+                _conversionResult.SettingsFile, Path.GetFileNameWithoutExtension(_conversionResult.SettingsFileDifference.OtherFileName),
                 _userInteraction);
         }
 

@@ -1046,8 +1046,15 @@ namespace Obtanix.ToolKitWpf.ViewModels
             else
             {
                 // Save is given the path without its extension. For example, "logs\run.wdlop"
-                // becomes "logs\run".
-                DataLogOptions.Save(Path.Combine(Path.GetDirectoryName(OptionsFileName), Path.GetFileNameWithoutExtension(OptionsFileName)));
+                // becomes "logs\run". A failed save is reported and the changes stay unsaved.
+                try
+                {
+                    DataLogOptions.Save(Path.Combine(Path.GetDirectoryName(OptionsFileName), Path.GetFileNameWithoutExtension(OptionsFileName)));
+                }
+                catch (Exception exception)
+                {
+                    _userInteraction.DisplayError("Cannot Save Options File.", exception.Message);
+                }
             }
         }
 

@@ -15,6 +15,7 @@ using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.Telemetry;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
+using Obtanix.ToolKit.ToolOptions;
 using Obtanix.ToolKitWpf.Dialogs;
 
 namespace Obtanix.ToolKitWpf.ViewModels
@@ -548,6 +549,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
             }
 
             Trace.WriteLine("Closing tool:  " + toolDocument.FileName);
+            SaveToolOptions(toolDocument.FileName);
             ToolDocumentClosing?.Invoke(toolDocument);
 
             ToolDocument = null;
@@ -563,6 +565,30 @@ namespace Obtanix.ToolKitWpf.ViewModels
             _toolDocumentClosedAction(toolDocument);
             ToolDocumentClosed?.Invoke(toolDocument);
             return true;
+        }
+
+        /// <summary>
+        /// The user's and the developer's options of the tool (trend charts, networks, design
+        /// tools window) are written beside its file as it closes; a tool never saved has no file
+        /// to keep them beside. A failed write is reported, and the tool still closes.
+        /// </summary>
+        private void SaveToolOptions(string fileName)
+        {
+            if (fileName == null)
+            {
+                return;
+            }
+
+            try
+            {
+                UserOptionsStore.Singleton.SaveOptionsToFile(fileName);
+                DeveloperOptionsStore.Singleton.SaveOptionsToFile(fileName);
+            }
+            catch (Exception exception)
+            {
+                Trace.WriteLine(string.Format("Unable to save the options of tool {0} : {1}", fileName, exception));
+                _userInteraction.DisplayError(_productName, "Error saving the options of the tool '" + Path.GetFileName(fileName) + "':\n\n" + exception.Message);
+            }
         }
 
         #endregion

@@ -69,7 +69,7 @@ namespace Obtanix.ToolKit.Settings
         /// </summary>
         public SettingsFileDifference BuildSettingsDifferences(SettingsFile file1, SettingsFile file2)
         {
-            return new SettingsFileDifference(file1, file2);
+            return new SettingsFileDifference(file2, file1);
         }
 
         private void EditorClosed(BaseSettingsEditorViewModel editor)

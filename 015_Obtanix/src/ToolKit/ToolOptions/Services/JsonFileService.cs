@@ -183,13 +183,14 @@ namespace Obtanix.ToolKit.ToolOptions.Services
             try
             {
                 var text = SerializeOptions(type, options);
-                // Writes next to filePath with its extension replaced. Errors are only traced, so
-                // a failed save is silent to callers.
+                // Writes next to filePath with its extension replaced. Errors are traced and
+                // passed on to the caller.
                 File.WriteAllText(Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(filePath) + GetFileExtension(type)), FormatJson(text));
             }
             catch (Exception e)
             {
                 Trace.WriteLine(string.Format("Saving options for type {0} to file failed with message: {1}\n{2}", type, e.Message, e.StackTrace));
+                throw;
             }
         }
 
