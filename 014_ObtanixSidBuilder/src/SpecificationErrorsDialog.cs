@@ -23,7 +23,7 @@ namespace Obtanix.SidBuilder
 
             _headerLabel = new Label { Dock = DockStyle.Top, Height = 36, Padding = new Padding(8, 8, 8, 0) };
             _messagesPanel = new MessagesPanel { Dock = DockStyle.Fill };
-            var buttonPanel = new Panel { Dock = DockStyle.Bottom, Height = 40 };
+            var buttonPanel = new Panel { Dock = DockStyle.Bottom, Size = new System.Drawing.Size(560, 40) };
             _okButton = new Button { Text = "&OK", DialogResult = DialogResult.OK, Location = new System.Drawing.Point(394, 8),
                                      Anchor = AnchorStyles.Top | AnchorStyles.Right };
             var cancelButton = new Button { Text = "&Cancel", DialogResult = DialogResult.Cancel, Location = new System.Drawing.Point(475, 8),

@@ -33,16 +33,13 @@ namespace Obtanix.ObjectFile
             listener.OnEventsStatusDefinition(new EventStatusDescriptor(new ParameterName(name), attributes, null, null), (uint)address);
         }
 
+        /// <summary>
+        /// An enumeration member is offered as its integer: a SID project keeps an event attribute's
+        /// type without enumerations, so an enumerated one would differ on every reopening.
+        /// </summary>
         private static IDataTypeDescriptor Descriptor(VariableType type)
         {
-            if (type is EnumerationType enumeration)
-            {
-                EnumerationDescriptor elements = new EnumerationDescriptor(enumeration.Name,
-                    enumeration.Elements.Select(e => new EnumerationDescriptor.EnumerationElement(e.Key, e.Value)).ToArray());
-                return new EnumeratedIntegerDescriptor(enumeration.Integer.BitCount, elements,
-                    enumeration.Integer.DataTypeEncoding == DataTypeEncodings.Signed);
-            }
-            DataType basic = (DataType)type;
+            DataType basic = type as DataType ?? ((EnumerationType)type).Integer;
             switch (basic.DataTypeEncoding)
             {
                 case DataTypeEncodings.Float:

@@ -1,10 +1,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel.Design;
 using System.Diagnostics;
+using System.Drawing.Design;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using System.Windows.Forms.Design;
 using Obtanix.Sid.Descriptors;
 using Obtanix.SidBuilder.Editors;
 using Obtanix.SidBuilder.EventStatusDefinition;
@@ -19,8 +23,15 @@ namespace Obtanix.SidBuilder.Tests
     /// property grids open them; each form reads its images and texts from its resources. Needs a
     /// display (CI runs the tests under xvfb-run).
     /// </summary>
-    public class FormsTests
+    public class FormsTests : IDisposable
     {
+        private readonly string _objectFile = Path.Combine(Path.GetTempPath(), "SidBuilderForms." + Guid.NewGuid().ToString("N") + ".elf");
+
+        public void Dispose()
+        {
+            File.Delete(_objectFile);
+        }
+
         [Fact]
         public void PanelsEditorsAndDialogsOpenOnAProject()
         {
@@ -160,6 +171,157 @@ namespace Obtanix.SidBuilder.Tests
             {
                 Directory.Delete(dir, true);
             }
+        }
+
+        /// <summary>
+        /// The Parameters panel's grid shows DataType under its category, and its editor, asked as
+        /// Mono's grid asks it (a provider holding only an editor service inside the grid), gets the
+        /// spec document and turns an integer into an enumeration.
+        /// </summary>
+        [Fact]
+        public void ParameterDataTypeBecomesAnEnumerationThroughTheGridsEditor()
+        {
+            var project = SidProjectDocument.Create(null, CompileObject(), new List<string>());
+            var spec = project.SidSpecDocument;
+            foreach (string name in new[] { "Speed", "Mode" })
+            {
+                var item = new SpecItemDescriptor((ParameterDescriptor)project.AllItemsSidDocument.ParameterDescriptors[new ParameterName(name)], spec);
+                spec.ParameterDescriptors.Add(item.Name, item);
+            }
+            var pumpMode = ((Specification.Descriptors.EnumeratedIntegerDescriptor)spec.ParameterDescriptors[new ParameterName("Mode")].DataTypeDescriptor).Enumeration;
+            SpecItemDescriptor speed = spec.ParameterDescriptors[new ParameterName("Speed")];
+            var panel = new ItemsPanel();
+            panel.Initialize(project.AllItemsSidDocument, spec);
+            using (var host = new Form())
+            {
+                host.Controls.Add(panel);
+                host.Show();
+                var grid = (PropertyGrid)panel.Controls.Find("_itemPropertyGrid", true).Single();
+                grid.SelectedObject = speed;
+                GridItem root = grid.SelectedGridItem;
+                while (root.Parent != null)
+                    root = root.Parent;
+                GridItem dataType = root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).Single(i => i.Label == "DataType");
+                Assert.Equal(GridItemType.Category, dataType.Parent.GridItemType);
+
+                var editorService = new EditorService(form =>
+                {
+                    ((RadioButton)form.Controls.Find("_enumerationRadioButton", true).Single()).Checked = true;
+                    return DialogResult.OK;
+                });
+                grid.Controls.Add(editorService);
+                var provider = new ServiceContainer();
+                provider.AddService(typeof(IWindowsFormsEditorService), editorService);
+                var editor = (UITypeEditor)dataType.PropertyDescriptor.GetEditor(typeof(UITypeEditor));
+                dataType.PropertyDescriptor.SetValue(speed, editor.EditValue(null, provider, dataType.Value));
+            }
+
+            var enumerated = Assert.IsType<Specification.Descriptors.EnumeratedIntegerDescriptor>(speed.DataTypeDescriptor);
+            Assert.Same(pumpMode, enumerated.Enumeration);
+            Assert.Equal(32, enumerated.Size);
+        }
+
+        /// <summary>
+        /// The Event Status panel's State editor, asked as Mono's grid asks it, lists the object
+        /// file's parameters; the leaf clicked in the modal form is the State it returns.
+        /// </summary>
+        [Fact]
+        public void EventStatusStateIsChosenInTheParameterForm()
+        {
+            var project = SidProjectDocument.Create(null, CompileObject(), new List<string>());
+            var events = new Specification.Descriptors.EventStatusDescriptor((Obtanix.Sid.Descriptors.EventStatusDescriptor)project.AllItemsSidDocument.EventStatusDescriptors[new ParameterName("Events")]);
+            project.SidSpecDocument.EventStatusDescriptors.Add(events.Name, events);
+            var panel = new EventStatusPanel();
+            panel.Initialize(project.SidSpecDocument, project.AllItemsSidDocument);
+            using (var host = new Form())
+            {
+                host.Controls.Add(panel);
+                host.Show();
+                var grid = (PropertyGrid)panel.Controls.Find("_itemPropertyGrid", true).Single();
+                var editorService = new EditorService(form =>
+                {
+                    form.Shown += (sender, e) =>
+                    {
+                        var tree = form.Controls.OfType<DelimitedNameTreeView>().Single();
+                        TreeNode speed = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "Speed");
+                        typeof(TreeView).GetMethod("OnNodeMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                            .Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(speed, MouseButtons.Left, 1, 0, 0) });
+                    };
+                    return form.ShowDialog();
+                });
+                grid.Controls.Add(editorService);
+                var provider = new ServiceContainer();
+                provider.AddService(typeof(IWindowsFormsEditorService), editorService);
+                System.ComponentModel.PropertyDescriptor state = System.ComponentModel.TypeDescriptor.GetProperties(events)["StateCommunicationParameterName"];
+                state.SetValue(events, ((UITypeEditor)state.GetEditor(typeof(UITypeEditor))).EditValue(null, provider, null));
+            }
+
+            Assert.Equal(new ParameterName("Speed"), events.StateCommunicationParameterName);
+        }
+
+        /// <summary>
+        /// Closing the Lookup Table wizard ends its dialog and gives the main window its input back.
+        /// </summary>
+        [Fact]
+        public void MainWindowTakesInputAgainAfterTheLookupTableWizard()
+        {
+            var project = SidProjectDocument.Create(null, CompileObject(), new List<string>());
+            using (var owner = new Form())
+            using (var wizardUI = new WizardUI("Create Lookup Table", Properties.Resources.Table2D_48x48))
+            using (var creator = new LookupTableCreator(wizardUI, project.AllItemsSidDocument, project.SidSpecDocument))
+            {
+                owner.Show();
+                // Cancel, then Close on the message it shows.
+                wizardUI.Shown += (sender, e) => wizardUI.BeginInvoke(new Action(() =>
+                {
+                    ((Button)wizardUI.Controls.Find("_cancelButton", true).Single()).PerformClick();
+                    wizardUI.NextButtonPerformClick();
+                }));
+                wizardUI.ShowDialog(owner);
+
+                Assert.True(creator.Cancelled);
+                Assert.True(owner.Enabled);
+            }
+        }
+
+        /// <summary>With warnings alone, the validation dialog's OK and Cancel can be clicked.</summary>
+        [Fact]
+        public void ErrorsDialogButtonsLieInsideIt()
+        {
+            using (var dialog = new SpecificationErrorsDialog())
+            {
+                dialog.UserMessages.AddWarning("Parameter Speed has ReadWrite access and no initial value.");
+                dialog.Show();
+                foreach (Button button in dialog.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Button>()))
+                {
+                    Assert.True(button.Visible);
+                    Assert.InRange(button.Right, 0, dialog.ClientSize.Width);
+                }
+            }
+        }
+
+        private string CompileObject()
+        {
+            Process.Start(new ProcessStartInfo("gcc", $"-g -c \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "plant.c")}\" -o \"{_objectFile}\"") { UseShellExecute = false }).WaitForExit();
+            return _objectFile;
+        }
+
+        /// <summary>
+        /// An editor service inside a property grid, as Mono's grid hands one to type editors; it
+        /// answers a dialog as the test tells it.
+        /// </summary>
+        private class EditorService : Control, IWindowsFormsEditorService
+        {
+            private readonly Func<Form, DialogResult> _showDialog;
+
+            public EditorService(Func<Form, DialogResult> showDialog)
+            {
+                _showDialog = showDialog;
+            }
+
+            public DialogResult ShowDialog(Form dialog) => _showDialog(dialog);
+            public void DropDownControl(Control control) { }
+            public void CloseDropDown() { }
         }
     }
 }

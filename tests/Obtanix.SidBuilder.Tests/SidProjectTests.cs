@@ -162,6 +162,33 @@ namespace Obtanix.SidBuilder.Tests
             Assert.IsType<IntegerDescriptor>(project.SidSpecDocument.ParameterDescriptors[new ParameterName("Gain")].DataTypeDescriptor);
         }
 
+        /// <summary>
+        /// An event status from the object file (an array of records, one member an enumeration)
+        /// is kept as it was when the project is reopened with the same object file.
+        /// </summary>
+        [Fact]
+        public void ReopeningWithTheSameObjectKeepsEventStatusWithoutWarnings()
+        {
+            string objectFile = CompileObject("plant.elf");
+            var project = SidProjectDocument.Create(null, objectFile, new List<string>());
+            AddParameters(project, "Speed");
+            var events = new Specification.Descriptors.EventStatusDescriptor((Obtanix.Sid.Descriptors.EventStatusDescriptor)project.AllItemsSidDocument.EventStatusDescriptors[new ParameterName("Events")])
+                         { StateCommunicationParameterName = new ParameterName("Speed") };
+            events.Events.Add(new Specification.Descriptors.EventDescriptor { Identifier = 1 });
+            project.SidSpecDocument.EventStatusDescriptors.Add(events.Name, events);
+            project.SidSpecDocument.ApplicationDescription = "Plant controller";
+            string projectFile = Path.Combine(_dir, "Plant.wsid_prj");
+            project.SaveAs(projectFile);
+
+            var messages = new List<string>();
+            var reopened = SidProjectDocument.Create(projectFile, objectFile, messages);
+
+            Assert.Empty(messages);
+            Assert.False(reopened.HasChanged);
+            var attributes = ((Specification.Descriptors.EventStatusDescriptor)reopened.SidSpecDocument.EventStatusDescriptors[new ParameterName("Events")]).Attributes;
+            Assert.Equal(new[] { "Code", "Mode" }, attributes.Select(a => a.Name));
+        }
+
         [Fact]
         public void LegacySidSpecOpensAndIsSavedAsProject()
         {

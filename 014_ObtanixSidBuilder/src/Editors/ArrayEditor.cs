@@ -12,8 +12,8 @@ namespace Obtanix.SidBuilder.Editors
       System.IServiceProvider provider,
       object value)
     {
-      Obtanix.Sid.ISidDocument service1 = (Obtanix.Sid.ISidDocument) provider.GetService(typeof (Obtanix.Sid.ISidDocument));
-      Obtanix.SidBuilder.Specification.SidSpecDocument service2 = (Obtanix.SidBuilder.Specification.SidSpecDocument) provider.GetService(typeof (Obtanix.SidBuilder.Specification.SidSpecDocument));
+      Obtanix.Sid.ISidDocument service1 = (Obtanix.Sid.ISidDocument) PropertyGridServices.GetService(provider, typeof(Obtanix.Sid.ISidDocument));
+      Obtanix.SidBuilder.Specification.SidSpecDocument service2 = (Obtanix.SidBuilder.Specification.SidSpecDocument) PropertyGridServices.GetService(provider, typeof(Obtanix.SidBuilder.Specification.SidSpecDocument));
       context.GetService(typeof (SidProjectDocument));
       this._edSvc = (System.Windows.Forms.Design.IWindowsFormsEditorService) provider.GetService(typeof (System.Windows.Forms.Design.IWindowsFormsEditorService));
       System.Collections.Generic.List<Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor> descriptors = (System.Collections.Generic.List<Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor>) value;

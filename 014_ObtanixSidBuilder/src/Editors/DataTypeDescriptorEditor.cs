@@ -13,7 +13,7 @@ namespace Obtanix.SidBuilder.Editors
       System.IServiceProvider provider,
       object value)
     {
-      Obtanix.SidBuilder.Specification.SidSpecDocument service = (Obtanix.SidBuilder.Specification.SidSpecDocument) provider.GetService(typeof (Obtanix.SidBuilder.Specification.SidSpecDocument));
+      Obtanix.SidBuilder.Specification.SidSpecDocument service = (Obtanix.SidBuilder.Specification.SidSpecDocument) PropertyGridServices.GetService(provider, typeof(Obtanix.SidBuilder.Specification.SidSpecDocument));
       this._edSvc = (System.Windows.Forms.Design.IWindowsFormsEditorService) provider.GetService(typeof (System.Windows.Forms.Design.IWindowsFormsEditorService));
       using (DataTypeDescriptorEditorForm editorForm = new DataTypeDescriptorEditorForm(((Obtanix.SidBuilder.Specification.Descriptors.SpecItemDescriptor.DataTypeProperty) value).DataTypeDescriptor, service))
       {

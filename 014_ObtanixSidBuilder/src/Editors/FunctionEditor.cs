@@ -20,8 +20,8 @@ namespace Obtanix.SidBuilder.Editors
         public override object EditValue(System.ComponentModel.ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
             // Both documents come from the host's service provider.
-            Obtanix.Sid.ISidDocument document = (Obtanix.Sid.ISidDocument)provider.GetService(typeof(Obtanix.Sid.ISidDocument));
-            Obtanix.SidBuilder.Specification.SidSpecDocument specDocument = (Obtanix.SidBuilder.Specification.SidSpecDocument)provider.GetService(typeof(Obtanix.SidBuilder.Specification.SidSpecDocument));
+            Obtanix.Sid.ISidDocument document = (Obtanix.Sid.ISidDocument)PropertyGridServices.GetService(provider, typeof(Obtanix.Sid.ISidDocument));
+            Obtanix.SidBuilder.Specification.SidSpecDocument specDocument = (Obtanix.SidBuilder.Specification.SidSpecDocument)PropertyGridServices.GetService(provider, typeof(Obtanix.SidBuilder.Specification.SidSpecDocument));
 
             _edSvc = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
 

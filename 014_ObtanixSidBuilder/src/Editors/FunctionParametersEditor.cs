@@ -25,8 +25,8 @@ namespace Obtanix.SidBuilder.Editors
         {
             // The provider must supply both documents; a provider that lacks them gives null to
             // the form.
-            ISidDocument sidDocument = (ISidDocument)provider.GetService(typeof(ISidDocument));
-            SidSpecDocument sidSpecDocument = (SidSpecDocument)provider.GetService(typeof(SidSpecDocument));
+            ISidDocument sidDocument = (ISidDocument)PropertyGridServices.GetService(provider, typeof(ISidDocument));
+            SidSpecDocument sidSpecDocument = (SidSpecDocument)PropertyGridServices.GetService(provider, typeof(SidSpecDocument));
             context.GetService(typeof(SidProjectDocument));
 			_edSvc = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
             _edSvc.ShowDialog(new FunctionParametersEditorForm((System.Collections.IDictionary)value, sidDocument, sidSpecDocument));

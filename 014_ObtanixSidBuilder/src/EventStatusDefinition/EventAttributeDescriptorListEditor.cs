@@ -205,7 +205,7 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
 
       public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
       {
-         ISite site = (ISite) provider.GetService(typeof (ISite));
+         ISite site = (ISite) PropertyGridServices.GetService(provider, typeof(ISite));
          _wfes = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
          if (_wfes != null)
          {

@@ -20,7 +20,7 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
 
       public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
       {
-         ISite site = (ISite)provider.GetService(typeof(ISite));
+         ISite site = (ISite)PropertyGridServices.GetService(provider, typeof(ISite));
          var editorService = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
          if (editorService != null)
          {

@@ -20,7 +20,7 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
 
       public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
       {
-         var sidDocument = (ISidDocument)provider.GetService(typeof(ISidDocument));
+         var sidDocument = (ISidDocument)PropertyGridServices.GetService(provider, typeof(ISidDocument));
          var editorService = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
          if (editorService != null && sidDocument != null)
          {

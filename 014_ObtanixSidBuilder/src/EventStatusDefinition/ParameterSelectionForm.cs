@@ -12,6 +12,9 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
     private DelimitedNameTreeView _treeView;
     private System.Windows.Forms.Button _cancelButton;
     private System.Windows.Forms.Label _selectLabel;
+    // The leaf that closed the dialog: Mono's TreeView no longer reports its SelectedNode once the
+    // closed dialog's handle is gone.
+    private System.Windows.Forms.TreeNode _clickedNode;
 
     public ParameterSelectionForm(IParameterDescriptorFilter filter, Obtanix.Sid.ISidDocument sidDocument)
     {
@@ -27,9 +30,10 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
       {
         // Only parameter nodes carry a ParameterDescriptor tag. Null therefore means nothing
         // usable was chosen, for example after Cancel.
-        if (this._treeView.SelectedNode == null || !(this._treeView.SelectedNode.Tag is Obtanix.Sid.Descriptors.ParameterDescriptor))
+        System.Windows.Forms.TreeNode node = this._clickedNode ?? this._treeView.SelectedNode;
+        if (node == null || !(node.Tag is Obtanix.Sid.Descriptors.ParameterDescriptor))
           return (Obtanix.Sid.Descriptors.ParameterName) null;
-        return ((Obtanix.Sid.Descriptors.ParameterDescriptor) this._treeView.SelectedNode.Tag).Name;
+        return ((Obtanix.Sid.Descriptors.ParameterDescriptor) node.Tag).Name;
       }
     }
 
@@ -79,6 +83,7 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
         return;
       delimitedNameTreeView.NodeMouseClick -= new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.TreeViewNodeClicked);
       delimitedNameTreeView.SelectedNode = e.Node;
+      this._clickedNode = e.Node;
       this.DialogResult = System.Windows.Forms.DialogResult.OK;
       this.Close();
     }

@@ -72,5 +72,10 @@ namespace Obtanix.SidBuilder.Wizard
 		/// Gets or sets the current cursor in the user interface
 		/// </summary>
 		Cursor Cursor { get; set; }
+
+		/// <summary>
+		/// Closes the user interface, ending the dialog it is shown in
+		/// </summary>
+		void Close();
 	}
 }

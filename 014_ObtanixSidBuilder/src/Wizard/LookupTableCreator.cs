@@ -96,8 +96,9 @@ namespace Obtanix.SidBuilder.Wizard
 
         private void Close()
         {
-            // Close our UI
-            _wizardUI.Dispose();
+            // Close our UI; it is disposed by whoever showed it. Mono's ShowDialog never returns for a
+            // dialog disposed while it is shown.
+            _wizardUI.Close();
         }
 
         private void PromptForOutputArray()

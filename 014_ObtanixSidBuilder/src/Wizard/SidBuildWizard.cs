@@ -154,7 +154,7 @@ namespace Obtanix.SidBuilder.Wizard
 
         public void Dispose()
         {
-            // Exit disposes the UI and sets _wizardUI to null, so calling Dispose after the wizard
+            // Exit closes the UI and sets _wizardUI to null, so calling Dispose after the wizard
             // has already exited only disposes the panels.
             Exit();
 
@@ -344,8 +344,8 @@ namespace Obtanix.SidBuilder.Wizard
                 _wizardUI.CancelButtonClicked -= 
                     new EventHandler(_cancelButton_Click);
 
-                // close the wizard
-                _wizardUI.Dispose();
+                // close the wizard; it is disposed by whoever showed it.
+                _wizardUI.Close();
                 // Later calls that use _wizardUI assume it is still set. Exit must be the last
                 // action that touches the UI.
                 _wizardUI = null;

@@ -92,7 +92,9 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
 
         #region PUBLIC PROPERTIES
 
-        [Category("Description")]
+        // The category ends in a space so that it differs from the Description property's label:
+        // Mono's PropertyGrid files a property under the row whose label equals its category.
+        [Category("Description ")]
         [Description("The name of the item.")]
         [ReadOnly(true)]
         public ParameterName Name
@@ -197,7 +199,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
         }
 
         [Editor( typeof( DataTypeDescriptorEditor ),typeof( UITypeEditor ) )]
-        [Category( "Description" )]
+        [Category( "Description " )]
         [Description( "The data type of the item." )]
         public DataTypeProperty DataType
         {
