@@ -94,6 +94,30 @@ namespace Obtanix.ToolKit.Tests
         }
 
         [Fact]
+        public void TheEventListIsExportedAsTheControlShowsItToTheWebPageChosen()
+        {
+            string page = Path.Combine(Path.GetTempPath(), "events-" + Guid.NewGuid().ToString("N") + ".htm");
+            var userInteraction = new Mock<IUserInteraction>();
+            userInteraction.Setup(ui => ui.PromptForEventExportFileName()).Returns(page);
+            _device.Events.Add(new[] { new TextValue("7"), new TextValue("3") });
+            var registry = new ParameterDocumentUserRegistry();
+            var polling = new ParameterPollingGroupProvider();
+            using (var viewModel = new EventStatusViewModel(new EventStatusControlDescriptor(Name("Alarms"), Alarms), registry, () => polling,
+                new System.ComponentModel.Design.ServiceContainer(), userInteraction.Object))
+            {
+                registry.ParametersAvailable(_document);
+                Assert.True(_context.PumpUntil(() => viewModel.Events.Count == 1));
+                viewModel.Export();
+            }
+
+            string html = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(page), @">\s+<", "><");
+            File.Delete(page);
+            Assert.Contains("<h1>Alarms</h1><table><tr><td class=\"HeaderText\">Parameter</td><td class=\"HeaderText\">Alarms</td>", html);
+            Assert.Contains("<tr><td class=\"EventStatusHeader\">Id</td><td class=\"EventStatusHeader\">Count</td><td class=\"EventStatusHeader\">Text</td></tr>"
+                + "<tr><td class=\"EventStatusLightRAlignCell\">7</td><td class=\"EventStatusLightRAlignCell\">3</td><td class=\"EventStatusLightCell\">Overspeed</td></tr>", html);
+        }
+
+        [Fact]
         public void BarChartTakesItsLimitsFromTheParameterAndKeepsItsBarsInOrder()
         {
             var pressure = TestSid.Basic("Pressure", 0x130, TestSid.Int32);

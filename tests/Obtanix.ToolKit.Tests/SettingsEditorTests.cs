@@ -221,6 +221,45 @@ namespace Obtanix.ToolKit.Tests
         }
 
         [Fact]
+        public void TheValuesOfADeviceBoundAsItConnectsToTheOnlyDeviceOfTheViewAreSaved()
+        {
+            // Joined as the main window joins them: the device that connects is bound to the
+            // tool's device of the view shown, and Save Values saves the values of bound devices.
+            var session = new TestSession(new TestDevice(), TestSid.Create());
+            var document = new ParameterDocument(new ToolDeviceToSidSpecificationsMap(new DeviceName("Engine"), session.SidDocument), session, new TestParameterBuilder(), null, NullChangeStatus.SINGLETON);
+            var documents = new Mock<IParameterDocumentBuilder>();
+            documents.Setup(builder => builder.CreateParameterDocument(session, null)).Returns(document);
+            var device = new Device(session, new ParameterDocumentCache(documents.Object));
+            session.Connect();
+            var network = new Mock<INetwork>();
+            network.Setup(n => n.Sessions).Returns(new ISession[] { session });
+            network.Setup(n => n.GetDevice(session)).Returns(device);
+            _userInteraction.Setup(ui => ui.ShowDialog(It.IsAny<SaveValuesStatusViewModel>())).Returns<SaveValuesStatusViewModel>(status =>
+            {
+                status.ContinueWithEnableSaveValues();
+                _context.Pump();
+                return status.State == SaveValuesStatusViewModel.SaveValuesState.Finished;
+            });
+
+            using (var tool = new ToolDocument(session.SidDocument))
+            {
+                var bindings = new BindingCache();
+                bindings.BindingCreated += bindings.Add;
+                using (var saveValues = new SaveValuesViewModel(network.Object, bindings, _userInteraction.Object))
+                {
+                    Assert.False(saveValues.CanSaveValues());
+                    bindings.OnlineView = tool.CurrentOnlineView;
+                    bindings.RestoreBindings(new[] { device.Session });
+                    Assert.True(saveValues.CanSaveValues());
+
+                    saveValues.SaveValues();
+                }
+            }
+
+            Assert.Equal(1, session.SaveCount);
+        }
+
+        [Fact]
         public void SaveValuesIsRefusedForAnXcpDeviceThatCannotSaveValues()
         {
             using (var slave = new XcpSlave.XcpSlave(0))

@@ -5,7 +5,9 @@ using System.Windows.Input;
 using Obtanix.DataAccess;
 using Obtanix.Servlink.Serial;
 using Obtanix.Sid;
+using Obtanix.ToolKit;
 using Obtanix.ToolKit.Communications;
+using Obtanix.ToolKit.SaveValues;
 using Obtanix.ToolKitWpf.Utility;
 
 namespace Obtanix.ToolKitWpf.ViewModels
@@ -21,6 +23,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
         private NetworkCollection _networks;
         private INetworksProvider _networksProvider;
         private ConnectionPanelViewModel _connectionPanelViewModel;
+        private BindingCache _bindingCache;
+        private SaveValuesViewModel _saveValuesViewModel;
 
         /// <summary>
         /// The panel for choosing a network; null while communications are not configured.
@@ -76,6 +80,11 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 _network.SessionCreated += SessionCreated;
                 _network.Disconnected += NetworkDisconnected;
                 _network.Disposed += NetworkDisconnected;
+                // The devices are bound to the tool's devices they stand for as they connect; the
+                // values of bound devices are saved.
+                _bindingCache = new BindingCache();
+                _bindingCache.BindingCreated += _bindingCache.Add;
+                _saveValuesViewModel = new SaveValuesViewModel(_network, _bindingCache, _userInteraction);
                 NetworkChangedNotify();
             }
 
@@ -98,6 +107,52 @@ namespace Obtanix.ToolKitWpf.ViewModels
         {
             _network?.Disconnect();
         }
+
+        public bool CanSaveValues()
+        {
+            return _saveValuesViewModel != null && _saveValuesViewModel.CanSaveValues();
+        }
+
+        /// <summary>
+        /// Saves the values of a connected device in its non-volatile memory (the device chosen
+        /// where several are connected).
+        /// </summary>
+        public void SaveValues()
+        {
+            _saveValuesViewModel?.SaveValues();
+        }
+
+        public bool CanChangePassword()
+        {
+            return AccountSession != null;
+        }
+
+        /// <summary>
+        /// Changes the password of the account a device is logged in with.
+        /// </summary>
+        public void ChangePassword()
+        {
+            var session = AccountSession;
+            if (session == null)
+            {
+                return;
+            }
+
+            var changePasswordViewModel = new ChangePasswordViewModel(_network, session, (Servlink.AccountBasedSecurity)session.Security, _userInteraction);
+            try
+            {
+                _userInteraction.ShowDialog(changePasswordViewModel);
+            }
+            finally
+            {
+                changePasswordViewModel.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// The connected session whose device has accounts; null where there is none.
+        /// </summary>
+        private ISession AccountSession => _network?.Sessions.FirstOrDefault(session => session.Security is Servlink.AccountBasedSecurity);
 
         /// <summary>
         /// The networks offered: TCP/IP, the CAN channels and the serial ports of the shared
@@ -157,13 +212,26 @@ namespace Obtanix.ToolKitWpf.ViewModels
         }
 
         /// <summary>
-        /// The parameters of the device that connected are offered in the side panel.
+        /// The parameters of the device that connected are offered in the side panel; the device
+        /// is bound to the tool's device of the view shown, and a device with security the user is
+        /// not logged in to asks for a login.
         /// </summary>
         private void ParameterDocumentAvailable(IParameterDocument parameterDocument)
         {
             var device = _network?.Devices.FirstOrDefault(candidate => ReferenceEquals(candidate.ParameterDocument, parameterDocument));
             var parameterDescriptors = parameterDocument.SidDocument.ParameterDescriptors.Values.OfType<IParameterDescriptor>().ToList();
             SideTabViewModel.SetParameterDescriptors(device?.DeviceName, parameterDescriptors, parameterDocument as IDescriptorProvider);
+            if (device == null)
+            {
+                return;
+            }
+
+            _bindingCache.OnlineView = _fileManagementService.ToolDocument?.CurrentOnlineView;
+            _bindingCache.RestoreBindings(new[] { device.Session });
+            if (device.Session.SupportsSecurityLogIn && !device.Session.Security.IsLoggedInWithCredentials)
+            {
+                ((WpfUserInteraction)_userInteraction).PromptForSecurityCredentials(device, SynchronizationContextProvider.Singleton.Context);
+            }
         }
 
         private void NetworkDisconnected(INetwork network)
@@ -184,6 +252,9 @@ namespace Obtanix.ToolKitWpf.ViewModels
             }
 
             _network = null;
+            _saveValuesViewModel.Dispose();
+            _saveValuesViewModel = null;
+            _bindingCache = null;
             SideTabViewModel.NetworkDisconnected();
             NetworkChangedNotify();
         }

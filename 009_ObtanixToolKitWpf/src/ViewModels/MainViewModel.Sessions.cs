@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
 using Obtanix.Sid;
+using Obtanix.ToolKit;
 using Obtanix.ToolKitWpf.Utility;
 
 namespace Obtanix.ToolKitWpf.ViewModels
@@ -10,7 +12,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
     /// <summary>
     /// The requests of the sessions of the network in use, answered on the UI thread: the SID of
     /// the device's application (from the SID files, from the device, or from a file the user
-    /// locates), the login of a secured device and the confirmation of an unknown host key.
+    /// locates), the login of a secured device and the confirmation of an unknown host key; and
+    /// the online view the devices are shown in, chosen as they connect.
     /// </summary>
     public partial class MainViewModel
     {
@@ -19,6 +22,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
             session.SidRequested += SessionSidRequested;
             session.CredentialsRequested += SessionCredentialsRequested;
             session.FingerPrintConfirmationRequested += SessionFingerPrintConfirmationRequested;
+            session.Connected += SessionConnected;
             session.Disposed += SessionDisposed;
         }
 
@@ -27,7 +31,31 @@ namespace Obtanix.ToolKitWpf.ViewModels
             session.SidRequested -= SessionSidRequested;
             session.CredentialsRequested -= SessionCredentialsRequested;
             session.FingerPrintConfirmationRequested -= SessionFingerPrintConfirmationRequested;
+            session.Connected -= SessionConnected;
             session.Disposed -= SessionDisposed;
+        }
+
+        /// <summary>
+        /// The user chooses the online view of a tool of several as its first device connects,
+        /// and at each connection where the options say to always ask.
+        /// </summary>
+        private void SessionConnected(ISession session, bool isReconnecting)
+        {
+            SynchronizationContextProvider.Singleton.Context.Post(state =>
+            {
+                var toolDocument = _fileManagementService.ToolDocument;
+                if (Designing || toolDocument == null || _network == null
+                    || !(WpfApplicationProperties.Singleton.AlwaysPromptForViews || (toolDocument.OnlineViews.Count > 1 && _network.ConnectedDeviceCount == 1)))
+                {
+                    return;
+                }
+
+                var viewSelection = new OnlineViewSelectionViewModel(toolDocument.OnlineViews.ToArray());
+                if (_userInteraction.ShowDialog(viewSelection) && viewSelection.SelectedView != null)
+                {
+                    toolDocument.CurrentOnlineView = viewSelection.SelectedView;
+                }
+            }, null);
         }
 
         private void SessionSidRequested(ISession session)

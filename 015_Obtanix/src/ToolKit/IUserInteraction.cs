@@ -90,6 +90,11 @@ namespace Obtanix.ToolKit
         bool PromptToSaveHTMLFile(out string fileName, string initialFileName);
 
         /// <summary>
+        /// The web page the events of an event list are exported to, or null when cancelled.
+        /// </summary>
+        string PromptForEventExportFileName();
+
+        /// <summary>
         /// The settings file name to save to, or null when cancelled.
         /// </summary>
         string PromptForSaveSettingsFileName(string initialPath);

@@ -8,13 +8,16 @@ using Obtanix.Sid;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKit.Design;
+using Obtanix.ToolKit.Diagnostics;
 using Obtanix.ToolKit.Interfaces;
 using Obtanix.ToolKit.Mru;
 using Obtanix.ToolKit.Navigation;
+using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolOptions;
 using Obtanix.ToolKitWpf.Commands;
 using Obtanix.ToolKitWpf.Tool;
+using Obtanix.ToolKitWpf.Wizard;
 
 namespace Obtanix.ToolKitWpf.ViewModels.Ribbon
 {
@@ -123,6 +126,58 @@ namespace Obtanix.ToolKitWpf.ViewModels.Ribbon
         public void ShowAbout()
         {
             _userInteraction.ShowDialog(new AboutViewModel(_serviceProvider));
+        }
+
+        /// <summary>
+        /// The application's options.
+        /// </summary>
+        public void ShowOptions()
+        {
+            _userInteraction.ShowDialog(new OptionsViewModel(_serviceProvider));
+        }
+
+        /// <summary>
+        /// The diagnostics log, followed while it is shown.
+        /// </summary>
+        public void ShowDiagnostics()
+        {
+            using (var diagnosticsViewModel = new DiagnosticsViewModel((IDiagnosticLogger)_serviceProvider.GetService(typeof(IDiagnosticLogger))))
+            {
+                _userInteraction.ShowDialog(diagnosticsViewModel);
+            }
+        }
+
+        /// <summary>
+        /// Loads an application into a device, in its wizard.
+        /// </summary>
+        public void LoadApplication()
+        {
+            ((WizardActions)_serviceProvider.GetService(typeof(ISettingsActionProvider))).LoadApplication();
+        }
+
+        /// <summary>
+        /// Loads a settings file into a device, in its wizard.
+        /// </summary>
+        public void LoadSettings()
+        {
+            ((ISettingsActionProvider)_serviceProvider.GetService(typeof(ISettingsActionProvider))).RunSettingsLoadAction(
+                "Loading Settings", "Load Settings File to Device", "LoadToDeviceXAML", "Html/Settings/LoadSettings.htm");
+        }
+
+        /// <summary>
+        /// The localization of the tool designed: its translation add-in and resource files.
+        /// </summary>
+        public void LocalizeTool()
+        {
+            _userInteraction.ShowDialog(new LocalizationViewModel(ToolDocumentProvider.ToolDocument));
+        }
+
+        /// <summary>
+        /// A sealed tool file of the tool designed, with the SID files of its devices.
+        /// </summary>
+        public void CreateSealedTool()
+        {
+            _userInteraction.ShowDialog(new SealedToolFileCreationViewModel(ToolDocumentProvider.ToolDocument, SidDocumentProvider, _userInteraction));
         }
 
         /// <summary>

@@ -22,6 +22,7 @@ namespace Obtanix.ToolKit.Tool
     {
         private readonly AbstractClipboard _clipboard;
         private readonly bool _readOnly;
+        private readonly IUserInteraction _userInteraction;
         private readonly List<ArrayGridCellViewModel> _cellViewModels = new List<ArrayGridCellViewModel>();
         private CellSelectionRange _selection;
         private SerializableColor _highlightColor;
@@ -39,6 +40,7 @@ namespace Obtanix.ToolKit.Tool
             _highlightColor = highlightColor;
             _clipboard = clipboard;
             _readOnly = readOnly;
+            _userInteraction = userInteraction;
             RowCount = rowCount;
             ColumnCount = columnCount;
             IsTransposed = transpose;
@@ -232,6 +234,16 @@ namespace Obtanix.ToolKit.Tool
             }
             EditValue = text ?? CellAt(_selection.LeftUpper).ParameterValue;
             IsEditingCell = true;
+        }
+
+        public bool CanEditSelectedCells() => CanEdit && SelectedCellCount > 0;
+
+        /// <summary>
+        /// Edits the selected cells with one value, in a dialog (ArrayGridEditViewModel).
+        /// </summary>
+        public void EditSelectedCells()
+        {
+            _userInteraction.ShowDialog(new ArrayGridEditViewModel(this));
         }
 
         public void StopEditing()

@@ -5,9 +5,9 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using Obtanix.DataAccess;
+using Obtanix.DataExporter;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool.EventStatusControl;
 using Obtanix.ToolKit.ToolGraph;
@@ -113,8 +113,8 @@ namespace Obtanix.ToolKit.Tool
         public bool CanExport() => Events.Count > 0 && _columnViewModels.Count > 0;
 
         /// <summary>
-        /// Writes the list as the user sees it (the shown columns, tab separated, headers first) to
-        /// a text file the user names.
+        /// Writes the list as the user sees it (the shown columns, headers first) to a web page the
+        /// user names, under the name of the control and its parameter.
         /// </summary>
         public void Export()
         {
@@ -122,21 +122,19 @@ namespace Obtanix.ToolKit.Tool
             {
                 return;
             }
-            string fileName;
-            if (!_userInteraction.PromptToSaveFileName(out fileName, _descriptor.DisplayName + ".txt", null,
-                "Text files (*.txt)|*.txt|All files (*.*)|*.*", "Export Events", ".txt"))
+            string fileName = _userInteraction.PromptForEventExportFileName();
+            if (fileName == null)
             {
                 return;
             }
-            var text = new StringBuilder();
-            text.AppendLine(string.Join("\t", _columnViewModels.Select(column => column.HeaderText?.ToString() ?? string.Empty)));
-            foreach (var row in Events)
-            {
-                text.AppendLine(string.Join("\t", row.Values.Select(value => value?.ToString() ?? string.Empty)));
-            }
             try
             {
-                File.WriteAllText(fileName, text.ToString());
+                var formatter = new HtmlEventExportFormatter(fileName);
+                formatter.RenderHeader(_descriptor.DisplayName, new[,] { { "Parameter" }, { _descriptor.ParameterName.DisplayName } }, null);
+                formatter.RenderEvents(_descriptor.ParameterName,
+                    _columnViewModels.Select(column => column.HeaderText?.ToString() ?? string.Empty).ToArray(),
+                    Events.Select(row => row.Values.Select(value => value?.ToString() ?? string.Empty).ToArray()).ToList());
+                formatter.Close();
             }
             catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
             {

@@ -3,7 +3,9 @@ using Obtanix.ToolKitWpf;
 using Obtanix.ToolKitWpf.ToolDesigner;
 using Wpf=System.Windows;
 using System.ComponentModel;
+using System.IO;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Obtanix.ToolKit.Design
 {
@@ -52,6 +54,15 @@ namespace Obtanix.ToolKit.Design
       _tabControl.SelectionChanged -= TabControl_SelectionChanged;
       _tabControl.SelectedItem = selectedTab.Equals(_componentsTabItem.Header) ? _componentsTabItem : _explorerTabItem;
       _tabControl.SelectionChanged += TabControl_SelectionChanged;
+    }
+
+    /// <summary>
+    /// The application's help file stands beside the program and is named after it.
+    /// </summary>
+    private void Help_Executed(object sender, ExecutedRoutedEventArgs e)
+    {
+      var helpFileName = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, ToolKitApplication.ProductName + ".chm");
+      System.Windows.Forms.Help.ShowHelp(null, helpFileName, System.Windows.Forms.HelpNavigator.Topic, ((DesignToolsViewModel)DataContext).SelectedTabHelpTopic);
     }
 
     private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
