@@ -156,10 +156,11 @@ namespace Obtanix.Xcp
                                               RequestByteCountLimit,
                                               OperationFinishedAndNotified);
                 }
-                catch (System.IO.IOException)
+                catch (Exception)
                 {
-                    // An IOException on send is reported as a communication failure, not thrown to
-                    // the context.
+                    // A failure to start the operation (an IOException on send, a value it cannot
+                    // encode) is reported as a communication failure, not thrown to the context,
+                    // so the session replaces this connection instead of leaving it pending.
                     SignalCommunicationFailed();
                 }
             }, null);

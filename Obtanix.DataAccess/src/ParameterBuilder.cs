@@ -13,13 +13,42 @@ namespace Obtanix.DataAccess
     public static partial class ParameterBuilder
     {
         /// <summary>A basic or array setting (by the descriptor's data type) with the value, or unvalued for null.</summary>
+        /// <exception cref="ArgumentException">
+        /// The descriptor refuses the value: its type or enumeration cannot parse it (or an element), it is outside
+        /// the range, or an array value has another number of elements.
+        /// </exception>
         public static IParameter CreateSettingParameter(ParameterDescriptor descriptor, IParameterDocument parameterDocument, TextValue value)
         {
-            if (descriptor.DataTypeDescriptor is IArrayDescriptor)
+            var arrayDescriptor = descriptor.DataTypeDescriptor as IArrayDescriptor;
+            if (arrayDescriptor != null)
             {
-                return new ArrayParameter(new SettingArrayValueCache(descriptor, value), descriptor, parameterDocument);
+                var array = new ArrayParameter(new SettingArrayValueCache(descriptor, value), descriptor, parameterDocument);
+                if (value != null && value.ElementCount != arrayDescriptor.Size)
+                {
+                    throw new ArgumentException(descriptor.Name.DisplayName + " has " + arrayDescriptor.Size + " elements, not " + value.ElementCount + ".");
+                }
+                for (uint i = 0; value != null && i < value.ElementCount; i++)
+                {
+                    CheckValue(descriptor, arrayDescriptor.DataTypeDescriptor, array.GetWriteConstraint(i), value[(int)i]);
+                }
+                return array;
             }
-            return new BasicParameter(new SettingValueCache(descriptor, value), descriptor, parameterDocument);
+            var basic = new BasicParameter(new SettingValueCache(descriptor, value), descriptor, parameterDocument);
+            if (value != null)
+            {
+                CheckValue(descriptor, descriptor.DataTypeDescriptor, basic.WriteConstraint, value);
+            }
+            return basic;
+        }
+
+        private static void CheckValue(ParameterDescriptor descriptor, IDataTypeDescriptor dataType, IWriteConstraint constraint, TextValue value)
+        {
+            if (!constraint.IsValid(value))
+            {
+                throw new ArgumentException(dataType.CanParse(value)
+                    ? value + " is out of range for " + descriptor.Name.DisplayName + " (" + constraint + ")."
+                    : "'" + value + "' is not a valid " + dataType + " value for " + descriptor.Name.DisplayName + ".");
+            }
         }
 
         public static BitFieldParameter CreateBitFieldParameter(ParameterDescriptor bitDescriptor, INumericParameter baseParameter)

@@ -19,15 +19,18 @@ namespace Obtanix.Automation.Tests
     {
         public static readonly string OutputFolder = Path.GetDirectoryName(new Uri(typeof(Bench).Assembly.CodeBase).LocalPath);
 
-        /// <summary>The XCP slave's RAM: Speed, Gain, Hours (read-only), the curve arrays and the alarm list.</summary>
-        public const uint Speed = 0x11000, Gain = 0x11004, Hours = 0x11008, CurveX = 0x11020, CurveY = 0x11030, EventState = 0x11100, EventList = 0x11110;
+        /// <summary>The XCP slave's RAM: Speed, Gain, Hours (read-only), Mode, Limit (at most 150), the curve arrays and the alarm list.</summary>
+        public const uint Speed = 0x11000, Gain = 0x11004, Hours = 0x11008, Mode = 0x1100C, Limit = 0x11010, CurveX = 0x11020, CurveY = 0x11030, EventState = 0x11100, EventList = 0x11110;
 
         public const string XcpSidXml = @"<?xml version=""1.0""?>
 <ServiceInterfaceDefinition Specification=""MyApp Version-1"" Identifier=""MyApp_1.0"">
+  <Enumeration Name=""Modes""><Element Name=""Cold"" Value=""0"" /><Element Name=""Hot"" Value=""1"" /></Enumeration>
   <Namespace Name=""Motor"">
     <DataItem Name=""Speed"" Access=""ReadWrite""><Integer Size=""16"" IsSigned=""true"" /><CommunicationProperties XcpAddress=""69632"" /><InitialValue>100</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId></DataItem>
     <DataItem Name=""Gain"" Access=""ReadWrite""><Float /><CommunicationProperties XcpAddress=""69636"" /><InitialValue>1.5</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId></DataItem>
     <DataItem Name=""Hours""><Integer Size=""32"" IsSigned=""false"" /><CommunicationProperties XcpAddress=""69640"" /></DataItem>
+    <DataItem Name=""Mode"" Access=""ReadWrite""><EnumeratedInteger Size=""16"" Enumeration=""Modes"" /><CommunicationProperties XcpAddress=""69644"" /></DataItem>
+    <DataItem Name=""Limit"" Access=""ReadWrite""><Integer Size=""16"" IsSigned=""true"" /><Maximum><Constant>150</Constant></Maximum><CommunicationProperties XcpAddress=""69648"" /></DataItem>
   </Namespace>
   <DataItem Name=""CurveX"" Access=""ReadWrite""><Array Size=""3""><Integer Size=""16"" IsSigned=""true"" /></Array><CommunicationProperties XcpAddress=""69664"" /><InitialValue>0 50 100</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId></DataItem>
   <DataItem Name=""CurveY"" Access=""ReadWrite""><Array Size=""3""><Integer Size=""16"" IsSigned=""true"" /></Array><CommunicationProperties XcpAddress=""69680"" /><InitialValue>1 2 3</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId></DataItem>

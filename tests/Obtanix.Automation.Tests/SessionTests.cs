@@ -67,6 +67,26 @@ namespace Obtanix.Automation.Tests
         }
 
         [Fact]
+        public void RefusesValuesTheSidDoesNotAllowAndStaysUsable()
+        {
+            using (var network = Tasks.CreateIpNetwork())
+            using (var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder))
+            {
+                var errors = session.WriteValues(new[] { "Motor.Limit", "Motor.Mode", "Motor.Speed" }, new[] { "200", "warm", "abc" });
+                var arrayErrors = session.WriteArrays(new[] { "CurveX", "CurveY" }, new[] { new[] { "4", "5" }, new[] { "4", "5", "6", "7" } });
+
+                Assert.Equal(new[] { "200 is out of range for Motor.Limit (Range: -32768 to 150).", "'warm' is not a valid Int16 Enum value for Motor.Mode.",
+                    "'abc' is not a valid Int16 value for Motor.Speed." }, errors);
+                Assert.Equal(new[] { "CurveX has 3 elements, not 2.", "CurveY has 3 elements, not 4." }, arrayErrors);
+                Assert.Equal(new byte[8], _slave.Read(Bench.Mode, 8));
+                Assert.Equal(new[] { "", "" }, session.WriteValues(new[] { "Motor.Limit", "Motor.Mode" }, new[] { "150", "Hot" }));
+                Assert.Equal(new object[] { (short)150, "Hot", (short)100 },
+                    session.ReadValues(new[] { "Motor.Limit", "Motor.Mode", "Motor.Speed" }).Select(v => (object)v.Data));
+                Assert.Equal("1, 2, 3", session.ReadArrays(new[] { "CurveY" }).Single().ToString());
+            }
+        }
+
+        [Fact]
         public void ReadsTheEventListAndReportsLogicManagersTheDeviceDoesNotHold()
         {
             _slave.Write(Bench.EventState, BitConverter.GetBytes(7).Concat(BitConverter.GetBytes((short)2)).ToArray());
