@@ -66,6 +66,11 @@ namespace Obtanix.ToolKitWpf
             _telemetry = telemetry;
 
             AddService(typeof(ITelemetry), _telemetry);
+            // The main window's user interaction, for what reports to the user without one of its
+            // own (e.g. a failed write of a buffered editing panel); an active designed settings
+            // editor puts its own in the provider.
+            AddService(typeof(IUserInteraction), userInteraction);
+            AddService(typeof(UserInteractionProvider), new UserInteractionProvider(userInteraction));
             // A SID provider is registered before anything else is built, so services created
             // below can always resolve one.
             AddSidDocumentProviderService(DefaultSidProvider);

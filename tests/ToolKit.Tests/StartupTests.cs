@@ -43,11 +43,22 @@ namespace ToolKit.Tests
     }
 
     /// <summary>
+    /// The tests that read the application's folders share one user's folder: they are fixed the
+    /// first time the application's type is used.
+    /// </summary>
+    [CollectionDefinition(Name)]
+    public sealed class UserFolderCollection : ICollectionFixture<UserFolder>
+    {
+        public const string Name = "The user's folder";
+    }
+
+    /// <summary>
     /// The start-up of the application that needs no WPF: the view properties App loads first,
     /// and the options a tool opened through the file management service brings (the window,
     /// ToolKitApplication and the main view model need PresentationFramework, which Mono lacks).
     /// </summary>
-    public class StartupTests : IClassFixture<UserFolder>
+    [Collection(UserFolderCollection.Name)]
+    public class StartupTests
     {
         private readonly UserFolder _user;
 

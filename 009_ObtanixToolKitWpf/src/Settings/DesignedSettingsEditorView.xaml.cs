@@ -20,6 +20,15 @@ namespace Obtanix.ToolKitWpf.Settings
         {
             InitializeComponent();
             DataContextChanged += OnDataContextChanged;
+            Activated += OnActivated;
+        }
+
+        /// <summary>
+        /// The editor takes over the design tools, the user interaction and the search window.
+        /// </summary>
+        private void OnActivated(object sender, EventArgs e)
+        {
+            (DataContext as DesignedSettingsEditorViewModel)?.DesignedSettingsEditorViewActivated();
         }
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -56,6 +65,7 @@ namespace Obtanix.ToolKitWpf.Settings
             (_pageViewScrollViewer.Content as IDisposable)?.Dispose();
             _pageViewScrollViewer.Content = null;
             _presentationFactory?.DestroyComponentState();
+            (DataContext as DesignedSettingsEditorViewModel)?.SettingsEditorClosed();
             base.OnClosed(e);
         }
 

@@ -87,6 +87,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
             _serviceContainer.AddService(typeof(PagesViewModel), PagesViewModel);
             SideTabViewModel = new SideTabViewModel(PagesViewModel, this, _userInteraction);
             StatusBarViewModel = new MainViewStatusBarViewModel(this);
+            // The controls tell the status bar which writes their values are limited to.
+            _serviceContainer.AddService(typeof(IWriteConstraintChangeService), StatusBarViewModel);
             // Subscribed before the ribbon's view models, so the trend service of the tool just
             // opened is registered when they look for it.
             _fileManagementService.ToolDocumentOpened += ToolDocumentOpened;
@@ -201,6 +203,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
                     _userInteraction.StopWaiting();
                     SignalPropertyChanged(nameof(Designing));
                     RibbonViewModel.DesigningChanged();
+                    // The status bar names the view being designed.
+                    StatusBarViewModel.IsDesigningChanged(_designing);
                     CommandManager.InvalidateRequerySuggested();
                 }
             }

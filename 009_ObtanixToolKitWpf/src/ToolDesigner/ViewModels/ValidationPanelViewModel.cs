@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Search;
@@ -9,22 +10,26 @@ using Obtanix.ToolKit.Telemetry;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKitCore.ToolValidation;
+using Obtanix.ToolKitCore.ToolValidation.Export;
 
 namespace Obtanix.ToolKitWpf.ToolDesigner.ViewModels
 {
     /// <summary>
     /// The validation tab of the design tools: the tool's validation rules (each may be turned on
     /// or off), their results after a validation, and going to the component a result is about
-    /// (the tool explorer then shows it; NavigationFinished tells with the path gone to).
+    /// (the tool explorer then shows it; NavigationFinished tells with the path gone to), and the
+    /// results exported to a CSV file.
     /// </summary>
     public class ValidationPanelViewModel : INotifyPropertyChanged, IDisposable
     {
+        private readonly ToolDocument _toolDocument;
         private readonly ToolKitSelectionService _toolKitSelectionService;
         private readonly IUserInteraction _userInteraction;
         private readonly ITelemetry _telemetry;
 
         public ValidationPanelViewModel(ToolDocument toolDocument, ToolKitSelectionService toolKitSelectionService, IUserInteraction userInteraction, ITelemetry telemetry)
         {
+            _toolDocument = toolDocument;
             _toolKitSelectionService = toolKitSelectionService;
             _userInteraction = userInteraction;
             _telemetry = telemetry;
@@ -56,11 +61,15 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ViewModels
 
         public int ValidationResultsCount => ValidationResults.Count;
 
+        private string ToolName => _toolDocument.ToolName?.ToString();
+
         /// <summary>
-        /// Runs the rules turned on; the results of those shown are listed.
+        /// Runs the rules turned on; the results of those shown are listed. Usage reporting hears
+        /// of every result, shown or not.
         /// </summary>
         public void Validate()
         {
+            var allResults = new List<IValidationResult>();
             _userInteraction.Wait();
             try
             {
@@ -68,6 +77,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ViewModels
                 foreach (var rule in Rules.Where(rule => rule.IsSelected))
                 {
                     var results = rule.Validate().ToList();
+                    allResults.AddRange(results);
                     if (rule.ShowResults)
                     {
                         foreach (var result in results)
@@ -82,6 +92,37 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ViewModels
                 _userInteraction.StopWaiting();
             }
             SignalPropertyChanged(nameof(ValidationResultsCount));
+            _telemetry.ToolValidated(ToolName, Rules, allResults);
+        }
+
+        public bool CanExport()
+        {
+            return ValidationResults.Count > 0;
+        }
+
+        /// <summary>
+        /// Writes the results listed to a CSV file the user names: a block for each rule shown.
+        /// </summary>
+        public void Export()
+        {
+            if (!_userInteraction.PromptToSaveFileName(out string fileName, ToolName + " Validation Results", string.IsNullOrEmpty(_toolDocument.FileName) ? null : Path.GetDirectoryName(_toolDocument.FileName),
+                "CSV files (*.csv)|*.csv", "Export Validation Results", ToolValidationResultsCsvExporter.ExportFileExtension))
+            {
+                return;
+            }
+
+            try
+            {
+                using (var stream = File.Create(fileName))
+                using (var exporter = new ToolValidationResultsCsvExporter())
+                {
+                    exporter.Export(stream, ToolName, Rules.OfType<ToolValidationRule>(), ValidationResults);
+                }
+            }
+            catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
+            {
+                _userInteraction.DisplayError("Export Validation Results", "The validation results could not be written to '" + fileName + "': " + exception.Message);
+            }
         }
 
         public bool CanNavigate(IValidationResult validationResult)

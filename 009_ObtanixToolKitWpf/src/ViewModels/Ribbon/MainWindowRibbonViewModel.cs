@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Obtanix.DataAccess;
@@ -11,9 +12,11 @@ using Obtanix.ToolKit.Design;
 using Obtanix.ToolKit.Interfaces;
 using Obtanix.ToolKit.Mru;
 using Obtanix.ToolKit.Navigation;
+using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolOptions;
 using Obtanix.ToolKitWpf.Commands;
+using Obtanix.ToolKitWpf.Settings;
 using Obtanix.ToolKitWpf.Tool;
 
 namespace Obtanix.ToolKitWpf.ViewModels.Ribbon
@@ -114,6 +117,19 @@ namespace Obtanix.ToolKitWpf.ViewModels.Ribbon
         public void AssociateSettings()
         {
             _associateSettings?.Invoke();
+        }
+
+        /// <summary>
+        /// Opens a window that compares two settings files; each comparison has a window of its
+        /// own, whose dialogs it owns.
+        /// </summary>
+        public void CompareSettings()
+        {
+            var owner = _userInteraction.Owner as Window;
+            var view = new SettingsComparisonView { Owner = owner };
+            view.DataContext = new SettingsComparisonViewModel((SettingsManagerService)_serviceProvider.GetService(typeof(SettingsManagerService)), owner,
+                new WpfUserInteraction(view, ToolKitApplication.ProductName, _userInteraction.Telemetry), _serviceProvider);
+            view.Show();
         }
 
         /// <summary>

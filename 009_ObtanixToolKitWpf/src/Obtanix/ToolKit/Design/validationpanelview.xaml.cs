@@ -1,7 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using Obtanix.ToolKitCore.ToolValidation;
 using Obtanix.ToolKitWpf.Tool;
+using Obtanix.ToolKitWpf.ToolDesigner.ViewModels;
 
 namespace Obtanix.ToolKit.Design
 {
@@ -34,6 +37,17 @@ namespace Obtanix.ToolKit.Design
     {
       // Every selection is cleared at once, so rows can never stay selected.
       _validationResultsDataGrid.UnselectAllCells();
+    }
+
+    /// <summary>
+    /// A result double-clicked is gone to: its component is selected in its view.
+    /// </summary>
+    private void ValidationResultsDataGridMouseDoubleClick(object sender, MouseButtonEventArgs e)
+    {
+      if ((e.OriginalSource as FrameworkElement)?.DataContext is IValidationResult validationResult)
+      {
+        (_validationResultsDataGrid.DataContext as ValidationPanelViewModel)?.Navigate(validationResult);
+      }
     }
   }
 }
