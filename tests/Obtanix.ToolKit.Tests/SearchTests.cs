@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Design;
 using System.Linq;
 using Obtanix.DataAccess;
 using Obtanix.Localize;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolDesigner.ParameterTree;
+using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Search;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
@@ -89,6 +91,32 @@ namespace Obtanix.ToolKit.Tests
             var texts = engine.Search(RegexPatternBuilder.GetRegexPattern("St(art|op)", true, true), SearchScopeEnum.CurrentPage, AllCategories);
             Assert.Equal(new[] { "Start", "Stop" }, texts.Select(item => item.FullText).OrderBy(text => text));
             Assert.Empty(engine.Search(RegexPatternBuilder.GetEscapedPattern("start", true, true), SearchScopeEnum.CurrentPage, AllCategories));
+        }
+
+        [Fact]
+        public void AHitOnAPageTwoFoldersDeepNamesThatPageAndGoingToItShowsThePageAndSelectsTheControl()
+        {
+            var service = new PageFolderDescriptor("Service");
+            var motors = new PageFolderDescriptor("Motors");
+            var pump = new Page("Pump");
+            var group = new ParameterGroupDescriptor();
+            var flow = new ToggleButtonDescriptor(_start.ToolParameterName) { TrueText = new LocalizedString("Flow") };
+            _tool.CurrentOnlineView.PageContainers.AddFolder(service);
+            service.PageContainers.AddFolder(motors);
+            motors.PageContainers.AddPage(pump);
+            pump.AddChild(group);
+            group.AddChild(flow);
+            var engine = new ToolGraphSearchAndReplaceEngine(new DesignerSearchProvider(_tool), null, true, (owner, property) => property);
+
+            var hit = Assert.Single(engine.Search(RegexPatternBuilder.GetEscapedPattern("Flow", true, true), SearchScopeEnum.EntireTool, AllCategories));
+            Assert.Equal("Pump", hit.PageName);
+
+            var pages = new PagesViewModel(_tool.CurrentOnlineView, new ServiceContainer(), Moq.Mock.Of<IUserInteraction>(), true);
+            var selection = new Moq.Mock<IComponentSelectionService>();
+            new PageNavigationService(pages, selection.Object).NavigateTo(hit);
+            Assert.Same(pump, pages.CurrentPage);
+            // The path below the page, outermost first.
+            selection.Verify(service => service.SelectComponent(Moq.It.Is<Stack<IToolGraphNode>>(path => path.SequenceEqual(new IToolGraphNode[] { group, flow })), Moq.It.IsAny<Action>()));
         }
 
         [Fact]

@@ -1,6 +1,10 @@
 using System;
 using System.ComponentModel.Design;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Threading;
 using Moq;
 using Obtanix.Can;
@@ -9,12 +13,15 @@ using Obtanix.Sid;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Licensing;
 using Obtanix.ToolKit.Mru;
+using Obtanix.ToolKit.Navigation;
+using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.Telemetry;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolOptions;
 using Obtanix.ToolKitWpf;
 using Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors;
 using Obtanix.ToolKitWpf.ViewModels;
+using Obtanix.Utility;
 using Xunit;
 using ToolKitApplication = Obtanix.ToolKitWpf.ToolKitApplication;
 
@@ -44,7 +51,8 @@ namespace ToolKit.Tests
 
     /// <summary>
     /// The start-up of the application that needs no WPF: the view properties App loads first,
-    /// and the options a tool opened through the file management service brings (the window,
+    /// the options a tool opened through the file management service brings, and the tools it makes
+    /// new from the SID chosen in the SID dialog (the window,
     /// ToolKitApplication and the main view model need PresentationFramework, which Mono lacks).
     /// </summary>
     public class StartupTests : IClassFixture<UserFolder>
@@ -142,6 +150,56 @@ namespace ToolKit.Tests
             var network = (CanNetwork.NetworkProperties)store.GetNetworkProperties("CAN 3", null);
             Assert.Equal(BaudRateMode.Baud_125KBit, network.CurrentBaudRate);
             Assert.Equal(new[] { withoutOptions, withOptions }, properties.ToolMRUList);
+            userInteraction.Verify(ui => ui.InformUser(It.IsAny<string>(), It.IsAny<string>()), Times.Never());
+        }
+
+        [Fact]
+        public void NewToolsAreMadeFromTheSidChosenInASidFolderThatIsNotTheWorkingDirectory()
+        {
+            var properties = WpfApplicationProperties.Singleton;
+            properties.Load();
+            var folder = Directory.CreateDirectory(Path.Combine(_user.Path, "Sids")).FullName;
+            Assert.NotEqual(folder, Directory.GetCurrentDirectory());
+            foreach (var name in new[] { "Pump", "Fan" })
+            {
+                using (var file = File.Create(Path.Combine(folder, name + "_1.0.sid")))
+                {
+                    var formatted = new FormattedStream(file, new GZipStream(file, CompressionMode.Compress), FormattedStream.FormatTypes.Sid, 1);
+                    var xml = Encoding.UTF8.GetBytes($"<ServiceInterfaceDefinition Specification=\"{name} Version-1\" Identifier=\"{name}\" ApplicationDescription=\"{name} control\" />");
+                    formatted.Write(xml, 0, xml.Length);
+                    formatted.Close();
+                }
+            }
+            var services = new ServiceContainer();
+            var license = new WgcLicense();
+            services.AddService(typeof(ILicenseProvider), license);
+            // The SID provider ToolKitApplication registers, over the folder of SID files.
+            services.AddService(typeof(ISidDocumentProvider), new SidFileStore(folder));
+            var userInteraction = new Mock<IUserInteraction>();
+            // The user chooses the fan's SID in the dialog, which takes it only when the SID could be read.
+            userInteraction.Setup(ui => ui.ShowDialog(It.IsAny<SidSpecSelectorViewModel>())).Returns((object dialog) =>
+            {
+                var selector = ((SidSpecSelectorViewModel)dialog).SidSpecSelectorPropertiesViewModel;
+                Assert.Equal(2, selector.PropertiesList.Count);
+                selector.CurrentSelection = selector.PropertiesList.Single(sid => sid.Specification == "Fan Version-1");
+                return selector.SidDocument != null;
+            });
+            // Joined as ToolKitApplication and App join them.
+            var files = new FileManagementService(ToolKitApplication.ProductName, provider => { }, tool => { }, userInteraction.Object, services,
+                new NullTelemetry(), new OptionsStoreInitializer(SynchronizationContext.Current, license),
+                new MruMenuViewModel<FileMruItem>(properties.DataLogMRUList, properties.DataLogMruCount, services));
+            new QuickToolService(new PagesViewModel(services, userInteraction.Object), services, files, () => { });
+
+            files.NewQuickTool();
+            Assert.True(files.ToolDocument.IsQuickTool);
+            Assert.Equal("Fan control", files.ToolDocument.ToolProperties.ToolName.ToString());
+
+            // New Tool needs a developer licence, which this machine has not: it begins behind that check.
+            files.NewTool();
+            Assert.True(files.ToolDocument.IsQuickTool);
+            typeof(FileManagementService).GetMethod("CreateNewTool", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(files, new object[] { false, "" });
+            Assert.False(files.ToolDocument.IsQuickTool);
+            Assert.Equal("Fan control", files.ToolDocument.ToolProperties.ToolName.ToString());
             userInteraction.Verify(ui => ui.InformUser(It.IsAny<string>(), It.IsAny<string>()), Times.Never());
         }
     }

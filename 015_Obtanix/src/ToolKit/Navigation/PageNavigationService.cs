@@ -48,7 +48,7 @@ namespace Obtanix.ToolKit.Navigation
                 // control at the bottom, the node just below the page on top.
                 var selectionStack = new Stack<IToolGraphNode>();
                 selectionStack.Push(searchInfo.NodeToBeSearched);
-                foreach (var parent in searchInfo.Parents.TakeWhile(parent => !(parent is IPageContainer) && !(parent is BaseView)))
+                foreach (var parent in searchInfo.Parents.Reverse().TakeWhile(parent => !(parent is IPageContainer) && !(parent is BaseView)))
                 {
                     selectionStack.Push(parent);
                 }

@@ -172,11 +172,11 @@ namespace Obtanix.ToolKit.Navigation
         }
 
         /// <summary>
-        /// The view's page with that guid; null when it has none.
+        /// The view's page with that guid, in a folder or not; null when it has none.
         /// </summary>
         public Page GetPage(Guid guid)
         {
-            return _currentView?.Pages.GetPage(guid);
+            return _currentView == null ? null : Flatten(_currentView.PageContainers).OfType<Page>().FirstOrDefault(page => page.Guid == guid);
         }
 
         public bool IsPageAvailable(Guid guid)

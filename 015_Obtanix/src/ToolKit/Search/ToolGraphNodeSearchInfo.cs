@@ -6,8 +6,9 @@ using Obtanix.ToolKit.ToolGraph;
 namespace Obtanix.ToolKit.Search
 {
     /// <summary>
-    /// A node found by search, with the path of parents that led to it (nearest parent on top),
-    /// from which the page and the view it appears on are known.
+    /// A node found by search, with the path of parents that led to it (outermost on top, as the
+    /// search engine and the validation rules copy their walk's stack), from which the page and
+    /// the view it appears on are known.
     /// </summary>
     public class ToolGraphNodeSearchInfo
     {
@@ -26,7 +27,7 @@ namespace Obtanix.ToolKit.Search
         /// <summary>
         /// The page (or page folder) nearest to the node, the node itself when it is one.
         /// </summary>
-        public IPageContainer Page => NodeToBeSearched as IPageContainer ?? _parents.OfType<IPageContainer>().FirstOrDefault();
+        public IPageContainer Page => NodeToBeSearched as IPageContainer ?? _parents.OfType<IPageContainer>().LastOrDefault();
 
         /// <summary>
         /// The view the node is on, the node itself when it is a view.
