@@ -5,7 +5,9 @@
 // the value of an output field. Going to a block or field and showing GAP are written to the
 // console, as there is no window.
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Threading;
 using GAPAPI;
@@ -21,6 +23,12 @@ namespace GAP4
 
         private static void Main(string[] args)
         {
+            // Under Mono the instances of a pipe name share one listening socket, closed with the last of them, so
+            // a client that connects while the service goes from one connection to the next is dropped (on Windows
+            // it waits for the next instance). One more instance, never connected, keeps the socket open.
+            var pipeHolder = Environment.OSVersion.Platform == PlatformID.Win32NT ? null : new NamedPipeServerStream($"GAPAPI-{Process.GetCurrentProcess().Id}",
+                PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            using (pipeHolder)
             using (var service = new GAPAPIService())
             {
                 service.CommandReceived += OnCommandReceived;
