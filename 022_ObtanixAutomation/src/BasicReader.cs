@@ -36,6 +36,11 @@ namespace Obtanix.Automation
                 var baseParameterDescriptor = basicParameter.Descriptor;
                 AddBaseParameter(parameterDocument, baseParameterDescriptor, parameters);
             }
+            // A structure field is saved on its structure, so the structure is read first.
+            else if (basicParameter is StructureFieldParameter field && !parameters.ContainsKey(field.Structure.Name))
+            {
+                parameters.Add(field.Structure.Name, field.Structure);
+            }
 
             // Added after its base, so the base is already present when this is registered.
             parameters.Add(basicParameter.Name, basicParameter);
@@ -66,7 +71,11 @@ namespace Obtanix.Automation
 
         protected override void AddSetting(ValueStore valueStore, IDictionary parameters, ParameterName paramName)
         {
-            valueStore.AddSetting(((IBasicParameter)parameters[paramName]).Descriptor, null);
+            // A structure that failed to read adds nothing; its fields then fail on their own.
+            if (parameters[paramName] is IBasicParameter basicParameter)
+            {
+                valueStore.AddSetting(basicParameter.Descriptor, null);
+            }
         }
     }
 }

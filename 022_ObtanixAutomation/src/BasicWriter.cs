@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
@@ -81,6 +82,10 @@ namespace Obtanix.Automation
                 // in the store.
                 AddBaseParameter(parameterDocument, derivedParameterDescriptor, value, parameters, valueStore);
             }
+            else if (parameter is StructureFieldParameter field && !AddStructure(field, value, parameters, valueStore, errorMsgs))
+            {
+                return;
+            }
 
             parameters.Add(parameter.Name, parameter);
             if (!AddSetting(parameter.Descriptor, value, valueStore, errorMsgs))
@@ -105,6 +110,29 @@ namespace Obtanix.Automation
             // Parsed with the invariant culture regardless of the caller's culture.
             var baseValue = expressionDesc.InverseEvaluate(derivedValue, CultureInfo.InvariantCulture, baseParameter.Descriptor.DataTypeDescriptor);
             valueStore.AddSetting(baseParameter.Descriptor, baseValue, null);
+        }
+
+        /// <summary>
+        /// A structure field is written with its structure: the structure as last read from the
+        /// device, with the field set in the store. False, with the error recorded, when the
+        /// structure has not been read or the value does not fit the field.
+        /// </summary>
+        private static bool AddStructure(StructureFieldParameter field, TextValue value, IDictionary<ParameterName, object> parameters, ValueStore valueStore, IDictionary<string, string> errorMsgs)
+        {
+            var structure = field.Structure;
+            valueStore.AddSetting(structure.Descriptor, structure.IsValued ? structure.TextValue : null);
+            bool isSet = false;
+            ((IBasicParameter)valueStore.AddDerivedSettingWithExistingBaseParameter(field.Descriptor)).WriteValue(value, succeeded => isSet = succeeded, null);
+            if (!isSet)
+            {
+                errorMsgs.Add(field.Name.EscapedName, structure.IsValued ? "'" + value + "' is not a valid value." : "Value for " + structure.Name.DisplayName + " not available.");
+                return false;
+            }
+            if (!parameters.ContainsKey(structure.Name))
+            {
+                parameters.Add(structure.Name, structure);
+            }
+            return true;
         }
 
         private static void RemoveParameter(IBasicParameter parameter, IParameterDocument parameterDocument, IDictionary<ParameterName, object> parameters, ValueStore valueStore)
@@ -137,12 +165,13 @@ namespace Obtanix.Automation
 
         protected override bool IsBaseParameter(IParameter param, out IParameter derivedParameter, IDictionary<ParameterName, object> parameters)
         {
-            // Assumes every value in parameters is an IBasicParameter; the cast throws otherwise.
-            foreach (IBasicParameter otherParam in parameters.Values)
+            // A field's structure is the one value in parameters that is not basic.
+            foreach (var otherParam in parameters.Values.OfType<IBasicParameter>())
             {
-                // Reports whether param is the computed base of a derived parameter already in the
-                // set.
-                if (otherParam.IsDerived && otherParam.Descriptor.ComputedBaseParameterName.Equals(param.Name))
+                // Reports whether param is the computed base of a derived parameter, or the
+                // structure of a field, already in the set.
+                if ((otherParam.IsDerived && otherParam.Descriptor.ComputedBaseParameterName.Equals(param.Name))
+                    || (otherParam as StructureFieldParameter)?.Structure == param)
                 {
                     derivedParameter = otherParam;
                     return true;

@@ -443,9 +443,19 @@ namespace Obtanix.Automation
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Adding is idempotent by name, as for logic managers; the structure's fields are built on
+        /// it by AddDerivedSettingWithExistingBaseParameter.
+        /// </summary>
         public IParameter AddSetting(StructureParameterDescriptor descriptor, TextValue value)
         {
-            throw new NotImplementedException();
+            if (!_structureParameters.TryGetValue(descriptor.Name, out var p))
+            {
+                p = new StructureParameter(new StructureParameterValueCache(descriptor, value), descriptor, _parameterWriteScheduler);
+                p.ValueUpdatedTime = DateTime.Now;
+                _structureParameters.Add(p.Name, p);
+            }
+            return p;
         }
 
         public void RemoveSetting(ParameterName name)
@@ -457,15 +467,16 @@ namespace Obtanix.Automation
         }
 
         /// <summary>
-        /// The stored setting of that name, looked up in the basic, array, lookup table and logic
-        /// manager stores in turn; null when none holds it.
+        /// The stored setting of that name, looked up in the basic, array, lookup table, logic
+        /// manager and structure stores in turn; null when none holds it.
         /// </summary>
         public IParameter GetIParameter(ParameterName paramName)
         {
             return (IParameter)(_basicParameters.TryGetValue(paramName, out var basic) ? basic : null)
                 ?? (_arrayParameters.TryGetValue(paramName, out var array) ? array : null)
                 ?? (_lookupTableParameters.TryGetValue(paramName, out var table) ? (IParameter)table : null)
-                ?? (_logicManagerParameters.TryGetValue(paramName, out var logicManager) ? logicManager : null);
+                ?? (_logicManagerParameters.TryGetValue(paramName, out var logicManager) ? (IParameter)logicManager : null)
+                ?? (_structureParameters.TryGetValue(paramName, out var structure) ? structure : null);
         }
 
         public void AssociateWith(ISidDocument sidDocument)
@@ -704,7 +715,7 @@ namespace Obtanix.Automation
 
         StructureParameter IParameterDocument.GetStructureParameter(ParameterName name)
         {
-            throw new NotImplementedException();
+            return _structureParameters.TryGetValue(name, out var structure) ? structure : null;
         }
 
         public event DataAccess.ChangeStatusEventHandler Changed;
@@ -796,8 +807,9 @@ namespace Obtanix.Automation
         private Dictionary<ParameterName, IArrayParameter> _arrayParameters = new Dictionary<ParameterName, IArrayParameter>();
         private Dictionary<ParameterName, LookupTableParameter> _lookupTableParameters = new Dictionary<ParameterName, LookupTableParameter>();
         private Dictionary<ParameterName, LogicManagerParameter> _logicManagerParameters = new Dictionary<ParameterName, LogicManagerParameter>();
+        private Dictionary<ParameterName, StructureParameter> _structureParameters = new Dictionary<ParameterName, StructureParameter>();
         /// <summary>
-        /// Shared by every logic manager parameter this store creates.
+        /// Shared by every logic manager and structure parameter this store creates.
         /// </summary>
         private ParameterWriteScheduler _parameterWriteScheduler = new ParameterWriteScheduler();
         #endregion

@@ -9,7 +9,7 @@ namespace Obtanix.Automation.Tests
 {
     /// <summary>
     /// Device jobs that rest on sections of the device's SID: the account login a Servlink SID asks
-    /// for, the seed-and-key library an XCP SID names, and the logic managers of a CANopen SID.
+    /// for, the seed-and-key library an XCP SID names, and the logic managers and structures of a CANopen SID.
     /// </summary>
     public sealed class SidSectionTests : IDisposable
     {
@@ -99,6 +99,45 @@ namespace Obtanix.Automation.Tests
 
                         Assert.Equal(BitConverter.GetBytes(5u).Concat(BitConverter.GetBytes(6u)).Concat(new byte[] { 3, 2, 2, 1, 0 })
                             .Concat(new[] { 2, 1, 3 }.SelectMany(BitConverter.GetBytes)), node.GetObject(0x210001));
+                    }
+                }
+                finally
+                {
+                    adapter.Unregister();
+                }
+            }
+        }
+
+        [Fact]
+        public void ReadsAndWritesAStructureFieldOfACanOpenNode()
+        {
+            _bench.WriteSid("pump.sid", @"<?xml version=""1.0""?>
+<ServiceInterfaceDefinition Specification=""Pump Version-1"" Identifier=""5418-1234"">
+  <Structure Name=""Pump.Config"" Access=""ReadWrite"">
+    <CommunicationProperties CANopenMultiplexor=""2228225"" />
+    <DataItem Name=""Mode"" Access=""ReadWrite""><Integer Size=""8"" IsSigned=""false"" /></DataItem>
+    <DataItem Name=""Limit"" Access=""ReadWrite""><Integer Size=""16"" IsSigned=""true"" /></DataItem>
+  </Structure>
+</ServiceInterfaceDefinition>");
+            var bus = new LoopbackBus();
+            using (var node = new CanOpenNode.CanOpenNode(bus, 5, 368, 1234, "5418-1234"))
+            {
+                node.SetObject(0x220001, new byte[] { 4 }.Concat(BitConverter.GetBytes((short)-300)).ToArray(), true);
+                var adapter = LoopbackCanChannelBuilder.Register(bus, "automation");
+                node.Start();
+                try
+                {
+                    using (var network = Tasks.CreateCanNetwork("Loopback - automation", CanBaudRate.Baud_250KBit))
+                    using (var session = network.CreateCanOpenSession("", 1.5f, _bench.Folder))
+                    {
+                        // A field is written on its structure as read, so not before the structure is read.
+                        Assert.Equal(new[] { "Value for Pump.Config not available." }, session.WriteValues(new[] { "Pump.Config.Limit" }, new[] { "1200" }));
+                        var values = session.ReadValues(new[] { "Pump.Config.Mode", "Pump.Config.Limit" });
+                        Assert.Equal(new object[] { "", "", 4L, -300L }, new object[] { values[0].ErrorMessage, values[1].ErrorMessage, Convert.ToInt64(values[0].Data), Convert.ToInt64(values[1].Data) });
+
+                        // The other field keeps the value read.
+                        Assert.Equal(new[] { "" }, session.WriteValues(new[] { "Pump.Config.Limit" }, new[] { "1200" }));
+                        Assert.Equal(new byte[] { 4 }.Concat(BitConverter.GetBytes((short)1200)), node.GetObject(0x220001));
                     }
                 }
                 finally

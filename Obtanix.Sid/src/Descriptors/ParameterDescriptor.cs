@@ -111,14 +111,17 @@ namespace Obtanix.Sid.Descriptors
         public bool AllowSettingsCreationFromDefaultValues => InitialValue != null;
 
         /// <summary>
-        /// This parameter as a setting: itself when it is one, else a copy flagged as a setting.
+        /// This parameter as a setting: itself when it is one, else a copy of the same kind (a
+        /// structure field stays one) flagged as a setting.
         /// </summary>
         public ParameterDescriptor ToSettingDescriptor
         {
             get
             {
                 if (IsSetting) return this;
-                return new ParameterDescriptor(this) { IsSetting = true };
+                var setting = (ParameterDescriptor)MemberwiseClone();
+                setting.IsSetting = true;
+                return setting;
             }
         }
 
