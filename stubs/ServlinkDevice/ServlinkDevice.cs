@@ -7,7 +7,11 @@
 // its receive buffer. Functions (Function, LegacyFunction1/2) run for FunctionDuration after their invoke
 // value is written and then return to ready; while one runs, its invoke value reads busy. The SID's
 // SaveValues function (its NonVolatileProtocol) copies the settings of the group it is given (its input, or
-// its invoke value when it has none) into the device's non-volatile memory (GetSavedValue).
+// its invoke value when it has none) into the device's non-volatile memory (GetSavedValue). Programming:
+// the device holds its application in an image (ApplicationAddress, ApplicationSize) that starts with the
+// application's identifier as zero-terminated text; while it protects programming it gives a random seed
+// and takes only the key its own rule computes from it (KeyFor); it checks the count and sum of the bytes
+// it received, takes the new image's identifier as its application id and restarts (drops its links).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,7 +36,8 @@ namespace ServlinkDevice
         {
             ReadValue = 0x01, WriteValue = 0x02, ReadMultipleValues = 0x03, ReadArray = 0x04, WriteArray = 0x05,
             GetValueHandle = 0x06, ReadBytes = 0x07, GetApplicationId = 0x08, LogIn = 0x09,
-            Shutdown = 0x20, ProgrammingLogIn = 0x21
+            Shutdown = 0x20, ProgrammingLogIn = 0x21, GetProgrammingSeed = 0x22, BeginProgramming = 0x23, ProgramData = 0x24,
+            EndProgramming = 0x25
         }
 
         private enum Result : byte
@@ -69,6 +74,15 @@ namespace ServlinkDevice
         private readonly Dictionary<string, int> _requestCounts = new Dictionary<string, int>();
         private readonly Dictionary<string, string> _nonVolatileValues = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly byte[] _sidBytes;
+        private readonly byte[] _image = new byte[ApplicationSize];
+        private readonly Random _random = new Random();
+        private byte[] _seed = new byte[0];
+        private bool _isProgrammingUnlocked;
+        private bool _isProgramming;
+        private uint _receivedCount;
+        private uint _receivedSum;
+        /// <summary>Set on the thread of the connection whose EndProgramming was accepted: it restarts after the reply.</summary>
+        [ThreadStatic] private static bool _isRestartPending;
         private readonly TcpListener _listener;
         private volatile bool _isDisposed;
 
@@ -95,6 +109,10 @@ namespace ServlinkDevice
                 if (temporary != null) File.Delete(temporary);
             }
             BuildValueTable();
+            ApplicationId = Sid.Identifier.Identifier;
+            for (int i = 0; i < _image.Length; i++) _image[i] = 0xFF;
+            var id = Encoding.ASCII.GetBytes(ApplicationId + "\0");
+            Array.Copy(id, _image, id.Length);
             _listener = new TcpListener(address, port);
         }
 
@@ -136,7 +154,30 @@ namespace ServlinkDevice
         /// <summary>The level a Shutdown needs.</summary>
         public int ShutdownLevel { get; set; }
 
-        public string ProgrammingKey { get; set; } = "0000";
+        public const uint ApplicationAddress = 0x00020000;
+
+        public const int ApplicationSize = 0x10000;
+
+        /// <summary>The identifier of the application it runs (GetApplicationId): its SID's, until another application is programmed.</summary>
+        public string ApplicationId { get; private set; }
+
+        /// <summary>Programming needs the key of the seed it gave (ProgrammingLogIn).</summary>
+        public bool ProtectsProgramming { get; set; } = true;
+
+        /// <summary>The bytes of its application image.</summary>
+        public byte[] ReadApplication(uint address, int count)
+        {
+            lock (_lock)
+            {
+                return _image.Skip((int)(address - ApplicationAddress)).Take(count).ToArray();
+            }
+        }
+
+        /// <summary>This device's rule for the programming key: each seed byte rotated left by 3 bits, XOR A5, as hexadecimal digits.</summary>
+        public static string KeyFor(byte[] seed)
+        {
+            return string.Concat(seed.Select(b => ((byte)(((b << 3) | (b >> 5)) ^ 0xA5)).ToString("X2")));
+        }
 
         public bool IsShutDown { get; private set; }
 
@@ -325,6 +366,12 @@ namespace ServlinkDevice
                     if (Silent) continue;
                     var reply = Answer(payload, level);
                     Send(stream, 1, reply);
+                    if (_isRestartPending)
+                    {
+                        // Programmed: it restarts into the new application, dropping every link.
+                        _isRestartPending = false;
+                        DropConnections();
+                    }
                 }
             }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is SocketException)
@@ -501,7 +548,7 @@ namespace ServlinkDevice
                     return Result.Success;
                 }
                 case Directive.GetApplicationId:
-                    reply.WriteString(Sid.Identifier.Identifier);
+                    reply.WriteString(ApplicationId);
                     return Result.Success;
                 case Directive.LogIn:
                 {
@@ -518,7 +565,48 @@ namespace ServlinkDevice
                     IsShutDown = true;
                     return Result.Success;
                 case Directive.ProgrammingLogIn:
-                    return request.ReadString() == ProgrammingKey ? Result.Success : Result.Failed;
+                    if (_seed.Length == 0 || request.ReadString() != KeyFor(_seed)) return Result.Failed;
+                    _isProgrammingUnlocked = true;
+                    return Result.Success;
+                case Directive.GetProgrammingSeed:
+                    _seed = new byte[ProtectsProgramming ? 4 : 0];
+                    _random.NextBytes(_seed);
+                    _isProgrammingUnlocked = false;
+                    reply.WriteUInt16((ushort)_seed.Length);
+                    reply.Write(_seed);
+                    return Result.Success;
+                case Directive.BeginProgramming:
+                    if (ProtectsProgramming && !_isProgrammingUnlocked) return Result.SecurityLockout;
+                    for (int i = 0; i < _image.Length; i++) _image[i] = 0xFF;
+                    _isProgramming = true;
+                    _receivedCount = 0;
+                    _receivedSum = 0;
+                    return Result.Success;
+                case Directive.ProgramData:
+                {
+                    if (!_isProgramming) return Result.Failed;
+                    uint address = request.ReadUInt32();
+                    var data = request.ReadBytes(request.ReadUInt16());
+                    if (address < ApplicationAddress || address - ApplicationAddress + (ulong)data.Length > ApplicationSize) return Result.InvalidValue;
+                    Array.Copy(data, 0, _image, address - ApplicationAddress, data.Length);
+                    _receivedCount += (uint)data.Length;
+                    _receivedSum = unchecked(_receivedSum + (uint)data.Sum(b => b));
+                    return Result.Success;
+                }
+                case Directive.EndProgramming:
+                {
+                    if (!_isProgramming) return Result.Failed;
+                    if (request.ReadUInt32() != _receivedCount || request.ReadUInt32() != _receivedSum) return Result.InvalidValue;
+                    int end = Array.IndexOf(_image, (byte)0);
+                    var id = end > 0 ? Encoding.ASCII.GetString(_image, 0, end) : string.Empty;
+                    if (id.Length == 0 || id.Any(c => c < ' ' || c > '~')) return Result.InvalidValue; // the image holds no application
+                    _isProgramming = false;
+                    _isProgrammingUnlocked = false;
+                    _seed = new byte[0];
+                    ApplicationId = id;
+                    _isRestartPending = true;
+                    return Result.Success;
+                }
                 default:
                     return Result.NotSupported;
             }

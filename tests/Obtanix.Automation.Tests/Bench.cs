@@ -82,6 +82,36 @@ namespace Obtanix.Automation.Tests
             return slave;
         }
 
+        /// <summary>
+        /// Leads a port of the shared serial host (the stand-in's port table beside the tests, where
+        /// the activation starts it from) to a device's TCP endpoint, at the bit rate of its line,
+        /// until disposed. The port is one of the machine's serial port names, the only networks a
+        /// script asks the host for; null when the machine has none.
+        /// </summary>
+        public static IDisposable SerialHostPort(int devicePort, int bitRate)
+        {
+            string table = Path.Combine(OutputFolder, "SharedSerialHost.ports");
+            File.WriteAllText(table, SerialPortName + " 127.0.0.1 " + devicePort + " " + bitRate + "\n");
+            return new Deletion(table);
+        }
+
+        public static readonly string SerialPortName = System.IO.Ports.SerialPort.GetPortNames().FirstOrDefault();
+
+        private sealed class Deletion : IDisposable
+        {
+            private readonly string _path;
+
+            public Deletion(string path)
+            {
+                _path = path;
+            }
+
+            public void Dispose()
+            {
+                File.Delete(_path);
+            }
+        }
+
         public void Dispose()
         {
             try

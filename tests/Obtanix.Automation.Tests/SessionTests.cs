@@ -261,14 +261,22 @@ namespace Obtanix.Automation.Tests
             }
         }
 
-        [Fact]
-        public void RefusesASerialNetworkWithoutTheSharedSerialHost()
+        [SkippableFact]
+        public void ReadsAndWritesAServlinkDeviceOnAPortOfTheSharedSerialHost()
         {
-            // The shared serial host program is not available: no serial network is offered.
-            string port = System.IO.Ports.SerialPort.GetPortNames().FirstOrDefault() ?? "COM1";
-            using (var network = Tasks.CreateSerialNetwork(port, SerialBaudRate.Baud_9600))
+            Skip.If(Bench.SerialPortName == null, "The machine has no serial port name for a script to use.");
+            using (var device = new ServlinkDevice.ServlinkDevice(Path.Combine(Bench.OutputFolder, "Demo.sid.xml"), IPAddress.Loopback, 0))
             {
-                Assert.Throws<ArgumentException>(() => network.CreateServlinkSession(_bench.Folder, "", 0));
+                device.Start();
+                using (Bench.SerialHostPort(device.Port, 19200))
+                using (var network = Tasks.CreateSerialNetwork(Bench.SerialPortName, SerialBaudRate.Baud_19200))
+                using (var session = network.CreateServlinkSession(_bench.Folder, "", 0))
+                {
+                    Assert.Equal("ServlinkDemo-1", session.ApplicationIdentifier);
+                    Assert.Equal(new[] { "" }, session.WriteValues(new[] { "Engine.SpeedSetpoint" }, new[] { "1800" }));
+                    Assert.Equal("1800", device.GetValue("Engine.SpeedSetpoint"));
+                    Assert.Equal(new object[] { (short)1500 }, session.ReadValues(new[] { "Engine.Speed" }).Select(v => (object)v.Data));
+                }
             }
         }
     }

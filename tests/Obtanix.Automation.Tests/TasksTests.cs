@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Text;
@@ -100,6 +101,52 @@ namespace Obtanix.Automation.Tests
                 Assert.Equal(image, slave.Read(slave.BaseAddress, image.Length));
                 Assert.Equal(image.Length, written);
             }
+        }
+
+        [SkippableFact]
+        public void ProgramsAServlinkDeviceOnASerialPortWithTheKeyOfItsSeed()
+        {
+            Skip.If(Bench.SerialPortName == null, "The machine has no serial port name for a script to use.");
+            var image = Encoding.ASCII.GetBytes("ServlinkDemo-2\0").Concat(Enumerable.Range(0, 600).Select(i => (byte)(i * 7))).ToArray();
+            string application = _bench.PathOf("ServlinkDemo-2.scp");
+            File.WriteAllLines(application, SRecords("ServlinkDemo", ServlinkDevice.ServlinkDevice.ApplicationAddress, image));
+            var progress = new ProgressAdapter();
+            int written = 0;
+            progress.ProgressUpdated += (message, count, total) => written = count;
+
+            using (var device = new ServlinkDevice.ServlinkDevice(Path.Combine(Bench.OutputFolder, "Demo.sid.xml"), IPAddress.Loopback, 0))
+            {
+                device.Start();
+                using (Bench.SerialHostPort(device.Port, 38400))
+                {
+                    using (var network = Tasks.CreateSerialNetwork(Bench.SerialPortName, SerialBaudRate.AutoDetection))
+                    {
+                        var refused = Assert.Throws<Exception>(() => network.ProgramDeviceServlink(application, new KeyProvider(seed => "00000000"), progress));
+                        Assert.Equal("Programming login failed: The key was not accepted.", refused.Message);
+                        Assert.Equal("ServlinkDemo-1", device.ApplicationId);
+                    }
+                    using (var network = Tasks.CreateSerialNetwork(Bench.SerialPortName, SerialBaudRate.AutoDetection))
+                    {
+                        network.ProgramDeviceServlink(application, new KeyProvider(seed => ServlinkDevice.ServlinkDevice.KeyFor((byte[])seed)), progress);
+                    }
+                }
+
+                Assert.Equal("ServlinkDemo-2", device.ApplicationId);
+                Assert.Equal(image, device.ReadApplication(ServlinkDevice.ServlinkDevice.ApplicationAddress, image.Length));
+                Assert.Equal(image.Length, written);
+            }
+        }
+
+        private sealed class KeyProvider : Obtanix.DataAccess.ISecurityPasswordProvider
+        {
+            private readonly Func<object, string> _key;
+
+            public KeyProvider(Func<object, string> key)
+            {
+                _key = key;
+            }
+
+            public string GetLogInCredentials(object seed) => _key(seed);
         }
 
         [Fact]

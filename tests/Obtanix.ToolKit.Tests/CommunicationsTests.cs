@@ -212,6 +212,64 @@ namespace Obtanix.ToolKit.Tests
         }
 
         [Fact]
+        public void ProgramsTheServlinkDeviceAfterTheKeyOfItsSeedAsTheFirmwareWizardAsksForIt()
+        {
+            var device = new ServlinkDevice.ServlinkDevice(Path.Combine(OutputFolder, "Demo.sid.xml"), IPAddress.Loopback, 0);
+            _cleanUp.Add(device);
+            device.Start();
+            var image = Encoding.ASCII.GetBytes("ServlinkDemo-2\0").Concat(Enumerable.Range(0, 600).Select(i => (byte)(i * 3))).ToArray();
+            string applicationPath = Path.Combine(_sidFolder, "ServlinkDemo-2.scp");
+            File.WriteAllLines(applicationPath, SRecords("ServlinkDemo", ServlinkDevice.ServlinkDevice.ApplicationAddress, image));
+            // Chosen as the wizard's DeviceSelector chooses it: with its interface description.
+            var selected = Build(TcpNetwork(typeof(Obtanix.Servlink.Tcp.ApplicationProtocolFactory), device.Port), true);
+            Assert.Null(selected.Failure);
+
+            var written = new ConcurrentQueue<long>();
+            var keys = new List<string>();
+            var outcome = new TaskCompletionSource<string>();
+            FirmwareUpdateProcedure procedure = null;
+            _loop.Run(() =>
+            {
+                // The events answered as 009's FirmwareUpdater answers them.
+                procedure = new FirmwareUpdateProcedure(_sidFolder, () => outcome.TrySetResult("finished"),
+                    failure => outcome.TrySetResult("failed: " + failure), () => outcome.TrySetResult("cancelled"), () => false);
+                procedure.RequestForSettingsPreserve += procedure.ContinueLoadWithoutSettingsPreserve;
+                procedure.RequestForNetworkAndSession += () => procedure.ContinueLoadWithNetworkAndSession(selected.Network, selected.Session);
+                procedure.UpdateCompatibilityMismatch += () => outcome.TrySetResult("mismatch");
+                procedure.RequestForProgrammingLogin += factory =>
+                {
+                    // The wizard's SecurityLogin: the seed-key panel; a refused key may be entered again.
+                    var login = new Security.LoginTypeSwitchingViewModel(factory, null, null);
+                    var panel = (Security.SeedKeySecurityLoginViewModel)login.SecurityLoginPanelViewModel;
+                    var seed = Enumerable.Range(0, panel.Seed.Length / 2).Select(i => Convert.ToByte(panel.Seed.Substring(2 * i, 2), 16)).ToArray();
+                    panel.LogInAttemptCompleted += succeeded =>
+                    {
+                        if (succeeded)
+                        {
+                            procedure.ContinueLoadAfterSecurityLogin();
+                            return;
+                        }
+                        panel.Key = ServlinkDevice.ServlinkDevice.KeyFor(seed);
+                        keys.Add(panel.Key);
+                        panel.LogIn();
+                    };
+                    panel.Key = "00000000";
+                    keys.Add(panel.Key);
+                    panel.LogIn();
+                };
+                procedure.FirmwareWrite += written.Enqueue;
+                procedure.Start(applicationPath);
+            });
+            _cleanUp.Add(procedure);
+
+            Assert.Equal("finished", Wait(outcome.Task));
+            Assert.Equal(2, keys.Count);
+            Assert.Equal("ServlinkDemo-2", device.ApplicationId);
+            Assert.Equal(image, device.ReadApplication(ServlinkDevice.ServlinkDevice.ApplicationAddress, image.Length));
+            Assert.Equal(image.Length, written.Last());
+        }
+
+        [Fact]
         public void RefusesAFileThatIsNoApplicationAndOneForAnotherProduct()
         {
             var slave = StartXcpSlave();

@@ -1,12 +1,15 @@
 using System;
 using System.ComponentModel.Design;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Moq;
 using Obtanix.Can;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.ToolKit;
+using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKit.Licensing;
 using Obtanix.ToolKit.Mru;
 using Obtanix.ToolKit.Telemetry;
@@ -16,6 +19,8 @@ using Obtanix.ToolKitWpf;
 using Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors;
 using Obtanix.ToolKitWpf.ViewModels;
 using Xunit;
+using SharedSerialClient = Obtanix.Servlink.Serial.SharedSerialClient;
+using SharedSerialHostActivation = Obtanix.Servlink.Serial.SharedSerialHostActivation;
 using ToolKitApplication = Obtanix.ToolKitWpf.ToolKitApplication;
 
 namespace ToolKit.Tests
@@ -143,6 +148,42 @@ namespace ToolKit.Tests
             Assert.Equal(BaudRateMode.Baud_125KBit, network.CurrentBaudRate);
             Assert.Equal(new[] { withoutOptions, withOptions }, properties.ToolMRUList);
             userInteraction.Verify(ui => ui.InformUser(It.IsAny<string>(), It.IsAny<string>()), Times.Never());
+        }
+
+        [Fact]
+        public void ThePortsOfTheSharedSerialHostAreAmongTheNetworksOfTheConnectionPanel()
+        {
+            // The stand-in host's port table, beside the tests, where the activation starts it from.
+            string table = Path.Combine(Path.GetDirectoryName(new Uri(typeof(StartupTests).Assembly.CodeBase).LocalPath), "SharedSerialHost.ports");
+            File.WriteAllText(table, "COM7 127.0.0.1 666 115200\n");
+            SharedSerialClient client = null;
+            try
+            {
+                // Activated as ToolKitApplication activates it; the panel's networks made as MainViewModel makes them.
+                var activated = new TaskCompletionSource<SharedSerialClient>();
+                SharedSerialHostActivation.ActivateHostAsync(new SynchronizationContext(), c => activated.SetResult(c), () => activated.SetResult(null));
+                client = activated.Task.Result;
+                Assert.NotNull(client);
+                WpfApplicationProperties.Singleton.Load();
+                var services = new ServiceContainer();
+                services.AddService(typeof(INetworkPropertiesStore), NetworkPropertiesStore.Singleton);
+                services.AddService(typeof(SharedSerialClient), client);
+                var provider = (INetworksProvider)Activator.CreateInstance(
+                    typeof(ConnectionPanelViewModel).Assembly.GetType("Obtanix.ToolKitWpf.Utility.SerialNetworksProvider", true), client);
+                var networks = NetworkCollection.CreateNetworks(provider, services);
+
+                using (var panel = new ConnectionPanelViewModel(provider, networks, null, NetworkPropertiesStore.Singleton, services, null))
+                {
+                    Assert.Contains("COM7", panel.NetworkSelectionViewModel.Networks.Select(network => network.ToString()));
+                    panel.NetworkSelectionViewModel.SelectedNetwork = networks["COM7"];
+                    Assert.True(panel.CanConnect());
+                }
+            }
+            finally
+            {
+                client?.Close();
+                File.Delete(table);
+            }
         }
     }
 }

@@ -23,12 +23,24 @@
 //   0x09 LogIn              account name, password                          level u8
 //   0x20 Shutdown           -                                               -
 //   0x21 ProgrammingLogIn   key                                             -
+//   0x22 GetProgrammingSeed -                                               n u16, n bytes (the seed)
+//   0x23 BeginProgramming   -                                               -
+//   0x24 ProgramData        address u32, n u16, n bytes                     -
+//   0x25 EndProgramming     byte count u32, checksum u32                    -
 //
 // A value is encoded as its SID data type encodes it (IDataTypeDescriptor.WriteValueToStream), the type
 // id is the data type's Servlink type id (WriteServlinkTypeIdToStream). ReadBytes with count 0 returns the
 // data type and size only; the named value "__SID" holds the gzip'd SID XML (data type 1). The connect
 // exchange is a Connect packet each way: the client's receive and send buffer sizes, and the device's
 // receive and send buffer sizes plus 3 (u16 each), which bound every later request and reply payload.
+//
+// Programming (Programming.DeviceProgrammer): a device that protects programming gives a seed (an empty
+// one when it does not) and takes a key computed from it (ProgrammingLogIn, Failed for a wrong key);
+// BeginProgramming then erases the device's application (SecurityLockout without the key's login);
+// ProgramData writes bytes of the new application image (InvalidValue outside the device's application
+// memory, Failed before BeginProgramming); EndProgramming gives the count and the sum (modulo 2^32) of
+// the bytes written, and the device, once they match what it received (InvalidValue otherwise) and the
+// image holds an application, restarts into it after the reply, ending the link.
 using System;
 using System.Diagnostics;
 using Obtanix.DataAccess;
@@ -56,7 +68,11 @@ namespace Obtanix.Servlink.Request
             GetApplicationId = 0x08,
             LogIn = 0x09,
             Shutdown = 0x20,
-            ProgrammingLogIn = 0x21
+            ProgrammingLogIn = 0x21,
+            GetProgrammingSeed = 0x22,
+            BeginProgramming = 0x23,
+            ProgramData = 0x24,
+            EndProgramming = 0x25
         }
 
         public enum ResultCodes : byte

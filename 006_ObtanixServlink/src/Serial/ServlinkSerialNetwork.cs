@@ -8,7 +8,9 @@ namespace Obtanix.Servlink.Serial
     /// <summary>
     /// Servlink over one serial port of the shared serial host: one network per port the host
     /// offers, with the baud rate in its properties (kept in the store under the port's name).
-    /// Connecting needs the host's port, so it fails once the host has closed.
+    /// Connecting builds a session to the one device on the port (see Serial.ConnectionBuilder),
+    /// with the same session, requests and parameters as Servlink over TCP. It fails once the host
+    /// has closed.
     /// </summary>
     public class ServlinkSerialNetwork : NetworkBase
     {
@@ -36,9 +38,10 @@ namespace Obtanix.Servlink.Serial
         private readonly string _portName;
         private readonly SharedSerialClient _client;
         private readonly NetworkProperties _properties;
+        private readonly Tcp.ApplicationProtocolFactory _protocol = new Tcp.ApplicationProtocolFactory();
 
         private ServlinkSerialNetwork(INetworkPropertiesStore propertiesStore, SharedSerialClient client, string portName)
-            : base(new NullParameterDocumentBuilder(), propertiesStore)
+            : base(new ParameterDocumentBuilder(), propertiesStore)
         {
             _client = client;
             _portName = portName;
@@ -57,14 +60,30 @@ namespace Obtanix.Servlink.Serial
 
         public override INetworkProperties Properties => _properties;
 
-        public override IApplicationProtocolFactory ApplicationProtocolFactory => null;
+        public override IApplicationProtocolFactory ApplicationProtocolFactory => _protocol;
 
         public override bool CanConnect => !_client.IsClosed;
 
         public override void Connect(bool interfaceDescriptionRequired, Action<string> connectFailed)
         {
-            SynchronizationContextProvider.Singleton.Context.Post(state => connectFailed?.Invoke(
-                _portName + ": " + SharedSerialHostActivation.HostUnavailableMessage), null);
+            var context = SynchronizationContextProvider.Singleton.Context;
+            if (_client.IsClosed)
+            {
+                context.Post(state => connectFailed?.Invoke(_portName + ": " + SharedSerialHostActivation.HostUnavailableMessage), null);
+                return;
+            }
+            if (ContainsSession(_portName))
+            {
+                return;
+            }
+            var connectionBuilder = new ConnectionBuilder(_client, _portName, () => _properties.BaudRateMode,
+                port => context.Post(state => connectFailed?.Invoke(port), null), context);
+            AddSession(new Session(connectionBuilder, interfaceDescriptionRequired, context));
+        }
+
+        public override IParameterPollingGroup CreatePollingGroup()
+        {
+            return _protocol.CreatePollingGroup();
         }
 
         public override string ToString()
@@ -72,11 +91,11 @@ namespace Obtanix.Servlink.Serial
             return _portName;
         }
 
-        private sealed class NullParameterDocumentBuilder : IParameterDocumentBuilder
+        private sealed class ParameterDocumentBuilder : IParameterDocumentBuilder
         {
             public IParameterDocument CreateParameterDocument(DataAccess.ISession session, ToolDeviceToSidSpecificationsMap toolDeviceToSpecificationsMap)
             {
-                return new ParameterDocument(toolDeviceToSpecificationsMap, session, new DataAccess.NullParameterBuilder(), null, new ChangeStatus());
+                return new ParameterDocument(toolDeviceToSpecificationsMap, session, new Servlink.ParameterBuilder(), null, new ChangeStatus());
             }
         }
     }

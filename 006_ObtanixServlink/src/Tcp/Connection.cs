@@ -38,10 +38,15 @@ namespace Obtanix.Servlink.Tcp
         private int _transportErrorCounter;
 
         public Connection(Socket socket, int slaveReceiveBufferSize, int slaveSendBufferSize, string ipAddress, SynchronizationContext synchronizingObject)
+            : this(new NetworkStream(socket, true), slaveReceiveBufferSize, slaveSendBufferSize, ipAddress, synchronizingObject)
+        {
+        }
+
+        /// <summary>Over a stream of the device's bytes (a serial port's, see Serial.ConnectionBuilder); it owns the stream.</summary>
+        public Connection(Stream networkStream, int slaveReceiveBufferSize, int slaveSendBufferSize, string ipAddress, SynchronizationContext synchronizingObject)
         {
             IpAddress = ipAddress;
 
-            var networkStream = new NetworkStream(socket, true);
             _input = networkStream;
             // Writes are buffered up to the device's receive size, but reads use the raw network
             // stream directly.
@@ -95,6 +100,11 @@ namespace Obtanix.Servlink.Tcp
 
         public static Connection CreateConnection(Socket socket, DataStream connectReply, string ipAddress, SynchronizationContext synchronizingObject)
         {
+            return CreateConnection(new NetworkStream(socket, true), connectReply, ipAddress, synchronizingObject);
+        }
+
+        public static Connection CreateConnection(Stream stream, DataStream connectReply, string ipAddress, SynchronizationContext synchronizingObject)
+        {
             if (connectReply.Length != 4)
             {
                 System.Diagnostics.Trace.WriteLine("Connect Reply has wrong length", "Servlink");
@@ -105,7 +115,7 @@ namespace Obtanix.Servlink.Tcp
             // clamped to 0.
             var slaveReceiveBufferSize = Math.Max(0, connectReply.ReadUInt16() - 3);
             var slaveSendBufferSize = Math.Max(0, connectReply.ReadUInt16() - 3);
-            return new Connection(socket, slaveReceiveBufferSize, slaveSendBufferSize, ipAddress, synchronizingObject);
+            return new Connection(stream, slaveReceiveBufferSize, slaveSendBufferSize, ipAddress, synchronizingObject);
         }
 
         public string IpAddress { get; }

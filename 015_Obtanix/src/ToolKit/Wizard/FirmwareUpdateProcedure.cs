@@ -4,7 +4,7 @@ using System.IO;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
 using Obtanix.Sid;
-using XcpProgrammingLogin = Obtanix.Xcp.ProgrammingSecurityLoginOperationFactory;
+using ServlinkSession = Obtanix.Servlink.ISession;
 using XcpSession = Obtanix.Xcp.Session;
 
 namespace Obtanix.ToolKit.Wizard
@@ -23,8 +23,9 @@ namespace Obtanix.ToolKit.Wizard
     /// waited for until it is back (its SID request answered through RequestForSidDocument); one
     /// connected without interface description ends with the restart. Then finished; a failure
     /// goes to failed, a user cancel to cancelled, and nothing is reported after either.
-    /// Programming is offered by the XCP protocol; a device of another protocol counts as
-    /// incompatible. Settings preserved across the load: see FirmwareUpdateProcedure.Settings.cs.
+    /// Programming is offered by the XCP and Servlink protocols (IApplicationLoader); a device of
+    /// another protocol counts as incompatible. A Servlink device restarts by itself once
+    /// programmed. Settings preserved across the load: see FirmwareUpdateProcedure.Settings.cs.
     /// </summary>
     public partial class FirmwareUpdateProcedure : IDisposable
     {
@@ -52,8 +53,8 @@ namespace Obtanix.ToolKit.Wizard
         private ApplicationFile _application;
         private INetwork _network;
         private ISession _session;
-        private XcpApplicationLoader _loader;
-        private XcpProgrammingLogin _programmingLogin;
+        private IApplicationLoader _loader;
+        private IProgrammingSecurityLoginOperationFactory _programmingLogin;
         private ISession _sidRequestSession;
         private bool _communicationsSuspended;
 
@@ -229,9 +230,10 @@ namespace Obtanix.ToolKit.Wizard
                 return;
             }
 
-            var xcpSession = session as XcpSession;
             _loader?.Dispose();
-            _loader = xcpSession == null ? null : new XcpApplicationLoader(xcpSession);
+            _loader = session is XcpSession xcpSession ? new XcpApplicationLoader(xcpSession)
+                : session is ServlinkSession servlinkSession ? new ServlinkApplicationLoader(servlinkSession)
+                : (IApplicationLoader)null;
             if (_loader == null || !_loader.SupportsProgramming)
             {
                 Incompatible(_loader == null
@@ -379,8 +381,8 @@ namespace Obtanix.ToolKit.Wizard
                 return;
             }
             _state = State.WaitForProgrammingLogin;
-            _programmingLogin?.Dispose();
-            _programmingLogin = new XcpProgrammingLogin(_session);
+            (_programmingLogin as IDisposable)?.Dispose();
+            _programmingLogin = _loader.CreateProgrammingLogin();
             if (RequestForProgrammingLogin != null)
             {
                 RequestForProgrammingLogin(_programmingLogin);
@@ -421,7 +423,7 @@ namespace Obtanix.ToolKit.Wizard
             {
                 return;
             }
-            _session.Reset(result =>
+            _loader.Restart(result =>
             {
                 if (_state != State.Restarting)
                 {
@@ -575,7 +577,7 @@ namespace Obtanix.ToolKit.Wizard
             StopListening();
             _loader?.Dispose();
             _loader = null;
-            _programmingLogin?.Dispose();
+            (_programmingLogin as IDisposable)?.Dispose();
             _programmingLogin = null;
             if (_communicationsSuspended)
             {

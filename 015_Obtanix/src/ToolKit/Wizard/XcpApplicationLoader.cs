@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using Obtanix.DataAccess;
+using Obtanix.DataAccess.Security;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using XcpCommand = Obtanix.Xcp.Command;
@@ -12,10 +14,10 @@ namespace Obtanix.ToolKit.Wizard
     /// The XCP operations an application load runs on a session: the slave's identification
     /// (GET_ID, text), whether it protects programming (GET_STATUS), and the programming itself:
     /// PROGRAM_START at the image's first address, then each segment written in pieces (SET_MTA
-    /// with DOWNLOAD / DOWNLOAD_NEXT) with the bytes written so far reported after each piece.
-    /// Disposing aborts the operation under way.
+    /// with DOWNLOAD / DOWNLOAD_NEXT) with the bytes written so far reported after each piece,
+    /// and the session's reset to restart it. Disposing aborts the operation under way.
     /// </summary>
-    internal sealed class XcpApplicationLoader : IDisposable
+    internal sealed class XcpApplicationLoader : IApplicationLoader
     {
         /// <summary>The bytes written by one operation, between two progress reports.</summary>
         private const int PieceSize = 256;
@@ -48,6 +50,16 @@ namespace Obtanix.ToolKit.Wizard
             Execute(new XcpOperation.SingleCommandOperation(getStatus, operation =>
                 Finish(operation, () => read(getStatus.CurrentResourceProtection.HasFlag(XcpCommand.CurrentResourceProtection.Pgm)), failed,
                     "The device did not report its status.")), failed);
+        }
+
+        public IProgrammingSecurityLoginOperationFactory CreateProgrammingLogin()
+        {
+            return new Xcp.ProgrammingSecurityLoginOperationFactory(_session);
+        }
+
+        public void Restart(Action<SessionRequestResult> restarted)
+        {
+            _session.Reset(restarted);
         }
 
         /// <summary>Writes the application's segments; written gets the number of bytes written so far.</summary>
