@@ -99,7 +99,11 @@ namespace Obtanix.Settings
                 case IBasicParameter basic when IsField(basic):
                     return File.AddDerivedSettingWithExistingBaseParameter(basic.Descriptor) != null;
                 case IBasicOrArrayParameter basic:
-                    return File.AddSetting(basic.Descriptor, basic.TextValue, null) != null;
+                    // A file made from the SID's defaults holds the setting already: it takes the value read.
+                    var held = File.AddSetting(basic.Descriptor, basic.TextValue, null);
+                    (held as IBasicParameter)?.WriteValue(basic.TextValue, null, null);
+                    (held as IArrayParameter)?.WriteValues(0, basic.TextValue.Elements, null, null);
+                    return held != null;
                 case LookupTableParameter table:
                     return File.AddSetting(table.Descriptor, table.OutputArray.TextValue, table.IndexArrays.Select(array => array.TextValue).ToList()) != null;
                 case ILogicManagerParameter logicManager:

@@ -40,6 +40,7 @@ namespace Obtanix.ToolKitWpf
         /// </summary>
         private ServiceContainer _serviceContainer = new ServiceContainer(Obtanix.ToolKit.ToolKitApplication.Singleton);
         private ILicenseProvider _license;
+        private ToolKitApi.ToolKitApi _toolKitApi;
         #endregion
 
         #region Constructor
@@ -163,6 +164,9 @@ namespace Obtanix.ToolKitWpf
             MainViewModel = vMBuilder.GetMainViewModel(this, ProductName, FileManagementService, startupArgs.Length == 1 ? startupArgs[0] : null);
             // The device wizards (settings load, application load) run over the main window.
             AddService(typeof(ISettingsActionProvider), new Wizard.WizardActions(this, MainViewModel.StatusBarViewModel, _telemetry));
+            // Outside programs use ToolKit through the ToolKit API, on the named pipe "ToolKit".
+            _toolKitApi = new ToolKitApi.ToolKitApi(MainViewModel.PagesViewModel, this, userInteraction, SynchronizationContextProvider.Singleton.Context);
+            AddService(typeof(ToolKitApi.ToolKitApi), _toolKitApi);
 
             // Activation completes later through one of the two callbacks, and both use
             // MainViewModel, so it must be assigned first. Until then no SharedSerialClient is
@@ -191,6 +195,7 @@ namespace Obtanix.ToolKitWpf
 
         public void Close()
         {
+            _toolKitApi.Dispose();
             _telemetry.Dispose();
             Trace.Flush();
             Trace.Close();

@@ -20,6 +20,11 @@ using ToolKitApplication = Obtanix.ToolKitWpf.ToolKitApplication;
 
 namespace ToolKit.Tests
 {
+    [CollectionDefinition(UserFolder.Collection)]
+    public sealed class UserFolderCollection : ICollectionFixture<UserFolder>
+    {
+    }
+
     /// <summary>
     /// The user's folder of the run: the application keeps its properties under the user's
     /// application data, which Mono takes from XDG_CONFIG_HOME; set before the application's
@@ -27,6 +32,11 @@ namespace ToolKit.Tests
     /// </summary>
     public sealed class UserFolder : IDisposable
     {
+        /// <summary>
+        /// The application reads the folder once: the tests that use it share one.
+        /// </summary>
+        public const string Collection = "User folder";
+
         public UserFolder()
         {
             Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "toolkit-wpf-" + Guid.NewGuid().ToString("N"));
@@ -47,7 +57,8 @@ namespace ToolKit.Tests
     /// and the options a tool opened through the file management service brings (the window,
     /// ToolKitApplication and the main view model need PresentationFramework, which Mono lacks).
     /// </summary>
-    public class StartupTests : IClassFixture<UserFolder>
+    [Collection(UserFolder.Collection)]
+    public class StartupTests
     {
         private readonly UserFolder _user;
 

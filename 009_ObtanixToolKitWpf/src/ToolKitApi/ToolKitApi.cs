@@ -92,6 +92,8 @@ namespace Obtanix.ToolKitWpf.ToolKitApi
             {
                 _network.DeviceCreated += DeviceCreated;
                 _network.Disconnected += NetworkDisconnected;
+                // The device the quick tool was made from was created before it opened.
+                foreach (var device in _network.Devices) DeviceCreated(device);
             }
             _pageViewModel = pageViewModel;
             if (_connectToTcpIpCommand != null)
@@ -240,6 +242,13 @@ namespace Obtanix.ToolKitWpf.ToolKitApi
 
         private void DeviceCreated(Device device)
         {
+            // A device comes with its session, before the session has its SID: its descriptors are
+            // taken once its parameter document is available.
+            if (device.SidDocument == null)
+            {
+                device.ParameterDocumentAvailable += document => DeviceCreated(device);
+                return;
+            }
             // The descriptor tables from all four SID sections are merged into one map keyed by
             // parameter name. Add throws if two sections hold the same name, so each name must be
             // unique across sections.

@@ -118,6 +118,12 @@ namespace Obtanix.ToolKitWpf.ViewModels
         /// </summary>
         public event Action ToolOpeningFailed;
 
+        /// <summary>
+        /// The ToolKit API asked for a quick tool of the device it connects to (no tool is open):
+        /// the device is connected, and NewQuickTool(sidDocument) makes the quick tool of its SID.
+        /// </summary>
+        public event Action QuickToolDeviceConnectionRequested;
+
         public MruMenuViewModel<ToolFileMruItem> ToolMruViewModel { get; }
 
         public MruMenuViewModel<SettingsFileMruItem> SettingsMruViewModel { get; }
@@ -295,21 +301,44 @@ namespace Obtanix.ToolKitWpf.ViewModels
 
         /// <summary>
         /// Closes the open tool (asking to save it) and creates a quick tool for a SID the user
-        /// selects.
+        /// selects; asked for by the ToolKit API, for the SID of the device it connects to.
         /// </summary>
         public void NewQuickTool()
         {
-            CreateNewTool(true, "Select the Service Interface Definition (SID) Specification to associate with the quick tool.");
-        }
-
-        private void CreateNewTool(bool isQuickTool, string message)
-        {
-            if (!CloseTool(true))
+            if (ExternalApi != null && ExternalApi.IsQuickToolRequestOriginatedFrom)
             {
+                if (CloseTool(true) && QuickToolDeviceConnectionRequested != null)
+                {
+                    QuickToolDeviceConnectionRequested();
+                }
+                else
+                {
+                    ExternalApi.QuickToolOpeningFailed();
+                }
+
                 return;
             }
 
-            ISidDocument sidDocument = SelectSidDocument(message);
+            CreateNewTool(true, "Select the Service Interface Definition (SID) Specification to associate with the quick tool.");
+        }
+
+        /// <summary>
+        /// Closes the open tool (asking to save it) and creates a quick tool for the SID.
+        /// </summary>
+        public void NewQuickTool(ISidDocument sidDocument)
+        {
+            CreateNewTool(true, null, sidDocument);
+        }
+
+        private void CreateNewTool(bool isQuickTool, string message, ISidDocument sidDocument = null)
+        {
+            if (!CloseTool(true))
+            {
+                QuickToolOpeningFailed(isQuickTool);
+                return;
+            }
+
+            sidDocument = sidDocument ?? SelectSidDocument(message);
             if (sidDocument == null)
             {
                 return;
@@ -329,6 +358,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 Trace.WriteLine(string.Format("Unable to create tool: {0}", exception));
                 ToolDocument = null;
                 ToolOpeningFailed?.Invoke();
+                QuickToolOpeningFailed(isQuickTool);
                 _userInteraction.InformUser(_productName, "Unable to create tool: " + exception.Message);
                 return;
             }
@@ -564,7 +594,25 @@ namespace Obtanix.ToolKitWpf.ViewModels
             _telemetry.ToolClosed(toolDocument);
             _toolDocumentClosedAction(toolDocument);
             ToolDocumentClosed?.Invoke(toolDocument);
+            if (toolDocument.IsQuickTool)
+            {
+                ExternalApi?.QuickToolClosed();
+            }
+
             return true;
+        }
+
+        /// <summary>
+        /// The ToolKit API, which outside programs use; null when the application has none.
+        /// </summary>
+        private ToolKitApi.ToolKitApi ExternalApi => (ToolKitApi.ToolKitApi)_serviceContainer.GetService(typeof(ToolKitApi.ToolKitApi));
+
+        private void QuickToolOpeningFailed(bool isQuickTool)
+        {
+            if (isQuickTool && ExternalApi != null && ExternalApi.IsQuickToolRequestOriginatedFrom)
+            {
+                ExternalApi.QuickToolOpeningFailed();
+            }
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Obtanix.DataAccess;
 using Obtanix.Servlink.Serial;
 using Obtanix.Sid;
+using Obtanix.Tcp;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKitWpf.Utility;
 
@@ -138,8 +139,58 @@ namespace Obtanix.ToolKitWpf.ViewModels
             }
         }
 
+        /// <summary>
+        /// The ToolKit API asked for a quick tool of the Servlink device at an address: the TCP/IP
+        /// network connects to it with what the request brings, and the quick tool is made from
+        /// the device's SID once the device has connected.
+        /// </summary>
+        private void QuickToolDeviceConnectionRequested()
+        {
+            var network = Networks[TcpNetwork.NetworkName];
+            var properties = (NetworkProperties)network.Properties;
+            properties.SelectedProtocol = properties.Protocols.OfType<Servlink.Tcp.ApplicationProtocolFactory>().First();
+            ExternalApi.SetupConnectionHandling(network, _toolController);
+            DeviceConnectionRequested(network);
+            if (!ReferenceEquals(network, _network))
+            {
+                ExternalApi.QuickToolOpeningFailed();
+            }
+        }
+
+        /// <summary>
+        /// While the ToolKit API waits for its quick tool, a device that cannot be connected fails it.
+        /// </summary>
+        private void FailRequestedQuickTool()
+        {
+            if (ExternalApi != null && ExternalApi.IsQuickToolRequestOriginatedFrom)
+            {
+                ExternalApi.QuickToolOpeningFailed();
+                Disconnect();
+            }
+        }
+
+        private void OpenRequestedQuickTool(Device device)
+        {
+            if (ToolOpen || ExternalApi == null || !ExternalApi.IsQuickToolRequestOriginatedFrom)
+            {
+                return;
+            }
+
+            if (device.Session.SupportsSecurityLogIn)
+            {
+                _toolController.SecurityCredentialsProvider?.Invoke(device);
+            }
+
+            _fileManagementService.NewQuickTool(device.SidDocument);
+            if (!IsQuickToolOpen)
+            {
+                Disconnect();
+            }
+        }
+
         private void ConnectFailed(string deviceId)
         {
+            FailRequestedQuickTool();
             SynchronizationContextProvider.Singleton.Context.Post(state =>
                 _userInteraction.DisplayError(_productName, string.Format("Failed to connect to {0}. View the Diagnostics Log for more information.", deviceId)), null);
         }
@@ -164,6 +215,10 @@ namespace Obtanix.ToolKitWpf.ViewModels
             var device = _network?.Devices.FirstOrDefault(candidate => ReferenceEquals(candidate.ParameterDocument, parameterDocument));
             var parameterDescriptors = parameterDocument.SidDocument.ParameterDescriptors.Values.OfType<IParameterDescriptor>().ToList();
             SideTabViewModel.SetParameterDescriptors(device?.DeviceName, parameterDescriptors, parameterDocument as IDescriptorProvider);
+            if (device != null)
+            {
+                SynchronizationContextProvider.Singleton.Context.Post(state => OpenRequestedQuickTool(device), null);
+            }
         }
 
         private void NetworkDisconnected(INetwork network)

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
 using Obtanix.Sid;
+using Obtanix.ToolKit;
 using Obtanix.ToolKitWpf.Utility;
 
 namespace Obtanix.ToolKitWpf.ViewModels
@@ -14,6 +15,11 @@ namespace Obtanix.ToolKitWpf.ViewModels
     /// </summary>
     public partial class MainViewModel
     {
+        /// <summary>
+        /// What the ToolKit API hands the connection it asked for, consulted before the user is asked.
+        /// </summary>
+        private readonly ToolController _toolController = new ToolController();
+
         private void SessionCreated(ISession session)
         {
             session.SidRequested += SessionSidRequested;
@@ -43,7 +49,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 ISidDocument sidDocument = null;
                 try
                 {
-                    sidDocument = sidProvider?.GetSidDocument(session.ApplicationId);
+                    sidDocument = _toolController.SidProvider?.GetSidDocument(session.ApplicationId) ?? sidProvider?.GetSidDocument(session.ApplicationId);
                 }
                 catch (FormatException e)
                 {
@@ -75,18 +81,34 @@ namespace Obtanix.ToolKitWpf.ViewModels
 
         private void SidFailed(ISession session, string failure)
         {
+            FailRequestedQuickTool();
             SynchronizationContextProvider.Singleton.Context.Post(state =>
                 _userInteraction.DisplayError(_productName, "The device " + session.DeviceNetworkId + " cannot be connected: " + failure + "."), null);
         }
 
         private void SessionCredentialsRequested(ISession session, Action<AccountBasedSecurityCredentials> credentialsSupplied)
         {
+            var credentials = _toolController.AccountSecurityCredentialsProvider?.Invoke(session);
+            if (credentials != null)
+            {
+                credentialsSupplied(credentials);
+                return;
+            }
+
             SynchronizationContextProvider.Singleton.Context.Post(state =>
                 credentialsSupplied(((WpfUserInteraction)_userInteraction).PromptForSecurityCredentials(session.Identifier)), null);
         }
 
         private void SessionFingerPrintConfirmationRequested(ISession session, FingerPrint fingerPrint, Action<FingerPrint> fingerPrintConfirmed)
         {
+            // The provider hands back the fingerprint it was given when it has none of its own.
+            var provided = _toolController.FingerprintConfirmationProvider?.Invoke(fingerPrint);
+            if (provided != null && !ReferenceEquals(provided, fingerPrint))
+            {
+                fingerPrintConfirmed(provided);
+                return;
+            }
+
             SynchronizationContextProvider.Singleton.Context.Post(state =>
                 fingerPrintConfirmed(((WpfUserInteraction)_userInteraction).PromptForFingerPrintConfirmation(fingerPrint)), null);
         }

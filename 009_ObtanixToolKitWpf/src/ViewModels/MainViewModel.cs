@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Windows.Input;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit;
@@ -93,6 +94,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
             _fileManagementService.NewToolDocumentOpened += NewToolDocumentOpened;
             _fileManagementService.ToolDocumentClosing += ToolDocumentClosing;
             _fileManagementService.ToolDocumentClosed += ToolDocumentClosed;
+            _fileManagementService.QuickToolDeviceConnectionRequested += QuickToolDeviceConnectionRequested;
 
             // The ribbon and the bar below it: the tool files and their recently used lists, the
             // page history, connecting, design mode, trend chart configurations and help.
@@ -402,7 +404,22 @@ namespace Obtanix.ToolKitWpf.ViewModels
             // The side tabs are offered while a tool is open.
             SideTabViewModel.ShowTabs = true;
             ToolOpen = true;
+            if (toolDocument.IsQuickTool)
+            {
+                // The device a quick tool of the ToolKit API was made for is connected already.
+                foreach (var device in _network?.Devices.Where(device => device.ParameterDocument != null) ?? Enumerable.Empty<Device>())
+                {
+                    _pageViewModel.ParameterDocumentUserRegistry.ParametersAvailable(device.ParameterDocument);
+                }
+
+                ExternalApi?.QuickToolOpened(_network, (QuickToolPageViewModel)_pageViewModel);
+            }
         }
+
+        /// <summary>
+        /// The ToolKit API, which outside programs use; null when the application has none.
+        /// </summary>
+        private ToolKitApi.ToolKitApi ExternalApi => (ToolKitApi.ToolKitApi)GetService(typeof(ToolKitApi.ToolKitApi));
 
         /// <summary>
         /// The tool is still open: design mode ends and the page view goes while the tool they
@@ -502,6 +519,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
             _fileManagementService.NewToolDocumentOpened -= NewToolDocumentOpened;
             _fileManagementService.ToolDocumentClosing -= ToolDocumentClosing;
             _fileManagementService.ToolDocumentClosed -= ToolDocumentClosed;
+            _fileManagementService.QuickToolDeviceConnectionRequested -= QuickToolDeviceConnectionRequested;
             GoToRunMode();
             ConfiguringCommunications = false;
             DisposeRibbon();
