@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Obtanix.DataAccess;
 using Obtanix.Servlink.Serial;
 using Obtanix.Sid;
+using Obtanix.Tcp;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKit.SaveValues;
@@ -193,8 +194,58 @@ namespace Obtanix.ToolKitWpf.ViewModels
             }
         }
 
+        /// <summary>
+        /// The ToolKit API asked for a quick tool of the Servlink device at an address: the TCP/IP
+        /// network connects to it with what the request brings, and the quick tool is made from
+        /// the device's SID once the device has connected.
+        /// </summary>
+        private void QuickToolDeviceConnectionRequested()
+        {
+            var network = Networks[TcpNetwork.NetworkName];
+            var properties = (NetworkProperties)network.Properties;
+            properties.SelectedProtocol = properties.Protocols.OfType<Servlink.Tcp.ApplicationProtocolFactory>().First();
+            ExternalApi.SetupConnectionHandling(network, _toolController);
+            DeviceConnectionRequested(network);
+            if (!ReferenceEquals(network, _network))
+            {
+                ExternalApi.QuickToolOpeningFailed();
+            }
+        }
+
+        /// <summary>
+        /// While the ToolKit API waits for its quick tool, a device that cannot be connected fails it.
+        /// </summary>
+        private void FailRequestedQuickTool()
+        {
+            if (ExternalApi != null && ExternalApi.IsQuickToolRequestOriginatedFrom)
+            {
+                ExternalApi.QuickToolOpeningFailed();
+                Disconnect();
+            }
+        }
+
+        private void OpenRequestedQuickTool(Device device)
+        {
+            if (ToolOpen || ExternalApi == null || !ExternalApi.IsQuickToolRequestOriginatedFrom)
+            {
+                return;
+            }
+
+            if (device.Session.SupportsSecurityLogIn)
+            {
+                _toolController.SecurityCredentialsProvider?.Invoke(device);
+            }
+
+            _fileManagementService.NewQuickTool(device.SidDocument);
+            if (!IsQuickToolOpen)
+            {
+                Disconnect();
+            }
+        }
+
         private void ConnectFailed(string deviceId)
         {
+            FailRequestedQuickTool();
             SynchronizationContextProvider.Singleton.Context.Post(state =>
                 _userInteraction.DisplayError(_productName, string.Format("Failed to connect to {0}. View the Diagnostics Log for more information.", deviceId)), null);
         }
@@ -213,8 +264,8 @@ namespace Obtanix.ToolKitWpf.ViewModels
 
         /// <summary>
         /// The parameters of the device that connected are offered in the side panel; the device
-        /// is bound to the tool's device of the view shown, and a device with security the user is
-        /// not logged in to asks for a login.
+        /// is bound to the tool's device of the view shown; a quick tool the ToolKit API asked for is
+        /// made from it, else a device with security the user is not logged in to asks for a login.
         /// </summary>
         private void ParameterDocumentAvailable(IParameterDocument parameterDocument)
         {
@@ -228,7 +279,12 @@ namespace Obtanix.ToolKitWpf.ViewModels
 
             _bindingCache.OnlineView = _fileManagementService.ToolDocument?.CurrentOnlineView;
             _bindingCache.RestoreBindings(new[] { device.Session });
-            if (device.Session.SupportsSecurityLogIn && !device.Session.Security.IsLoggedInWithCredentials)
+            if (ExternalApi != null && ExternalApi.IsQuickToolRequestOriginatedFrom)
+            {
+                // A quick tool the ToolKit API asked for logs in with the request's credentials.
+                SynchronizationContextProvider.Singleton.Context.Post(state => OpenRequestedQuickTool(device), null);
+            }
+            else if (device.Session.SupportsSecurityLogIn && !device.Session.Security.IsLoggedInWithCredentials)
             {
                 ((WpfUserInteraction)_userInteraction).PromptForSecurityCredentials(device, SynchronizationContextProvider.Singleton.Context);
             }
