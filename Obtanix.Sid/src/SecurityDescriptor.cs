@@ -14,6 +14,9 @@ namespace Obtanix.Sid
             Account,
             DigitalAuthentication,
             RemoteLogin,
+            // The names ToolKitApi uses for the same two types.
+            PasswordBased = Password,
+            AccountBased = Account,
         }
 
         public SecurityDescriptor(AuthenticationTypes servlinkAuthenticationType, IDictionary<int, string> securityLevels)

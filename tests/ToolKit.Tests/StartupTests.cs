@@ -253,7 +253,7 @@ namespace ToolKit.Tests
             // New Tool needs a developer licence, which this machine has not: it begins behind that check.
             files.NewTool();
             Assert.True(files.ToolDocument.IsQuickTool);
-            typeof(FileManagementService).GetMethod("CreateNewTool", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(files, new object[] { false, "" });
+            typeof(FileManagementService).GetMethod("CreateNewTool", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(files, new object[] { false, "", null });
             Assert.False(files.ToolDocument.IsQuickTool);
             Assert.Equal("Fan control", files.ToolDocument.ToolProperties.ToolName.ToString());
             userInteraction.Verify(ui => ui.InformUser(It.IsAny<string>(), It.IsAny<string>()), Times.Never());

@@ -24,6 +24,10 @@ using SciChart.Charting.Common.Extensions;
 
 namespace Obtanix.ToolKitWpf.ToolKitApi
 {
+    // Inside the namespace, so that they win over the namespace Obtanix.ToolKitWpf.Connection.
+    using Connection = Obtanix.Servlink.Tcp.Connection;
+    using ISession = Obtanix.DataAccess.ISession;
+
     // The user facing class used by external programs to use ToolKit.
     internal class ToolKitApi : IDisposable
     {
@@ -200,7 +204,7 @@ namespace Obtanix.ToolKitWpf.ToolKitApi
             // ReSharper disable once PossibleNullReferenceException
             if (_network.OwnsSession(device.Session))
             {
-                if (device.Session.Security.AuthenticationType == SecurityDescriptor.AuthenticationTypes.Account)
+                if (device.Session.Security.AuthenticationType == SecurityDescriptor.AuthenticationTypes.AccountBased)
                 {
                     var operation = new AccountBasedSecurityLoginOperation(device.Session, new AccountBasedSecurityCredentials(_connectToTcpIpCommand.UserName, _connectToTcpIpCommand.Password));
                     // The success and failure callbacks are empty. The result of the login is not
@@ -208,7 +212,7 @@ namespace Obtanix.ToolKitWpf.ToolKitApi
                     device.Security.LogIn(operation, () => { }, _ => { });
                     return true;
                 }
-                if (device.Session.Security.AuthenticationType == SecurityDescriptor.AuthenticationTypes.Password)
+                if (device.Session.Security.AuthenticationType == SecurityDescriptor.AuthenticationTypes.PasswordBased)
                 {
                     var operation = ((IPasswordLevelSecurityLoginOperationFactory)device.Session.Security).CreateLoginOperation();
                     // If several security levels share the requested name, the last one wins. If
@@ -230,7 +234,7 @@ namespace Obtanix.ToolKitWpf.ToolKitApi
             return false;
         }
 
-        private AccountBasedSecurityCredentials ProvideAccountBasedSecurityCredentials(DataAccess.ISession session)
+        private AccountBasedSecurityCredentials ProvideAccountBasedSecurityCredentials(ISession session)
         {
             // ReSharper disable once PossibleNullReferenceException
             if (_network.OwnsSession(session))
@@ -283,7 +287,7 @@ namespace Obtanix.ToolKitWpf.ToolKitApi
                     // ReSharper disable PossibleNullReferenceException (Won't be null)
                     isConnectedToTcpIpCommand.IsConnected = _network != null && _network.Devices.Count() > 0 && _network.Devices[0].Session != null
                         && _network.Devices[0].Session is Session session && session.IsConnected
-                        && session.Connection is Servlink.Tcp.Connection connection && connection.IpAddress.Equals(isConnectedToTcpIpCommand.IpAddress);
+                        && session.Connection is Connection connection && connection.IpAddress.Equals(isConnectedToTcpIpCommand.IpAddress);
                     // ReSharper restore PossibleNullReferenceException
                     isConnectedToTcpIpCommand.Result = ResultCode.Success;
                 }
