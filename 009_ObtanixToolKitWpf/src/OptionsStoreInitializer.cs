@@ -51,11 +51,11 @@ namespace Obtanix.ToolKitWpf
 
         private void ResetToolOptionsLoadStatus()
         {
-            UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.NotInitialized;
+            UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.NotLoaded;
 
             if (_isDeveloperLicenseAuthorized)
             {
-                DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.NotInitialized;
+                DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.NotLoaded;
             }
         }
 
@@ -68,7 +68,7 @@ namespace Obtanix.ToolKitWpf
                 if (UserOptionsStore.Singleton.OptionFileExists(filePathAndName))
                 {
                     UserOptionsStore.Singleton.LoadOptionsFromFile(filePathAndName);
-                    UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.InitializedFromOptionFile;
+                    UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.Loaded;
                 }
                 else
                 {
@@ -90,7 +90,7 @@ namespace Obtanix.ToolKitWpf
                 if (DeveloperOptionsStore.Singleton.OptionFileExists(filePathAndName))
                 {
                     DeveloperOptionsStore.Singleton.LoadOptionsFromFile(filePathAndName);
-                    DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.InitializedFromOptionFile;
+                    DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.Loaded;
                 }
                 else
                 {
@@ -110,7 +110,7 @@ namespace Obtanix.ToolKitWpf
         private void LoadDefaultDeveloperOptions()
         {
             DeveloperOptionsStore.Singleton.LoadDefaultOptions();
-            DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.InitializedDefault;
+            DeveloperOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.Default;
         }
 
         /// <summary>
@@ -133,12 +133,12 @@ namespace Obtanix.ToolKitWpf
                 UserOptionsStore.Singleton.Options.UseDefaultPort = WpfApplicationProperties.Singleton.UseDefaultPort;
                 UserOptionsStore.Singleton.Options.NetworkProperties = GetNetworkProperties();
 
-                UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.InitializedFromWpf;
+                UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.Migrated;
             }
             catch (Exception ex)
             {
                 UserOptionsStore.Singleton.LoadDefaultOptions();
-                UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.InitializedDefault;
+                UserOptionsStore.Singleton.OptionsInitializationStatus = OptionsInitalizationStatus.Default;
                 System.Diagnostics.Trace.WriteLine("Loading User Options file from WpfApplicationProperties failed with message: " + ex.Message + "\n" + ex.StackTrace);
             }
         }

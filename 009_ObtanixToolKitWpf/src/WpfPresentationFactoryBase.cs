@@ -9,6 +9,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit;
+using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.EnumerationView;
 using Obtanix.ToolKit.Tool.EventStatusControl;
@@ -31,6 +32,11 @@ namespace Obtanix.ToolKitWpf
         /// descriptors that store colours that way.
         /// </summary>
         public static readonly System.Drawing.Color DefaultBackgroundColor = System.Drawing.SystemColors.Control;
+
+        /// <summary>
+        /// The colour of an LED whose parameter has no value.
+        /// </summary>
+        private static readonly SerializableColor DisconnectedLedColor = new SerializableColor(System.Drawing.Color.Gray);
 
         private readonly Func<PageViewModel> _getPageViewModel;
         private readonly IToolDocumentProvider _toolDocumentProvider;
@@ -76,6 +82,8 @@ namespace Obtanix.ToolKitWpf
             switch (controlDescriptor)
             {
                 case TrendChartDescriptor trendChart:
+                    // The chart's data log logs the values of its parameters through the page's registry.
+                    trendChart.DataLog.Activate(registry, pollingGroupProvider);
                     return BuildTrendChart(trendChart, registry, pollingGroupProvider, userInteraction, serviceProvider);
                 case LogicManagerControlDescriptor logicManager:
                     return BuildLogicManager(logicManager, registry, pollingGroupProvider, userInteraction, serviceProvider);
@@ -117,6 +125,8 @@ namespace Obtanix.ToolKitWpf
                     var viewModel = new BufferedEditingViewModel(bufferedEditing, registry, pollingGroupProvider, serviceProvider);
                     return InitializeFrameworkElement(bufferedEditing, viewModel, new BufferedEditingView(this, serviceProvider, userInteraction), "BufferedEditingPanel");
                 }
+                case LedViewDescriptor led:
+                    return InitializeFrameworkElement(led, new LedViewModel(led, DisconnectedLedColor, registry, pollingGroupProvider, serviceProvider, userInteraction), new LedView(), "Led");
                 case CheckBoxViewDescriptor checkBox:
                     return InitializeFrameworkElement(checkBox, new CheckBoxViewModel(checkBox, registry, pollingGroupProvider, serviceProvider, userInteraction), new CheckBoxView(), "CheckBox");
                 case NumericViewDescriptor numeric:

@@ -103,7 +103,9 @@ namespace Obtanix.ToolKit.Tests
             Assert.True(overlaid.IsOverlaid);
             Assert.Equal(TimeSpan.FromHours(-1), overlaid.OverlayShift);
             options.ShiftDataLogSourceRight(overlaid, 5);
-            Assert.Equal(TimeSpan.FromHours(-1) + TimeSpan.FromSeconds(5), overlaid.OverlayShift);
+            // The shift moves the source's log; the overlay alignment stays.
+            Assert.Equal(TimeSpan.FromHours(-1), overlaid.OverlayShift);
+            Assert.Equal(Start.AddHours(1).AddSeconds(5), overlaid.DataLog.GetAllSamples(Speed).First().Time);
             Assert.True(options.HasChanges);
 
             options.RemoveDataLogSource(overlaid);

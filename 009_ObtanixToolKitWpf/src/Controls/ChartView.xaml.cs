@@ -1,10 +1,17 @@
 using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Visuals;
+using SciChart.Charting.Visuals.Axes;
+using SciChart.Charting.Visuals.RenderableSeries;
 using Obtanix.ToolKitWpf.ViewModels;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Media;
 
 namespace Obtanix.ToolKitWpf.Controls
 {
@@ -34,6 +41,10 @@ namespace Obtanix.ToolKitWpf.Controls
 		/// that the gesture really zoomed or scrolled.
 		/// </summary>
 		private ZoomHistory _tempZoomHistory;
+		/// <summary>
+		/// The plots and axes whose settings the surfaces were last given.
+		/// </summary>
+		private readonly List<INotifyPropertyChanged> _shownChartItems = new List<INotifyPropertyChanged>();
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ChartView"/> class.
@@ -54,7 +65,9 @@ namespace Obtanix.ToolKitWpf.Controls
 			{
 				ChartViewModel.YAxisDragModifiers.CollectionChanged -= YAxisDragModifiers_CollectionChanged;
 				ChartViewModel.ErrorAnnotations.CollectionChanged -= ErrorAnnotations_CollectionChanged;
+				WatchChart(ChartViewModel, false);
 			}
+			WatchChartItems(null);
 			DataContextChanged -= ChartView_DataContextChanged;
 
 			if (null != _sciChartSurface)
@@ -105,7 +118,9 @@ namespace Obtanix.ToolKitWpf.Controls
 			{
 				chartViewModel.YAxisDragModifiers.CollectionChanged -= YAxisDragModifiers_CollectionChanged;
 				chartViewModel.ErrorAnnotations.CollectionChanged -= ErrorAnnotations_CollectionChanged;
+				WatchChart(chartViewModel, false);
 			}
+			ShowPlots();
 			
 			// With no new view model there is nothing to subscribe to, and the temporary history
 			// is left as it was.
@@ -113,6 +128,7 @@ namespace Obtanix.ToolKitWpf.Controls
 			{
 				return;
 			}
+			WatchChart(ChartViewModel, true);
 
 			foreach (var yAxisDragModifier in ChartViewModel.YAxisDragModifiers)
 			{
@@ -170,6 +186,133 @@ namespace Obtanix.ToolKitWpf.Controls
 				{
 					_sciChartSurface.Annotations.Remove(item);
 				}
+			}
+		}
+
+		/// <summary>
+		/// Hands the plots and axes of the view model to the surfaces the way the chart library
+		/// takes them: each plot's data series as a line series on the plot's vertical axis, on
+		/// the chart and on the overview below it; the visible vertical axes on the chart and the
+		/// hidden, always auto-ranged ones on the overview; the visible time range on the time
+		/// axis. Done again whenever a plot or an axis comes, goes or changes.
+		/// </summary>
+		private void ShowPlots()
+		{
+			var chartViewModel = DataContext as ViewModels.ChartViewModel;
+			var plotViewModels = chartViewModel?.PlotViewModels ?? new ObservableCollection<PlotViewModelBase>();
+			var verticalAxes = chartViewModel?.VerticalAxes ?? new ObservableCollection<BaseVerticalAxisViewModel>();
+			var hiddenVerticalAxes = chartViewModel?.HiddenVerticalAxes ?? new ObservableCollection<BaseVerticalAxisViewModel>();
+			WatchChartItems(new List<INotifyPropertyChanged>(plotViewModels).Concat(verticalAxes).Concat(hiddenVerticalAxes));
+
+			_sciChartSurface.RenderableSeries = CreateSeries(plotViewModels);
+			_sciChartSurface.YAxes = CreateAxes(verticalAxes);
+			_overviewSurface.RenderableSeries = CreateSeries(plotViewModels);
+			_overviewSurface.YAxes = CreateAxes(hiddenVerticalAxes);
+			_xAxis.VisibleRange = chartViewModel?.HorizontalRange;
+		}
+
+		private static ObservableCollection<IRenderableSeries> CreateSeries(IEnumerable<PlotViewModelBase> plotViewModels)
+		{
+			var series = new ObservableCollection<IRenderableSeries>();
+			foreach (var plotViewModel in plotViewModels)
+			{
+				series.Add(new FastLineRenderableSeries
+				{
+					DataSeries = plotViewModel.DataSeries,
+					YAxisId = plotViewModel.YAxisId,
+					Stroke = Color.FromArgb(plotViewModel.Color.A, plotViewModel.Color.R, plotViewModel.Color.G, plotViewModel.Color.B),
+					IsVisible = plotViewModel.IsVisible
+				});
+			}
+			return series;
+		}
+
+		private static AxisCollection CreateAxes(IEnumerable<BaseVerticalAxisViewModel> axisViewModels)
+		{
+			var axes = new AxisCollection();
+			foreach (var axisViewModel in axisViewModels)
+			{
+				axes.Add(new NumericAxis
+				{
+					Id = axisViewModel.Id,
+					VisibleRange = axisViewModel.VisibleRange,
+					AutoRange = axisViewModel.AutoRange,
+					LabelProvider = axisViewModel.LabelProvider,
+					Visibility = axisViewModel.Visibility
+				});
+			}
+			return axes;
+		}
+
+		private void WatchChart(ViewModels.ChartViewModel chartViewModel, bool watch)
+		{
+			if (watch)
+			{
+				chartViewModel.PropertyChanged += ChartViewModel_PropertyChanged;
+				chartViewModel.PlotViewModels.CollectionChanged += ChartItems_CollectionChanged;
+				chartViewModel.VerticalAxes.CollectionChanged += ChartItems_CollectionChanged;
+				chartViewModel.HiddenVerticalAxes.CollectionChanged += ChartItems_CollectionChanged;
+			}
+			else
+			{
+				chartViewModel.PropertyChanged -= ChartViewModel_PropertyChanged;
+				chartViewModel.PlotViewModels.CollectionChanged -= ChartItems_CollectionChanged;
+				chartViewModel.VerticalAxes.CollectionChanged -= ChartItems_CollectionChanged;
+				chartViewModel.HiddenVerticalAxes.CollectionChanged -= ChartItems_CollectionChanged;
+			}
+		}
+
+		private void WatchChartItems(IEnumerable<INotifyPropertyChanged> chartItems)
+		{
+			foreach (var chartItem in _shownChartItems)
+			{
+				chartItem.PropertyChanged -= ChartItem_PropertyChanged;
+			}
+			_shownChartItems.Clear();
+			foreach (var chartItem in chartItems ?? new INotifyPropertyChanged[0])
+			{
+				_shownChartItems.Add(chartItem);
+				chartItem.PropertyChanged += ChartItem_PropertyChanged;
+			}
+		}
+
+		private void ChartViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == nameof(ViewModels.ChartViewModel.HorizontalRange))
+			{
+				OnUiThread(() => _xAxis.VisibleRange = ChartViewModel?.HorizontalRange);
+			}
+			else if (e.PropertyName == nameof(ViewModels.ChartViewModel.VerticalAxes))
+			{
+				OnUiThread(ShowPlots);
+			}
+		}
+
+		private void ChartItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			OnUiThread(ShowPlots);
+		}
+
+		/// <summary>
+		/// A plot's visibility or colour, or any setting of an axis.
+		/// </summary>
+		private void ChartItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (!(sender is PlotViewModelBase) || e.PropertyName == nameof(PlotViewModelBase.IsVisible) || e.PropertyName == nameof(PlotViewModelBase.Color))
+			{
+				OnUiThread(ShowPlots);
+			}
+		}
+
+		private void OnUiThread(Action action)
+		{
+			if (Dispatcher.CheckAccess())
+			{
+				action();
+			}
+			else
+			{
+				Dispatcher.BeginInvoke(action);
 			}
 		}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Navigation;
+using Obtanix.ToolKit.PresentationView;
 using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKitWpf.Tool
@@ -41,6 +42,15 @@ namespace Obtanix.ToolKitWpf.Tool
         }
 
         /// <summary>
+        /// The factory of the pages view model, got for the reason given (a page view describes
+        /// its page with it).
+        /// </summary>
+        public static TypeDescriptorFactory GetFactoryFor(PagesViewModel pagesViewModel, IServiceProvider serviceProvider, FactoryCreationReason reason)
+        {
+            return GetFactoryFor(pagesViewModel, serviceProvider);
+        }
+
+        /// <summary>
         /// View factories always use layout version 1 and are cached by view reference only.
         /// DisposeFactoryFor matches by pages view model and version, and a view factory's pages
         /// view model is null, so a null argument with version 1 could remove a view factory
@@ -68,6 +78,14 @@ namespace Obtanix.ToolKitWpf.Tool
             {
                 Factories.Remove(factory);
             }
+        }
+
+        /// <summary>
+        /// Lets the factory of the pages view model go, for the reason it was got.
+        /// </summary>
+        public static void DisposeFactoryFor(PagesViewModel pagesViewModel, FactoryCreationReason reason)
+        {
+            DisposeFactoryFor(pagesViewModel);
         }
         internal static void ClearAllFactories()
         {

@@ -1277,9 +1277,9 @@ namespace Obtanix.ToolKitWpf.ViewModels
             {
                 foreach (var plotViewModel in calculatedPlots)
                 {
-                    // A calculated plot's series is computed at the times the chart shows.
+                    var dataLogSource = DataLogOptions.GetDataLogSource(plotViewModel.Plot);
                     var parameterDescriptor = new DataLogParameterDescriptor(plotViewModel.Plot.ToolParameterName, plotViewModel.Plot.ParameterValueLog.ParameterDescriptor, plotViewModel.Label, plotViewModel.Units, plotViewModel.Plot.IsCalculatedPlot ? plotViewModel.Plot.ParameterValueLog.ValueDataType : null);
-                    parameterValueSampleProviders.Add(new DataLogBufferValueSampleProvider(new PlotViewModelParameterValueSampleEnumerator(plotViewModel), parameterDescriptor, plotViewModel.DataLogSourceName, TimeSpan.Zero, startTime, endTime, plotViewModel.Plot.IsCalculatedPlot));
+                    parameterValueSampleProviders.Add(new DataLogBufferValueSampleProvider(new PlotViewModelParameterValueSampleEnumerator(plotViewModel), parameterDescriptor, plotViewModel.DataLogSourceName, dataLogSource.OverlayShift + dataLogSource.TimeShift, startTime, endTime, plotViewModel.Plot.IsCalculatedPlot));
                 }
             }
 
@@ -1291,13 +1291,14 @@ namespace Obtanix.ToolKitWpf.ViewModels
             foreach (var dataLogSource in DataLogSources)
             {
                 var dataLog = dataLogSource.DataLog;
-                // Each source is read from its own timeline: the chart shows its samples moved by
-                // its OverlayShift (the overlay alignment plus its time shift), so reading starts
-                // that much before startTime, and the exporter moves the samples back by it.
-                var sourceStartTime = startTime - dataLogSource.OverlayShift;
+                // Each source is read from its own timeline. startTime is moved by that source's
+                // TimeShift minus its OverlayShift. For example, if TimeShift is 6 seconds larger
+                // than OverlayShift, reading starts 6 seconds after startTime. The provider is
+                // then given OverlayShift + TimeShift as its offset.
+                var sourceStartTime = startTime + (dataLogSource.TimeShift - dataLogSource.OverlayShift);
                 // The charted providers are passed in so the data log can take the already charted
                 // parameters into account while it builds providers for everything else.
-                parameterValueSampleProviders.AddRange(dataLog.GetAllParameterValueSampleProviders(sourceStartTime, timeSpan, dataLogSource.SourceName, dataLogSource.OverlayShift, chartedParameterValueSampleProviders));
+                parameterValueSampleProviders.AddRange(dataLog.GetAllParameterValueSampleProviders(sourceStartTime, timeSpan, dataLogSource.SourceName, dataLogSource.OverlayShift + dataLogSource.TimeShift, chartedParameterValueSampleProviders));
             }
 
             return parameterValueSampleProviders;
@@ -1309,12 +1310,14 @@ namespace Obtanix.ToolKitWpf.ViewModels
             // Only plots whose Show flag is set are exported as charted parameters.
             foreach (var plotViewModel in ChartViewModel.PlotViewModels.Where(plotVm => plotVm.Show))
             {
-                // The plot's data series already holds the samples at the times the chart shows
-                // them (moved by the source's OverlayShift), so the window is the chart's and the
-                // samples are not moved again.
-                var endTime = startTime + timeSpan;
+                var dataLogSource = DataLogOptions.GetDataLogSource(plotViewModel.Plot);
+                // Each charted plot gets its own export window, moved by its source's TimeShift.
+                // For example, with a TimeShift of 30 seconds, the window covers startTime + 30 s
+                // to startTime + 30 s + timeSpan.
+                var plotStartTime = startTime + dataLogSource.TimeShift;
+                var endTime = plotStartTime + timeSpan;
                 var parameterDescriptor = new DataLogParameterDescriptor(plotViewModel.Plot.ToolParameterName, plotViewModel.Plot.ParameterValueLog.ParameterDescriptor, plotViewModel.Label, plotViewModel.Units, plotViewModel.Plot.IsCalculatedPlot ? plotViewModel.Plot.ParameterValueLog.ValueDataType : null);
-                parameterValueSampleProviders.Add(new DataLogBufferValueSampleProvider(new PlotViewModelParameterValueSampleEnumerator(plotViewModel), parameterDescriptor, plotViewModel.DataLogSourceName, TimeSpan.Zero, startTime, endTime, plotViewModel.Plot.IsCalculatedPlot));
+                parameterValueSampleProviders.Add(new DataLogBufferValueSampleProvider(new PlotViewModelParameterValueSampleEnumerator(plotViewModel), parameterDescriptor, plotViewModel.DataLogSourceName, dataLogSource.TimeShift, plotStartTime, endTime, plotViewModel.Plot.IsCalculatedPlot));
             }
 
             return parameterValueSampleProviders;

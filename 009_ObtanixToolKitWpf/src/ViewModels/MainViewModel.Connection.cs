@@ -14,7 +14,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
     /// Connecting: the connection panel is shown while communications are configured; the network
     /// chosen there becomes the application's network (INetworkProvider), its devices are
     /// connected, and the parameters of the device that connects fill the side panel's parameter
-    /// tree. One network is used at a time.
+    /// tree and feed the pages' visibility rules. One network is used at a time.
     /// </summary>
     public partial class MainViewModel
     {
@@ -147,23 +147,32 @@ namespace Obtanix.ToolKitWpf.ViewModels
         private void DeviceCreated(Device device)
         {
             device.ParameterDocumentAvailable += ParameterDocumentAvailable;
+            device.ParameterDocumentUnavailable += ParameterDocumentUnavailable;
             device.Disposed += DeviceDisposed;
         }
 
         private void DeviceDisposed(Device device)
         {
             device.ParameterDocumentAvailable -= ParameterDocumentAvailable;
+            device.ParameterDocumentUnavailable -= ParameterDocumentUnavailable;
             device.Disposed -= DeviceDisposed;
         }
 
         /// <summary>
-        /// The parameters of the device that connected are offered in the side panel.
+        /// The parameters of the device that connected are offered in the side panel, and the
+        /// visibility rules of the pages and folders read their parameters from it.
         /// </summary>
         private void ParameterDocumentAvailable(IParameterDocument parameterDocument)
         {
             var device = _network?.Devices.FirstOrDefault(candidate => ReferenceEquals(candidate.ParameterDocument, parameterDocument));
             var parameterDescriptors = parameterDocument.SidDocument.ParameterDescriptors.Values.OfType<IParameterDescriptor>().ToList();
             SideTabViewModel.SetParameterDescriptors(device?.DeviceName, parameterDescriptors, parameterDocument as IDescriptorProvider);
+            PagesViewModel.ParameterDocumentAvailable(parameterDocument);
+        }
+
+        private void ParameterDocumentUnavailable(IParameterDocument parameterDocument)
+        {
+            PagesViewModel.ParameterDocumentUnavailable(parameterDocument);
         }
 
         private void NetworkDisconnected(INetwork network)

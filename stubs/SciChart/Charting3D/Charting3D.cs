@@ -1,16 +1,20 @@
 // Stand-in for SciChart's 3-D chart (SciChart.Charting3D and its Axis, Model, Modifiers and
 // RenderableSeries namespaces; not served): the surface of 009's LookupTable3DChartView with its
 // camera, axes, series and modifiers, and the data series that LookupTable3DChartViewModel fills.
-// The camera keeps its orbit angles and the data series their values; nothing is rendered.
+// The camera keeps its orbit angles and the series their data series; the camera, axes and series are
+// the surface's logical children, so their bindings see its data context. Nothing is rendered.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
 using SciChart.Charting3D.Axis;
+using SciChart.Charting3D.Model;
 using SciChart.Charting3D.Modifiers;
 using SciChart.Charting3D.RenderableSeries;
 using SciChart.Core.Framework;
@@ -59,16 +63,41 @@ namespace SciChart.Charting3D
     public class SciChart3DSurface : Control, ISciChart3DSurface
     {
         private ChartModifierBase3D _chartModifier;
+        private ICameraController _camera;
+        private NumericAxis3D _xAxis;
+        private NumericAxis3D _yAxis;
+        private NumericAxis3D _zAxis;
 
-        public ICameraController Camera { get; set; }
+        public SciChart3DSurface()
+        {
+            RenderableSeries.CollectionChanged += OnRenderableSeriesChanged;
+        }
+
+        public ICameraController Camera
+        {
+            get { return _camera; }
+            set { _camera = Adopt(_camera, value); }
+        }
 
         public ObservableCollection<BaseRenderableSeries3D> RenderableSeries { get; } = new ObservableCollection<BaseRenderableSeries3D>();
 
-        public NumericAxis3D XAxis { get; set; }
+        public NumericAxis3D XAxis
+        {
+            get { return _xAxis; }
+            set { _xAxis = Adopt(_xAxis, value); }
+        }
 
-        public NumericAxis3D YAxis { get; set; }
+        public NumericAxis3D YAxis
+        {
+            get { return _yAxis; }
+            set { _yAxis = Adopt(_yAxis, value); }
+        }
 
-        public NumericAxis3D ZAxis { get; set; }
+        public NumericAxis3D ZAxis
+        {
+            get { return _zAxis; }
+            set { _zAxis = Adopt(_zAxis, value); }
+        }
 
         public ChartModifierBase3D ChartModifier
         {
@@ -84,6 +113,28 @@ namespace SciChart.Charting3D
                 {
                     _chartModifier.ParentSurface = this;
                 }
+            }
+        }
+
+        protected override IEnumerator LogicalChildren =>
+            new object[] { _camera, _xAxis, _yAxis, _zAxis }.Where(child => child != null).Concat(RenderableSeries).GetEnumerator();
+
+        private T Adopt<T>(T oldChild, T newChild)
+        {
+            RemoveLogicalChild(oldChild);
+            AddLogicalChild(newChild);
+            return newChild;
+        }
+
+        private void OnRenderableSeriesChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            foreach (var series in e.OldItems ?? new object[0])
+            {
+                RemoveLogicalChild(series);
+            }
+            foreach (var series in e.NewItems ?? new object[0])
+            {
+                AddLogicalChild(series);
             }
         }
     }
@@ -163,8 +214,17 @@ namespace SciChart.Charting3D.RenderableSeries
         SolidMeshWithContours
     }
 
+    /// <summary>A series of the 3-D surface, drawing its data series.</summary>
     public abstract class BaseRenderableSeries3D : FrameworkElement
     {
+        public static readonly DependencyProperty DataSeriesProperty =
+            DependencyProperty.Register("DataSeries", typeof(IDataSeries3D), typeof(BaseRenderableSeries3D), new PropertyMetadata(null));
+
+        public IDataSeries3D DataSeries
+        {
+            get { return (IDataSeries3D)GetValue(DataSeriesProperty); }
+            set { SetValue(DataSeriesProperty, value); }
+        }
     }
 
     public class SurfaceMeshRenderableSeries3D : BaseRenderableSeries3D
@@ -192,7 +252,12 @@ namespace SciChart.Charting3D.Model
         public float Scale { get; }
     }
 
-    public interface IXyzDataSeries3D
+    /// <summary>The data of a 3-D series.</summary>
+    public interface IDataSeries3D
+    {
+    }
+
+    public interface IXyzDataSeries3D : IDataSeries3D
     {
     }
 
@@ -225,7 +290,7 @@ namespace SciChart.Charting3D.Model
     /// Heights over a grid of xSize by zSize cells whose X and Z positions come from the two step
     /// functions. The indexer takes [z, x]; To2DArray returns a copy indexed [x, z].
     /// </summary>
-    public class NonUniformGridDataSeries3D<T> where T : IComparable
+    public class NonUniformGridDataSeries3D<T> : IDataSeries3D where T : IComparable
     {
         private readonly T[,] _values;
         private readonly T[] _xSteps;

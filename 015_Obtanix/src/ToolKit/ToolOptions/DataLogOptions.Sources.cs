@@ -655,7 +655,8 @@ namespace Obtanix.ToolKit.ToolOptions
         private void UpdateOverlay()
         {
             bool overlaid = _sources.Count > 1;
-            var reference = _sources.FirstOrDefault()?.OriginalStartTime ?? DataLogBuffer.DataLogMinDate;
+            var first = _sources.FirstOrDefault();
+            var reference = first?.DataLog == null ? DataLogBuffer.DataLogMinDate : first.OriginalStartTime - first.TimeShift;
             foreach (var source in _sources)
             {
                 source.AlignTo(reference);

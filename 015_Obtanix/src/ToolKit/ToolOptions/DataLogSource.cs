@@ -14,8 +14,9 @@ namespace Obtanix.ToolKit.ToolOptions
 {
     /// <summary>
     /// One data log shown in the data log window: its files (merged into one log), its name, and
-    /// how far its samples are shifted in time. Overlaid on other sources, its samples are moved
-    /// to start with those of the first source (plus the user's own time shift). The options file
+    /// how far its samples are shifted in time. Its log holds the samples of its files moved by
+    /// the user's time shift; overlaid on other sources, they are moved on to start with those of
+    /// the first source (OverlayShift). The options file
     /// keeps the name, the files, the time shift and the overlay; the log is read from the files.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
@@ -134,8 +135,11 @@ namespace Obtanix.ToolKit.ToolOptions
                     return;
                 }
                 _timeShift = value;
+                if (_dataLog != null)
+                {
+                    _dataLog.TimeShift = value;
+                }
                 SignalPropertyChanged(nameof(TimeShift));
-                SignalPropertyChanged(nameof(OverlayShift));
             }
         }
 
@@ -158,10 +162,11 @@ namespace Obtanix.ToolKit.ToolOptions
         }
 
         /// <summary>
-        /// How far the samples are moved where they are shown: to the first source's start when
-        /// overlaid, plus the time shift.
+        /// How far the samples of the log are moved where they are shown: to the first source's
+        /// start when overlaid. The time shift is not part of it: the log's samples are moved by
+        /// that already.
         /// </summary>
-        public TimeSpan OverlayShift => (_isOverlaid ? _overlayAlignment : TimeSpan.Zero) + _timeShift;
+        public TimeSpan OverlayShift => _isOverlaid ? _overlayAlignment : TimeSpan.Zero;
 
         /// <summary>
         /// Adds a file to the source (it is read the next time the source is opened).
@@ -252,7 +257,7 @@ namespace Obtanix.ToolKit.ToolOptions
             _opening = true;
             try
             {
-                var dataLog = _dataLog ?? new MergedDataLog();
+                var dataLog = _dataLog ?? new MergedDataLog { TimeShift = _timeShift };
                 do
                 {
                     // The file list is read here, on the caller's thread, each time: files taken
@@ -277,11 +282,12 @@ namespace Obtanix.ToolKit.ToolOptions
         }
 
         /// <summary>
-        /// Moves the samples, while overlaid, to start at that time.
+        /// Moves the samples, while overlaid, to start at that time (then moved by the time
+        /// shift).
         /// </summary>
         internal void AlignTo(DateTime referenceStartTime)
         {
-            var alignment = _dataLog == null ? TimeSpan.Zero : referenceStartTime - OriginalStartTime;
+            var alignment = _dataLog == null ? TimeSpan.Zero : referenceStartTime - (OriginalStartTime - _timeShift);
             if (alignment == _overlayAlignment)
             {
                 return;

@@ -9,6 +9,14 @@ namespace Obtanix.ToolKit.ToolOptions
 		NotInitialized,
 		InitializedFromWpf,
 		InitializedDefault,
-		InitializedFromOptionFile
+		InitializedFromOptionFile,
+
+		/// <summary>
+		/// The names the options store initializer gives the same states.
+		/// </summary>
+		NotLoaded = NotInitialized,
+		Migrated = InitializedFromWpf,
+		Default = InitializedDefault,
+		Loaded = InitializedFromOptionFile
 	}
 }

@@ -2,6 +2,7 @@
 // chart views. It holds its axes, series, modifiers and annotations, keeps the zoom state, zooms its
 // axes to the extents of their data. It renders nothing (so SuspendUpdates holds nothing back), and
 // SetRuntimeLicenseKey keeps no key and unlocks nothing.
+using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
@@ -46,6 +47,7 @@ namespace SciChart.Charting.Visuals
         private AxisCollection _xAxes;
         private AxisCollection _yAxes;
         private ChartModifierBase _chartModifier;
+        private ObservableCollection<IRenderableSeries> _renderableSeries;
 
         public SciChartSurface()
         {
@@ -90,7 +92,25 @@ namespace SciChart.Charting.Visuals
             set { ReplaceAll(YAxes ?? (YAxes = new AxisCollection()), value); }
         }
 
-        public ObservableCollection<IRenderableSeries> RenderableSeries { get; set; }
+        /// <summary>The series drawn; a line series added knows the surface (and through it its axes).</summary>
+        public ObservableCollection<IRenderableSeries> RenderableSeries
+        {
+            get { return _renderableSeries; }
+            set
+            {
+                if (_renderableSeries != null)
+                {
+                    _renderableSeries.CollectionChanged -= OnRenderableSeriesChanged;
+                    SetParent(_renderableSeries, null);
+                }
+                _renderableSeries = value;
+                if (_renderableSeries != null)
+                {
+                    _renderableSeries.CollectionChanged += OnRenderableSeriesChanged;
+                    SetParent(_renderableSeries, this);
+                }
+            }
+        }
 
         public AnnotationCollection Annotations { get; }
 
@@ -151,6 +171,20 @@ namespace SciChart.Charting.Visuals
                 {
                     annotation.ModifierSurface = ModifierSurface;
                 }
+            }
+        }
+
+        private void OnRenderableSeriesChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            SetParent(e.OldItems, null);
+            SetParent(e.NewItems, this);
+        }
+
+        private static void SetParent(IList series, SciChartSurface surface)
+        {
+            foreach (var lineSeries in series?.OfType<FastLineRenderableSeries>() ?? Enumerable.Empty<FastLineRenderableSeries>())
+            {
+                lineSeries.ParentSurface = surface;
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for SciChart.Charting.Visuals.Axes.AxisBase (not served): the state of an axis that 009
 // reads and sets. Its DataRange comes from the series of its surface that use its Id; nothing is drawn.
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -84,6 +85,13 @@ namespace SciChart.Charting.Visuals.Axes
         {
             DoubleRange range = VisibleRange.AsDoubleRange();
             return new LinearCoordinateCalculator(range.Min, range.Max, IsHorizontalAxis ? ActualWidth : ActualHeight, IsHorizontalAxis);
+        }
+
+        /// <summary>The pixel at which the value (a DateTime by its ticks) lies on the axis.</summary>
+        internal double GetCoordinate(IComparable dataValue)
+        {
+            double value = dataValue is DateTime date ? date.Ticks : Convert.ToDouble(dataValue, CultureInfo.InvariantCulture);
+            return ((LinearCoordinateCalculator)GetCurrentCoordinateCalculator()).GetCoordinate(value);
         }
 
         private static IRange Widen(IRange range, double minFraction, double maxFraction)

@@ -1,5 +1,5 @@
 // Stand-in for SciChart's coordinate calculators (not served): the linear mapping between an axis's
-// visible range and its pixel length (vertical axes run upwards).
+// visible range and its pixel length (vertical axes run upwards), both ways.
 namespace SciChart.Charting.Visuals.Axes
 {
     public interface ICoordinateCalculator<T>
@@ -34,6 +34,17 @@ namespace SciChart.Charting.Visuals.Axes
                 fraction = 1 - fraction;
             }
             return _min + fraction * (_max - _min);
+        }
+
+        /// <summary>The pixel at which the value lies (the inverse of GetDataValue).</summary>
+        internal double GetCoordinate(double dataValue)
+        {
+            double fraction = _max == _min ? 0 : (dataValue - _min) / (_max - _min);
+            if (!_isHorizontal)
+            {
+                fraction = 1 - fraction;
+            }
+            return fraction * _length;
         }
     }
 }

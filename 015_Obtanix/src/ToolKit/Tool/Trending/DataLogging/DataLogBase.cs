@@ -156,28 +156,36 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 
         public LoggingState State => _state;
 
-        public DateTime OriginalStartTime => _dataLogBuffer?.OriginalStartTime ?? DataLogBuffer.DataLogMinDate;
+        public virtual DateTime OriginalStartTime => _dataLogBuffer?.OriginalStartTime ?? DataLogBuffer.DataLogMinDate;
 
-        public DateTime LastUpdateTime => _dataLogBuffer?.LastUpdateTime ?? DataLogBuffer.DataLogMinDate;
+        public virtual DateTime LastUpdateTime => _dataLogBuffer?.LastUpdateTime ?? DataLogBuffer.DataLogMinDate;
 
         public bool IsDateTimeStampedData => _dataLogBuffer?.IsDateTimeStampedData ?? true;
 
         /// <summary>
         /// Gives the logs the registry through which they get the devices' parameters; logging,
-        /// once enabled, registers them there.
+        /// once enabled, registers them there. While logging, the logs move to the new registry
+        /// and the samples logged so far stay.
         /// </summary>
         public void Activate(ParameterDocumentUserRegistry registry, ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider)
         {
-            bool wasLogging = _loggingEnabled;
-            if (wasLogging)
+            if (ReferenceEquals(registry, _registry))
             {
-                LoggingEnabled = false;
+                _pollingGroupProvider = pollingGroupProvider;
+                return;
+            }
+            if (_loggingEnabled)
+            {
+                UnregisterLogs();
             }
             _registry = registry;
             _pollingGroupProvider = pollingGroupProvider;
-            if (wasLogging)
+            if (_loggingEnabled && _registry != null)
             {
-                LoggingEnabled = true;
+                foreach (var log in _parameterValueLogs)
+                {
+                    log.Register(_registry, _pollingGroupProvider);
+                }
             }
         }
 
@@ -258,7 +266,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         /// <summary>
         /// The samples of a parameter held in memory, oldest first.
         /// </summary>
-        public IEnumerable<ParameterValueSample> GetAllSamples(ToolParameterName toolParameterName)
+        public virtual IEnumerable<ParameterValueSample> GetAllSamples(ToolParameterName toolParameterName)
         {
             return _dataLogBuffer?.GetAllSamples(toolParameterName) ?? Enumerable.Empty<ParameterValueSample>();
         }
@@ -318,6 +326,12 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         private void StopLogging()
         {
             _loggingEnabled = false;
+            UnregisterLogs();
+            SetState(LoggingState.NotLogging);
+        }
+
+        private void UnregisterLogs()
+        {
             if (_registry != null)
             {
                 foreach (var log in _parameterValueLogs.Where(log => _registry.IsRegistered(log)))
@@ -325,7 +339,6 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
                     log.Unregister(_registry);
                 }
             }
-            SetState(LoggingState.NotLogging);
         }
 
         private void StorageFailed(Exception exception)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool.Trending.BinaryDataLog;
 using Obtanix.ToolKit.Tool.Trending.TextDataLog;
 
@@ -44,6 +45,21 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         /// The buffers of the files read, earliest first.
         /// </summary>
         public IReadOnlyList<DataLogBuffer> DataLogBuffers => _dataLogBuffers;
+
+        /// <summary>
+        /// How far the samples are moved in time (their source's time shift): the log's times and
+        /// samples are those of the files moved by it.
+        /// </summary>
+        public TimeSpan TimeShift { get; set; }
+
+        public override DateTime OriginalStartTime => DataLogBuffer == null ? base.OriginalStartTime : base.OriginalStartTime + TimeShift;
+
+        public override DateTime LastUpdateTime => DataLogBuffer == null ? base.LastUpdateTime : base.LastUpdateTime + TimeShift;
+
+        public override IEnumerable<ParameterValueSample> GetAllSamples(ToolParameterName toolParameterName)
+        {
+            return base.GetAllSamples(toolParameterName).Select(sample => sample.IsInvalid ? sample : new ParameterValueSample(sample.Time + TimeShift, sample.Value));
+        }
 
         /// <summary>
         /// True for the extensions of the tool's binary data logs (.wlog, and the older .log).
