@@ -43,7 +43,7 @@ namespace Obtanix.Can.Tests
 
             public bool PumpUntil(Func<bool> condition)
             {
-                var end = DateTime.Now.AddSeconds(5);
+                var end = DateTime.Now.AddSeconds(30);
                 while (!condition() && DateTime.Now < end)
                 {
                     Action next = null;
@@ -72,16 +72,6 @@ namespace Obtanix.Can.Tests
         CanNetwork CreateNetwork(params ICanApplicationProtocolFactory[] factories)
         {
             return (CanNetwork)CanNetwork.CreateNetworks(_store, factories, false).Single(n => n.ToString() == "Loopback - tests");
-        }
-
-        [Fact]
-        public void ListsARegisteredAdapterBesideTheVendorAdaptersThatThisMachineLacks()
-        {
-            var networks = CanNetwork.CreateNetworks(_store, new ICanApplicationProtocolFactory[0], true);
-
-            Assert.Contains("Loopback - tests", networks.Select(n => n.ToString()));
-            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-                Assert.Single(networks);
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Obtanix.CanOpen.Tests
         }
 
         /// <summary>Runs the posted work until the condition holds; false after the time-out.</summary>
-        public bool PumpUntil(Func<bool> condition, int timeoutMs = 5000)
+        public bool PumpUntil(Func<bool> condition, int timeoutMs = 30000)
         {
             var end = DateTime.Now.AddMilliseconds(timeoutMs);
             while (DateTime.Now < end)
@@ -112,7 +112,7 @@ namespace Obtanix.CanOpen.Tests
         public IParameterDocument Document => Network.GetDevice(Session)?.ParameterDocument;
 
         /// <summary>CreateNetworks, the loopback network's Connect, the node's heartbeat, its SID.</summary>
-        public void Connect(double timeoutSeconds = 1.5)
+        public void Connect(double timeoutSeconds = 5)
         {
             var networks = CanNetwork.CreateNetworks(new PropertiesStore(), new ICanApplicationProtocolFactory[] { new ApplicationProtocolFactory() }, false);
             Network = networks.Single(n => n.ToString() == "Loopback - bench");

@@ -100,13 +100,11 @@ namespace Obtanix.CanOpen.Tests
 
             _bench.Node.Stop();
             _bench.Document.Parameter(new ParameterName("Motor.Speed")).UpdateValue();
-            _bench.Context.PumpUntil(() => false, 200);
-            // The context is busy while the connection gives up (3 tries of 0.5 s) on its timer thread.
-            System.Threading.Thread.Sleep(3000);
-            Assert.True(_bench.Context.PumpUntil(() => reconnecting, 5000), "The lost node was not noticed.");
+            // The connection gives up after 3 tries of 0.5 s on its timer thread.
+            Assert.True(_bench.Context.PumpUntil(() => reconnecting), "The lost node was not noticed.");
             _bench.Node.Start();
 
-            Assert.True(_bench.Context.PumpUntil(() => reconnected, 15000), "The node was not reconnected.");
+            Assert.True(_bench.Context.PumpUntil(() => reconnected, 60000), "The node was not reconnected.");
             Assert.False(_bench.Session.IsDisposed);
             Assert.Equal("1500", Read("Motor.Speed").TextValue.AsString());
         }

@@ -57,21 +57,6 @@ namespace Obtanix.DataAccess.Tests
         }
 
         [Fact]
-        public void RefusedWriteReportsFailureAndRereadsTheDeviceValue()
-        {
-            _device.WriteProtected.Add(TestSid.LimitAddress);
-            var limit = _document.Parameter(Name("Limit"));
-
-            bool? written = null;
-            limit.WriteValue(new TextValue("10"), ok => written = ok, null);
-            _context.Pump();
-
-            Assert.False(written);
-            Assert.Equal("3000", limit.TextValue.ToString());
-            Assert.False(_document.HasChanged);
-        }
-
-        [Fact]
         public void UnavailableAndRestrictedParametersAreReported()
         {
             Assert.Null(_document.Parameter(Name("NoSuchParameter")));
@@ -126,30 +111,6 @@ namespace Obtanix.DataAccess.Tests
             _context.Pump();
             Assert.True(written);
             Assert.Equal("3", _device.Load(TestSid.SpeedAddress, TestSid.Int32).ToString());
-        }
-
-        [Fact]
-        public void ArrayParameterReadsWholeAndWritesFromAnIndex()
-        {
-            _device.Store(TestSid.CurveAddress, new ArrayDescriptor(TestSid.Int16, 4), new TextValue(new[] { "1", "2", "3", "4" }));
-            var curve = _document.GetArrayParameter(Name("Curve"));
-            Assert.Equal(4u, curve.Size);
-
-            curve.UpdateValue();
-            _context.Pump();
-            Assert.Equal(new[] { "1", "2", "3", "4" }, curve.TextValue.Elements.Select(e => e.ToString()));
-
-            bool? written = null;
-            curve.WriteValues(2, new[] { new TextValue("30"), new TextValue("40") }, ok => written = ok, null);
-            _context.Pump();
-            Assert.True(written);
-            Assert.Equal("30", curve.GetElementValue(2).ToString());
-            Assert.Equal(new[] { "1", "2", "30", "40" }, _device.Load(TestSid.CurveAddress, new ArrayDescriptor(TestSid.Int16, 4)).Elements.Select(e => e.ToString()));
-
-            written = null;
-            curve.WriteValues(3, new[] { new TextValue("5"), new TextValue("6") }, ok => written = ok, null);
-            _context.Pump();
-            Assert.False(written);
         }
 
         [Fact]

@@ -49,10 +49,12 @@ namespace Obtanix.DataAccess.Tests
             _device.Store(TestSid.SpeedAddress, TestSid.Int32, new TextValue("2"));
             Assert.True(_context.PumpUntil(() => seen.Contains("2")));
 
+            // A tick of the group's timer (Poll) reads nothing while the session is suspended.
             ParameterPollingGroup.Suspend(_session);
-            _context.PumpUntil(() => false, 200);
+            _context.Pump();
             int readsWhileSuspended = _device.Reads;
-            _context.PumpUntil(() => false, 200);
+            ((ParameterPollingGroup)group).Poll();
+            _context.Pump();
             Assert.Equal(readsWhileSuspended, _device.Reads);
             ParameterPollingGroup.Restore(_session);
 
@@ -60,10 +62,12 @@ namespace Obtanix.DataAccess.Tests
             int readsBefore = _device.Reads;
             Assert.True(_context.PumpUntil(() => _device.Reads > readsBefore + 1));
 
+            // Nor once its last user is gone.
             speed.RemoveFromPollingGroup(group, user2);
-            _context.PumpUntil(() => false, 150);
+            _context.Pump();
             int readsAfter = _device.Reads;
-            _context.PumpUntil(() => false, 200);
+            ((ParameterPollingGroup)group).Poll();
+            _context.Pump();
             Assert.Equal(readsAfter, _device.Reads);
             provider.Dispose();
         }

@@ -45,7 +45,7 @@ namespace Obtanix.DataAccess.Tests
         }
 
         /// <summary>Pumps until the condition holds (timer ticks arrive from other threads).</summary>
-        public bool PumpUntil(Func<bool> condition, int timeoutMs = 3000)
+        public bool PumpUntil(Func<bool> condition, int timeoutMs = 30000)
         {
             var end = DateTime.Now.AddMilliseconds(timeoutMs);
             while (DateTime.Now < end)

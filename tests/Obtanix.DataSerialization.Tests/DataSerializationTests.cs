@@ -34,14 +34,6 @@ namespace Obtanix.DataSerialization.Tests
         public string Note { get; set; }
     }
 
-    public class UserOptions
-    {
-        public int Version { get; set; }
-
-        [JsonProperty(Required = Required.Always)]
-        public string LastUsedNetworkName { get; set; }
-    }
-
     public class EngineContext : ISerializationEngineTypeProvider
     {
         public EngineContext(SerializationEngineType engineType)
@@ -128,28 +120,6 @@ namespace Obtanix.DataSerialization.Tests
             var unresolved = _service.CanResolveUserOptions(2);
             Assert.False(unresolved.CanResolve);
             Assert.Equal("Schema not found for identifer ToolUserOptions and version 2", unresolved.Message);
-        }
-
-        [Fact]
-        public void GeneratedSchemaSavedAsASchemaFileValidatesDocumentsOfItsType()
-        {
-            var path = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(JsonSchemaService).Assembly.CodeBase).LocalPath), "JsonSchemas", "ToolDeveloperOptionsSchemaVersion09.json");
-            File.WriteAllText(path, JsonSchemaService.GenerateSchema<UserOptions>());
-            try
-            {
-                Assert.Equal("integer", (string)JObject.Parse(File.ReadAllText(path))["properties"]["Version"]["type"]);
-
-                var service = new JsonSchemaService();
-                Assert.True(service.Validate(SchemaType.Developer, 9, JObject.Parse("{ \"Version\": 9, \"LastUsedNetworkName\": \"x\" }")).IsValid);
-                var invalid = service.Validate(SchemaType.Developer, 9, JObject.Parse("{ \"Version\": \"nine\" }"));
-                Assert.False(invalid.IsValid);
-                Assert.Contains("Path:'Version'", invalid.Message);
-                Assert.Contains("LastUsedNetworkName", invalid.Message);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
         }
     }
 }

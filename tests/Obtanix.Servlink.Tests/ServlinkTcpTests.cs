@@ -214,7 +214,7 @@ namespace Obtanix.Servlink.Tests
                 Assert.True(Loop.Wait(rig.Connected.Task));
                 Assert.Equal("1600", Loop.Wait(polled.Task));
                 rig.Device.SetValue("Engine.Speed", "1700");
-                Assert.Equal("1700", Loop.Wait(polledAgain.Task, 5));
+                Assert.Equal("1700", Loop.Wait(polledAgain.Task));
                 Loop.Instance.Invoke(() => pollingGroup.Dispose());
             }
         }

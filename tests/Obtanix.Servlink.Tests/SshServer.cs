@@ -8,8 +8,7 @@ namespace Obtanix.Servlink.Tests
 {
     /// <summary>
     /// Debian's OpenSSH server on 127.0.0.2:22 (the port the connection builder probes), allowing
-    /// TCP forwarding, with a test account made for the run. It is installed first when missing;
-    /// SkipReason tells why it could not be had.
+    /// TCP forwarding, with a test account made for the run; SkipReason tells why it could not be had.
     /// </summary>
     public sealed class SshServer : IDisposable
     {
@@ -27,11 +26,7 @@ namespace Obtanix.Servlink.Tests
             {
                 if (!File.Exists(Sshd))
                 {
-                    Run("apt-get", "install -y -qq openssh-server");
-                }
-                if (!File.Exists(Sshd))
-                {
-                    SkipReason = "sshd could not be installed (apt-get install openssh-server failed).";
+                    SkipReason = "sshd is not installed (.ci/run installs openssh-server).";
                     return;
                 }
                 Directory.CreateDirectory("/run/sshd");
@@ -60,7 +55,8 @@ namespace Obtanix.Servlink.Tests
                 });
                 _process.ErrorDataReceived += (s, e) => { if (e.Data != null) Log += e.Data + "\n"; };
                 _process.BeginErrorReadLine();
-                for (int i = 0; i < 50 && !_process.HasExited; i++)
+                var started = Stopwatch.StartNew();
+                while (!_process.HasExited && started.Elapsed < TimeSpan.FromSeconds(60))
                 {
                     if (Answers()) return;
                     Thread.Sleep(100);

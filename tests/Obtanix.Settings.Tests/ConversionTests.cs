@@ -129,6 +129,7 @@ namespace Obtanix.Settings.Tests
         public void EachConversionLibraryConvertsToItsSpecification(string sourceSpecification, string targetSpecification)
         {
             using (var files = new TestFiles())
+            try
             {
                 // 004 reads its target SID from the library folder.
                 var target = files.Sid(targetSpecification, Common, strictConversion: true,
@@ -146,8 +147,11 @@ namespace Obtanix.Settings.Tests
                 if (targetSpecification.StartsWith("DVP 5418"))
                 {
                     Assert.Equal("1 settings (No Groups) converted from DVP502ServiceTool_SID Version-40 to DVP 5418-8082- Version-45.", Assert.Single(messages.Information));
-                    File.Delete(Path.Combine(LibraryFolder, "DVP 5418-8082-.sid"));
                 }
+            }
+            finally
+            {
+                File.Delete(Path.Combine(LibraryFolder, "DVP 5418-8082-.sid"));
             }
         }
 

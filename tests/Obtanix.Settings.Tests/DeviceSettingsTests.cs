@@ -31,7 +31,7 @@ namespace Obtanix.Settings.Tests
 
             public bool PumpUntil(Func<bool> condition)
             {
-                var end = DateTime.Now.AddSeconds(5);
+                var end = DateTime.Now.AddSeconds(30);
                 while (DateTime.Now < end && !condition())
                 {
                     Action next = null;
@@ -74,7 +74,7 @@ namespace Obtanix.Settings.Tests
             _builder = LoopbackCanChannelBuilder.Register(_bus, "settings");
             _network = CanNetwork.CreateNetworks(new Properties(), new ICanApplicationProtocolFactory[] { new CanOpen.ApplicationProtocolFactory() }, false)
                 .Single(n => n.ToString() == "Loopback - settings");
-            ((CanNetwork.NetworkProperties)_network.Properties).CurrentProtocol = new CanOpenProtocolProperties(TimeSpan.FromSeconds(1.5));
+            ((CanNetwork.NetworkProperties)_network.Properties).CurrentProtocol = new CanOpenProtocolProperties(TimeSpan.FromSeconds(5));
             ISession session = null;
             _network.SessionCreated += created =>
             {

@@ -56,7 +56,7 @@ namespace Obtanix.SettingsConversion.Tests
         public void AddInformation(string information) => Information.Add(information);
     }
 
-    public class AnalyzerPluginTests
+    public class AnalyzerPluginTests : IDisposable
     {
         private const string TargetSid = @"<ServiceInterfaceDefinition Specification=""DVP 5418-8082- Version-45"" Identifier=""DVP 5418-8082-"">
   <Namespace Name=""_AnalogInputParams"">
@@ -75,13 +75,12 @@ namespace Obtanix.SettingsConversion.Tests
   </Group>
 </ServiceInterfaceDefinition>";
 
-        /// <summary>
-        /// Writes the target .sid beside 9927-2265R.dll, where the conversion looks for it.
-        /// </summary>
+        /// <summary>The target .sid beside 9927-2265R.dll, where the conversion looks for it.</summary>
+        private static readonly string TargetSidPath = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Obtanix.SidAnalyzer.ConversionManager).Assembly.CodeBase).LocalPath), "DVP 5418-8082-.sid");
+
         private static void WriteTargetSid()
         {
-            var folder = Path.GetDirectoryName(new Uri(typeof(Obtanix.SidAnalyzer.ConversionManager).Assembly.CodeBase).LocalPath);
-            using (var file = new FileStream(Path.Combine(folder, "DVP 5418-8082-.sid"), FileMode.Create))
+            using (var file = new FileStream(TargetSidPath, FileMode.Create))
             using (var formatted = new FormattedStream(file, FormattedStream.FormatTypes.Sid, 1))
             using (var gzip = new GZipStream(formatted, CompressionMode.Compress))
             {
@@ -116,6 +115,11 @@ namespace Obtanix.SettingsConversion.Tests
             Assert.Equal(new[] { "_AnalogInputParams._Filter is not in the original settings; it keeps its default value." }, messages.Warnings);
             Assert.Equal(new[] { "_AnalogInputParams._Offset could not be converted: Offset takes a number." }, messages.Errors);
             Assert.Equal(new[] { "2 settings (Customer DVP Settings) converted from DVP502ServiceTool_SID Version-46 to DVP 5418-8082- Version-45." }, messages.Information);
+        }
+
+        public void Dispose()
+        {
+            File.Delete(TargetSidPath);
         }
     }
 }

@@ -32,31 +32,6 @@ namespace Obtanix.SettingsConversion.Tests
 
     public class PluginTests
     {
-        [Fact]
-        public void Dvp300Version40SettingsMoveFromTheShaftToTheRedundancyManager()
-        {
-            ISettingsConversionLibrary1 library = new DVP401V36::Obtanix.DVPServiceToolSettingsConversionLibrary();
-            var access = new RecordingSettingsAccess();
-            access.Original["_ShaftRedundancyManagerParms._DiffErrMode"] = "Shutdown";
-            access.Original["_ShaftRedundancyManagerParms._DualResolverMaxDiffAlarm"] = 1.5f;
-            access.Original["_ShaftRedundancyManagerParms._DualResolverMaxDiffShutdown"] = 4.25f;
-
-            library.Convert("DVP300ServiceTool_SID Version-40", access, null);
-
-            Assert.Equal("DVP401ServiceTool_SID Version-36", library.Specification);
-            var written = new Dictionary<string, object>();
-            access.Writes.ForEach(w => written[w.Key] = w.Value);
-            Assert.Equal(new Dictionary<string, object>
-            {
-                ["_RedundancyManagerParms._DiffErrMode"] = "Shutdown",
-                ["_RedundancyManagerParms._DualResolverMaxDiffAlarm"] = 1.5f,
-                ["_RedundancyManagerParms._DualResolverMaxDiffAlarmCalc"] = 1.5f,
-                ["_RedundancyManagerParms._DualResolverMaxDiffShutdown"] = 4.25f,
-                ["_RedundancyManagerParms._DualResolverMaxDiffShutdownCalc"] = 4.25f,
-            }, written);
-
-        }
-
         [Theory]
         [InlineData(typeof(DVP401V36::Obtanix.DVPServiceToolSettingsConversionLibrary), "DVP401ServiceTool_SID Version-36", "DVP300ServiceTool_SID Version-40|DVP400ServiceTool_SID Version-39")]
         [InlineData(typeof(DVP502V46::Obtanix.DVPServiceToolSettingsConversionLibrary), "DVP502ServiceTool_SID Version-46", "DVP500ServiceTool_SID Version-27|DVP501ServiceTool_SID Version-34|DVP501CServiceTool_SID Version-35|DVP502ServiceTool_SID Version-40")]

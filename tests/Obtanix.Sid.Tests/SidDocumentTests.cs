@@ -114,7 +114,7 @@ namespace Obtanix.Sid.Tests
   </Namespace>
 </ServiceInterfaceDefinition>";
 
-        private readonly string _path = Path.Combine(Path.GetTempPath(), "5418-1234.sid");
+        private readonly string _path = Path.Combine(Path.GetTempPath(), "5418-1234-" + Guid.NewGuid().ToString("N") + ".sid");
 
         private void WriteSid(FormattedStream.FormatTypes type, string xml)
         {

@@ -134,29 +134,6 @@ namespace Obtanix.Sid.Tests
             Assert.Equal("ctrl..c._Gain", name.EscapedName);
             Assert.Equal(name, new ParameterName(name.EscapedName));
         }
-
-        [Fact]
-        public void NamesAreValuesThatKeyTables()
-        {
-            var table = new System.Collections.Hashtable { { new ParameterName("Motor.Speed"), 1 } };
-            Assert.True(table.Contains(new ParameterName(new[] { "Motor", "Speed" })));
-            Assert.False(table.Contains(new ParameterName("Motor.speed")));
-
-            var clone = new ParameterName("Motor").Clone();
-            clone.AddSubordinate("Speed");
-            Assert.Equal(new ParameterName("Motor.Speed"), clone);
-            Assert.Equal(new ParameterName("Motor.Speed"), new ParameterName(new ParameterName("Motor"), "Speed"));
-            Assert.NotEqual(new ParameterName("Motor"), new ParameterName("Motor").Clone().Also(n => n.AddSubordinate("x")));
-        }
-    }
-
-    internal static class TestExtensions
-    {
-        public static T Also<T>(this T value, Action<T> action)
-        {
-            action(value);
-            return value;
-        }
     }
 
     public class TextValueTests

@@ -245,8 +245,9 @@ namespace Obtanix.SidBuilder.Tests
         {
             string projectFile = Path.Combine(_dir, "Broken.wsid_prj");
             File.WriteAllText(projectFile, "not a project");
+            string objectFile = CompileObject("plant.elf");
 
-            Assert.ThrowsAny<Exception>(() => SidProjectDocument.Create(projectFile, CompileObject("plant.elf"), new List<string>()));
+            Assert.Throws<System.Xml.XmlException>(() => SidProjectDocument.Create(projectFile, objectFile, new List<string>()));
         }
 
         private class Messages : IUserMessages

@@ -42,7 +42,7 @@ namespace Obtanix.ToolKit.Tests
   </Namespace>
 </ServiceInterfaceDefinition>";
 
-        private readonly string _sidPath = Path.Combine(Path.GetTempPath(), "toolkit-b1-tests-pump.sid");
+        private readonly string _sidPath = Path.Combine(Path.GetTempPath(), "toolkit-b1-tests-pump-" + Guid.NewGuid().ToString("N") + ".sid");
         private readonly ISidDocument _sid;
         private readonly ToolDocument _tool;
         private readonly Page _page;

@@ -35,7 +35,7 @@ namespace Obtanix.ToolKit.Tests
             var network = _loop.Run(() =>
             {
                 var n = Networks()["Loopback - structures"];
-                ((CanNetwork.NetworkProperties)n.Properties).CurrentProtocol = new CanOpenProtocolProperties(TimeSpan.FromSeconds(1.5));
+                ((CanNetwork.NetworkProperties)n.Properties).CurrentProtocol = new CanOpenProtocolProperties(TimeSpan.FromSeconds(5));
                 return n;
             });
             node.Start();

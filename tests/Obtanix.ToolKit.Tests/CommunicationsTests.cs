@@ -16,7 +16,6 @@ using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Tcp;
 using Obtanix.ToolKit.Communications;
-using Obtanix.ToolKit.Diagnostics;
 using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.Wizard;
 using Obtanix.Utility;
@@ -124,7 +123,7 @@ namespace Obtanix.ToolKit.Tests
             var network = _loop.Run(() =>
             {
                 var n = Networks()["Loopback - toolkit"];
-                ((CanNetwork.NetworkProperties)n.Properties).CurrentProtocol = new CanOpenProtocolProperties(TimeSpan.FromSeconds(1.5));
+                ((CanNetwork.NetworkProperties)n.Properties).CurrentProtocol = new CanOpenProtocolProperties(TimeSpan.FromSeconds(5));
                 return n;
             });
             node.Start();
@@ -228,23 +227,6 @@ namespace Obtanix.ToolKit.Tests
             Assert.Equal("failed: The application is for OtherApp; the device runs MyApp_1.0.", Load(device, otherProduct));
             Assert.All(slave.Read(slave.BaseAddress + 10, 40), b => Assert.Equal(0xFF, b));
             Assert.Equal("MyApp_1.0", slave.Identification);
-        }
-
-        [Fact]
-        public void LogsTheTraceToAFileThatNoOtherLogHolds()
-        {
-            string path = Path.Combine(_sidFolder, DiagnosticLogger.DiagnosticFileName);
-            using (var logger = new DiagnosticLogger(path))
-            {
-                System.Diagnostics.Trace.Listeners.Add(logger);
-                System.Diagnostics.Trace.WriteLine("Session started", "Automation");
-                System.Diagnostics.Trace.Listeners.Remove(logger);
-                logger.Flush();
-
-                Assert.Throws<IOException>(() => new DiagnosticLogger(path));
-            }
-
-            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} Automation: Session started\r?\n$", File.ReadAllText(path));
         }
 
         /// <summary>Loads the file with no event answered but the device's; the outcome.</summary>

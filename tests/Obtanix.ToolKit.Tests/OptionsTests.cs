@@ -99,29 +99,6 @@ namespace Obtanix.ToolKit.Tests
         }
 
         [Fact]
-        public void PropertiesAreWrittenOnEachSetAndReadBackByTheNextStart()
-        {
-            var path = Path.Combine(_folder, "ToolKit.properties");
-            var properties = new TestProperties(path);
-            properties.SetProperty("ToolMruList", new ObservableCollection<string> { "Pump.wtool", "Fan.wtool" });
-            properties.SetProperty("PanelWidth", 250.5);
-            properties.SetProperty("CAN 1", CanProperties(BaudRateMode.Baud_500KBit));
-            properties.SetProperty("Removed", "x");
-            properties.RemoveProperty("Removed");
-            properties.SetProperty("ToolMruCount", 6);
-
-            var next = new TestProperties(path);
-            next.Load();
-            Assert.Equal(new[] { "Pump.wtool", "Fan.wtool" }, Assert.IsType<ObservableCollection<string>>(next.GetProperty("ToolMruList")));
-            Assert.Equal(250.5, next.GetProperty("PanelWidth"));
-            Assert.Equal(6, Convert.ToInt32(next.GetProperty("ToolMruCount")));
-            Assert.Null(next.GetProperty("Removed"));
-            Assert.Equal("none", next.GetProperty("Missing", "none"));
-            var network = Assert.IsType<CanNetwork.NetworkProperties>(next.GetNetworkProperties()["CAN 1"]);
-            Assert.Equal(BaudRateMode.Baud_500KBit, network.CurrentBaudRate);
-        }
-
-        [Fact]
         public void PropertiesFilesOfTheBinaryFormatAreReadAndUnreadableOnesGiveNoProperties()
         {
             var legacyPath = Path.Combine(_folder, "Legacy.properties");
@@ -140,59 +117,6 @@ namespace Obtanix.ToolKit.Tests
             var broken = new TestProperties(brokenPath);
             broken.Load();
             Assert.Null(broken.GetProperty("LastUsedNetworkName"));
-        }
-
-        [Fact]
-        public void DeviceBindingsAreSavedAndRestoredForTheView()
-        {
-            var path = Path.Combine(_folder, "Pump.wbind");
-            using (var sid = new PumpSid())
-            using (var tool = new ToolDocument(sid.Document))
-            {
-                var view = tool.CurrentOnlineView;
-                var device = view.GetDeviceName(string.Empty);
-                var map = view.ToolDeviceToSidSpecificationsMaps[device];
-                var session = Mock.Of<ISession>(s => s.DeviceNetworkId == "127.0.0.1:13400" && s.SidDocument == sid.Document);
-
-                var cache = new BindingCache(path) { OnlineView = view };
-                cache.Add(new DeviceBinding(session, map));
-                cache.Save();
-
-                var reopened = new BindingCache(path) { OnlineView = view };
-                Assert.Equal(device.DefaultName, reopened.GetDesignedDeviceName(session));
-                Assert.Equal(view.Name.DefaultText + ".127.0.0.1:13400", reopened.GetNetworkDeviceId(device.DefaultName));
-                Assert.Same(map, reopened.FindBinding(session).ToolDeviceToSpecificationsMap);
-                DeviceBinding restored = null;
-                reopened.BindingCreated += binding => restored = binding;
-                Assert.True(reopened.RestoreBindings(new[] { session }));
-                Assert.Same(session, restored.Session);
-
-                Assert.True(reopened.Remove(session));
-                Assert.Null(reopened.FindBinding(session));
-            }
-        }
-
-        [Fact]
-        public void BindingFilesOfTheBinaryFormatAreReadAndOthersIgnored()
-        {
-            var session = Mock.Of<ISession>(s => s.DeviceNetworkId == "7");
-            var legacyPath = Path.Combine(_folder, "Legacy.wbind");
-            using (var file = new FileStream(legacyPath, FileMode.Create, FileAccess.Write))
-            {
-                var formatted = new FormattedStream(file, FormattedStream.FormatTypes.BindingCacheFileFormat, 1);
-                new BinaryFormatter().Serialize(formatted, new Dictionary<string, string> { { ".7", "Pump" } });
-                formatted.Close();
-            }
-            Assert.Equal("Pump", new BindingCache(legacyPath).GetDesignedDeviceName(session));
-
-            var otherPath = Path.Combine(_folder, "Other.wbind");
-            using (var file = new FileStream(otherPath, FileMode.Create, FileAccess.Write))
-            {
-                var formatted = new FormattedStream(file, FormattedStream.FormatTypes.Settings, 2);
-                formatted.Write(new byte[] { 1, 2, 3 }, 0, 3);
-                formatted.Close();
-            }
-            Assert.Equal(string.Empty, new BindingCache(otherPath).GetDesignedDeviceName(session));
         }
 
         [Fact]

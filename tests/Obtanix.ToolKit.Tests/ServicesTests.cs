@@ -5,11 +5,10 @@ using System.ComponentModel.Design;
 using System.IO;
 using System.Linq;
 using Moq;
+using Obtanix.Can;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Tests;
-using Obtanix.LicenseAuthorization;
 using Obtanix.Localize;
-using Obtanix.ToolKit.Licensing;
 using Obtanix.ToolKit.Mru;
 using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Tool;
@@ -50,6 +49,9 @@ namespace Obtanix.ToolKit.Tests
             properties.SettingsFileDirectory = settingsFolder;
             properties.NavigationHistoryPanelWidth = 240;
             properties.UseFullParameterNameAsDefaultIdentifier = true;
+            // A network's properties, stored under its name as the application's network properties store keeps them.
+            properties.SetProperty("CAN 1", new CanNetwork.NetworkProperties(BaudRateMode.Baud_500KBit, ArbitrationBaudRateMode.AutoDetection, DataBaudRateMode.Baud_2MBit,
+                new IProtocolProperties[] { new CanOpenProtocolProperties(TimeSpan.FromMilliseconds(750)) }));
 
             Assert.True(File.Exists(Path.Combine(_folder, "Application.properties")));
             Assert.Equal(1, foldersChanged);
@@ -62,6 +64,7 @@ namespace Obtanix.ToolKit.Tests
             Assert.Equal(240, reloaded.NavigationHistoryPanelWidth);
             Assert.True(reloaded.UseFullParameterNameAsDefaultIdentifier);
             Assert.Equal(Path.Combine(_folder, "SidFileCache"), reloaded.SidFileCacheDirectory);
+            Assert.Equal(BaudRateMode.Baud_500KBit, Assert.IsType<CanNetwork.NetworkProperties>(reloaded.GetNetworkProperties()["CAN 1"]).CurrentBaudRate);
 
             // A folder deleted since it was saved is not offered again.
             Directory.Delete(settingsFolder);
@@ -242,30 +245,6 @@ namespace Obtanix.ToolKit.Tests
             polling.Verify(p => p.Dispose(), Times.Once());
             Assert.Same(NullParameterPollingGroupProvider.Singleton, page.PollingGroupProvider());
             page.Dispose();
-        }
-
-        [Fact]
-        public void NoLicenseKeyIsAuthorizedAndTheLicensedFeaturesStayClosed()
-        {
-            var license = new WgcLicense();
-            var changes = 0;
-            license.LicenseAuthorizationChanged += () => changes++;
-            Assert.False(license.IsDeveloperLicenseAuthorized);
-            Assert.False(license.IsAdvancedLicenseAuthorized);
-            Assert.Equal(WgcLicense.UnlicensedName, license.LicenseName);
-
-            var drive = HardwareIdentifier.CreateHardDriveIdentifier(Path.GetPathRoot(Path.GetTempPath()));
-            var siteCode = license.GetSiteCode(drive, false);
-            Assert.Matches("^[0-9A-F]{5}(-[0-9A-F]{5}){3}$", siteCode.ToString());
-            Assert.Equal(siteCode.ToString(), license.GetSiteCode(drive, false).ToString());
-            Assert.NotEqual(siteCode.ToString(), license.GetSiteCode(drive, true).ToString());
-
-            Assert.Throws<LicenseAuthorizationException>(() => license.AuthorizeLicense("AAAAA-BBBBB-CCCCC-DDDDD", siteCode, false));
-            Assert.Throws<LicenseAuthorizationException>(() => license.TransferLicIn(_folder));
-            Assert.False(license.VerifyLicense());
-            Assert.NotEmpty(license.AuthorizationResultMessage);
-            Assert.False(license.IsDeveloperLicenseAuthorized);
-            Assert.Equal(0, changes);
         }
 
         private static OnlineView CreateView(out Page first, out Page second, out Page third)

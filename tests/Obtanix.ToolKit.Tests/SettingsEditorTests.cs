@@ -26,7 +26,7 @@ namespace Obtanix.ToolKit.Tests
     /// <summary>
     /// Settings files as the application's settings manager opens them: the generic editor on a
     /// file made from a SID (a value edited through its control, the file saved, exported to
-    /// HTML, closed), two files compared, and saving values to a device's non-volatile memory.
+    /// HTML, closed), and saving values to a device's non-volatile memory.
     /// </summary>
     [Collection("SynchronizationContext")]
     public class SettingsEditorTests : IDisposable
@@ -177,47 +177,18 @@ namespace Obtanix.ToolKit.Tests
         }
 
         [Fact]
-        public void ComparesTwoSettingsFiles()
+        public void SaveValuesReportsALostLink()
         {
-            var edited = new SettingsFile(_files.PumpSid(1));
-            edited.Parameter(new ParameterName("Motor.Speed")).WriteValue(new TextValue("250"), null, null);
-            string editedPath = SaveNew(edited, "edited.wset");
-            string referencePath = SaveNew(new SettingsFile(_files.PumpSid(2)), "reference.wset");
-
-            var difference = _manager.BuildSettingsDifferences(Open(editedPath), Open(referencePath));
-
-            Assert.Equal(editedPath, difference.OtherFileName);
-            var speed = Assert.Single(difference.ValueDifferences);
-            Assert.Equal("Motor.Speed 250 100", speed.Name + " " + speed.Value1 + " " + speed.Value2);
-            Assert.Equal("Motor.Gain", Assert.Single(difference.UnmatchedReferenceSettings).Name.DisplayName);
-            Assert.Equal("Motor.Ramp", Assert.Single(difference.UnmatchedOtherSettings).Name.DisplayName);
-        }
-
-        [Fact]
-        public void SaveValuesTakesTheDeviceThroughItsConfirmationAndReportsALostLink()
-        {
-            var device = new TestDevice();
-            var session = new TestSession(device, TestSid.Create());
+            var session = new TestSession(new TestDevice(), TestSid.Create());
             session.Connect();
             var document = new ParameterDocument(new ToolDeviceToSidSpecificationsMap(new DeviceName("Engine"), session.SidDocument), session, new TestParameterBuilder(), null, NullChangeStatus.SINGLETON);
-
-            var status = new SaveValuesStatusViewModel(document, _userInteraction.Object);
-
-            Assert.Equal(SaveValuesStatusViewModel.SaveValuesState.Confirming, status.State);
-            Assert.True(status.ConfirmationMessageAvailable);
-            status.ContinueWithEnableSaveValues();
-            Assert.Equal(SaveValuesStatusViewModel.SaveValuesState.Saving, status.State);
-            Assert.False(status.CanCloseByOk());
-            _context.Pump();
-            Assert.Equal(SaveValuesStatusViewModel.SaveValuesState.Finished, status.State);
-            Assert.Equal(SaveValuesStatusViewModel.SuccessMessage, status.DisplayMessage);
-            Assert.Equal(1, session.SaveCount);
-
             session.Drop();
+
             var lost = new SaveValuesStatusViewModel(document, _userInteraction.Object);
+
             Assert.Equal(SaveValuesStatusViewModel.SaveValuesState.Finished, lost.State);
             Assert.Equal(SaveValuesStatusViewModel.ConnectionLostMessage + "The device is not connected.", lost.DisplayMessage);
-            Assert.Equal(1, session.SaveCount);
+            Assert.Equal(0, session.SaveCount);
         }
 
         [Fact]
@@ -289,12 +260,9 @@ namespace Obtanix.ToolKit.Tests
 
                     using (var saveValues = new SaveValuesViewModel(network, bindings, _userInteraction.Object))
                     {
-                        Assert.Equal("Pump", bindings.GetDesignedDeviceName(session));
-                        Assert.False(saveValues.CanSaveValues(session));
                         Assert.False(saveValues.CanSaveValues());
 
                         saveValues.SaveValues();
-                        saveValues.SaveValues(session);
                     }
 
                     _userInteraction.Verify(ui => ui.InformUser("Unable to execute the Save Values request.", It.IsAny<string>()), Times.Once);

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel.Design;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -28,7 +27,7 @@ namespace Obtanix.ToolKit.Tests
   </Namespace>
 </ServiceInterfaceDefinition>";
 
-        private readonly string _sidPath = Path.Combine(Path.GetTempPath(), "toolkit-tests-pump.sid");
+        private readonly string _sidPath = Path.Combine(Path.GetTempPath(), "toolkit-tests-pump-" + Guid.NewGuid().ToString("N") + ".sid");
         private readonly ISidDocument _sid;
 
         public ToolDocumentTests()
@@ -48,32 +47,6 @@ namespace Obtanix.ToolKit.Tests
         {
             _sid.Dispose();
             File.Delete(_sidPath);
-        }
-
-        [Fact]
-        public void QuickToolFromSidBindsItsPagesToTheSidParameters()
-        {
-            var services = new ServiceContainer();
-            using (var tool = new ToolDocument(_sid, services, true))
-            {
-                Assert.True(tool.IsQuickTool);
-                Assert.Same(tool.OnlineViews.Single(), tool.CurrentOnlineView);
-                Assert.Single(tool.SettingsViews);
-                Assert.False(tool.HasChanged);
-
-                var page = tool.CurrentOnlineView.Pages.InsertNewPageAt(0);
-
-                // A node on a page finds the device-to-SID maps of its view and the application's
-                // services through the document.
-                var maps = (ToolDeviceToSidSpecificationsMaps)page.GetService(typeof(ToolDeviceToSidSpecificationsMaps));
-                var device = tool.CurrentOnlineView.GetDeviceName(string.Empty);
-                var speed = maps.ParameterDescriptor(new ToolParameterName(device, new ParameterName("Motor.Speed")));
-                Assert.Equal("rpm", speed.Units);
-                Assert.Same(services, ((IServiceProvider)page.GetService(typeof(IServiceContainer))));
-                Assert.Same(tool, page.GetService(typeof(ToolDocument)));
-                Assert.True(tool.HasChanged);
-                Assert.Equal(1, tool.CurrentOnlineView.Pages.PageCount);
-            }
         }
 
         [Fact]

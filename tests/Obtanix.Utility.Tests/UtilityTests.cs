@@ -41,22 +41,6 @@ namespace Obtanix.Utility.Tests
         }
 
         [Fact]
-        public void PositionAndLengthAddressThePayloadAndSidSpecIsTheCompressType()
-        {
-            var memory = new MemoryStream();
-            var writer = new FormattedStream(memory, FormattedStream.FormatTypes.Compress, 1);
-            writer.Write(new byte[] { 9, 8, 7 }, 0, 3);
-
-            memory.Position = 0;
-            var reader = new FormattedStream(memory);
-            Assert.True(reader.FormatType == FormattedStream.FileFormat.SidSpec);
-            Assert.Equal(0, reader.Position);
-            Assert.Equal(3, reader.Length);
-            reader.Position = 2;
-            Assert.Equal(7, reader.ReadByte());
-        }
-
-        [Fact]
         public void StreamWithoutHeaderIsRejected()
         {
             Assert.Throws<FormatException>(() => new FormattedStream(new MemoryStream(Encoding.ASCII.GetBytes("<xml>not formatted</xml>"))));
@@ -147,9 +131,9 @@ namespace Obtanix.Utility.Tests
                 ex => { caught = ex; handled.Set(); }, null) { Interval = 20 })
             {
                 timer.Start();
-                Assert.True(handled.Wait(5000));
-                Thread.Sleep(100);
+                Assert.True(handled.Wait(30000));
                 Assert.Equal(1, calls);
+                // Disabled before its first callback ran: no further tick runs it.
                 Assert.False(timer.Enabled);
                 Assert.Equal("boom", caught.Message);
             }

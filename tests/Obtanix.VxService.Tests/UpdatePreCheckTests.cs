@@ -50,8 +50,11 @@ namespace Obtanix.VxService.Tests
                 var connected = new TaskCompletionSource<ISession>();
                 network.SessionCreated += session => session.Connected += (s, reconnecting) => connected.TrySetResult(s);
                 context.Post(state => network.Connect(false, deviceId => connected.TrySetException(new Exception(deviceId + " refused"))), null);
+                var session = Loop.Wait(connected.Task);
+                // The network's last device is now one where no device answers: only the session leads to 127.0.0.8.
+                ((NetworkProperties)network.Properties).LastConnectedDeviceIdsForSelectedProtocol = new[] { protocol.CreateDeviceIdentifier("127.0.0.9", servlink.Port) };
 
-                using (var application = new Application(network, Loop.Wait(connected.Task), "5418-1234", Device.Account))
+                using (var application = new Application(network, session, "5418-1234", Device.Account))
                 {
                     Assert.NotNull(Loop.Wait(application.Loader.Task));
                 }
