@@ -350,7 +350,7 @@ namespace Obtanix.ToolKitWpf.Tool
                         // The default entry always gets a fresh deep copy of the original
                         // descriptor. Edits made while it was selected therefore never persist
                         // into the next restore.
-                        _currentTrendConfig.TrendChartDescriptor = _originalDescriptor.DeepCopy<TrendChartDescriptor>();
+                        _currentTrendConfig.TrendChartDescriptor = _originalDescriptor.DeepCopy();
                     }
                     SetDescriptor(new TrendChartDescriptor(_currentTrendConfig.TrendChartDescriptor,
                         _originalDescriptor.DataLog, plotLegendConfiguration));
@@ -782,7 +782,7 @@ namespace Obtanix.ToolKitWpf.Tool
         {
             // A disk error blocks starting trending. Stopping is blocked as well, because
             // EnableTrending toggles only through this check.
-            return _dataLog != null && _dataLog.State != DataLogBase.LoggingState.Error;
+            return _dataLog != null && _dataLog.State != DataLogBase.LoggingState.DiskError;
         }
 
         /// <summary>
@@ -1006,8 +1006,8 @@ namespace Obtanix.ToolKitWpf.Tool
                 // When entering design mode, logging is stopped only if the run mode storage
                 // reconfiguration changed the file name. Only the OnTheFly and Complete states are
                 // checked.
-                if (_originalDescriptor.DataLog.State == DataLogBase.LoggingState.InMemory ||
-                    _originalDescriptor.DataLog.State == DataLogBase.LoggingState.ToFile)
+                if (_originalDescriptor.DataLog.State == DataLogBase.LoggingState.OnTheFly ||
+                    _originalDescriptor.DataLog.State == DataLogBase.LoggingState.Complete)
                 {
                     if (lastUsedEmbeddedDescriptor != null &&
                         _originalDescriptor.FileName != lastUsedEmbeddedDescriptor.FileName)
@@ -1241,12 +1241,12 @@ namespace Obtanix.ToolKitWpf.Tool
             // OnTheFly and Complete mean enabled, and any other state means disabled.
             if (!_isSettingDataLoggingState)
             {
-                TrendingEnabled = loggingState == DataLogBase.LoggingState.InMemory || loggingState == DataLogBase.LoggingState.ToFile;
+                TrendingEnabled = loggingState == DataLogBase.LoggingState.OnTheFly || loggingState == DataLogBase.LoggingState.Complete;
             }
             // IsDataLogging stays true in DiskError as well as Complete, so the logging indicator
             // remains shown when the disk fails. Only the image key switches to the error image.
-            IsDataLogging = loggingState == DataLogBase.LoggingState.ToFile || loggingState == DataLogBase.LoggingState.Error;
-            DataLoggingImageResourceKey = loggingState == DataLogBase.LoggingState.Error  ? DataLoggingErrorResourceKey : DataLoggingResourceKey;
+            IsDataLogging = loggingState == DataLogBase.LoggingState.Complete || loggingState == DataLogBase.LoggingState.DiskError;
+            DataLoggingImageResourceKey = loggingState == DataLogBase.LoggingState.DiskError  ? DataLoggingErrorResourceKey : DataLoggingResourceKey;
         }
 
         /// <summary>

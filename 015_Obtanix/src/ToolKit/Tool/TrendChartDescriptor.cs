@@ -122,6 +122,11 @@ namespace Obtanix.ToolKit.Tool
             }
         }
 
+        public TrendChartDescriptor DeepCopy()
+        {
+            return DeepCopy<TrendChartDescriptor>();
+        }
+
         /// <summary>
         /// A chart read from user options of an older version (2 to 10): the same properties,
         /// read from the JSON object as it stands.

@@ -31,7 +31,14 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             NotLogging,
             InMemory,
             ToFile,
-            Error
+            Error,
+
+            /// <summary>
+            /// The names the trend chart gives the same states.
+            /// </summary>
+            OnTheFly = InMemory,
+            Complete = ToFile,
+            DiskError = Error
         }
 
         [JsonProperty("ParameterValueLogs")]
