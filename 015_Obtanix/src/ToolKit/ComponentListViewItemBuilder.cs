@@ -204,9 +204,9 @@ namespace Obtanix.ToolKit
       }
       else if (paramDescriptor.DataTypeDescriptor is WgTimeDescriptor)
       {
-        // Only the TimeOfDay kind is shown as a date and time. Every other WgTime kind is shown as a
+        // Only the Time kind is shown as a date and time. Every other WgTime kind is shown as a
         // time span.
-        if ((paramDescriptor.DataTypeDescriptor as WgTimeDescriptor).Type == WgTimeDescriptor.WgTimeType.TimeOfDay)
+        if ((paramDescriptor.DataTypeDescriptor as WgTimeDescriptor).Type == WgTimeDescriptor.WgTimeType.Time)
         {
         _listView.Items.Add(CreateReadOnlyDateTimeItem(toolParameterName, paramDescriptor));
       }
@@ -264,7 +264,7 @@ namespace Obtanix.ToolKit
       }
       else if (paramDescriptor.DataTypeDescriptor is WgTimeDescriptor)
       {
-        if ((paramDescriptor.DataTypeDescriptor as WgTimeDescriptor).Type == WgTimeDescriptor.WgTimeType.TimeOfDay)
+        if ((paramDescriptor.DataTypeDescriptor as WgTimeDescriptor).Type == WgTimeDescriptor.WgTimeType.Time)
         {
           _listView.Items.Add(CreateDateTimeItem(toolParameterName, paramDescriptor));
           _listView.Items.Add(CreateReadOnlyDateTimeItem(toolParameterName, paramDescriptor));

@@ -98,9 +98,9 @@ namespace Obtanix.ToolKit
             }
             else if (parameterDescriptor.DataTypeDescriptor is WgTimeDescriptor)
             {
-                // Only times of day get a DateTime widget; every other time type is shown as a
+                // Only absolute times get a DateTime widget; every other time type is shown as a
                 // TimeSpan.
-                if (((WgTimeDescriptor)parameterDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.TimeOfDay)
+                if (((WgTimeDescriptor)parameterDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.Absolute)
                 {
                     menu.Items.Add(CreateReadOnlyDateTimeMenuItem(toolParameterName, parameterDescriptor));
                 }
@@ -159,7 +159,7 @@ namespace Obtanix.ToolKit
             }
             else if (parameterDescriptor.DataTypeDescriptor is WgTimeDescriptor)
             {
-                if (((WgTimeDescriptor)parameterDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.TimeOfDay)
+                if (((WgTimeDescriptor)parameterDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.Absolute)
                 {
                     menu.Items.Add(CreateDateTimeMenuItem(toolParameterName, parameterDescriptor));
                     menu.Items.Add(CreateReadOnlyDateTimeMenuItem(toolParameterName, parameterDescriptor));

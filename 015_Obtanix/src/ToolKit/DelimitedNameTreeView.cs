@@ -292,7 +292,7 @@ namespace Obtanix.ToolKit
                 // only by image, and the first match would always pick the date-time image.
                 if (dataType is WgTimeDescriptor)
                 {
-                    newNode.ImageIndex = ((WgTimeDescriptor)dataType).Type == WgTimeDescriptor.WgTimeType.TimeOfDay ? DATE_TIME_IMAGE_INDEX : TIME_SPAN_IMAGE_INDEX;
+                    newNode.ImageIndex = ((WgTimeDescriptor)dataType).Type == WgTimeDescriptor.WgTimeType.NonRelative ? DATE_TIME_IMAGE_INDEX : TIME_SPAN_IMAGE_INDEX;
                 }
                 else
                 {

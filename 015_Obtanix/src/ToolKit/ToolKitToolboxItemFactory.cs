@@ -621,7 +621,7 @@ namespace Obtanix.ToolKit
 		  // This has to be checked before the generic numeric branches. Otherwise a time value
 		  // would be caught by the text-field path and lose its date/time editor.
 		  if (parameterDescriptor.DataTypeDescriptor is WgTimeDescriptor)
-			if (((WgTimeDescriptor)parameterDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.TimeOfDay)
+			if (((WgTimeDescriptor)parameterDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.DateTime)
 			{
 			  if (!readOnly)
 				return CreateDateTimeDescriptor(toolParameterName, parameterDescriptor);

@@ -19,6 +19,14 @@ namespace Obtanix.Sid.Descriptors
             Normal,
             /// <summary>A date and time.</summary>
             TimeOfDay,
+
+            /// <summary>The names the ToolKit's callers give a date and time.</summary>
+            Time = TimeOfDay,
+            TIME = TimeOfDay,
+            DateTime = TimeOfDay,
+            Absolute = TimeOfDay,
+            AbsoluteTime = TimeOfDay,
+            NonRelative = TimeOfDay,
         }
 
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);

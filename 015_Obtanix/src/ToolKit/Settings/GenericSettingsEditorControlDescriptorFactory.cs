@@ -102,7 +102,7 @@ namespace Obtanix.ToolKit.Settings
                 // Only absolute times get a date control. Other time kinds match no check and end
                 // up returning null.
                 if (parameterDescriptor.DataTypeDescriptor is WgTimeDescriptor wgTimeDescriptor &&
-                    wgTimeDescriptor.Type == WgTimeDescriptor.WgTimeType.TimeOfDay)
+                    wgTimeDescriptor.Type == WgTimeDescriptor.WgTimeType.AbsoluteTime)
                 {
                     return new DateTimeViewDescriptor(defaultIdentifier, parameterName, parameterDescriptor)
                     {

@@ -145,7 +145,7 @@ namespace Obtanix.ToolKit.Tool
 			WgTimeDescriptor time = parameter.Descriptor.DataTypeDescriptor as WgTimeDescriptor;
 			// Only WgTimeDescriptor parameters of type TIME are accepted; other time types and
 			// other descriptors are rejected.
-			return time != null && time.Type == WgTimeDescriptor.WgTimeType.TimeOfDay;
+			return time != null && time.Type == WgTimeDescriptor.WgTimeType.TIME;
 		}
 
         /// <summary>
