@@ -10,7 +10,7 @@ namespace Obtanix.DataAccess
         /// <summary>Null while unvalued.</summary>
         LogicManagerValue Value { get; }
 
-        void WriteValue(LogicManagerValue value, WriteFinishedDelegate writeFinished, object writeLock);
+        void WriteValue(LogicManagerValue value, WriteFinishedDelegate writeFinished, object writeLock = null);
 
         void AddToPollingGroup(IParameterPollingGroup pollingGroup, object user);
 

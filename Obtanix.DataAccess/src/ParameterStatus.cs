@@ -4,19 +4,19 @@ namespace Obtanix.DataAccess
 {
     /// <summary>
     /// State of a parameter as shown by a control. Flags, so that a control showing several
-    /// parameters can combine them; OK (and its spellings Ok, Okay) is the empty set. Each
-    /// other name is one flag; names that mean the same thing share it.
+    /// parameters can combine them. Each name is one flag; names that mean the same thing share
+    /// it: a connected parameter with nothing wrong is OK (also spelt Ok, Okay, Valid).
     /// </summary>
     [Flags]
     public enum ParameterStatus
     {
-        OK = 0,
-        Ok = OK,
-        Okay = OK,
-        Valid = OK,
         None = 1 << 0,
         Disconnected = 1 << 1,
         Connected = 1 << 2,
+        OK = Connected,
+        Ok = OK,
+        Okay = OK,
+        Valid = OK,
         Unavailable = 1 << 3,
         NotAvailable = Unavailable,
         ValueUnavailable = 1 << 4,

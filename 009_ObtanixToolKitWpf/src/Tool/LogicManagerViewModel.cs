@@ -54,7 +54,7 @@ namespace Obtanix.ToolKitWpf.Tool
       /// </summary>
       public bool CanEdit()
       {
-         return (Status == ParameterStatus.Connected) &&
+         return (Status == ParameterStatus.Ok) &&
                 (Parameter != null) &&
                 Parameter.IsValued &&
                 !_isUserEditing &&
@@ -79,7 +79,7 @@ namespace Obtanix.ToolKitWpf.Tool
             {
                // The flag stays set after OK until the write completes. WriteFinished clears it,
                // so stale polled values do not flash before the new value is confirmed.
-               Parameter.WriteValue(viewModel.EditedValue, WriteFinished, null);
+               Parameter.WriteValue(viewModel.EditedValue, WriteFinished);
             }
             else
             {

@@ -75,7 +75,7 @@ namespace Obtanix.ToolKitWpf.Tool
 
             // Values are only checked and committed while the parameter status is Okay; otherwise
             // the text is left alone and the event goes on.
-            if (NumericEditorViewModel != null && NumericEditorViewModel.Status == DataAccess.ParameterStatus.Connected)
+            if (NumericEditorViewModel != null && NumericEditorViewModel.Status == DataAccess.ParameterStatus.Okay)
             {
                 if (!NumericEditorViewModel.CanCommitValue(_inputTextBox.Text))
                 {

@@ -62,7 +62,7 @@ namespace Obtanix.ToolKitWpf.Tool
             }
 
             // Verify we have our view model
-            if (!(DataContext is ArrayGridViewModel viewModel) || viewModel.Status != ParameterStatus.Connected || !viewModel.IsEditingCell)
+            if (!(DataContext is ArrayGridViewModel viewModel) || viewModel.Status != ParameterStatus.Valid || !viewModel.IsEditingCell)
             {
                 // No commit happens unless the parameter status is Valid.
                 return true;

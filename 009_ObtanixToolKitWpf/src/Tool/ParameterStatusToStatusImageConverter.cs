@@ -21,7 +21,7 @@ namespace Obtanix.ToolKitWpf.Tool
             }
             switch ((ParameterStatus)value)
             {
-                case ParameterStatus.OK:
+                case 0:
                 case ParameterStatus.Connected:
                 case ParameterStatus.Unvalued:
                 case ParameterStatus.None:

@@ -61,7 +61,7 @@ namespace Obtanix.ToolKitWpf.Tool
 
             // No commit is tried while the parameter status is not OK, and the event is left
             // unhandled.
-            if (this.StringEditorViewModel is null || this.StringEditorViewModel.Status != DataAccess.ParameterStatus.Connected)
+            if (this.StringEditorViewModel is null || this.StringEditorViewModel.Status != DataAccess.ParameterStatus.OK)
             {
                 return;
             }
@@ -93,7 +93,7 @@ namespace Obtanix.ToolKitWpf.Tool
             string partialEditString = this._inputTextBox.Text.Remove(this._inputTextBox.SelectionStart, this._inputTextBox.SelectionLength);
             partialEditString = partialEditString.Insert(this._inputTextBox.SelectionStart, keyInput);
 
-            if (this.StringEditorViewModel is null || this.StringEditorViewModel.Status != DataAccess.ParameterStatus.Connected)
+            if (this.StringEditorViewModel is null || this.StringEditorViewModel.Status != DataAccess.ParameterStatus.OK)
             {
                 return;
             }
