@@ -61,6 +61,6 @@ namespace Obtanix.DataAccess
 
         IParameterPollingGroupProvider CreatePollingGroupProvider();
 
-        IEnumerable<IParameterDocument> GetParameterDocumentsWithUnsavedChanges();
+        IParameterDocument[] GetParameterDocumentsWithUnsavedChanges();
     }
 }

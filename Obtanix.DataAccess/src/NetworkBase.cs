@@ -142,9 +142,9 @@ namespace Obtanix.DataAccess
             return new ParameterPollingGroupProvider();
         }
 
-        public IEnumerable<IParameterDocument> GetParameterDocumentsWithUnsavedChanges()
+        public IParameterDocument[] GetParameterDocumentsWithUnsavedChanges()
         {
-            return Devices.Select(d => d.ParameterDocument).Where(doc => doc != null && doc.HasChanged).ToList();
+            return Devices.Select(d => d.ParameterDocument).Where(doc => doc != null && doc.HasChanged).ToArray();
         }
 
         /// <summary>Takes a session the protocol factory built; handed to the factory as its sessionCreated callback.</summary>

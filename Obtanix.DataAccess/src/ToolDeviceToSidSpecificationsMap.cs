@@ -66,6 +66,11 @@ namespace Obtanix.DataAccess
 
         public IEnumerable<string> SidSpecifications => _maps.Select(map => map.Specification).Where(s => s != null);
 
+        /// <summary>
+        /// The parameters of the default SID specification that a tool shows.
+        /// </summary>
+        public IList<IParameterDescriptor> VisibleParameters => DefaultSidDescriptionToSidDocumentMap.VisibleParameters;
+
         public bool IsCompatibleWith(ISidDocument sidDocument)
         {
             return sidDocument != null && SidSpecifications.Contains(sidDocument.Specification);

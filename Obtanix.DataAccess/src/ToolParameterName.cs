@@ -27,6 +27,14 @@ namespace Obtanix.DataAccess
         {
         }
 
+        /// <summary>
+        /// A name of no device, such as a calculated plot's.
+        /// </summary>
+        public ToolParameterName(string parameterName)
+            : this(new DeviceName(string.Empty), new ParameterName(new[] { parameterName }))
+        {
+        }
+
         [JsonProperty(PropertyName = "DeviceName")]
         public DeviceName DeviceName { get; set; }
 

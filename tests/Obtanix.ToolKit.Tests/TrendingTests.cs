@@ -10,6 +10,7 @@ using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool.Trending.Calculations;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
+using Obtanix.ToolKit.Tool.Trending.BinaryDataLog;
 using Obtanix.ToolKit.Tool.Trending.Export;
 using Obtanix.ToolKit.Tool.Trending.TextDataLog;
 using Xunit;
@@ -64,7 +65,7 @@ namespace Obtanix.ToolKit.Tests
             string path = Path.Combine(_folder, "speed.log");
             var provider = new DataLogBufferProvider(false) { FileNameProvider = () => path };
             var buffer = provider.CreateDataLogBuffer(true, true, CancellationToken.None, e => Assert.Fail(e.Message), null);
-            Assert.IsType<FileBackedDataLogBuffer>(buffer);
+            Assert.IsType<BinaryDataLogBuffer>(buffer);
 
             var log = Log("Speed");
             var logged = new List<double>();
@@ -167,10 +168,10 @@ namespace Obtanix.ToolKit.Tests
         public void BinaryLogExportsToCsvThatOpensWithTheSameSamples()
         {
             string logPath = Path.Combine(_folder, "run.log");
-            using (var buffer = new FileBackedDataLogBuffer(logPath, CancellationToken.None, null, true))
+            using (var buffer = new BinaryDataLogBuffer(logPath, CancellationToken.None, null, true))
             {
                 buffer.Add(Name("Speed"), (ParameterDescriptor)_session.SidDocument.ParameterDescriptors[new ParameterName("Speed")]);
-                for (int i = 0; i < FileBackedDataLogBuffer.SamplesPerBlock + 2; i++)
+                for (int i = 0; i < BinaryDataLogBuffer.SamplesPerBlock + 2; i++)
                 {
                     buffer.StoreValue(Name("Speed"), new ParameterValueSample(Start.AddSeconds(i), i));
                     if (i % 2 == 0)
@@ -181,7 +182,7 @@ namespace Obtanix.ToolKit.Tests
             }
 
             string csvPath = Path.Combine(_folder, "run.csv");
-            using (var log = new FileBackedDataLogBuffer(logPath, CancellationToken.None, null, false))
+            using (var log = new BinaryDataLogBuffer(logPath, CancellationToken.None, null, false))
             using (var stream = new FileStream(csvPath, FileMode.Create))
             {
                 Assert.Equal(Start, log.OriginalStartTime);

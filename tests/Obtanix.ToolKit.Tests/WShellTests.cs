@@ -10,6 +10,7 @@ using Obtanix.Localize;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Trending.Calculations;
+using Obtanix.ToolKit.Tool.Trending.BinaryDataLog;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKit.ToolOptions;
 using Xunit;
@@ -46,7 +47,7 @@ namespace Obtanix.ToolKit.Tests
         private string WriteLog(string fileName, DateTime start, int count, double offset, bool withDescriptor = true)
         {
             string path = Path.Combine(_folder, fileName);
-            using (var buffer = new FileBackedDataLogBuffer(path, CancellationToken.None, null, true))
+            using (var buffer = new BinaryDataLogBuffer(path, CancellationToken.None, null, true))
             {
                 buffer.Add(Speed, withDescriptor ? TestSid.Basic("Speed", TestSid.SpeedAddress, TestSid.Int32) : null);
                 for (int i = 0; i < count; i++)

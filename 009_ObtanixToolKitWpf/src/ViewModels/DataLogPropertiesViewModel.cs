@@ -6,7 +6,7 @@ using System.Linq;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.ToolOptions;
-using Obtanix.ToolKit.Tool.Trending.DataLogging;
+using Obtanix.ToolKit.Tool.Trending.BinaryDataLog;
 using Obtanix.ToolKitWpf.Controls;
 using Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors;
 
@@ -258,7 +258,7 @@ public class DataLogPropertiesViewModel : IDisposable, INotifyPropertyChanged, I
 		{
 			// Only binary buffers carry file info. The first one whose path equals the parameter
 			// (ordinal, case-sensitive) is shown.
-			if (dataLogBuffer is FileBackedDataLogBuffer { FilePath: var filePath } binaryDataLog && filePath.Equals((string)parameter))
+			if (dataLogBuffer is BinaryDataLogBuffer { FilePath: var filePath } binaryDataLog && filePath.Equals((string)parameter))
 			{
 				UserInteraction.ShowDialog(new DataLogSourceFileInfoViewModel(binaryDataLog));
 				break;

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using Obtanix.ToolKit.Tool.Trending.DataLogging;
+using Obtanix.ToolKit.Tool.Trending.BinaryDataLog;
 
 namespace Obtanix.ToolKitWpf.ViewModels;
 /// <summary>
@@ -15,7 +15,7 @@ public class DataLogSourceFileInfoViewModel
 	/// </summary>
 	private const string DateFormat = "yyyy-MM-dd HH:mm:ss.fff";
 
-	public DataLogSourceFileInfoViewModel(FileBackedDataLogBuffer dataLogBuffer)
+	public DataLogSourceFileInfoViewModel(BinaryDataLogBuffer dataLogBuffer)
 	{
 		FileName = Path.GetFileName(dataLogBuffer.FilePath);
 		StartTime = dataLogBuffer.OriginalStartTime.ToString(DateFormat);

@@ -228,15 +228,13 @@ namespace Obtanix.ToolKitWpf.ViewModels
             var dataLogSources = _serviceProvider.GetService(typeof(ICollection<DataLogSource>)) as ICollection<DataLogSource>;
             // Name and label are made unique separately, because a plot's label and its parameter
             // name can differ.
-            // The plot's expression is that of its calculated log; it reads its variables from
-            // the data log sources.
+            ParameterValueLog paramValueLog = new CalculatedParameterValueLog(GetUniqueCalculatedPlotToolParameterName(), new LocalizedString(GetUniqueCalculatedPlotLabel()));
             ExpressionEvaluator expr = new ExpressionEvaluator();
             expr.Initialize(dataLogSources);
-            var paramValueLog = new CalculatedParameterValueLog(GetUniqueCalculatedPlotToolParameterName(), new LocalizedString(GetUniqueCalculatedPlotLabel()))
+            Plot plot = new Plot(PlotProvider.GetNextColor(), paramValueLog, PlotProvider.EarliestOriginalStartTime, WpfApplicationProperties.Singleton.DefaultNumberFormat, WpfApplicationProperties.Singleton.AnalogPlotLinearInterpolationOnByDefault, WpfApplicationProperties.Singleton.ShowPlotSamplesByDefault, WpfApplicationProperties.Singleton.DefaultPlotScalePosition)
             {
-               ExpressionEvaluator = expr
+               Expression = expr
             };
-            Plot plot = new Plot(PlotProvider.GetNextColor(), paramValueLog, PlotProvider.EarliestOriginalStartTime, WpfApplicationProperties.Singleton.DefaultNumberFormat, WpfApplicationProperties.Singleton.AnalogPlotLinearInterpolationOnByDefault, WpfApplicationProperties.Singleton.ShowPlotSamplesByDefault, WpfApplicationProperties.Singleton.DefaultPlotScalePosition);
             PlotProvider.AddPlot(plot);
             // The expression builder opens only after the plot is on the chart, so the plot stays
             // even if the dialog is cancelled.
@@ -501,7 +499,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                return GetUniqueCalculatedPlotToolParameterName(startSuffix += 1);
             }
          }
-         return new ToolParameterName(new DeviceName(string.Empty), new ParameterName(new[] { plotLabel }));
+         return new ToolParameterName(plotLabel);
       }
 
       private void ShowExpressionBuilder(Plot plot, ICollection<DataLogSource> dataLogSources)

@@ -196,8 +196,8 @@ namespace Obtanix.ToolKitWpf.Wizard
                 var filePaths = new string[] { };
                 if (_userInteraction.PromptForFileName(out filePaths,
                                                         initialDirectory,
-                                                        fileFilter: FileFilter,
-                                                        dialogTitle: OpenTitle))
+                                                        filter: FileFilter,
+                                                        title: OpenTitle))
                 {
                     // Only the first path is used when the dialog returns several.
                     FileName = filePaths[0];
@@ -207,7 +207,7 @@ namespace Obtanix.ToolKitWpf.Wizard
             else
             {
                 var filePath = string.Empty;
-                if (_userInteraction.PromptToSaveFileName(out filePath, string.Empty, initialDirectory, FileFilter, dialogTitle: "Save As"))
+                if (_userInteraction.PromptToSaveFileName(out filePath, string.Empty, initialDirectory, FileFilter, title: "Save As"))
                 {
                     FileName = filePath;
                     return true;

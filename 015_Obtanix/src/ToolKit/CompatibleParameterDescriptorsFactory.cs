@@ -104,6 +104,6 @@ namespace Obtanix.ToolKit {public class CompatibleParameterDescriptorsFactory
         }
 
         var deviceApplication = deviceApplications[deviceName];
-        return deviceApplication.DefaultSidDescriptionToSidDocumentMap.VisibleParameters;
+        return deviceApplication.VisibleParameters;
     }
 } }

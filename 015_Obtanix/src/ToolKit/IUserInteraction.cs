@@ -83,9 +83,9 @@ namespace Obtanix.ToolKit
 
         bool PromptToSaveDataLogOptionsFile(out string fileName, string initialFileName, string initialDirectory, string title = "Save Configuration");
 
-        bool PromptForFileName(out string[] fileNames, string initialDirectory, string fileFilter, string dialogTitle = "Open", string initialFileName = null, bool multiSelect = false);
+        bool PromptForFileName(out string[] fileNames, string initialDirectory, string filter, string title = "Open", string initialFileName = null, bool multiSelect = false);
 
-        bool PromptToSaveFileName(out string selectedFileName, string initialFileName, string initialDirectory, string fileFilter, string dialogTitle = "Save", string defaultExtension = "");
+        bool PromptToSaveFileName(out string selectedFileName, string initialFileName, string initialDirectory, string filter, string title = "Save", string defaultExtension = "");
 
         bool PromptToSaveHTMLFile(out string fileName, string initialFileName);
 

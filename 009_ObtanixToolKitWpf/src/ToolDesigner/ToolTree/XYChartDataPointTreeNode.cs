@@ -38,7 +38,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
             _dataSeries.PropertyChanged += DataSeriesChanged;
 
             //add a type description provider for the data point
-            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(null, null, 1), dataPoint);
+            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(), dataPoint);
         }
 
         #endregion //ctors

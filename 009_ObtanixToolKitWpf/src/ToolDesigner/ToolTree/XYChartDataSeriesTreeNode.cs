@@ -24,7 +24,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
             _dataSeries.PropertyChanged += DataSeriesChanged;
 
             //add a type description provider for the data series
-            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(null, null, 1), dataSeries);
+            TypeDescriptor.AddProvider(TypeDescriptorFactoryProvider.GetFactoryFor(), dataSeries);
         }
 
         #endregion //ctors

@@ -159,7 +159,7 @@ namespace Obtanix.ToolKit.SaveValues
         public bool PromptToSaveValuesAndContinue()
         {
             // If no document has unsaved changes, the caller continues without being prompted.
-            var parameterDocuments = System.Linq.Enumerable.ToArray(this._network.GetParameterDocumentsWithUnsavedChanges());
+            var parameterDocuments = this._network.GetParameterDocumentsWithUnsavedChanges();
             if (parameterDocuments.Length == 0)
             {
                 return true;

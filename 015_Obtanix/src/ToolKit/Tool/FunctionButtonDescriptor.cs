@@ -404,7 +404,7 @@ namespace Obtanix.ToolKit.Tool
             {
                 // The operation records the whole old bounds and new bounds that keep the current
                 // size; Size below does the same for location.
-                var operation = new EditBoundsOperation(this, "Location", _bounds, new SerializableBounds(value, Size));
+                EditOperation<SerializableBounds> operation = new EditBoundsOperation(this, "Location", _bounds, new SerializableBounds(value, Size));
                 _bounds.Location = value;
                 SignalPropertyChanged(operation);
             }
@@ -415,7 +415,7 @@ namespace Obtanix.ToolKit.Tool
             get { return _bounds.Size; }
             set
             {
-                var operation = new EditBoundsOperation(this, "Size", _bounds, new SerializableBounds(Location, value));
+                EditOperation<SerializableBounds> operation = new EditBoundsOperation(this, "Size", _bounds, new SerializableBounds(Location, value));
                 _bounds.Size = value;
                 SignalPropertyChanged(operation);
             }

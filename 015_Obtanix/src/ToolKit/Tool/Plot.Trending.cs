@@ -55,7 +55,11 @@ namespace Obtanix.ToolKit.Tool
         /// <summary>
         /// The expression of a calculated plot; null for a plot of a parameter.
         /// </summary>
-        public ExpressionEvaluator Expression => (_parameterValueLog as CalculatedParameterValueLog)?.ExpressionEvaluator;
+        public ExpressionEvaluator Expression
+        {
+            get => (_parameterValueLog as CalculatedParameterValueLog)?.ExpressionEvaluator;
+            set => ((CalculatedParameterValueLog)_parameterValueLog).ExpressionEvaluator = value;
+        }
 
         /// <summary>
         /// The services the expression builder of a calculated plot works with (the data log

@@ -7,13 +7,14 @@ namespace Obtanix.ToolKit.Tool.UndoRedo
     /// together.
     /// </summary>
     [ExcludeFromCodeCoverage]
-    public class EditBoundsOperation : INonGenericEditOperation
+    public class EditBoundsOperation : EditOperation<SerializableBounds>, INonGenericEditOperation
     {
         private readonly IControlDescriptor _descriptor;
         private readonly SerializableBounds _oldValue;
         private readonly SerializableBounds _newValue;
 
         public EditBoundsOperation(IControlDescriptor descriptor, string propertyName, SerializableBounds oldValue, SerializableBounds newValue)
+            : base(descriptor, propertyName, oldValue, newValue)
         {
             _descriptor = descriptor;
             PropertyName = propertyName;

@@ -6,8 +6,9 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Obtanix.DataAccess;
+using Obtanix.ToolKit.Tool.Trending.DataLogging;
 
-namespace Obtanix.ToolKit.Tool.Trending.DataLogging
+namespace Obtanix.ToolKit.Tool.Trending.BinaryDataLog
 {
     /// <summary>
     /// A data log kept in a binary file: the 16-byte <see cref="Header"/>, the blocks of samples
@@ -16,7 +17,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
     /// as a block every <see cref="SamplesPerBlock"/> samples, when they are read, and on Dispose.
     /// An existing file opened without appending is read only.
     /// </summary>
-    public class FileBackedDataLogBuffer : DataLogBuffer
+    public class BinaryDataLogBuffer : DataLogBuffer
     {
         public const int SamplesPerBlock = 1000;
 
@@ -28,7 +29,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         private readonly Dictionary<ToolParameterName, int> _parameterIds = new Dictionary<ToolParameterName, int>();
         private int _pendingSampleCount;
 
-        public FileBackedDataLogBuffer(string filePath, CancellationToken cancellationToken, Action<Exception> onStorageFailure, bool openAppend)
+        public BinaryDataLogBuffer(string filePath, CancellationToken cancellationToken, Action<Exception> onStorageFailure, bool openAppend)
             : base(onStorageFailure)
         {
             FilePath = filePath;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Obtanix.ToolKit.Tool.Trending.BinaryDataLog;
 
 namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 {
@@ -29,7 +30,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             }
             try
             {
-                using (var buffer = new FileBackedDataLogBuffer(fileName, CancellationToken.None, null, openAppend: false))
+                using (var buffer = new BinaryDataLogBuffer(fileName, CancellationToken.None, null, openAppend: false))
                 {
                     return buffer.DataLogParameterDescriptors.All(descriptor => descriptor.Descriptor != null);
                 }

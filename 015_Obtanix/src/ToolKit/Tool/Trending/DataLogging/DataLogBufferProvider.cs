@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Threading;
 using Newtonsoft.Json;
+using Obtanix.ToolKit.Tool.Trending.BinaryDataLog;
 
 namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 {
@@ -89,7 +90,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         /// </summary>
         public virtual DataLogBuffer OpenReadOnlyDataLogBuffer(string filePath, CancellationToken cancellationToken, Action<string> informUser)
         {
-            return new FileBackedDataLogBuffer(filePath, cancellationToken, onStorageFailure: null, openAppend: false);
+            return new BinaryDataLogBuffer(filePath, cancellationToken, onStorageFailure: null, openAppend: false);
         }
         #endregion
 
@@ -103,7 +104,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             if (replaceFile && File.Exists(fileName))
                 File.Delete(fileName);
 
-            return new FileBackedDataLogBuffer(fileName, cancellationToken, onStorageFailure, openAppend);
+            return new BinaryDataLogBuffer(fileName, cancellationToken, onStorageFailure, openAppend);
         }
 
         #region Member Variables
