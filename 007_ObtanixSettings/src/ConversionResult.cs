@@ -42,6 +42,9 @@ namespace Obtanix.Settings
             SettingsFile.UpdatePartialFlag(!SettingsFile.IncludesAllSettings(TargetSidDocument));
         }
 
+        /// <summary>The settings comparison's name for completing the conversion.</summary>
+        public void AddAllUnmappedSettings() => CompleteConversion();
+
         /// <summary>Settings that could not be converted are errors, settings the target drops are warnings.</summary>
         public void WriteWarningsAndErrors(IUserMessages userMessages)
         {

@@ -52,7 +52,7 @@ namespace Obtanix.Automation
             {
                 // An empty settings file is only allowed when the SID permits partial settings;
                 // the full file is built first so its layout can be copied.
-                if (sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Allow)
+                if (sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Yes)
                 {
                     throw new Exception(SidNotAllowPartialMessage);
                 }
@@ -138,7 +138,7 @@ namespace Obtanix.Automation
 
             // Adding or removing a single setting changes the settings file to a partial set,
             // which the SID must permit.
-            if (_sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Allow)
+            if (_sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Yes)
             {
                 throw new Exception(SidNotAllowPartialMessage);
             }
@@ -153,7 +153,7 @@ namespace Obtanix.Automation
                 return;
             }
 
-            if (_sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Allow)
+            if (_sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Yes)
             {
                 throw new Exception(SidNotAllowPartialMessage);
             }
@@ -168,7 +168,7 @@ namespace Obtanix.Automation
                 return;
             }
 
-            if (_sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Allow)
+            if (_sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Yes)
             {
                 throw new Exception(SidNotAllowPartialMessage);
             }
@@ -183,7 +183,7 @@ namespace Obtanix.Automation
                 return;
             }
 
-            if (_sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Allow)
+            if (_sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Yes)
             {
                 throw new Exception(SidNotAllowPartialMessage);
             }
@@ -292,7 +292,7 @@ namespace Obtanix.Automation
                 return;
             }
 
-            if (_sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Allow)
+            if (_sidDocument.AllowPartialSettingsCreation != PartialSettingsAllowed.Yes)
             {
                 throw new Exception(SidNotAllowPartialMessage);
             }

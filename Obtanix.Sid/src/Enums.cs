@@ -10,6 +10,10 @@ namespace Obtanix.Sid
         HiddenRead = 4,
         DeviceOnlyHiddenWrite = 5,
         ProgramOnlyWrite = 6,
+
+        /// <summary>The names the tool validation rules use.</summary>
+        READ_ONLY = ReadOnly,
+        READ_WRITE = ReadWrite,
     }
 
     /// <summary>
@@ -56,6 +60,11 @@ namespace Obtanix.Sid
         Compress,
         /// <summary>A settings file of any size may be created (what an object file's document offers).</summary>
         AnySizedFile,
+
+        /// <summary>The names the settings windows and automation give the same answers.</summary>
+        Yes = Allow,
+        PartialAllowed = Allow,
+        PartialNotAllowed = NotAllowed,
     }
 
     /// <summary>

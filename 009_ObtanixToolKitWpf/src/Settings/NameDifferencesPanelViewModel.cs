@@ -191,7 +191,7 @@ namespace Obtanix.ToolKitWpf.Settings
     public bool IsPartialAllowed
     {
       // False when there is no conversion result.
-      get { return _conversionResult?.TargetSidDocument.AllowPartialSettingsCreation == PartialSettingsAllowed.Allow; }
+      get { return _conversionResult?.TargetSidDocument.AllowPartialSettingsCreation == PartialSettingsAllowed.PartialAllowed; }
     }
 #endregion Public properties
 
@@ -213,7 +213,7 @@ namespace Obtanix.ToolKitWpf.Settings
     /// </summary>
     public void AddAllUnmappedSettings()
     {
-      _conversionResult.CompleteConversion();
+      _conversionResult.AddAllUnmappedSettings();
       // Remembered so that a later unmap keeps the added settings instead of removing them from a
       // partial target.
       _unmappedSettingsAddedByUser = true;
@@ -331,7 +331,7 @@ namespace Obtanix.ToolKitWpf.Settings
     public bool CanSaveFile1NameDifferences()
     {
       // Requires at least one unmatched setting and a file that does not forbid partial settings.
-      return _settingsFileDifference.UnmatchedOtherSettings.Count > 0 && _file1.PartialSettingsCreationAllowed != PartialSettingsAllowed.NotAllowed;
+      return _settingsFileDifference.UnmatchedOtherSettings.Count > 0 && _file1.PartialSettingsCreationAllowed != PartialSettingsAllowed.PartialNotAllowed;
     }
 
     /// <summary>
@@ -378,7 +378,7 @@ namespace Obtanix.ToolKitWpf.Settings
     public bool CanSaveFile2NameDifferences()
     {
       // Same rule as for file 1, applied to the reference side.
-      return _settingsFileDifference.UnmatchedReferenceSettings.Count > 0 && _file2.PartialSettingsCreationAllowed != PartialSettingsAllowed.NotAllowed;
+      return _settingsFileDifference.UnmatchedReferenceSettings.Count > 0 && _file2.PartialSettingsCreationAllowed != PartialSettingsAllowed.PartialNotAllowed;
     }
 
     /// <summary>

@@ -69,13 +69,13 @@ namespace Obtanix.ToolKitCore.ToolValidation
                     else
                         validationMessage = $"Component associated with ReadOnly parameter '{toolParameterName.ToString()}' is not set to Update Continuously.";
 
-                    ValidateBasicParameter(node, parents, toolDeviceToSidSpecificationsMaps, toolParameterName, AccessType.ReadOnly, validationMessage);
+                    ValidateBasicParameter(node, parents, toolDeviceToSidSpecificationsMaps, toolParameterName, AccessType.READ_ONLY, validationMessage);
                 }
                 else
                 {
                     // The final false is the update state checked for lookup tables, so read-only
                     // lookup parameters that do not update continuously are flagged.
-                    ValidateLookupTable(node, parents, toolDeviceToSidSpecificationsMaps, AccessType.ReadOnly, false);
+                    ValidateLookupTable(node, parents, toolDeviceToSidSpecificationsMaps, AccessType.READ_ONLY, false);
                 }
             }
 

@@ -65,7 +65,7 @@ namespace Obtanix.ToolKitCore.ToolValidation
                     else
                         validationMessage = $"Component associated with ReadWrite parameter '{toolParameterName.ToString()}' is set to Update Continuously.";
 
-                    ValidateBasicParameter(node, parents, toolDeviceToSidSpecificationsMaps, toolParameterName, AccessType.ReadWrite, validationMessage);
+                    ValidateBasicParameter(node, parents, toolDeviceToSidSpecificationsMaps, toolParameterName, AccessType.READ_WRITE, validationMessage);
 
                     // A parameter that has a logic manager descriptor is reported whatever its
                     // access type, in addition to any access-type result, so the same node can
@@ -77,7 +77,7 @@ namespace Obtanix.ToolKitCore.ToolValidation
                 {
                     // The final true is the update state checked for lookup tables, so read-write
                     // lookup parameters that update continuously are flagged.
-                    ValidateLookupTable(node, parents, toolDeviceToSidSpecificationsMaps, AccessType.ReadWrite, true);
+                    ValidateLookupTable(node, parents, toolDeviceToSidSpecificationsMaps, AccessType.READ_WRITE, true);
                 }
             }
             
