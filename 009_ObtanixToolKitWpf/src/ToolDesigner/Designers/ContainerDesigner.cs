@@ -538,7 +538,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
             var bufferedEditView = element as BufferedEditingView;
             if (null != bufferedEditView)
             {
-                return new BufferedEditingVietelnoLiaer(bufferedEditView, (IContainerViewModel)element.DataContext, _selectionService, this, parentStack,
+                return new BufferedEditingVietelnoLiaer(bufferedEditView, (BufferedEditingViewModel)element.DataContext, _selectionService, this, parentStack,
                     _presentationFactory, _serviceProvider, _userInteraction);
             }
             var toolOptionsPanel = element as ToolPropertiesPanelView;

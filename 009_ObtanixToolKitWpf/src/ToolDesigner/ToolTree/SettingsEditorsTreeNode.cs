@@ -82,7 +82,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
             ISettingsManagerService manager = (ISettingsManagerService)_serviceProvider.GetService(typeof(ISettingsManagerService));
 			manager.CloseSettingsEditor(editorTreeNode.SettingsEditor);
 
-			_toolDocument.RemoveSettingsView((SettingsView)editorTreeNode.SettingsEditor);
+			_toolDocument.RemoveSettingsView(editorTreeNode.SettingsEditor);
 		}
 
 		public override bool IsImportViewsSupported => true;

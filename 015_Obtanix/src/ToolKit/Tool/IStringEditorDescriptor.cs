@@ -4,7 +4,7 @@ namespace Obtanix.ToolKit.Tool
     /// A component that edits a text parameter: at most MaxCharacterCount characters, with the
     /// value box sized to the text when AutoSizeValue is set.
     /// </summary>
-    public interface IStringEditorDescriptor
+    public interface IStringEditorDescriptor : System.ComponentModel.INotifyPropertyChanged
     {
         int MaxCharacterCount { get; }
 

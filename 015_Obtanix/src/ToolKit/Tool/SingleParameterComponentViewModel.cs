@@ -32,7 +32,7 @@ namespace Obtanix.ToolKit.Tool
 
         protected SingleParameterComponentViewModel(INotifyPropertyChanged descriptor, ParameterDocumentUserRegistry registry,
             ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider, IServiceProvider serviceProvider,
-            IUserInteraction userInteraction)
+            IUserInteraction userInteraction = null)
             : base(descriptor, registry, pollingGroupProvider, serviceProvider)
         {
             UserInteraction = userInteraction;

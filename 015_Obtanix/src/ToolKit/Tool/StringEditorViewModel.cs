@@ -16,7 +16,7 @@ namespace Obtanix.ToolKit.Tool
 			ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider,
 			IServiceProvider serviceProvider,
 			IUserInteraction userInteraction)
-			: base((System.ComponentModel.INotifyPropertyChanged)descriptor, registry, pollingGroupProvider, serviceProvider, userInteraction)
+			: base(descriptor, registry, pollingGroupProvider, serviceProvider, userInteraction)
 		{
 			_descriptor = descriptor;
 

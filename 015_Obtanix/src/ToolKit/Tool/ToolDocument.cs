@@ -263,6 +263,11 @@ namespace Obtanix.ToolKit.Tool
             MarkChanged();
         }
 
+        /// <summary>
+        /// A settings editor of the tool tree, which is a settings view here.
+        /// </summary>
+        public void RemoveSettingsView(BaseView view) => RemoveSettingsView((SettingsView)view);
+
         public void RemoveSettingsView(SettingsView view)
         {
             if (!_settingsViews.Remove(view))
