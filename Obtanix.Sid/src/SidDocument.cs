@@ -564,6 +564,7 @@ namespace Obtanix.Sid
         private void ReadStructure(XmlElement element)
         {
             var name = new ParameterName(Attribute(element, "Name") ?? throw new FormatException("A Structure has no Name."));
+            var group = Child(element, "NonVolatileGroupId");
             var fields = element.ChildNodes.OfType<XmlElement>().Where(e => e.Name == "DataItem").Select(e => ParseDataItem(e, name, false))
                 .Select(d => new StructureFieldParameterDescriptor(d.Name, name, d.Access, d.DataTypeDescriptor, d.Minimum, d.Maximum, d.InitialValue)
                 {
@@ -571,13 +572,16 @@ namespace Obtanix.Sid
                     Description = d.Description,
                     ReadSecurityLevel = d.ReadSecurityLevel,
                     WriteSecurityLevel = d.WriteSecurityLevel,
+                    // The fields of a setting are the settings that a settings file holds the structure by.
+                    IsSetting = group != null,
+                    NonVolatileGroupId = group == null ? 0 : XmlConvert.ToUInt32(group.InnerText),
                 })
                 .ToArray();
             var communication = Child(element, "CommunicationProperties") is XmlElement c ? CommunicationProperties.Parse(c) : null;
             var initialValue = fields.All(f => f.InitialValue != null) ? new TextValue(fields.Select(f => f.InitialValue).ToArray()) : null;
             var structure = new StructureParameterDescriptor(name, communication, ReadAccess(element), fields, initialValue)
             {
-                IsSetting = Child(element, "NonVolatileGroupId") != null,
+                IsSetting = group != null,
             };
             _structureParameterDescriptors[name] = structure;
             foreach (var field in fields)

@@ -1,8 +1,7 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
+using Obtanix.Tests;
 using Obtanix.Utility;
 using Xunit;
 
@@ -58,18 +57,7 @@ namespace Obtanix.Automation.Tests
 
         public string PathOf(string fileName) => Path.Combine(Folder, fileName);
 
-        public string WriteSid(string fileName, string xml, FormattedStream.FormatTypes type = FormattedStream.FormatTypes.Sid)
-        {
-            string path = PathOf(fileName);
-            using (var file = new FileStream(path, FileMode.Create, FileAccess.Write))
-            {
-                var formatted = new FormattedStream(file, new GZipStream(file, CompressionMode.Compress), type, 1);
-                var bytes = Encoding.UTF8.GetBytes(xml);
-                formatted.Write(bytes, 0, bytes.Length);
-                formatted.Close();
-            }
-            return path;
-        }
+        public string WriteSid(string fileName, string xml, FormattedStream.FormatTypes type = FormattedStream.FormatTypes.Sid) => FormattedFile.Write(PathOf(fileName), xml, type);
 
         /// <summary>An XCP slave on loopback holding the values of XcpSidXml; the SID is in the folder.</summary>
         public XcpSlave.XcpSlave StartXcpSlave()

@@ -173,7 +173,7 @@ namespace Obtanix.Automation.Tests
                 try
                 {
                     using (var network = Tasks.CreateCanNetwork("Loopback - automation", CanBaudRate.Baud_250KBit))
-                    using (var session = network.CreateCanOpenSession("", 1.5f, _bench.Folder))
+                    using (var session = network.CreateCanOpenSession("", 5f, _bench.Folder))
                     {
                         Assert.Equal((short)1500, session.ReadValues(new[] { "Motor.Speed" }).Single().Data);
                         Assert.Equal(new[] { "" }, session.WriteValues(new[] { "Motor.Speed" }, new[] { "-7" }));

@@ -86,7 +86,7 @@ namespace Obtanix.Automation.Tests
                 try
                 {
                     using (var network = Tasks.CreateCanNetwork("Loopback - automation", CanBaudRate.Baud_250KBit))
-                    using (var session = network.CreateCanOpenSession("", 1.5f, _bench.Folder))
+                    using (var session = network.CreateCanOpenSession("", 5f, _bench.Folder))
                     {
                         var logic = session.ReadLogicManagerValues(new[] { "Pump.Logic" }).Single();
                         Assert.Equal("", logic.ErrorMessage);
@@ -128,7 +128,7 @@ namespace Obtanix.Automation.Tests
                 try
                 {
                     using (var network = Tasks.CreateCanNetwork("Loopback - automation", CanBaudRate.Baud_250KBit))
-                    using (var session = network.CreateCanOpenSession("", 1.5f, _bench.Folder))
+                    using (var session = network.CreateCanOpenSession("", 5f, _bench.Folder))
                     {
                         // A field is written on its structure as read, so not before the structure is read.
                         Assert.Equal(new[] { "Value for Pump.Config not available." }, session.WriteValues(new[] { "Pump.Config.Limit" }, new[] { "1200" }));

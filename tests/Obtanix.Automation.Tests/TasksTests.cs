@@ -10,6 +10,7 @@ using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Diagnostics;
 using Xunit;
+using static Obtanix.Tests.SRecordWriter;
 
 namespace Obtanix.Automation.Tests
 {
@@ -204,26 +205,6 @@ namespace Obtanix.Automation.Tests
             gcc.WaitForExit();
             Assert.True(gcc.ExitCode == 0, errors);
             return output;
-        }
-
-        /// <summary>The image as Motorola S-records: an S0 header naming the product, S3 data records of 32 bytes, an S7 end.</summary>
-        private static string[] SRecords(string product, uint address, byte[] image)
-        {
-            var lines = new[] { Record('0', new byte[] { 0, 0 }.Concat(Encoding.ASCII.GetBytes(product)).ToArray()) }.ToList();
-            for (int offset = 0; offset < image.Length; offset += 32)
-            {
-                uint at = address + (uint)offset;
-                lines.Add(Record('3', new[] { (byte)(at >> 24), (byte)(at >> 16), (byte)(at >> 8), (byte)at }.Concat(image.Skip(offset).Take(32)).ToArray()));
-            }
-            lines.Add(Record('7', new byte[4]));
-            return lines.ToArray();
-        }
-
-        private static string Record(char type, byte[] body)
-        {
-            var bytes = new[] { (byte)(body.Length + 1) }.Concat(body).ToArray();
-            byte checksum = (byte)~bytes.Aggregate(0, (sum, b) => sum + b);
-            return "S" + type + string.Concat(bytes.Concat(new[] { checksum }).Select(b => b.ToString("X2")));
         }
     }
 }

@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.Threading;
 using LoopbackCan;
 using Obtanix.DataAccess;
+using Obtanix.Tests;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,49 +13,8 @@ namespace Obtanix.Can.Tests
 {
     public class CanNetworkTests : IDisposable
     {
-        sealed class PropertiesStore : INetworkPropertiesStore
-        {
-            public readonly Dictionary<string, INetworkProperties> Saved = new Dictionary<string, INetworkProperties>();
-
-            public event Action NetworkPropertiesChanged;
-
-            public string GetLastUsedNetworkName() => string.Empty;
-
-            public string GetLastUsedCanNetworkName() => string.Empty;
-
-            public INetworkProperties GetNetworkProperties(string networkName, INetworkProperties defaultProperties)
-                => Saved.TryGetValue(networkName, out var properties) ? properties : defaultProperties;
-
-            public void SaveNetworkProperties(string networkName, INetworkProperties properties) => Saved[networkName] = properties;
-        }
-
-        /// <summary>Runs posted work on the test thread while it waits.</summary>
-        sealed class PumpContext : SynchronizationContext
-        {
-            readonly Queue<Action> _queue = new Queue<Action>();
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                lock (_queue)
-                    _queue.Enqueue(() => d(state));
-            }
-
-            public bool PumpUntil(Func<bool> condition)
-            {
-                var end = DateTime.Now.AddSeconds(30);
-                while (!condition() && DateTime.Now < end)
-                {
-                    Action next = null;
-                    lock (_queue)
-                        if (_queue.Count > 0) next = _queue.Dequeue();
-                    if (next != null) next(); else Thread.Sleep(2);
-                }
-                return condition();
-            }
-        }
-
         readonly PumpContext _context = new PumpContext();
-        readonly PropertiesStore _store = new PropertiesStore();
+        readonly MemoryPropertiesStore _store = new MemoryPropertiesStore();
         readonly LoopbackCanChannelBuilder _builder = LoopbackCanChannelBuilder.Register(new LoopbackBus(), "tests");
 
         public CanNetworkTests()

@@ -4,71 +4,19 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using LoopbackCan;
 using Obtanix.Can;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
-using Obtanix.Utility;
+using Obtanix.Tests;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Obtanix.CanOpen.Tests
 {
-    sealed class PumpContext : SynchronizationContext
-    {
-        readonly Queue<KeyValuePair<SendOrPostCallback, object>> _queue = new Queue<KeyValuePair<SendOrPostCallback, object>>();
-
-        public override void Post(SendOrPostCallback d, object state)
-        {
-            lock (_queue)
-                _queue.Enqueue(new KeyValuePair<SendOrPostCallback, object>(d, state));
-        }
-
-        /// <summary>Runs the posted work until the condition holds; false after the time-out.</summary>
-        public bool PumpUntil(Func<bool> condition, int timeoutMs = 30000)
-        {
-            var end = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (DateTime.Now < end)
-            {
-                KeyValuePair<SendOrPostCallback, object> item;
-                bool any;
-                lock (_queue)
-                {
-                    any = _queue.Count > 0;
-                    item = any ? _queue.Dequeue() : default(KeyValuePair<SendOrPostCallback, object>);
-                }
-                if (any)
-                    item.Key(item.Value);
-                else if (condition())
-                    return true;
-                else
-                    Thread.Sleep(2);
-            }
-            return condition();
-        }
-    }
-
-    sealed class PropertiesStore : INetworkPropertiesStore
-    {
-        public readonly Dictionary<string, INetworkProperties> Saved = new Dictionary<string, INetworkProperties>();
-
-        public event Action NetworkPropertiesChanged;
-
-        public string GetLastUsedNetworkName() => string.Empty;
-
-        public string GetLastUsedCanNetworkName() => string.Empty;
-
-        public INetworkProperties GetNetworkProperties(string networkName, INetworkProperties defaultProperties)
-            => Saved.TryGetValue(networkName, out var properties) ? properties : defaultProperties;
-
-        public void SaveNetworkProperties(string networkName, INetworkProperties properties) => Saved[networkName] = properties;
-    }
-
     sealed class TraceLines : System.Diagnostics.TraceListener
     {
         public readonly List<string> Lines = new List<string>();
@@ -114,7 +62,7 @@ namespace Obtanix.CanOpen.Tests
         /// <summary>CreateNetworks, the loopback network's Connect, the node's heartbeat, its SID.</summary>
         public void Connect(double timeoutSeconds = 5)
         {
-            var networks = CanNetwork.CreateNetworks(new PropertiesStore(), new ICanApplicationProtocolFactory[] { new ApplicationProtocolFactory() }, false);
+            var networks = CanNetwork.CreateNetworks(new MemoryPropertiesStore(), new ICanApplicationProtocolFactory[] { new ApplicationProtocolFactory() }, false);
             Network = networks.Single(n => n.ToString() == "Loopback - bench");
             ((CanNetwork.NetworkProperties)Network.Properties).CurrentProtocol = new CanOpenProtocolProperties(TimeSpan.FromSeconds(timeoutSeconds));
             Network.SessionCreated += session =>
@@ -148,13 +96,7 @@ namespace Obtanix.CanOpen.Tests
     </EventStatus>
   </Namespace>
 </ServiceInterfaceDefinition>";
-            using (var file = new FileStream(_sidPath, FileMode.Create, FileAccess.Write))
-            {
-                var formatted = new FormattedStream(file, new GZipStream(file, CompressionMode.Compress), FormattedStream.FormatTypes.Sid, 1);
-                var bytes = Encoding.UTF8.GetBytes(xml);
-                formatted.Write(bytes, 0, bytes.Length);
-                formatted.Close();
-            }
+            FormattedFile.Write(_sidPath, xml);
         }
 
         public void Dispose()

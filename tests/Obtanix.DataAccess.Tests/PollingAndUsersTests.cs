@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Xunit;
 
 namespace Obtanix.DataAccess.Tests

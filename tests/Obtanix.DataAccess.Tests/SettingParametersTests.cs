@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Xunit;
 
 namespace Obtanix.DataAccess.Tests

@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
-using System.Threading;
 using System.Threading.Tasks;
 using Obtanix.DataAccess;
 using Obtanix.Tcp;
+using Obtanix.Tests;
 using Xunit;
 using ServlinkTcp = Obtanix.Servlink.Tcp;
 
@@ -13,85 +12,6 @@ using ServlinkTcp = Obtanix.Servlink.Tcp;
 
 namespace Obtanix.Servlink.Tests
 {
-    /// <summary>
-    /// The one thread on which sessions, connections and polling groups run their callbacks, as the
-    /// application's UI thread does; tests run their calls on it with Invoke.
-    /// </summary>
-    internal sealed class Loop : SynchronizationContext
-    {
-        public static readonly Loop Instance = new Loop();
-
-        private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
-        private readonly Thread _thread;
-
-        private Loop()
-        {
-            _thread = new Thread(Run) { IsBackground = true, Name = "Test loop" };
-            _thread.Start();
-            SynchronizationContextProvider.Singleton.Context = this;
-        }
-
-        public override void Post(SendOrPostCallback d, object state)
-        {
-            _queue.Add(() => d(state));
-        }
-
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            Invoke(() => d(state));
-        }
-
-        public void Invoke(Action action)
-        {
-            Invoke(() => { action(); return true; });
-        }
-
-        public T Invoke<T>(Func<T> function)
-        {
-            if (Thread.CurrentThread == _thread)
-            {
-                return function();
-            }
-            var result = new TaskCompletionSource<T>();
-            _queue.Add(() =>
-            {
-                try { result.SetResult(function()); }
-                catch (Exception e) { result.SetException(e); }
-            });
-            return Wait(result.Task);
-        }
-
-        public static T Wait<T>(Task<T> task, int seconds = 15)
-        {
-            Assert.True(task.Wait(TimeSpan.FromSeconds(seconds)), "Timed out after " + seconds + " s");
-            return task.Result;
-        }
-
-        private void Run()
-        {
-            SetSynchronizationContext(this);
-            foreach (var action in _queue.GetConsumingEnumerable())
-            {
-                try { action(); }
-                catch (Exception e) { Console.Error.WriteLine("Loop callback failed: " + e); }
-            }
-        }
-    }
-
-    /// <summary>Network properties kept in memory, as the application's store keeps them in its settings.</summary>
-    internal sealed class MemoryPropertiesStore : INetworkPropertiesStore
-    {
-        public event Action NetworkPropertiesChanged;
-
-        public string GetLastUsedNetworkName() => TcpNetwork.NetworkName;
-
-        public string GetLastUsedCanNetworkName() => null;
-
-        public INetworkProperties GetNetworkProperties(string networkName, INetworkProperties defaultProperties) => defaultProperties;
-
-        public void SaveNetworkProperties(string networkName, INetworkProperties properties) => NetworkPropertiesChanged?.Invoke();
-    }
-
     /// <summary>
     /// A stand-in device serving the demo SID (or the one given), and the TCP/IP network with the Servlink protocol
     /// pointed at it, connected as the application connects: the SID is read from the device when
@@ -116,7 +36,7 @@ namespace Obtanix.Servlink.Tests
             configure?.Invoke(Device);
             Device.Start();
             var factory = new ServlinkTcp.ApplicationProtocolFactory();
-            Network = Loop.Instance.Invoke(() => new TcpNetwork(new MemoryPropertiesStore(), new ITcpApplicationProtocolFactory[] { factory }));
+            Network = Loop.Instance.Run(() => new TcpNetwork(new MemoryPropertiesStore(), new ITcpApplicationProtocolFactory[] { factory }));
             var properties = (NetworkProperties)Network.Properties;
             properties.LastConnectedDeviceIdsForSelectedProtocol = new[] { factory.CreateDeviceIdentifier(host, Device.Port) };
             Network.DeviceCreated += device => device.ParameterDocumentAvailable += document => Document.TrySetResult(document);
@@ -129,7 +49,7 @@ namespace Obtanix.Servlink.Tests
                 session.Reconnecting += s => Reconnecting.TrySetResult(true);
                 session.Connected += (s, wasReconnecting) => Connected.TrySetResult(wasReconnecting);
             };
-            Loop.Instance.Invoke(() => Network.Connect(true, deviceId => ConnectFailed.TrySetResult(deviceId)));
+            Loop.Instance.Run(() => Network.Connect(true, deviceId => ConnectFailed.TrySetResult(deviceId)));
         }
 
         public IParameterDocument WaitForDocument() => Loop.Wait(Document.Task);
@@ -141,7 +61,7 @@ namespace Obtanix.Servlink.Tests
 
         public void Dispose()
         {
-            Loop.Instance.Invoke(() => Network.Dispose());
+            Loop.Instance.Run(() => Network.Dispose());
             Device.Dispose();
         }
     }

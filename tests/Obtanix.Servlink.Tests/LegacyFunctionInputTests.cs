@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Obtanix.Servlink.Parameter;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Xunit;
 
 namespace Obtanix.Servlink.Tests
@@ -29,10 +30,10 @@ namespace Obtanix.Servlink.Tests
                 using (var rig = new Rig(sidPath: sid))
                 {
                     var document = rig.WaitForDocument();
-                    var assign = (LegacyFunction1Descriptor)Loop.Instance.Invoke(() => document.FunctionDescriptor(new ParameterName("Assign")));
+                    var assign = (LegacyFunction1Descriptor)Loop.Instance.Run(() => document.FunctionDescriptor(new ParameterName("Assign")));
                     var finished = new TaskCompletionSource<string>();
 
-                    Loop.Instance.Invoke(() => new LegacyFunction1Write(assign, new[] { new TextValue("45"), new TextValue("3"), new TextValue("9") },
+                    Loop.Instance.Run(() => new LegacyFunction1Write(assign, new[] { new TextValue("45"), new TextValue("3"), new TextValue("9") },
                         () => finished.TrySetResult("finished"), error => finished.TrySetResult(error), document, null));
 
                     Assert.Equal("finished", Loop.Wait(finished.Task));

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Obtanix.Servlink.Programming;
 using Obtanix.Servlink.Request.Programming;
+using Obtanix.Tests;
 using Xunit;
 using Device = ServlinkDevice.ServlinkDevice;
 
@@ -28,9 +29,9 @@ namespace Obtanix.Servlink.Tests
 
                 var seed = new TaskCompletionSource<byte[]>();
                 var loggedIn = new TaskCompletionSource<bool>();
-                Loop.Instance.Invoke(() => session.Connection.Send(new GetProgrammingSeed(request => seed.TrySetResult(((GetProgrammingSeed)request).Seed))));
+                Loop.Instance.Run(() => session.Connection.Send(new GetProgrammingSeed(request => seed.TrySetResult(((GetProgrammingSeed)request).Seed))));
                 var login = new ProgrammingSecurityLoginOperationFactory(session, Loop.Wait(seed.Task)) { Key = Device.KeyFor(Loop.Wait(seed.Task)) };
-                Loop.Instance.Invoke(() => login.SecurityLoginOperation.Login(() => loggedIn.TrySetResult(true), failure => loggedIn.TrySetResult(false)));
+                Loop.Instance.Run(() => login.SecurityLoginOperation.Login(() => loggedIn.TrySetResult(true), failure => loggedIn.TrySetResult(false)));
                 Assert.True(Loop.Wait(loggedIn.Task));
 
                 // Pieces fit the device's receive buffer of 256 bytes (249 of data after the request's header).
@@ -42,7 +43,7 @@ namespace Obtanix.Servlink.Tests
         private static string[] Program(ISession session, IEnumerable<KeyValuePair<uint, byte[]>> image)
         {
             var listener = new Listener();
-            Loop.Instance.Invoke(() => new DeviceProgrammer(session, listener).Program(image));
+            Loop.Instance.Run(() => new DeviceProgrammer(session, listener).Program(image));
             Loop.Wait(listener.Ended.Task);
             return listener.Events.ToArray();
         }

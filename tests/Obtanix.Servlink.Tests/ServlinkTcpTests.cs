@@ -6,6 +6,7 @@ using Obtanix.DataAccess;
 using Obtanix.Servlink.Parameter;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Xunit;
 
 namespace Obtanix.Servlink.Tests
@@ -15,25 +16,25 @@ namespace Obtanix.Servlink.Tests
         private static TextValue Read(IBasicOrArrayParameter parameter)
         {
             var updated = new TaskCompletionSource<bool>();
-            Loop.Instance.Invoke(() =>
+            Loop.Instance.Run(() =>
             {
                 parameter.SubscribeValueUpdatedNoImmediateCallback(p => updated.TrySetResult(true));
                 parameter.UpdateValue();
             });
             Loop.Wait(updated.Task);
-            return Loop.Instance.Invoke(() => parameter.IsValued ? parameter.TextValue : null);
+            return Loop.Instance.Run(() => parameter.IsValued ? parameter.TextValue : null);
         }
 
         private static bool Write(IBasicParameter parameter, string value)
         {
             var written = new TaskCompletionSource<bool>();
-            Loop.Instance.Invoke(() => parameter.WriteValue(new TextValue(value), ok => written.TrySetResult(ok), null));
+            Loop.Instance.Run(() => parameter.WriteValue(new TextValue(value), ok => written.TrySetResult(ok), null));
             return Loop.Wait(written.Task);
         }
 
         private static IBasicParameter Parameter(IParameterDocument document, string name)
         {
-            return Loop.Instance.Invoke(() => document.Parameter(new ParameterName(name)));
+            return Loop.Instance.Run(() => document.Parameter(new ParameterName(name)));
         }
 
         [Fact]
@@ -61,9 +62,9 @@ namespace Obtanix.Servlink.Tests
             {
                 rig.WaitForDocument();
 
-                Loop.Instance.Invoke(() => rig.Network.Connect(true, deviceId => rig.ConnectFailed.TrySetResult(deviceId)));
+                Loop.Instance.Run(() => rig.Network.Connect(true, deviceId => rig.ConnectFailed.TrySetResult(deviceId)));
 
-                Assert.Single(Loop.Instance.Invoke(() => rig.Network.Sessions));
+                Assert.Single(Loop.Instance.Run(() => rig.Network.Sessions));
             }
         }
 
@@ -78,9 +79,9 @@ namespace Obtanix.Servlink.Tests
                     var names = new[] { "Engine.Speed", "Engine.Temperature", "Engine.Label", "Engine.Running" };
                     var parameters = names.Select(name => Parameter(document, name)).ToArray();
                     rig.Device.SetValue("Engine.Speed", "1234");
-                    var group = Loop.Instance.Invoke(() => rig.Network.ApplicationProtocolFactory.CreateUpdateGroup(rig.Session, 100, null));
+                    var group = Loop.Instance.Run(() => rig.Network.ApplicationProtocolFactory.CreateUpdateGroup(rig.Session, 100, null));
                     var done = new TaskCompletionSource<bool>();
-                    Loop.Instance.Invoke(() =>
+                    Loop.Instance.Run(() =>
                     {
                         parameters.Last().SubscribeValueUpdatedNoImmediateCallback(p => done.TrySetResult(true));
                         foreach (var parameter in parameters) group.Add(parameter, this);
@@ -89,7 +90,7 @@ namespace Obtanix.Servlink.Tests
                     Loop.Wait(done.Task);
 
                     Assert.Equal(new[] { "1234", "81.5", "pump", "True" },
-                        Loop.Instance.Invoke(() => parameters.Select(p => p.TextValue.AsString()).ToArray()));
+                        Loop.Instance.Run(() => parameters.Select(p => p.TextValue.AsString()).ToArray()));
                     // One batched request either way; once refused, each value is read on its own.
                     Assert.Equal(1, rig.Device.RequestCount("ReadMultipleValues"));
                     Assert.Equal(multiRead ? 0 : names.Length, rig.Device.RequestCount("ReadValue"));
@@ -112,7 +113,7 @@ namespace Obtanix.Servlink.Tests
                 var speed = Parameter(document, "Engine.Speed");
                 Assert.False(Write(speed, "10"));
                 Assert.Equal("1500", rig.Device.GetValue("Engine.Speed"));
-                Assert.False(Loop.Instance.Invoke(() => setpoint.WriteConstraint.IsValid(new TextValue("4000"))));
+                Assert.False(Loop.Instance.Run(() => setpoint.WriteConstraint.IsValid(new TextValue("4000"))));
                 Assert.False(Write(setpoint, "4000"));
                 Assert.Equal("2000", rig.Device.GetValue("Engine.SpeedSetpoint"));
             }
@@ -124,11 +125,11 @@ namespace Obtanix.Servlink.Tests
             using (var rig = new Rig())
             {
                 var document = rig.WaitForDocument();
-                var curve = Loop.Instance.Invoke(() => document.GetArrayParameter(new ParameterName("Curve")));
+                var curve = Loop.Instance.Run(() => document.GetArrayParameter(new ParameterName("Curve")));
                 var values = Enumerable.Range(0, 100).Select(i => new TextValue((i * 7 - 50).ToString())).ToArray();
                 var written = new TaskCompletionSource<bool>();
 
-                Loop.Instance.Invoke(() => curve.WriteValues(0, values, ok => written.TrySetResult(ok), null));
+                Loop.Instance.Run(() => curve.WriteValues(0, values, ok => written.TrySetResult(ok), null));
 
                 Assert.True(Loop.Wait(written.Task));
                 Assert.Equal(string.Join(" ", values.Select(v => v.AsString())), rig.Device.GetValue("Curve"));
@@ -144,14 +145,14 @@ namespace Obtanix.Servlink.Tests
             using (var rig = new Rig())
             {
                 var document = rig.WaitForDocument();
-                var calibrate = (LegacyFunction1Descriptor)Loop.Instance.Invoke(() => document.FunctionDescriptor(new ParameterName("Calibrate")));
-                var reset = (LegacyFunction2Descriptor)Loop.Instance.Invoke(() => document.FunctionDescriptor(new ParameterName("ResetCounters")));
+                var calibrate = (LegacyFunction1Descriptor)Loop.Instance.Run(() => document.FunctionDescriptor(new ParameterName("Calibrate")));
+                var reset = (LegacyFunction2Descriptor)Loop.Instance.Run(() => document.FunctionDescriptor(new ParameterName("ResetCounters")));
                 var finished1 = new TaskCompletionSource<string>();
                 var finished2 = new TaskCompletionSource<string>();
 
-                Loop.Instance.Invoke(() => new LegacyFunction1Write(calibrate, new[] { new TextValue("5") },
+                Loop.Instance.Run(() => new LegacyFunction1Write(calibrate, new[] { new TextValue("5") },
                     () => finished1.TrySetResult("finished"), error => finished1.TrySetResult(error), document, null));
-                Loop.Instance.Invoke(() => new LegacyFunction2Write(reset, new TextValue("3"),
+                Loop.Instance.Run(() => new LegacyFunction2Write(reset, new TextValue("3"),
                     () => finished2.TrySetResult("finished"), error => finished2.TrySetResult(error), document, null));
 
                 Assert.Equal("finished", Loop.Wait(finished1.Task));
@@ -163,7 +164,7 @@ namespace Obtanix.Servlink.Tests
                 rig.Device.FunctionDuration = TimeSpan.FromMinutes(1);
                 rig.Device.SetValue("ResetCounters.Invoke", "4");
                 var busy = new TaskCompletionSource<string>();
-                Loop.Instance.Invoke(() => new LegacyFunction2Write(reset, new TextValue("3"),
+                Loop.Instance.Run(() => new LegacyFunction2Write(reset, new TextValue("3"),
                     () => busy.TrySetResult("finished"), error => busy.TrySetResult(error), document, null));
                 Assert.EndsWith("The device is currently performing a ResetCounters function: 4.", Loop.Wait(busy.Task));
             }
@@ -177,7 +178,7 @@ namespace Obtanix.Servlink.Tests
                 var document = rig.WaitForDocument();
                 var result = new TaskCompletionSource<string>();
 
-                Loop.Instance.Invoke(() => document.LockIO(r => result.TrySetResult(r.ToString()), error => result.TrySetResult(error), null, null, null));
+                Loop.Instance.Run(() => document.LockIO(r => result.TrySetResult(r.ToString()), error => result.TrySetResult(error), null, null, null));
 
                 Assert.Equal(SessionRequestResult.Success.ToString(), Loop.Wait(result.Task));
                 Assert.True(rig.Device.IsShutDown);
@@ -195,8 +196,8 @@ namespace Obtanix.Servlink.Tests
                 var speed = Parameter(document, "Engine.Speed");
                 var polled = new TaskCompletionSource<string>();
                 var polledAgain = new TaskCompletionSource<string>();
-                var pollingGroup = Loop.Instance.Invoke(() => rig.Network.CreatePollingGroup());
-                Loop.Instance.Invoke(() =>
+                var pollingGroup = Loop.Instance.Run(() => rig.Network.CreatePollingGroup());
+                Loop.Instance.Run(() =>
                 {
                     speed.SubscribeValueUpdatedNoImmediateCallback(p =>
                     {
@@ -208,14 +209,14 @@ namespace Obtanix.Servlink.Tests
                 rig.Device.Silent = true;
 
                 Assert.True(Loop.Wait(rig.Reconnecting.Task));
-                Assert.False(Loop.Instance.Invoke(() => speed.IsValued));
+                Assert.False(Loop.Instance.Run(() => speed.IsValued));
                 rig.Device.SetValue("Engine.Speed", "1600");
                 rig.Device.Silent = false;
                 Assert.True(Loop.Wait(rig.Connected.Task));
                 Assert.Equal("1600", Loop.Wait(polled.Task));
                 rig.Device.SetValue("Engine.Speed", "1700");
                 Assert.Equal("1700", Loop.Wait(polledAgain.Task));
-                Loop.Instance.Invoke(() => pollingGroup.Dispose());
+                Loop.Instance.Run(() => pollingGroup.Dispose());
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Xunit;
 
 namespace Obtanix.Servlink.Tests
@@ -54,16 +55,16 @@ namespace Obtanix.Servlink.Tests
             using (var rig = Connect(true, _ssh.Password))
             {
                 var document = rig.WaitForDocument();
-                var speed = Loop.Instance.Invoke(() => document.Parameter(new ParameterName("Engine.Speed")));
+                var speed = Loop.Instance.Run(() => document.Parameter(new ParameterName("Engine.Speed")));
                 var updated = new TaskCompletionSource<bool>();
-                Loop.Instance.Invoke(() =>
+                Loop.Instance.Run(() =>
                 {
                     speed.SubscribeValueUpdatedNoImmediateCallback(p => updated.TrySetResult(true));
                     speed.UpdateValue();
                 });
                 Loop.Wait(updated.Task);
 
-                Assert.Equal(1500, Loop.Instance.Invoke(() => speed.TextValue.AsInt()));
+                Assert.Equal(1500, Loop.Instance.Run(() => speed.TextValue.AsInt()));
                 Assert.True(rig.Session.IsLoggedInWithCredentials);
                 Assert.Equal(1, _fingerPrintRequests);
             }

@@ -7,6 +7,7 @@ using LoopbackCan;
 using Obtanix.Can;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
+using Obtanix.Tests;
 using Xunit;
 using static Obtanix.Settings.Tests.SettingsFileTests;
 
@@ -19,37 +20,6 @@ namespace Obtanix.Settings.Tests
     public sealed class DeviceSettingsTests : IDisposable
     {
         private const uint Speed = 0x200001, Label = 0x200100;
-
-        private sealed class PumpContext : SynchronizationContext
-        {
-            private readonly Queue<Action> _queue = new Queue<Action>();
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                lock (_queue) _queue.Enqueue(() => d(state));
-            }
-
-            public bool PumpUntil(Func<bool> condition)
-            {
-                var end = DateTime.Now.AddSeconds(30);
-                while (DateTime.Now < end && !condition())
-                {
-                    Action next = null;
-                    lock (_queue) if (_queue.Count > 0) next = _queue.Dequeue();
-                    if (next != null) next(); else Thread.Sleep(2);
-                }
-                return condition();
-            }
-        }
-
-        private sealed class Properties : INetworkPropertiesStore
-        {
-            public event Action NetworkPropertiesChanged;
-            public string GetLastUsedNetworkName() => string.Empty;
-            public string GetLastUsedCanNetworkName() => string.Empty;
-            public INetworkProperties GetNetworkProperties(string networkName, INetworkProperties defaultProperties) => defaultProperties;
-            public void SaveNetworkProperties(string networkName, INetworkProperties properties) => NetworkPropertiesChanged?.Invoke();
-        }
 
         private readonly TestFiles _files = new TestFiles();
         private readonly PumpContext _context = new PumpContext();
@@ -72,7 +42,7 @@ namespace Obtanix.Settings.Tests
                 "<DataItem Name=\"Label\" Access=\"ReadWrite\"><String MaximumSize=\"7\" Encoding=\"ASCII\" /><CommunicationProperties CANopenMultiplexor=\"2097408\" /><InitialValue>none</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId></DataItem>"));
 
             _builder = LoopbackCanChannelBuilder.Register(_bus, "settings");
-            _network = CanNetwork.CreateNetworks(new Properties(), new ICanApplicationProtocolFactory[] { new CanOpen.ApplicationProtocolFactory() }, false)
+            _network = CanNetwork.CreateNetworks(new MemoryPropertiesStore(), new ICanApplicationProtocolFactory[] { new CanOpen.ApplicationProtocolFactory() }, false)
                 .Single(n => n.ToString() == "Loopback - settings");
             ((CanNetwork.NetworkProperties)_network.Properties).CurrentProtocol = new CanOpenProtocolProperties(TimeSpan.FromSeconds(5));
             ISession session = null;

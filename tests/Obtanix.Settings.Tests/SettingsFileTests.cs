@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.Utility;
 using Xunit;
 
@@ -108,7 +109,7 @@ namespace Obtanix.Settings.Tests
             {
                 var sid = files.PumpSid(1);
                 var newer = files.PathOf("newer.wset");
-                TestFiles.WriteFormatted(newer, FormattedStream.FormatTypes.Settings, SettingsFile.CurrentFileFormatVersion + 1, "{}");
+                FormattedFile.Write(newer, "{}", FormattedStream.FormatTypes.Settings, SettingsFile.CurrentFileFormatVersion + 1);
 
                 Assert.Equal("Unsupported file type.", Assert.Throws<FormatException>(() => new SettingsFile(Directory.GetFiles(files.Folder, "*.sid")[0]).ReadHeader()).Message);
                 Assert.Equal("Unsupported file version: 28.", Assert.Throws<FormatException>(() => new SettingsFile(newer).ReadHeader()).Message);

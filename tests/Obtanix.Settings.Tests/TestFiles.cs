@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Text;
 using Obtanix.Sid;
+using Obtanix.Tests;
 using Obtanix.Utility;
 
 namespace Obtanix.Settings.Tests
@@ -27,17 +27,8 @@ namespace Obtanix.Settings.Tests
             var xml = "<?xml version=\"1.0\"?><ServiceInterfaceDefinition Specification=\"" + specification + "\" Identifier=\"5418-1000\" ApplicationDescription=\"Test application\">"
                 + "<SettingsPolicies StrictConversion=\"" + (strictConversion ? "true" : "false") + "\" />" + body + "</ServiceInterfaceDefinition>";
             var path = fileName ?? PathOf(Guid.NewGuid().ToString("N") + ".sid");
-            WriteFormatted(path, FormattedStream.FormatTypes.Compress, 1, xml);
+            FormattedFile.Write(path, xml, FormattedStream.FormatTypes.Compress);
             return new SidDocument(path);
-        }
-
-        public static void WriteFormatted(string path, FormattedStream.FormatTypes type, int version, string text)
-        {
-            var file = new FileStream(path, FileMode.Create, FileAccess.Write);
-            var formatted = new FormattedStream(file, new GZipStream(file, CompressionMode.Compress), type, version);
-            var bytes = Encoding.UTF8.GetBytes(text);
-            formatted.Write(bytes, 0, bytes.Length);
-            formatted.Close();
         }
 
         /// <summary>A setting (a data item of non-volatile group 1) in a namespace.</summary>

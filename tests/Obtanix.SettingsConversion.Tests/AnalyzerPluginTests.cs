@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
-using System.Text;
 using Obtanix.SettingsConversion;
-using Obtanix.Utility;
+using Obtanix.Tests;
 using Xunit;
 
 namespace Obtanix.SettingsConversion.Tests
@@ -78,21 +76,10 @@ namespace Obtanix.SettingsConversion.Tests
         /// <summary>The target .sid beside 9927-2265R.dll, where the conversion looks for it.</summary>
         private static readonly string TargetSidPath = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Obtanix.SidAnalyzer.ConversionManager).Assembly.CodeBase).LocalPath), "DVP 5418-8082-.sid");
 
-        private static void WriteTargetSid()
-        {
-            using (var file = new FileStream(TargetSidPath, FileMode.Create))
-            using (var formatted = new FormattedStream(file, FormattedStream.FormatTypes.Sid, 1))
-            using (var gzip = new GZipStream(formatted, CompressionMode.Compress))
-            {
-                var xml = Encoding.UTF8.GetBytes(TargetSid);
-                gzip.Write(xml, 0, xml.Length);
-            }
-        }
-
         [Fact]
         public void ConvertCopiesTheOriginalValuesOfTheMarkedGroupIntoTheTargetSidsSettings()
         {
-            WriteTargetSid();
+            FormattedFile.Write(TargetSidPath, TargetSid);
             var library = new ConversionClassLibrary();
             var access = new SettingsAccess();
             access.Source["_AnalogInputParams._Mode"] = new Setting { Value = 3 };

@@ -1,10 +1,9 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.Utility;
 using Xunit;
 
@@ -116,16 +115,6 @@ namespace Obtanix.Sid.Tests
 
         private readonly string _path = Path.Combine(Path.GetTempPath(), "5418-1234-" + Guid.NewGuid().ToString("N") + ".sid");
 
-        private void WriteSid(FormattedStream.FormatTypes type, string xml)
-        {
-            var file = new FileStream(_path, FileMode.Create, FileAccess.Write);
-            var gzip = new GZipStream(file, CompressionMode.Compress);
-            var formatted = new FormattedStream(file, gzip, type, 1);
-            var bytes = Encoding.UTF8.GetBytes(xml);
-            formatted.Write(bytes, 0, bytes.Length);
-            formatted.Close();
-        }
-
         public void Dispose()
         {
             if (File.Exists(_path)) File.Delete(_path);
@@ -134,7 +123,7 @@ namespace Obtanix.Sid.Tests
         [Fact]
         public void ReadsWhatTheSidBuilderWrites()
         {
-            WriteSid(FormattedStream.FormatTypes.Compress, SidXml);
+            FormattedFile.Write(_path, SidXml, FormattedStream.FormatTypes.Compress);
             var sid = new SidDocument(_path);
 
             Assert.Equal("Turbine Version-3", sid.Specification);
@@ -212,13 +201,13 @@ namespace Obtanix.Sid.Tests
         [Fact]
         public void FilesOfAnotherKindOrWithBrokenContentAreRejected()
         {
-            WriteSid(FormattedStream.FormatTypes.Settings, SidXml);
+            FormattedFile.Write(_path, SidXml, FormattedStream.FormatTypes.Settings);
             Assert.Throws<FormatException>(() => new SidDocument(_path));
 
             File.WriteAllText(_path, SidXml);
             Assert.Throws<FormatException>(() => new SidDocument(_path));
 
-            WriteSid(FormattedStream.FormatTypes.Sid, SidXml.Replace(@"Enumeration=""ModeEnum""", @"Enumeration=""Missing"""));
+            FormattedFile.Write(_path, SidXml.Replace(@"Enumeration=""ModeEnum""", @"Enumeration=""Missing"""), FormattedStream.FormatTypes.Sid);
             Assert.Throws<FormatException>(() => new SidDocument(_path));
         }
     }

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Search;
 using Obtanix.ToolKit.Tool;
@@ -51,14 +50,7 @@ namespace Obtanix.ToolKit.Tests
 
         public B1Tests()
         {
-            using (var file = new FileStream(_sidPath, FileMode.Create, FileAccess.Write))
-            {
-                var gzip = new GZipStream(file, CompressionMode.Compress);
-                var formatted = new FormattedStream(file, gzip, FormattedStream.FormatTypes.Compress, 1);
-                var bytes = Encoding.UTF8.GetBytes(SidXml);
-                formatted.Write(bytes, 0, bytes.Length);
-                formatted.Close();
-            }
+            FormattedFile.Write(_sidPath, SidXml, FormattedStream.FormatTypes.Compress);
             _sid = new SidDocument(_sidPath);
             _tool = new ToolDocument(_sid);
             _page = _tool.CurrentOnlineView.Pages.InsertNewPageAt(0);

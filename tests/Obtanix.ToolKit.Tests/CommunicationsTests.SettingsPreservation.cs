@@ -5,9 +5,11 @@ using System.Text;
 using System.Threading.Tasks;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
+using Obtanix.Tests;
 using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.Wizard;
 using Xunit;
+using static Obtanix.Tests.SRecordWriter;
 
 namespace Obtanix.ToolKit.Tests
 {
@@ -20,8 +22,8 @@ namespace Obtanix.ToolKit.Tests
             slave.Write(XcpSpeed, BitConverter.GetBytes((short)-1234));
             // Speed is a setting (of a non-volatile group) in both applications.
             var settingsSidXml = XcpSidXml.Replace("<CommunicationProperties XcpAddress=\"69632\" />", "<CommunicationProperties XcpAddress=\"69632\" /><InitialValue>100</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId>");
-            WriteSid(Path.Combine(_sidFolder, "MyApp_1.0.sid"), settingsSidXml);
-            WriteSid(Path.Combine(_sidFolder, "MyApp_2.0.sid"), settingsSidXml.Replace("MyApp_1.0", "MyApp_2.0"));
+            FormattedFile.Write(Path.Combine(_sidFolder, "MyApp_1.0.sid"), settingsSidXml);
+            FormattedFile.Write(Path.Combine(_sidFolder, "MyApp_2.0.sid"), settingsSidXml.Replace("MyApp_1.0", "MyApp_2.0"));
             var image = Encoding.ASCII.GetBytes("MyApp_2.0\0").Concat(new byte[200]).ToArray();
             string applicationPath = Path.Combine(_sidFolder, "MyApp_2.0.scp");
             File.WriteAllLines(applicationPath, SRecords("MyApp", slave.BaseAddress, image));

@@ -6,6 +6,7 @@ using LoopbackCan;
 using Obtanix.Can;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.ToolKit.SidSelection;
 using Xunit;
 
@@ -23,7 +24,7 @@ namespace Obtanix.ToolKit.Tests
             node.SetObject(0x220001, new byte[] { 4 }.Concat(BitConverter.GetBytes((short)-300)).ToArray(), true);
             var adapter = LoopbackCanChannelBuilder.Register(bus, "structures");
             _cleanUp.Add(new Unregistration(adapter));
-            WriteSid(Path.Combine(_sidFolder, "5418-1234.sid"), @"<?xml version=""1.0""?>
+            FormattedFile.Write(Path.Combine(_sidFolder, "5418-1234.sid"), @"<?xml version=""1.0""?>
 <ServiceInterfaceDefinition Specification=""Pump Version-1"" Identifier=""5418-1234"">
   <Structure Name=""Pump.Config"" Access=""ReadWrite"">
     <CommunicationProperties CANopenMultiplexor=""2228225"" />

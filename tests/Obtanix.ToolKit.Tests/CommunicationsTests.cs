@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -15,11 +14,12 @@ using Obtanix.DataAccess.Security;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Tcp;
+using Obtanix.Tests;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.Wizard;
-using Obtanix.Utility;
 using Xunit;
+using static Obtanix.Tests.SRecordWriter;
 
 namespace Obtanix.ToolKit.Tests
 {
@@ -72,7 +72,7 @@ namespace Obtanix.ToolKit.Tests
         {
             var slave = StartXcpSlave();
             slave.Write(XcpSpeed, BitConverter.GetBytes((short)-1234));
-            WriteSid(Path.Combine(_sidFolder, "MyApp_1.0.sid"), XcpSidXml);
+            FormattedFile.Write(Path.Combine(_sidFolder, "MyApp_1.0.sid"), XcpSidXml);
             var network = TcpNetwork(typeof(Obtanix.Xcp.Tcp.ApplicationProtocolFactory), slave.Port);
 
             // Answered as 022's DeviceBuilder answers: the SID from the folder given, the first session.
@@ -117,7 +117,7 @@ namespace Obtanix.ToolKit.Tests
             var adapter = LoopbackCanChannelBuilder.Register(bus, "toolkit");
             _cleanUp.Add(new Unregistration(adapter));
             // Kept under another name than the application's: found by the identifier it holds.
-            WriteSid(Path.Combine(_sidFolder, "pump.sid"), CanOpenSidXml);
+            FormattedFile.Write(Path.Combine(_sidFolder, "pump.sid"), CanOpenSidXml);
             _services.SidProvider = new SidFileStore(_sidFolder);
 
             var network = _loop.Run(() =>
@@ -402,46 +402,10 @@ namespace Obtanix.ToolKit.Tests
             return task.Result;
         }
 
-        private static void WriteSid(string path, string xml)
-        {
-            using (var file = new FileStream(path, FileMode.Create, FileAccess.Write))
-            {
-                var formatted = new FormattedStream(file, new GZipStream(file, CompressionMode.Compress), FormattedStream.FormatTypes.Sid, 1);
-                var bytes = Encoding.UTF8.GetBytes(xml);
-                formatted.Write(bytes, 0, bytes.Length);
-                formatted.Close();
-            }
-        }
-
-        /// <summary>The image as Motorola S-records: an S0 header naming the product, S3 data records of 32 bytes, an S7 end.</summary>
-        private static string[] SRecords(string product, uint address, byte[] image)
-        {
-            var lines = new List<string> { Record('0', new byte[] { 0, 0 }.Concat(Encoding.ASCII.GetBytes(product)).ToArray()) };
-            for (int offset = 0; offset < image.Length; offset += 32)
-            {
-                uint at = address + (uint)offset;
-                var addressBytes = new[] { (byte)(at >> 24), (byte)(at >> 16), (byte)(at >> 8), (byte)at };
-                lines.Add(Record('3', addressBytes.Concat(image.Skip(offset).Take(32)).ToArray()));
-            }
-            lines.Add(Record('7', new byte[4]));
-            return lines.ToArray();
-        }
-
-        private static string Record(char type, byte[] body)
-        {
-            var bytes = new[] { (byte)(body.Length + 1) }.Concat(body).ToArray();
-            byte checksum = (byte)~bytes.Aggregate(0, (sum, b) => sum + b);
-            return "S" + type + string.Concat(bytes.Concat(new[] { checksum }).Select(b => b.ToString("X2")));
-        }
-
         /// <summary>The application's services: the network properties store and, when set, the SID provider.</summary>
-        private sealed class Services : IServiceProvider, INetworkPropertiesStore
+        private sealed class Services : MemoryPropertiesStore, IServiceProvider
         {
-            private readonly Dictionary<string, INetworkProperties> _saved = new Dictionary<string, INetworkProperties>();
-
             public ISidDocumentProvider SidProvider { get; set; }
-
-            public event Action NetworkPropertiesChanged;
 
             public object GetService(Type serviceType)
             {
@@ -451,15 +415,6 @@ namespace Obtanix.ToolKit.Tests
                     return SidProvider;
                 return null;
             }
-
-            public string GetLastUsedNetworkName() => null;
-
-            public string GetLastUsedCanNetworkName() => null;
-
-            public INetworkProperties GetNetworkProperties(string networkName, INetworkProperties defaultProperties)
-                => _saved.TryGetValue(networkName, out var properties) ? properties : defaultProperties;
-
-            public void SaveNetworkProperties(string networkName, INetworkProperties properties) => _saved[networkName] = properties;
         }
 
         private sealed class Unregistration : IDisposable
@@ -472,78 +427,6 @@ namespace Obtanix.ToolKit.Tests
             }
 
             public void Dispose() => _builder.Unregister();
-        }
-
-        /// <summary>A synchronization context with one thread, like a UI thread.</summary>
-        private sealed class Loop : SynchronizationContext, IDisposable
-        {
-            private readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
-            private readonly Thread _thread;
-
-            public Loop()
-            {
-                _thread = new Thread(() =>
-                {
-                    SetSynchronizationContext(this);
-                    foreach (var work in _work.GetConsumingEnumerable())
-                    {
-                        try
-                        {
-                            work();
-                        }
-                        catch (Exception e)
-                        {
-                            System.Diagnostics.Trace.WriteLine(e, "Test loop");
-                        }
-                    }
-                }) { IsBackground = true, Name = "Session thread" };
-                _thread.Start();
-            }
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                try
-                {
-                    _work.Add(() => d(state));
-                }
-                catch (InvalidOperationException)
-                {
-                    // Work posted by a timer after the test ended.
-                }
-            }
-
-            public T Run<T>(Func<T> work)
-            {
-                if (Thread.CurrentThread == _thread)
-                    return work();
-                var result = new TaskCompletionSource<T>();
-                Post(state =>
-                {
-                    try
-                    {
-                        result.SetResult(work());
-                    }
-                    catch (Exception e)
-                    {
-                        result.SetException(e);
-                    }
-                }, null);
-                return result.Task.GetAwaiter().GetResult();
-            }
-
-            public void Run(Action work)
-            {
-                Run(() =>
-                {
-                    work();
-                    return true;
-                });
-            }
-
-            public void Dispose()
-            {
-                _work.CompleteAdding();
-            }
         }
 
         #endregion

@@ -13,6 +13,7 @@ using Obtanix.DataAccess.Tests;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.ToolKit.LegacyUISerialization;
 using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Tool;

@@ -6,6 +6,7 @@ using Obtanix.DataAccess.Tests;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Tool;
 using Xunit;

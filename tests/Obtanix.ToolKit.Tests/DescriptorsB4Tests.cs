@@ -9,6 +9,7 @@ using Obtanix.DataAccess.Tests;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.EnumerationView;
 using Obtanix.ToolKit.Tool.EventStatusControl;

@@ -10,6 +10,7 @@ using Obtanix.DataSerialization;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;

@@ -3,13 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.IO.Compression;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.Text;
 using Moq;
 using Obtanix.Can;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
+using Obtanix.Tests;
 using Obtanix.ToolKit.Tool;
 using Obtanix.Utility;
 using Xunit;
@@ -44,14 +43,7 @@ namespace Obtanix.ToolKit.Tests
 
         public PumpSid()
         {
-            using (var file = new FileStream(_path, FileMode.Create, FileAccess.Write))
-            {
-                var gzip = new GZipStream(file, CompressionMode.Compress);
-                var formatted = new FormattedStream(file, gzip, FormattedStream.FormatTypes.Compress, 1);
-                var bytes = Encoding.UTF8.GetBytes(SidXml);
-                formatted.Write(bytes, 0, bytes.Length);
-                formatted.Close();
-            }
+            FormattedFile.Write(_path, SidXml, FormattedStream.FormatTypes.Compress);
             Document = new SidDocument(_path);
         }
 

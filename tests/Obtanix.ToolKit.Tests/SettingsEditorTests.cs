@@ -11,6 +11,7 @@ using Obtanix.Settings.Tests;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Tcp;
+using Obtanix.Tests;
 using Obtanix.ToolDesigner.ParameterTree;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKit.SaveValues;
@@ -18,7 +19,6 @@ using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.NumericView;
 using Obtanix.ToolKit.Wizard;
-using Obtanix.Utility;
 using Xunit;
 
 namespace Obtanix.ToolKit.Tests
@@ -245,7 +245,7 @@ namespace Obtanix.ToolKit.Tests
                     properties.SelectedProtocol = properties.Protocols.Single(p => p is Obtanix.Xcp.Tcp.ApplicationProtocolFactory);
                     properties.LastConnectedDeviceIdsForSelectedProtocol = new[] { new NetworkProperties.DeviceIdentifier("127.0.0.1", slave.Port) };
                     string sidPath = _files.PathOf("MyApp_1.0.sid");
-                    TestFiles.WriteFormatted(sidPath, FormattedStream.FormatTypes.Sid, 1, XcpSidXml);
+                    FormattedFile.Write(sidPath, XcpSidXml);
                     ISession session = null;
                     string failure = null;
                     var builder = new DeviceBuilder(network, true, (n, s, d) => session = s, f => failure = f, services);
@@ -312,19 +312,9 @@ namespace Obtanix.ToolKit.Tests
         }
 
         /// <summary>The application's services that the networks ask for: where network properties are kept.</summary>
-        private sealed class NetworkServices : IServiceProvider, INetworkPropertiesStore
+        private sealed class NetworkServices : MemoryPropertiesStore, IServiceProvider
         {
-            public event Action NetworkPropertiesChanged;
-
             public object GetService(Type serviceType) => serviceType == typeof(INetworkPropertiesStore) ? this : null;
-
-            public string GetLastUsedNetworkName() => null;
-
-            public string GetLastUsedCanNetworkName() => null;
-
-            public INetworkProperties GetNetworkProperties(string networkName, INetworkProperties defaultProperties) => defaultProperties;
-
-            public void SaveNetworkProperties(string networkName, INetworkProperties properties) => NetworkPropertiesChanged?.Invoke();
         }
     }
 }

@@ -1,58 +1,23 @@
 using System;
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using Obtanix.DataAccess;
 using Obtanix.Localize;
-using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
-using Obtanix.Utility;
 using Xunit;
 
 namespace Obtanix.ToolKit.Tests
 {
     public class ToolDocumentTests : IDisposable
     {
-        private const string SidXml = @"<?xml version=""1.0""?>
-<ServiceInterfaceDefinition Specification=""Pump Version-2"" Identifier=""PUMP-1"" ApplicationDescription=""Pump control"">
-  <Namespace Name=""Motor"">
-    <DataItem Name=""Speed"" Access=""ReadWrite"">
-      <Integer Size=""16"" IsSigned=""true"" />
-      <CommunicationProperties Handle=""33751089"" />
-      <Units>rpm</Units>
-      <InitialValue>100</InitialValue>
-    </DataItem>
-  </Namespace>
-</ServiceInterfaceDefinition>";
+        private readonly PumpSid _pump = new PumpSid();
 
-        private readonly string _sidPath = Path.Combine(Path.GetTempPath(), "toolkit-tests-pump-" + Guid.NewGuid().ToString("N") + ".sid");
-        private readonly ISidDocument _sid;
-
-        public ToolDocumentTests()
-        {
-            using (var file = new FileStream(_sidPath, FileMode.Create, FileAccess.Write))
-            {
-                var gzip = new GZipStream(file, CompressionMode.Compress);
-                var formatted = new FormattedStream(file, gzip, FormattedStream.FormatTypes.Compress, 1);
-                var bytes = Encoding.UTF8.GetBytes(SidXml);
-                formatted.Write(bytes, 0, bytes.Length);
-                formatted.Close();
-            }
-            _sid = new SidDocument(_sidPath);
-        }
-
-        public void Dispose()
-        {
-            _sid.Dispose();
-            File.Delete(_sidPath);
-        }
+        public void Dispose() => _pump.Dispose();
 
         [Fact]
         public void PageEditsAreUndoneAndRedoneThroughThePageHistory()
         {
-            using (var tool = new ToolDocument(_sid))
+            using (var tool = new ToolDocument(_pump.Document))
             {
                 var pages = tool.CurrentOnlineView.Pages;
                 var first = pages.InsertNewPageAt(0);
@@ -81,7 +46,7 @@ namespace Obtanix.ToolKit.Tests
         [Fact]
         public void AToolKeepsOneOnlineViewAndFollowsTheRemovedCurrentView()
         {
-            using (var tool = new ToolDocument(_sid))
+            using (var tool = new ToolDocument(_pump.Document))
             {
                 var first = tool.CurrentOnlineView;
                 Assert.False(tool.CanRemoveOnlineViews(new[] { first }));

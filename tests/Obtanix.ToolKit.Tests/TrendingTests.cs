@@ -8,6 +8,7 @@ using Obtanix.DataAccess.Tests;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.ToolKit.Tool.Trending.Calculations;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKit.Tool.Trending.Export;

@@ -13,6 +13,7 @@ using Obtanix.Localize;
 using Obtanix.Settings;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.ToolKit.Diagnostics;
 using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;

@@ -8,6 +8,7 @@ using Obtanix.DataAccess;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;
@@ -28,7 +29,7 @@ namespace Obtanix.ToolKit.Tests
             var slave = StartXcpSlave();
             slave.Write(XcpSpeed, BitConverter.GetBytes((short)-1234));
             // Speed is a setting (of a non-volatile group).
-            WriteSid(Path.Combine(_sidFolder, "MyApp_1.0.sid"), XcpSidXml.Replace("<CommunicationProperties XcpAddress=\"69632\" />",
+            FormattedFile.Write(Path.Combine(_sidFolder, "MyApp_1.0.sid"), XcpSidXml.Replace("<CommunicationProperties XcpAddress=\"69632\" />",
                 "<CommunicationProperties XcpAddress=\"69632\" /><InitialValue>100</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId>"));
             var network = TcpNetwork(typeof(Obtanix.Xcp.Tcp.ApplicationProtocolFactory), slave.Port);
             var store = new SidFileStore(null, new[] { _sidFolder });

@@ -9,6 +9,7 @@ using Obtanix.DataAccess;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.ToolKit.Licensing;
 using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.SidSelection;
@@ -46,7 +47,7 @@ namespace Obtanix.ToolKit.Tests
         private OnlinePage OpenPageOnDevice()
         {
             var page = new OnlinePage { Slave = StartXcpSlave(), Services = new ServiceContainer() };
-            WriteSid(Path.Combine(_sidFolder, "MyApp_1.0.sid"), XcpSidXml.Replace("</Namespace>",
+            FormattedFile.Write(Path.Combine(_sidFolder, "MyApp_1.0.sid"), XcpSidXml.Replace("</Namespace>",
                 "<DataItem Name=\"Running\" Access=\"ReadWrite\"><Boolean Size=\"8\" /><CommunicationProperties XcpAddress=\"69636\" /></DataItem></Namespace>"));
             var network = TcpNetwork(typeof(Obtanix.Xcp.Tcp.ApplicationProtocolFactory), page.Slave.Port);
             var store = new SidFileStore(null, new[] { _sidFolder });

@@ -1,12 +1,11 @@
 using System;
-using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using System.Threading.Tasks;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
 using Obtanix.Tcp;
+using Obtanix.Tests;
 using Obtanix.Update;
 using Xunit;
 
@@ -14,55 +13,6 @@ using Xunit;
 
 namespace Obtanix.VxService.Tests
 {
-    /// <summary>The one thread on which the sessions and connections run their callbacks, as the application's UI thread does.</summary>
-    internal sealed class Loop : SynchronizationContext
-    {
-        public static readonly Loop Instance = new Loop();
-
-        private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
-
-        private Loop()
-        {
-            new Thread(Run) { IsBackground = true, Name = "Test loop" }.Start();
-            SynchronizationContextProvider.Singleton.Context = this;
-        }
-
-        public override void Post(SendOrPostCallback d, object state)
-        {
-            _queue.Add(() => d(state));
-        }
-
-        public static T Wait<T>(Task<T> task, int seconds = 15)
-        {
-            Assert.True(task.Wait(TimeSpan.FromSeconds(seconds)), "Timed out after " + seconds + " s");
-            return task.Result;
-        }
-
-        private void Run()
-        {
-            SetSynchronizationContext(this);
-            foreach (var action in _queue.GetConsumingEnumerable())
-            {
-                try { action(); }
-                catch (Exception e) { Console.Error.WriteLine("Loop callback failed: " + e); }
-            }
-        }
-    }
-
-    /// <summary>Network properties kept in memory, as the application's store keeps them in its settings.</summary>
-    internal sealed class MemoryPropertiesStore : INetworkPropertiesStore
-    {
-        public event Action NetworkPropertiesChanged;
-
-        public string GetLastUsedNetworkName() => TcpNetwork.NetworkName;
-
-        public string GetLastUsedCanNetworkName() => null;
-
-        public INetworkProperties GetNetworkProperties(string networkName, INetworkProperties defaultProperties) => defaultProperties;
-
-        public void SaveNetworkProperties(string networkName, INetworkProperties properties) => NetworkPropertiesChanged?.Invoke();
-    }
-
     /// <summary>
     /// The application's side of the pre-check: its TCP/IP network, last connected to the device
     /// at host (no session open), or connected with the given session open, and a user who answers

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
 using Obtanix.Tcp;
+using Obtanix.Tests;
 using Obtanix.Update;
 using Xunit;
 

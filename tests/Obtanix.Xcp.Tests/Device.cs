@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.IO.Compression;
-using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using LoopbackCan;
 using Obtanix.Can;
@@ -13,7 +9,7 @@ using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Tcp;
-using Obtanix.Utility;
+using Obtanix.Tests;
 using Obtanix.Xcp.Tcp;
 
 namespace Obtanix.Xcp.Tests
@@ -34,7 +30,7 @@ namespace Obtanix.Xcp.Tests
         public const uint EventList = 0x00011110;
         public const uint Version = 0x00010100;
 
-        private static readonly SingleThreadContext Context = new SingleThreadContext();
+        private static readonly Loop Context = new Loop();
 
         private readonly string _sidPath = Path.Combine(Path.GetTempPath(), "MyApp_1.0-" + Guid.NewGuid().ToString("N") + ".sid");
 
@@ -95,7 +91,7 @@ namespace Obtanix.Xcp.Tests
             _parameterBuilder = factory.ParameterBuilder;
             Run(() =>
             {
-                _canNetwork = CanNetwork.CreateNetworks(new PropertiesStore(), new ICanApplicationProtocolFactory[] { factory }, false)
+                _canNetwork = CanNetwork.CreateNetworks(new MemoryPropertiesStore(), new ICanApplicationProtocolFactory[] { factory }, false)
                     .Single(n => n.ToString() == "Loopback - xcp");
                 ((CanNetwork.NetworkProperties)_canNetwork.Properties).CurrentProtocol = new XcpProtocolProperties(deviceId);
                 _canNetwork.SessionCreated += SessionCreated;
@@ -182,31 +178,9 @@ namespace Obtanix.Xcp.Tests
             return result.Task.Result;
         }
 
-        public T Run<T>(Func<T> work)
-        {
-            var result = new TaskCompletionSource<T>();
-            Context.Post(state =>
-            {
-                try
-                {
-                    result.SetResult(work());
-                }
-                catch (Exception e)
-                {
-                    result.SetException(e);
-                }
-            }, null);
-            return result.Task.GetAwaiter().GetResult();
-        }
+        public T Run<T>(Func<T> work) => Context.Run(work);
 
-        public void Run(Action work)
-        {
-            Run(() =>
-            {
-                work();
-                return true;
-            });
-        }
+        public void Run(Action work) => Context.Run(work);
 
         public void Dispose()
         {
@@ -257,71 +231,7 @@ namespace Obtanix.Xcp.Tests
     </EventStatus>
   </Namespace>
 </ServiceInterfaceDefinition>";
-            var file = new FileStream(_sidPath, FileMode.Create, FileAccess.Write);
-            var formatted = new FormattedStream(file, new GZipStream(file, CompressionMode.Compress), FormattedStream.FormatTypes.Sid, 1);
-            var bytes = Encoding.UTF8.GetBytes(xml);
-            formatted.Write(bytes, 0, bytes.Length);
-            formatted.Close();
-        }
-
-        private sealed class PropertiesStore : INetworkPropertiesStore
-        {
-            private readonly Dictionary<string, INetworkProperties> _saved = new Dictionary<string, INetworkProperties>();
-
-            public event Action NetworkPropertiesChanged;
-
-            public string GetLastUsedNetworkName() => string.Empty;
-
-            public string GetLastUsedCanNetworkName() => string.Empty;
-
-            public INetworkProperties GetNetworkProperties(string networkName, INetworkProperties defaultProperties)
-                => _saved.TryGetValue(networkName, out var properties) ? properties : defaultProperties;
-
-            public void SaveNetworkProperties(string networkName, INetworkProperties properties) => _saved[networkName] = properties;
-        }
-
-        /// <summary>A synchronization context with one thread, like a UI thread.</summary>
-        private sealed class SingleThreadContext : SynchronizationContext
-        {
-            private readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
-
-            public SingleThreadContext()
-            {
-                var thread = new Thread(() =>
-                {
-                    SetSynchronizationContext(this);
-                    foreach (var work in _work.GetConsumingEnumerable())
-                    {
-                        try
-                        {
-                            work();
-                        }
-                        catch (Exception e)
-                        {
-                            System.Diagnostics.Trace.WriteLine(e, "Test context");
-                        }
-                    }
-                }) { IsBackground = true, Name = "Session thread" };
-                thread.Start();
-            }
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                _work.Add(() => d(state));
-            }
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                using (var done = new ManualResetEventSlim())
-                {
-                    Post(s =>
-                    {
-                        d(s);
-                        done.Set();
-                    }, state);
-                    done.Wait();
-                }
-            }
+            FormattedFile.Write(_sidPath, xml);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.ComponentModel.Design;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using LoopbackCan;
 using Moq;
@@ -14,6 +13,7 @@ using Obtanix.Settings;
 using Obtanix.Settings.Tests;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Tests;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Telemetry;
@@ -157,7 +157,7 @@ namespace ToolKit.Tests
             WpfApplicationProperties.Singleton.LastUsedCanNetworkName = string.Empty;
             var bus = new LoopbackBus();
             var adapter = LoopbackCanChannelBuilder.Register(bus, "panel");
-            var context = new WorkerContext();
+            var context = new Loop();
             var previous = SynchronizationContextProvider.Singleton.Context;
             SynchronizationContextProvider.Singleton.Context = context;
             try
@@ -200,39 +200,6 @@ namespace ToolKit.Tests
                 adapter.Unregister();
                 context.Dispose();
             }
-        }
-
-        /// <summary>
-        /// The application's UI thread: what is posted to it runs on one thread, in order.
-        /// </summary>
-        private sealed class WorkerContext : SynchronizationContext, IDisposable
-        {
-            private readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
-
-            public WorkerContext()
-            {
-                new Thread(() =>
-                {
-                    SetSynchronizationContext(this);
-                    foreach (var work in _work.GetConsumingEnumerable())
-                    {
-                        work();
-                    }
-                }) { IsBackground = true }.Start();
-            }
-
-            public override void Post(SendOrPostCallback d, object state) => _work.Add(() => d(state));
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                using (var done = new ManualResetEventSlim())
-                {
-                    Post(s => { d(s); done.Set(); }, state);
-                    done.Wait();
-                }
-            }
-
-            public void Dispose() => _work.CompleteAdding();
         }
     }
 }

@@ -1,16 +1,15 @@
 using System;
 using System.ComponentModel.Design;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Moq;
 using Obtanix.Can;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
+using Obtanix.Tests;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKit.Licensing;
@@ -23,7 +22,6 @@ using Obtanix.ToolKit.ToolOptions;
 using Obtanix.ToolKitWpf;
 using Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors;
 using Obtanix.ToolKitWpf.ViewModels;
-using Obtanix.Utility;
 using Xunit;
 using SharedSerialClient = Obtanix.Servlink.Serial.SharedSerialClient;
 using SharedSerialHostActivation = Obtanix.Servlink.Serial.SharedSerialHostActivation;
@@ -218,13 +216,7 @@ namespace ToolKit.Tests
             Assert.NotEqual(folder, Directory.GetCurrentDirectory());
             foreach (var name in new[] { "Pump", "Fan" })
             {
-                using (var file = File.Create(Path.Combine(folder, name + "_1.0.sid")))
-                {
-                    var formatted = new FormattedStream(file, new GZipStream(file, CompressionMode.Compress), FormattedStream.FormatTypes.Sid, 1);
-                    var xml = Encoding.UTF8.GetBytes($"<ServiceInterfaceDefinition Specification=\"{name} Version-1\" Identifier=\"{name}\" ApplicationDescription=\"{name} control\" />");
-                    formatted.Write(xml, 0, xml.Length);
-                    formatted.Close();
-                }
+                FormattedFile.Write(Path.Combine(folder, name + "_1.0.sid"), $"<ServiceInterfaceDefinition Specification=\"{name} Version-1\" Identifier=\"{name}\" ApplicationDescription=\"{name} control\" />");
             }
             var services = new ServiceContainer();
             var license = new WgcLicense();

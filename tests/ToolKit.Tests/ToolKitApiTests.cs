@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.ComponentModel.Design;
 using System.IO;
 using System.IO.Pipes;
@@ -12,6 +11,7 @@ using Obtanix.DataAccess;
 using Obtanix.ServiceToolApi.Commands;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Tcp;
+using Obtanix.Tests;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKit.Licensing;
@@ -46,36 +46,9 @@ namespace ToolKit.Tests
   </Namespace>
 </ServiceInterfaceDefinition>";
 
-        private readonly UiContext _ui = new UiContext();
+        private readonly Loop _ui = new Loop();
         private readonly ServlinkDevice.ServlinkDevice _device;
         private int _id;
-
-        private sealed class UiContext : SynchronizationContext
-        {
-            private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
-
-            public UiContext()
-            {
-                new Thread(() =>
-                {
-                    SetSynchronizationContext(this);
-                    foreach (var action in _queue.GetConsumingEnumerable()) action();
-                }) { IsBackground = true }.Start();
-            }
-
-            public override void Post(SendOrPostCallback d, object state) => _queue.Add(() => d(state));
-
-            public T Invoke<T>(Func<T> function)
-            {
-                var done = new TaskCompletionSource<T>();
-                Post(state =>
-                {
-                    try { done.SetResult(function()); }
-                    catch (Exception e) { done.SetException(e); }
-                }, null);
-                return ToolKitApiTests.Wait(done.Task);
-            }
-        }
 
         public ToolKitApiTests(UserFolder user)
         {
@@ -128,7 +101,7 @@ namespace ToolKit.Tests
             FileManagementService files = null;
             object api = null;
             Action<string, object[]> call = (name, arguments) => api.GetType().GetMethod(name).Invoke(api, arguments);
-            _ui.Invoke(() =>
+            _ui.Run(() =>
             {
                 files = new FileManagementService(ToolKitApplication.ProductName, provider => { }, tool => { }, userInteraction.Object, services,
                     new NullTelemetry(), new OptionsStoreInitializer(_ui, license), new MruMenuViewModel<FileMruItem>(WpfApplicationProperties.Singleton.DataLogMRUList, 4, services));
@@ -176,8 +149,8 @@ namespace ToolKit.Tests
 
                 _device.SetValue("Pump.SpeedSetpoint", "2400");
                 Assert.Equal(ResultCode.Success, Ask(writer, reader, new ReadSettings()).Result);
-                var settings = _ui.Invoke(() => Assert.Single(settingsManager.SettingsEditors)).SettingsFile;
-                Assert.True(SpinWait.SpinUntil(() => _ui.Invoke(() => settings.Parameter(new ParameterName("Pump.SpeedSetpoint")).TextValue?.AsString()) == "2400", 10000));
+                var settings = _ui.Run(() => Assert.Single(settingsManager.SettingsEditors)).SettingsFile;
+                Assert.True(SpinWait.SpinUntil(() => _ui.Run(() => settings.Parameter(new ParameterName("Pump.SpeedSetpoint")).TextValue?.AsString()) == "2400", 10000));
                 Assert.Equal(ResultCode.Success, Ask(writer, reader, new LoadSettings()).Result);
                 settingsLoad.Verify(provider => provider.RunSettingsLoadAction("Loading Settings", "Load Settings File to Device", "LoadToDeviceXAML", "Html/Settings/LoadSettings.htm"));
             }
