@@ -161,8 +161,9 @@ namespace SharedSerialHost
             }
             lock (_lock)
             {
-                // A port its last user has just closed may still be being released.
-                var deadline = DateTime.UtcNow.AddSeconds(1);
+                // A port its last user has just closed may still be being released: its line ends only
+                // once both of its relay threads have, which on a busy machine takes well over a second.
+                var deadline = DateTime.UtcNow.AddSeconds(15);
                 while (_openPorts.Contains(line.Name) && DateTime.UtcNow < deadline)
                 {
                     Monitor.Wait(_lock, 100);
