@@ -35,7 +35,7 @@ namespace Obtanix.Servlink.Tests
             Device = new ServlinkDevice.ServlinkDevice(sidPath ?? DemoSidXml, IPAddress.Parse(host), 0);
             configure?.Invoke(Device);
             Device.Start();
-            var factory = new ServlinkTcp.ApplicationProtocolFactory();
+            var factory = Loop.Instance.Run(() => new ServlinkTcp.ApplicationProtocolFactory());
             Network = Loop.Instance.Run(() => new TcpNetwork(new MemoryPropertiesStore(), new ITcpApplicationProtocolFactory[] { factory }));
             var properties = (NetworkProperties)Network.Properties;
             properties.LastConnectedDeviceIdsForSelectedProtocol = new[] { factory.CreateDeviceIdentifier(host, Device.Port) };

@@ -45,7 +45,7 @@ namespace Obtanix.VxService.Tests
 
         private static TcpNetwork CreateNetwork(string host)
         {
-            var protocol = new Tcp.ApplicationProtocolFactory();
+            var protocol = Loop.Instance.Run(() => new Tcp.ApplicationProtocolFactory());
             var network = new TcpNetwork(new MemoryPropertiesStore(), new ITcpApplicationProtocolFactory[] { protocol });
             ((NetworkProperties)network.Properties).LastConnectedDeviceIdsForSelectedProtocol = new[] { protocol.CreateDeviceIdentifier(host, Tcp.ApplicationProtocolFactory.DefaultPortNumber) };
             return network;
