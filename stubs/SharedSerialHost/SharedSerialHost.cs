@@ -117,6 +117,11 @@ namespace SharedSerialHost
         {
             lock (_lock)
             {
+                // A client that came as the last one left finds the host stopped: it starts another.
+                if (_isStopped)
+                {
+                    return;
+                }
                 _clientCount++;
                 HadClient = true;
             }
