@@ -217,8 +217,16 @@ namespace Obtanix.Xcp
         return;
       }
 
-      // Disposed in Dispose. Loaded from the path given in the SID configuration.
-      _securityDll = new ExternalSeedKeyLibrary(_sidDocument.XcpApplicationProtocolConfiguration.SeedAndKeyFunctionDllPath);
+      // Disposed in Dispose. Loaded from the path given in the SID configuration; a SID naming a
+      // library that can't be loaded can't be used, as the SidDocument setter reports.
+      try
+      {
+        _securityDll = new ExternalSeedKeyLibrary(_sidDocument.XcpApplicationProtocolConfiguration.SeedAndKeyFunctionDllPath);
+      }
+      catch (DllNotFoundException e)
+      {
+        throw new InvalidOperationException(e.Message, e);
+      }
 
       // Besides unlocking resources, we may need to log in with a password and/or
       // user credentials.  Determine whether we need do just that, and create

@@ -151,6 +151,14 @@ namespace ServlinkDevice
         /// <summary>Account name to (password, security level granted).</summary>
         public Dictionary<string, Tuple<string, int>> Accounts { get; } = new Dictionary<string, Tuple<string, int>>();
 
+        public const string AccountsFileSetting = "DEVICE_ACCOUNTS";
+
+        /// <summary>
+        /// The device's account table, which its VxService (stubs/VxServiceServer) reads and writes too:
+        /// one "name TAB password TAB level" a line. When named, Accounts is read from it at each login.
+        /// </summary>
+        public string AccountsFile { get; set; } = Environment.GetEnvironmentVariable(AccountsFileSetting);
+
         /// <summary>The level a Shutdown needs.</summary>
         public int ShutdownLevel { get; set; }
 
@@ -552,6 +560,12 @@ namespace ServlinkDevice
                     return Result.Success;
                 case Directive.LogIn:
                 {
+                    if (AccountsFile != null)
+                    {
+                        Accounts.Clear();
+                        foreach (var fields in File.ReadAllLines(AccountsFile).Select(line => line.Split('\t')).Where(fields => fields.Length > 2))
+                            Accounts[fields[0]] = Tuple.Create(fields[1], int.Parse(fields[2]));
+                    }
                     Tuple<string, int> account;
                     var name = request.ReadString();
                     var password = request.ReadString();

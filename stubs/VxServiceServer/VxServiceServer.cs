@@ -31,6 +31,15 @@ namespace VxServiceServer
         /// <summary>Account name to password.</summary>
         public IDictionary<string, string> Accounts { get; } = new Dictionary<string, string>();
 
+        public const string AccountsFileSetting = "DEVICE_ACCOUNTS";
+
+        /// <summary>
+        /// The device's account table, which its Servlink device (stubs/ServlinkDevice) reads too: one
+        /// "name TAB password TAB level" a line. When named, Accounts is read from it at each login, and
+        /// a changed password is written to the account's line.
+        /// </summary>
+        public string AccountsFile { get; set; } = Environment.GetEnvironmentVariable(AccountsFileSetting);
+
         /// <summary>Control information by info type name (ItemNumber, ...).</summary>
         public IDictionary<string, string> ControlInfo { get; } = new Dictionary<string, string>();
 
@@ -123,6 +132,12 @@ namespace VxServiceServer
             string password;
             if (request[0] == "LOGIN" && request.Length == 3)
             {
+                if (AccountsFile != null)
+                {
+                    Accounts.Clear();
+                    foreach (var fields in File.ReadAllLines(AccountsFile).Select(line => line.Split('\t')).Where(fields => fields.Length > 1))
+                        Accounts[fields[0]] = fields[1];
+                }
                 link.IsLoggedIn = Accounts.TryGetValue(Uri.UnescapeDataString(request[1]), out password) && password == Uri.UnescapeDataString(request[2]);
                 link.Account = link.IsLoggedIn ? Uri.UnescapeDataString(request[1]) : null;
                 return link.IsLoggedIn ? "OK" : "ERROR Unknown account or wrong password";
@@ -139,6 +154,11 @@ namespace VxServiceServer
                         break;
                     }
                     Accounts[link.Account] = Uri.UnescapeDataString(request[1]);
+                    if (AccountsFile != null)
+                    {
+                        File.WriteAllLines(AccountsFile, File.ReadAllLines(AccountsFile).Select(line => line.Split('\t'))
+                            .Select(fields => string.Join("\t", fields.Select((field, i) => i == 1 && fields[0] == link.Account ? Accounts[link.Account] : field))));
+                    }
                     return "OK";
                 case "GETCONTROLINFO":
                     string value;

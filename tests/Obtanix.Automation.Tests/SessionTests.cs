@@ -299,5 +299,29 @@ namespace Obtanix.Automation.Tests
                 }
             }
         }
+
+        [SkippableFact]
+        public void SavesAndLoadsTheSettingsOfAServlinkDeviceOnAPortOfTheSharedSerialHost()
+        {
+            Skip.If(Bench.SerialPortName == null, "The machine has no serial port name for a script to use.");
+            string file = _bench.PathOf("pump.wset");
+            using (var device = new ServlinkDevice.ServlinkDevice(Path.Combine(Bench.OutputFolder, "NonVolatileGroup.sid.xml"), IPAddress.Loopback, 0))
+            {
+                device.Start();
+                device.SetValue("SpeedSetpoint", "1700");
+                using (Bench.SerialHostPort(device.Port, 19200))
+                using (var network = Tasks.CreateSerialNetwork(Bench.SerialPortName, SerialBaudRate.Baud_19200))
+                using (var session = network.CreateServlinkSession(_bench.Folder, "", 0))
+                {
+                    session.SaveSettings(file, new[] { "Pump" }, "");
+                    session.WriteValues(new[] { "SpeedSetpoint" }, new[] { "1800" });
+
+                    // The load writes the saved value back and saves it in the device's non-volatile memory.
+                    session.LoadSettings(file, true);
+                    Assert.Equal("1700", device.GetValue("SpeedSetpoint"));
+                    Assert.Equal("1700", device.GetSavedValue("SpeedSetpoint"));
+                }
+            }
+        }
     }
 }

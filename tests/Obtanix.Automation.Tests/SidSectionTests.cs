@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using LoopbackCan;
 using Xunit;
 
@@ -49,13 +50,20 @@ namespace Obtanix.Automation.Tests
             // The SID in a folder of its own, naming the library beside it.
             string folder = Directory.CreateDirectory(_bench.PathOf("secured")).FullName;
             Directory.CreateDirectory(Path.Combine(folder, "lib"));
-            File.Copy(Path.Combine(Bench.OutputFolder, "libxcpseedkey.so"), Path.Combine(folder, "lib", "libxcpseedkey.so"));
             _bench.WriteSid(Path.Combine("secured", "MyApp_1.0.sid"), Bench.XcpSidXml.Replace("</ServiceInterfaceDefinition>",
                 @"<XcpApplicationProtocolConfiguration x64SeedAndKeyFunctionDllPath=""lib/libxcpseedkey.so"" x86SeedAndKeyFunctionDllPath=""lib/libxcpseedkey.so"" />
 </ServiceInterfaceDefinition>"));
             using (var slave = _bench.StartXcpSlave())
             {
                 slave.ProtectedResources = XcpSlave.XcpSlave.CalPag;
+                using (var network = Tasks.CreateIpNetwork())
+                {
+                    // While the library is missing the SID can't be used: the connect fails at once.
+                    var connect = Task.Run(() => network.CreateXcpTcpSession("127.0.0.1", slave.Port, folder));
+                    Assert.True(((IAsyncResult)connect).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(10)));
+                    Assert.StartsWith("Failed to connect: The SID MyApp_1.0", connect.Exception.InnerException.Message);
+                }
+                File.Copy(Path.Combine(Bench.OutputFolder, "libxcpseedkey.so"), Path.Combine(folder, "lib", "libxcpseedkey.so"));
                 using (var network = Tasks.CreateIpNetwork())
                 using (var session = network.CreateXcpTcpSession("127.0.0.1", slave.Port, folder))
                 {

@@ -124,13 +124,14 @@ namespace Obtanix.ToolKit.Tests
   <SecurityProtocol Type=""Account"" />
   <DataItem Name=""Trip""><Integer Size=""16"" IsSigned=""true"" /><CommunicationProperties Handle=""257"" /></DataItem>
 </ServiceInterfaceDefinition>");
-            var device = new ServlinkDevice.ServlinkDevice(sid, IPAddress.Loopback, 0);
+            // Its Servlink side and its VxService share the device's one account table.
+            string accounts = Path.Combine(_sidFolder, "accounts");
+            File.WriteAllText(accounts, "service\told pass\t5\n");
+            var device = new ServlinkDevice.ServlinkDevice(sid, IPAddress.Loopback, 0) { AccountsFile = accounts };
             _cleanUp.Add(device);
-            device.Accounts["service"] = Tuple.Create("old pass", 5);
             device.Start();
-            var vxService = new VxServiceServer.VxServiceServer(IPAddress.Loopback);
+            var vxService = new VxServiceServer.VxServiceServer(IPAddress.Loopback) { AccountsFile = accounts };
             _cleanUp.Add(vxService);
-            vxService.Accounts["service"] = "old pass";
             vxService.Start();
             // Logged in with the account, as the application's device selector logs in with known credentials.
             var result = Build(TcpNetwork(typeof(Obtanix.Servlink.Tcp.ApplicationProtocolFactory), device.Port), true, builder =>
@@ -183,6 +184,21 @@ namespace Obtanix.ToolKit.Tests
             Assert.Equal(true, _loop.Run(() => viewModel.FinishedOrCancelled));
             Assert.Equal("new pass", vxService.Accounts["service"]);
             Assert.Equal("new pass", security.LastLoginCredentials.Password);
+
+            // A reconnect (noticed at the next request) logs in again over Servlink with the new password; the old one is refused.
+            var loggedInAgain = new TaskCompletionSource<bool>();
+            int logins = device.RequestCount("LogIn");
+            security.StateChanged += () =>
+            {
+                if (device.RequestCount("LogIn") > logins)
+                    loggedInAgain.TrySetResult(security.AuthorizedAt(5));
+            };
+            device.DropConnections();
+            _loop.Run(() => result.Document.Parameter(new ParameterName("Trip")).UpdateValue());
+            Assert.True(Wait(loggedInAgain.Task));
+            var oldLogin = new TaskCompletionSource<string>();
+            _loop.Run(() => security.LogIn(new AccountBasedSecurityCredentials("service", "old pass"), () => oldLogin.TrySetResult(null), failure => oldLogin.TrySetResult(failure)));
+            Assert.Equal("The account name or password is not valid.", Wait(oldLogin.Task));
         }
 
         [Fact]

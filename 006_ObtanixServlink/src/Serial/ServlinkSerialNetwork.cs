@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Obtanix.DataAccess;
+using Obtanix.Settings;
+using Obtanix.Sid;
 
 namespace Obtanix.Servlink.Serial
 {
@@ -93,9 +96,21 @@ namespace Obtanix.Servlink.Serial
 
         private sealed class ParameterDocumentBuilder : IParameterDocumentBuilder
         {
+            private readonly Tcp.ApplicationProtocolFactory _protocol = new Tcp.ApplicationProtocolFactory();
+
             public IParameterDocument CreateParameterDocument(DataAccess.ISession session, ToolDeviceToSidSpecificationsMap toolDeviceToSpecificationsMap)
             {
-                return new ParameterDocument(toolDeviceToSpecificationsMap, session, new Servlink.ParameterBuilder(), null, new ChangeStatus());
+                return new ParameterDocument(toolDeviceToSpecificationsMap, session, new Servlink.ParameterBuilder(), CreateDeviceSettings, new ChangeStatus());
+            }
+
+            /// <summary>The device settings of a document, read from and written to the device through Obtanix.Settings, as over TCP/IP.</summary>
+            private IDeviceSettings CreateDeviceSettings(IParameterDocument parameterDocument, IDictionary parameters, IDictionary arrayParameters,
+                IDictionary lookupTableParameters, IDictionary logicManagerParameters, IDictionary structureParameters, ISidDocument sidDocument, DataAccess.ISession session)
+            {
+                var settingsSaver = new SettingsSaver(parameters.Values, arrayParameters.Values, lookupTableParameters.Values,
+                    logicManagerParameters.Values, structureParameters.Values, session, _protocol);
+                return new DeviceSettings(parameterDocument, parameters, arrayParameters, lookupTableParameters, logicManagerParameters,
+                    structureParameters, sidDocument, settingsSaver);
             }
         }
     }
