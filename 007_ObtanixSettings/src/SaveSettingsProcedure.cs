@@ -9,14 +9,14 @@ namespace Obtanix.Settings
     /// Reads a device's settings into a settings file: the user picks the settings groups
     /// (ReadyForGroups, answered by ContinueSaveWithGroups), the settings are read one by one,
     /// then the user may give notes (ReadyForNotes, answered by ContinueSaveWithNotes). With
-    /// saveDate the file is then written to its path; without, it is only filled.
+    /// saveDate the file is then written to its path; without, it is only filled. Every caller that
+    /// handles ReadyForNotes answers with the notes it wants in the file, whatever its saveNotes.
     /// </summary>
     public class SaveSettingsProcedure : IDisposable
     {
         private readonly IParameterDocument _parameterDocument;
         private readonly ISettingsFile _settings;
         private readonly bool _saveDate;
-        private readonly bool _saveNotes;
         private Action _successCallback;
         private Action<string> _failureCallback;
         private IDeviceSettings _deviceSettings;
@@ -27,7 +27,6 @@ namespace Obtanix.Settings
             _parameterDocument = parameterDocument;
             _settings = settings;
             _saveDate = saveDate;
-            _saveNotes = saveNotes;
             _successCallback = successCallback;
             _failureCallback = failureCallback;
         }
@@ -88,7 +87,7 @@ namespace Obtanix.Settings
                 Fail("Some settings could not be read from the device.");
                 return;
             }
-            if (_saveNotes && ReadyForNotes != null)
+            if (ReadyForNotes != null)
                 ReadyForNotes();
             else
                 ContinueSaveWithNotes(null);

@@ -114,11 +114,16 @@ namespace Obtanix.Automation
 
         /// <summary>
         /// A structure field is written with its structure: the structure as last read from the
-        /// device, with the field set in the store. False, with the error recorded, when the
-        /// structure has not been read or the value does not fit the field.
+        /// device, with the field set in the store. False, with the error recorded, when the value
+        /// is refused as any setting's, the structure has not been read or the value does not fit the field.
         /// </summary>
         private static bool AddStructure(StructureFieldParameter field, TextValue value, IDictionary<ParameterName, object> parameters, ValueStore valueStore, IDictionary<string, string> errorMsgs)
         {
+            // Checked as a setting of a store of its own, as this store holds the field on its structure.
+            if (!AddSetting(field.Descriptor, value, new ValueStore(), errorMsgs))
+            {
+                return false;
+            }
             var structure = field.Structure;
             valueStore.AddSetting(structure.Descriptor, structure.IsValued ? structure.TextValue : null);
             bool isSet = false;

@@ -262,7 +262,11 @@ namespace Obtanix.DataAccess
                     element = enumeration.FindElement(number);
                 }
             }
-            return element ?? new EnumerationDescriptor.EnumerationElement(name, 0);
+            if (element == null)
+            {
+                throw new ArgumentException("'" + name + "' is not an input of " + descriptor?.Name.DisplayName + ".");
+            }
+            return element;
         }
 
         /// <summary>The element of the value; 0 with no element of its own is no input (null).</summary>

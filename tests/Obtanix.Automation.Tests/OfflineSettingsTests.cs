@@ -43,6 +43,8 @@ namespace Obtanix.Automation.Tests
                 settings.AddEnumeratedSetting("Motor.Mode", "Hot");
                 settings.AddLogicManagerSetting("Pump.Logic", "Start", "Alarm", "Stop", "Input", "NotInput", "Always", "Or", "And", 100, 200);
                 settings.SetStringValue("Motor.Label", "south");
+                Assert.Equal("'Boiling' is not an input of Pump.Logic.", Assert.Throws<ArgumentException>(
+                    () => settings.SetLogicManagerValue("Pump.Logic", "Stop", "Boiling", "Alarm", "NotInput", "Input", "None", "Xor", "Or", 5, 6)).Message);
                 settings.SetLogicManagerValue("Pump.Logic", "Stop", "Start", "Alarm", "NotInput", "Input", "None", "Xor", "Or", 5, 6);
                 settings.RemoveSetting("Motor.Gain");
                 settings.SaveToFile(file);

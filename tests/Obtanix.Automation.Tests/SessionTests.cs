@@ -113,6 +113,7 @@ namespace Obtanix.Automation.Tests
             using (var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder))
             {
                 session.SaveSettings(file, new[] { "Pump" }, "Commissioning");
+                Assert.Equal("Commissioning", new Obtanix.Settings.SettingsFile(file).Notes);
                 Assert.True(session.DeviceSettingsMatch(file, new[] { "Pump" }));
 
                 session.WriteValues(new[] { "Motor.Speed" }, new[] { "321" });

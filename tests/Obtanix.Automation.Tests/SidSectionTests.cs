@@ -116,7 +116,7 @@ namespace Obtanix.Automation.Tests
   <Structure Name=""Pump.Config"" Access=""ReadWrite"">
     <CommunicationProperties CANopenMultiplexor=""2228225"" />
     <DataItem Name=""Mode"" Access=""ReadWrite""><Integer Size=""8"" IsSigned=""false"" /></DataItem>
-    <DataItem Name=""Limit"" Access=""ReadWrite""><Integer Size=""16"" IsSigned=""true"" /></DataItem>
+    <DataItem Name=""Limit"" Access=""ReadWrite""><Integer Size=""16"" IsSigned=""true"" /><Maximum><Constant>3000</Constant></Maximum></DataItem>
   </Structure>
 </ServiceInterfaceDefinition>");
             var bus = new LoopbackBus();
@@ -134,6 +134,10 @@ namespace Obtanix.Automation.Tests
                         Assert.Equal(new[] { "Value for Pump.Config not available." }, session.WriteValues(new[] { "Pump.Config.Limit" }, new[] { "1200" }));
                         var values = session.ReadValues(new[] { "Pump.Config.Mode", "Pump.Config.Limit" });
                         Assert.Equal(new object[] { "", "", 4L, -300L }, new object[] { values[0].ErrorMessage, values[1].ErrorMessage, Convert.ToInt64(values[0].Data), Convert.ToInt64(values[1].Data) });
+
+                        // A field's value is checked as any setting's, and the device keeps its structure.
+                        Assert.Equal(new[] { "5000 is out of range for Pump.Config.Limit (Range: -32768 to 3000)." }, session.WriteValues(new[] { "Pump.Config.Limit" }, new[] { "5000" }));
+                        Assert.Equal(new byte[] { 4 }.Concat(BitConverter.GetBytes((short)-300)), node.GetObject(0x220001));
 
                         // The other field keeps the value read.
                         Assert.Equal(new[] { "" }, session.WriteValues(new[] { "Pump.Config.Limit" }, new[] { "1200" }));
