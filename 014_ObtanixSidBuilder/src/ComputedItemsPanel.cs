@@ -157,6 +157,7 @@ namespace Obtanix.SidBuilder
             this._itemPropertyGrid.Size = new System.Drawing.Size(245, 332);
             this._itemPropertyGrid.TabIndex = 22;
             this._itemPropertyGrid.ToolbarVisible = false;
+            this._itemPropertyGrid.PropertyValueChanged += new System.Windows.Forms.PropertyValueChangedEventHandler(this._itemPropertyGrid_PropertyValueChanged);
             // 
             // _itemPanelSplitter
             // 

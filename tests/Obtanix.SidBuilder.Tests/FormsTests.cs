@@ -131,6 +131,74 @@ namespace Obtanix.SidBuilder.Tests
         }
 
         /// <summary>
+        /// A parameter dropped on the Computed panel gets its Multiplier and Offset typed into the
+        /// panel's grid; the saved project and its SID keep them. A non-numeric entry is refused
+        /// with a message and the expression kept.
+        /// </summary>
+        [Fact]
+        public void ComputedParameterExpressionIsTypedInTheGrid()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "SidBuilderForms." + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var project = SidProjectDocument.Create(null, CompileObject(), new List<string>());
+                var spec = project.SidSpecDocument;
+                spec.ApplicationDescription = "Plant controller";
+                var items = new ItemsPanel();
+                items.Initialize(project.AllItemsSidDocument, spec);
+                var panel = new ComputedItemsPanel();
+                panel.Initialize(spec);
+                panel.AddItemAddedListener(items.ItemAdded);
+                string refusal = null;
+                using (var host = new Form())
+                using (var messageCloser = new Timer { Interval = 100 })
+                {
+                    host.Controls.Add(panel);
+                    host.Show();
+                    TreeView tree = panel.GetItemTreeView();
+                    var dropped = new DataObject(new ArrayList { project.AllItemsSidDocument.ParameterDescriptors[new ParameterName("Gain")] });
+                    typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(tree, new object[] { new DragEventArgs(dropped, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+                    tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single();
+                    var grid = (PropertyGrid)panel.Controls.Find("_itemPropertyGrid", true).Single();
+                    spec.HasChanged = false;
+                    TypeIntoGrid(grid, "Multiplier", "60");
+                    TypeIntoGrid(grid, "Offset", "0.5");
+                    Assert.True(spec.HasChanged);
+                    spec.HasChanged = false;
+                    messageCloser.Tick += (sender, e) =>
+                    {
+                        foreach (Form message in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                        {
+                            refusal = message.Text;
+                            message.Close();
+                        }
+                    };
+                    messageCloser.Start();
+                    TypeIntoGrid(grid, "Offset", "half");
+                }
+
+                Assert.NotNull(refusal);
+                Assert.False(spec.HasChanged);
+                project.SaveAs(Path.Combine(dir, "Plant.wsid_prj"));
+                var reopened = SidProjectDocument.Create(Path.Combine(dir, "Plant.wsid_prj"), _objectFile, new List<string>());
+                var expression = ((ComputedParameterDescriptor)reopened.SidSpecDocument.ComputedParamDescriptors[new ParameterName("GainCalc")]).ExpressionDescriptor;
+                Assert.Equal(new[] { 60, 0.5 }, new[] { expression.Multiplier, expression.Offset });
+                using (var sid = new Obtanix.Sid.SidDocument(reopened.WriteToSidFile()))
+                {
+                    var written = ((ParameterDescriptor)sid.ParameterDescriptors[new ParameterName("GainCalc")]).ExpressionDescriptor;
+                    Assert.Equal(new ParameterName("Gain"), written.ParameterName);
+                    Assert.Equal(new[] { 60, 0.5 }, new[] { written.Multiplier, written.Offset });
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
         /// The Event Status panel's State editor, asked as Mono's grid asks it, lists the object
         /// file's parameters; the leaf clicked in the modal form is the State it returns.
         /// </summary>
@@ -213,6 +281,20 @@ namespace Obtanix.SidBuilder.Tests
         {
             Process.Start(new ProcessStartInfo("gcc", $"-g -c \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "plant.c")}\" -o \"{_objectFile}\"") { UseShellExecute = false }).WaitForExit();
             return _objectFile;
+        }
+
+        /// <summary>Types text into a row of the grid and presses Enter, as a user does.</summary>
+        private static void TypeIntoGrid(PropertyGrid grid, string label, string text)
+        {
+            GridItem root = grid.SelectedGridItem;
+            while (root.Parent != null)
+                root = root.Parent;
+            Func<GridItem, IEnumerable<GridItem>> rows = null;
+            rows = item => item.GridItems.Cast<GridItem>().SelectMany(child => new[] { child }.Concat(rows(child)));
+            grid.SelectedGridItem = rows(root).Single(item => item.Label == label);
+            Control view = grid.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Single(c => c.GetType().Name == "PropertyGridView");
+            view.Controls.Cast<Control>().Single(c => c.GetType().Name == "PropertyGridTextBox").Controls.OfType<TextBox>().Single().Text = text;
+            typeof(Control).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { Keys.Enter });
         }
 
         /// <summary>

@@ -53,15 +53,37 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
 			return base.ConvertTo(context, culture, value, destinationType);
 		}
 
+		/// <summary>
+		/// Text is read back, so the grid lets the expression be typed in. Mono's grid also keeps
+		/// the Multiplier and Offset rows read-only under an expression it cannot convert from text.
+		/// </summary>
 		public override bool CanConvertFrom(ITypeDescriptorContext
 			context, Type sourceType)
 		{
-			return base.CanConvertFrom(context, sourceType);
+			return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
 		}
 
+		/// <summary>
+		/// Reads the text ConvertTo writes, "2 * Temp + 5" or "* 2 + 5". Text of another form or a
+		/// number that does not parse throws, and the grid keeps the expression.
+		/// </summary>
 		public override object ConvertFrom(ITypeDescriptorContext
 			context, CultureInfo culture, object value)
 		{
+			string text = value as string;
+			if (text != null)
+			{
+				int times = text.IndexOf('*');
+				int plus = text.LastIndexOf(" + ");
+				if (times < 0 || plus < times)
+				{
+					throw new FormatException("An expression is written as \"multiplier * parameter + offset\".");
+				}
+				return new ExpressionDescriptor(
+					times == 0 ? string.Empty : text.Substring(times + 1, plus - times - 1).Trim(),
+					double.Parse(times == 0 ? text.Substring(1, plus - 1) : text.Substring(0, times), culture),
+					double.Parse(text.Substring(plus + 3), culture));
+			}
 			return base.ConvertFrom(context, culture, value);
 		}
 
