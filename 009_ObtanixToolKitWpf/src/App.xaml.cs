@@ -6,6 +6,7 @@ using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Telemetry;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Licensing;
+using Obtanix.ToolKitWpf.Licensing;
 using Obtanix.ToolKitWpf.Telemetry;
 using Obtanix.ToolKitWpf.ToolDesigner;
 using Obtanix.DataAccess;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Obtanix.ToolKit.ToolOptions;
 using Obtanix.ToolKit.Licensing;
+using Obtanix.ToolKitWpf.Licensing;
 
 namespace Obtanix.ToolKitWpf
 {

@@ -12,6 +12,7 @@ using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.Telemetry;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Licensing;
+using Obtanix.ToolKitWpf.Licensing;
 using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKitWpf.Tool;
 using Obtanix.ToolKitWpf.Utility;

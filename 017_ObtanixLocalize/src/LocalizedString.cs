@@ -62,6 +62,15 @@ namespace Obtanix.Localize
       get { return _localizationIndex; }
     }
 
+    /// <summary>
+    /// The text for the current culture, as ToString gives it (the views bind it).
+    /// </summary>
+    [Browsable(false)]
+    public string CurrentCultureString
+    {
+      get { return ToString(); }
+    }
+
     #region Overrides of Object
 
     public override string ToString()

@@ -113,17 +113,25 @@ namespace ToolKit.Tests
                 services.AddService(api.GetType(), api);
                 return api;
             });
+            var network = NetworkCollection.CreateNetworks(null, services)[TcpNetwork.NetworkName];
+            network.SessionCreated += session => session.SidRequested += requested => requested.GetSidFromDevice(null, failure => { });
+            network.DeviceCreated += device => device.ParameterDocumentAvailable += document => _ui.Post(state =>
+            {
+                files.NewQuickTool(document.SidDocument);
+                call("QuickToolOpened", new object[] { network, null });
+            }, null);
             files.QuickToolDeviceConnectionRequested += () =>
             {
-                var network = NetworkCollection.CreateNetworks(null, services)[TcpNetwork.NetworkName];
                 call("SetupConnectionHandling", new object[] { network, new ToolController() });
-                network.SessionCreated += session => session.SidRequested += requested => requested.GetSidFromDevice(null, failure => { });
-                network.DeviceCreated += device => device.ParameterDocumentAvailable += document => _ui.Post(state =>
-                {
-                    files.NewQuickTool(document.SidDocument);
-                    call("QuickToolOpened", new object[] { network, null });
-                }, null);
                 network.Connect(true, failed => { });
+            };
+            // As MainViewModel disconnects the devices of a tool that closes: without Disconnected when
+            // the API replaces its quick tool.
+            files.ToolDocumentClosing += tool =>
+            {
+                if ((bool)api.GetType().GetProperty("IsQuickToolRequestOriginatedFrom").GetValue(api))
+                    foreach (var session in network.Sessions) session.Dispose();
+                else network.Disconnect();
             };
 
             using (var pipe = new NamedPipeClientStream(".", "ToolKit", PipeDirection.InOut))
@@ -153,6 +161,18 @@ namespace ToolKit.Tests
                 Assert.True(SpinWait.SpinUntil(() => _ui.Run(() => settings.Parameter(new ParameterName("Pump.SpeedSetpoint")).TextValue?.AsString()) == "2400", 10000));
                 Assert.Equal(ResultCode.Success, Ask(writer, reader, new LoadSettings()).Result);
                 settingsLoad.Verify(provider => provider.RunSettingsLoadAction("Loading Settings", "Load Settings File to Device", "LoadToDeviceXAML", "Html/Settings/LoadSettings.htm"));
+
+                // Connecting again replaces the quick tool and answers the client, which goes on.
+                var first = files.ToolDocument;
+                Assert.Equal(ResultCode.Success, Ask(writer, reader, new ConnectToTcpIp { IpAddress = "127.0.0.68" }).Result);
+                Assert.True(files.ToolDocument.IsQuickTool && !ReferenceEquals(first, files.ToolDocument));
+                Assert.True(Ask(writer, reader, new IsConnectedToTcpIp { IpAddress = "127.0.0.68" }).IsConnected);
+                writer.WriteLine("NoSuchCommand {\"Id\":99}");
+                writer.Flush();
+                var unsupported = CommandBase.Read(Wait(reader.ReadLineAsync()));
+                Assert.Equal(99, unsupported.Id);
+                Assert.Equal(ResultCode.NotSupported, unsupported.Result);
+                Assert.Equal("Command NoSuchCommand is not supported.", unsupported.ErrorMessage);
             }
         }
     }

@@ -11,6 +11,7 @@ using Obtanix.ToolKit.Navigation;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKit.Licensing;
+using Obtanix.ToolKitWpf.Licensing;
 
 #endregion
 

@@ -21,6 +21,7 @@ using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKit.ToolOptions;
 using Obtanix.ToolKitWpf.Controls;
 using Obtanix.ToolKit.Licensing;
+using Obtanix.ToolKitWpf.Licensing;
 using Obtanix.ToolKitWpf.ViewModels;
 using Obtanix.ToolKitWpf.ViewModels.Chart;
 

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Windows;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Licensing;
+using Obtanix.ToolKitWpf.Licensing;
 
 namespace Obtanix.ToolKitWpf.ViewModels
 {

@@ -17,6 +17,7 @@ using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKit.Tool.Trending.Export;
 using Obtanix.ToolKitWpf.Controls;
 using Obtanix.ToolKit.Licensing;
+using Obtanix.ToolKitWpf.Licensing;
 using Obtanix.ToolKitWpf.Tool;
 using Obtanix.ToolKitWpf.ViewModels.Chart;
 using Obtanix.ToolKitWpf.ViewModels.DataLog;

@@ -594,9 +594,11 @@ namespace Obtanix.ToolKitWpf.ViewModels
             _telemetry.ToolClosed(toolDocument);
             _toolDocumentClosedAction(toolDocument);
             ToolDocumentClosed?.Invoke(toolDocument);
-            if (toolDocument.IsQuickTool)
+            // A quick tool the ToolKit API replaces is not reported: the API would drop its clients,
+            // the one waiting for the new quick tool included.
+            if (toolDocument.IsQuickTool && ExternalApi?.IsQuickToolRequestOriginatedFrom == false)
             {
-                ExternalApi?.QuickToolClosed();
+                ExternalApi.QuickToolClosed();
             }
 
             return true;

@@ -1,6 +1,7 @@
 using Obtanix.LicenseAuthorization;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Licensing;
+using Obtanix.ToolKitWpf.Licensing;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -433,8 +433,22 @@ namespace Obtanix.ToolKitWpf.ViewModels
         {
             Designing = false;
             CloseSearchView();
-            // The devices of the tool are disconnected with it.
-            Disconnect();
+            // The devices of the tool are disconnected with it. When the ToolKit API replaces the tool,
+            // the network's Disconnected is not raised, on which the API would drop its clients, the
+            // one waiting for the new quick tool included.
+            if (ExternalApi?.IsQuickToolRequestOriginatedFrom == true && _network != null)
+            {
+                foreach (var session in _network.Sessions)
+                {
+                    session.Dispose();
+                }
+
+                NetworkDisconnected(_network);
+            }
+            else
+            {
+                Disconnect();
+            }
             ToolOpen = false;
             // The trend windows close while the page's devices they log still stand.
             _serviceContainer.RemoveService(typeof(ITrendService));

@@ -16,6 +16,7 @@ using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKitWpf.Controls;
 using Obtanix.ToolKit.Licensing;
+using Obtanix.ToolKitWpf.Licensing;
 using Obtanix.ToolKitWpf.ToolDesigner.ParameterTree;
 
 namespace Obtanix.ToolKitWpf.ViewModels

@@ -36,7 +36,7 @@ namespace Obtanix.ServiceToolApi.Commands
         /// <summary>
         /// The command's name on the pipe.
         /// </summary>
-        public string CommandIdentifier => GetType().Name;
+        public virtual string CommandIdentifier => GetType().Name;
 
         public void Send(TextWriter writer)
         {
@@ -56,23 +56,35 @@ namespace Obtanix.ServiceToolApi.Commands
         }
 
         /// <summary>
-        /// Throws a FormatException for a line that names no command.
+        /// A line that names no command is read as an UnknownCommand with its Id.
         /// </summary>
         public static CommandBase Read(string line)
         {
             var separator = line.IndexOf(' ');
             var name = separator < 0 ? line : line.Substring(0, separator);
-            var type = CommandTypes.FirstOrDefault(commandType => commandType.Name == name);
-            if (type == null)
-            {
-                throw new FormatException($"Unknown ToolKit API command '{name}'.");
-            }
+            var type = CommandTypes.FirstOrDefault(commandType => commandType.Name == name) ?? typeof(UnknownCommand);
 
             var json = separator < 0 ? "{}" : line.Substring(separator + 1);
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
             {
-                return (CommandBase)new DataContractJsonSerializer(type).ReadObject(stream);
+                var command = (CommandBase)new DataContractJsonSerializer(type).ReadObject(stream);
+                if (command is UnknownCommand unknown)
+                {
+                    unknown.Name = name;
+                }
+
+                return command;
             }
         }
+    }
+
+    /// <summary>
+    /// A command ToolKit does not know, answered NotSupported under the name and Id it came with.
+    /// </summary>
+    public sealed class UnknownCommand : CommandBase
+    {
+        internal string Name;
+
+        public override string CommandIdentifier => Name;
     }
 }

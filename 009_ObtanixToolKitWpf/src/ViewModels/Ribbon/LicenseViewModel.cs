@@ -1,5 +1,6 @@
 using System;
 using Obtanix.ToolKit.Licensing;
+using Obtanix.ToolKitWpf.Licensing;
 
 
 namespace Obtanix.ToolKitWpf.ViewModels.Ribbon
