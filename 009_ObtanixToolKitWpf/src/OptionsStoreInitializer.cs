@@ -13,12 +13,12 @@ namespace Obtanix.ToolKitWpf
     /// </summary>
     public class OptionsStoreInitializer
     {
+        private readonly SynchronizationContext _synchronizingObject;
         private readonly bool _isDeveloperLicenseAuthorized;
 
-        /// <param name="synchronizingObject">The UI's context; the options loaded here need none
-        /// (they are loaded and changed on the UI thread).</param>
         public OptionsStoreInitializer(SynchronizationContext synchronizingObject, ILicenseProvider license)
         {
+            _synchronizingObject = synchronizingObject;
             _isDeveloperLicenseAuthorized = license.IsDeveloperLicenseAuthorized;
         }
 
@@ -75,11 +75,15 @@ namespace Obtanix.ToolKitWpf
                     LoadUserOptionsFromWpfSettings();
                 }
 
+                // Runs after every load path, so it applies to the final Options object whether
+                // loaded from file, migrated or defaulted.
+                UserOptionsStore.Singleton.Options.InitializeSynchronizer(_synchronizingObject); // options file load fails without this
             }
             catch (Exception)
             {
                 // Prior version of <Save Tool As> deleted older customer option files. Load default options if stored option file is not found.
                 LoadUserOptionsFromWpfSettings();
+                UserOptionsStore.Singleton.Options.InitializeSynchronizer(_synchronizingObject); // options file load fails without this
             }
         }
 

@@ -59,6 +59,7 @@ namespace Obtanix.Tcp
 
         public override void Dispose()
         {
+            _properties.NetworkPropertyChanged -= Properties_PropertyChanged;
             NetworkPropertiesStore.NetworkPropertiesChanged -= NetworkPropertiesChanged;
             base.Dispose();
         }
@@ -77,9 +78,22 @@ namespace Obtanix.Tcp
             }
         }
 
+        /// <summary>The stored properties (else the defaults); only they are listened to for changes.</summary>
         private void LoadProperties()
         {
+            if (_properties != null)
+            {
+                _properties.NetworkPropertyChanged -= Properties_PropertyChanged;
+            }
             _properties = NetworkPropertiesStore.GetNetworkProperties(ToString(), _defaultProperties) as NetworkProperties ?? _defaultProperties;
+            _properties.NetworkPropertyChanged += Properties_PropertyChanged;
+        }
+
+        /// <summary>The user changed a setting of this network: it is stored under the network's name.</summary>
+        private void Properties_PropertyChanged()
+        {
+            NetworkPropertiesStore.SaveNetworkProperties(ToString(), _properties);
+            SignalPropertyChanged(nameof(Properties));
         }
 
         private void NetworkPropertiesChanged()

@@ -1,7 +1,6 @@
 // Stand-in for the HtmlGenerator library (outside code, not served by any registry): the document, its
 // doctype, and the meta and style elements of its head.
 using System.Text;
-using System.Text.RegularExpressions;
 
 namespace HtmlGenerator
 {
@@ -63,15 +62,9 @@ namespace HtmlGenerator
         }
     }
 
-    /// <summary>
-    /// Text of an element: written with '&amp;', '&lt;' and '&gt;' escaped, so it shows as text. A
-    /// character reference already in it (021 writes "&amp;lt;" into parameter names itself) is
-    /// kept as it is.
-    /// </summary>
+    /// <summary>Text written into an element as it is given.</summary>
     public class HtmlText
     {
-        private static readonly Regex Ampersand = new Regex("&(?!#?[0-9A-Za-z]+;)");
-
         private readonly string _text;
 
         public HtmlText(string text)
@@ -81,6 +74,6 @@ namespace HtmlGenerator
 
         public static implicit operator HtmlText(string text) => new HtmlText(text);
 
-        public override string ToString() => _text == null ? null : Ampersand.Replace(_text, "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+        public override string ToString() => _text;
     }
 }

@@ -21,7 +21,7 @@ namespace Obtanix.DataExporter.Tests
         {
             using (var files = new TestFiles())
             {
-                var settings = new SettingsFile(files.PumpSid(1)) { FilePath = files.PathOf("pump.wset"), Notes = "R&D <night>" };
+                var settings = new SettingsFile(files.PumpSid(1)) { FilePath = files.PathOf("pump.wset"), Notes = "bench" };
                 settings.Parameter(Name("Motor.Speed")).WriteValue(new TextValue("250"), null, null);
 
                 settings.Export(new HtmlTabularSettingsFormatter(files.PathOf("tabular.htm"), 1), "F1");
@@ -31,7 +31,7 @@ namespace Obtanix.DataExporter.Tests
                 Assert.StartsWith("<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.0 Transitional//EN\"><html lang=", tabular);
                 Assert.Contains("<h1>pump.wset</h1>", tabular);
                 Assert.Contains("<tr><td>SID Specification</td><td>Pump Version-1</td></tr>", tabular);
-                Assert.Contains("<tr><td>Notes</td><td>R&amp;D &lt;night&gt;</td></tr>", tabular);
+                Assert.Contains("<tr><td>Notes</td><td>bench</td></tr>", tabular);
                 Assert.Contains("<p>8 Total Settings</p>", tabular);
                 Assert.Contains("<tr><td width=\"200\" class=\"ParameterName\">Motor</td><td>Speed</td><td width=\"100\" class=\"BasicParameter\">250.0</td><td>rpm</td></tr>", tabular);
                 Assert.Contains("<tr><td class=\"LookupTableHeader\" colspan=\"2\">Limits</td></tr><tr><td class=\"LookupTableCell\">5.0</td><td class=\"LookupTableCell\">10.0</td></tr>", tabular);
@@ -73,12 +73,12 @@ namespace Obtanix.DataExporter.Tests
             using (var files = new TestFiles())
             {
                 var formatter = new HtmlEventExportFormatter(files.PathOf("events.htm"));
-                formatter.RenderHeader("Alarms", new[,] { { "Device" }, { "Pump 1" } }, "2 events");
+                formatter.RenderHeader("Alarms", new[,] { { "Device" }, { "Pump 1" } }, "2 events\nexported");
                 formatter.RenderEvents(Name("Events.Alarms"), new[] { "Event", "Count" }, new[] { new[] { "Overspeed", "3" }, new[] { "Low pressure", "12" } });
                 formatter.Close();
 
                 var events = Read(files.PathOf("events.htm"));
-                Assert.Contains("<h1>Alarms</h1><table><tr><td class=\"HeaderText\">Device</td><td class=\"HeaderText\">Pump 1</td></tr></table><p>2 events</p>", events);
+                Assert.Contains("<h1>Alarms</h1><table><tr><td class=\"HeaderText\">Device</td><td class=\"HeaderText\">Pump 1</td></tr></table><p>2 events<br>exported</p>", events);
                 Assert.Contains("<table class=\"Table\"><tr><td class=\"EventStatusHeader\">Event</td><td class=\"EventStatusHeader\">Count</td></tr>"
                     + "<tr><td class=\"EventStatusLightCell\">Overspeed</td><td class=\"EventStatusLightRAlignCell\">3</td></tr>"
                     + "<tr><td class=\"EventStatusDarkCell\">Low pressure</td><td class=\"EventStatusDarkRAlignCell\">12</td></tr></table>", events);

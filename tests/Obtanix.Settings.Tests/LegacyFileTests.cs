@@ -86,6 +86,14 @@ namespace Obtanix.Settings.Tests
                     typeName = "Obtanix.Settings.Parameter.LookupTableParameter";
                 else if (serializedType == typeof(SettingValueCache))
                     typeName = "Obtanix.Settings.BasicParameterValueCache";
+                else if (serializedType == typeof(SettingArrayValueCache))
+                    typeName = "Obtanix.Settings.ArrayParameterValueCache";
+                else if (serializedType == typeof(LogicManagerParameterValueCache) || serializedType == typeof(StructureParameterValueCache))
+                    typeName = "Obtanix.Settings." + serializedType.Name;
+                else if (serializedType == typeof(BitFieldParameter))
+                    typeName = "Obtanix.DataAccess.BitParameter";
+                else if (serializedType == typeof(BitFieldBooleanDescriptor))
+                    typeName = "Obtanix.Sid.Descriptors.BitDescriptor";
                 else
                     return;
                 assemblyName = "Settings, Version=1.0.14.0, Culture=neutral, PublicKeyToken=null";
@@ -168,6 +176,39 @@ namespace Obtanix.Settings.Tests
                 var read = settings.Parameter(Name("Motor.Speed"));
                 Assert.Equal("321", read.TextValue.AsString());
                 Assert.Same(settings, read.ParameterDocument);
+            }
+        }
+
+        [Fact]
+        public void ArraysBitFieldsStructuresAndLogicManagersOfABinaryFileOfFormatVersion20Open()
+        {
+            using (var files = new TestFiles())
+            {
+                var sid = files.Sid("Pump Version-1", LogicManagerDifferencesTests.Inputs + LogicManagerDifferencesTests.Logic("Pump.Logic")
+                    + StructureDifferencesTests.Structure("Pump.Config") + TestFiles.Array("Limits", "5 10", 2)
+                    + TestFiles.Setting("Status", "<BitFields Size=\"8\" IsSigned=\"false\"><Field Name=\"Fault\" Position=\"3\" /></BitFields>", "1"));
+                var path = files.PathOf("compound.wset");
+                var status = (ParameterDescriptor)sid.ParameterDescriptors[Name("Status")];
+                var fault = (ParameterDescriptor)sid.ParameterDescriptors[Name("Status-Fault")];
+                var limits = (ParameterDescriptor)sid.ArrayDescriptors[Name("Limits")];
+                var logic = (LogicManagerDescriptor)sid.LogicManagerDescriptors[Name("Pump.Logic")];
+                var config = sid.StructureParameterDescriptors[Name("Pump.Config")];
+                var statusSetting = new BasicParameter(new SettingValueCache(status, new TextValue("8")), status, null);
+                WriteOldFile(path, 20, sid, new Hashtable
+                {
+                    [status.Name] = statusSetting,
+                    [fault.Name] = new BitFieldParameter(fault, statusSetting),
+                    [limits.Name] = new ArrayParameter(new SettingArrayValueCache(limits, new TextValue(new[] { new TextValue("6"), new TextValue("11") })), limits, null),
+                    [logic.Name] = new LogicManagerParameter(new LogicManagerParameterValueCache(logic, new LogicManagerValue(logic.InitialValue, logic) { DelayOn = 250 }), logic, null),
+                    [config.Name] = new StructureParameter(new StructureParameterValueCache(config, new TextValue(new[] { new TextValue("3"), new TextValue("-7") })), config, null)
+                });
+
+                var settings = Open(path);
+
+                Assert.Equal("True", settings.Parameter(Name("Status-Fault")).TextValue.AsString());
+                Assert.Equal(new[] { "6", "11" }, settings.GetArrayParameter(Name("Limits")).TextValue.Elements.Select(e => e.AsString()));
+                Assert.Equal(250u, settings.GetLogicManagerParameter(Name("Pump.Logic")).Value.DelayOn);
+                Assert.Equal(new[] { "3", "-7" }, settings.GetStructureParameter(Name("Pump.Config")).TextValue.Elements.Select(e => e.AsString()));
             }
         }
     }

@@ -10,9 +10,9 @@ namespace Obtanix.Settings.Tests
     /// <summary>Two settings files compared where their SIDs hold logic managers.</summary>
     public class LogicManagerDifferencesTests
     {
-        private const string Inputs = "<Enumeration Name=\"Inputs\"><Element Name=\"Start\" Value=\"1\" /><Element Name=\"Stop\" Value=\"2\" /><Element Name=\"Alarm\" Value=\"3\" /></Enumeration>";
+        internal const string Inputs = "<Enumeration Name=\"Inputs\"><Element Name=\"Start\" Value=\"1\" /><Element Name=\"Stop\" Value=\"2\" /><Element Name=\"Alarm\" Value=\"3\" /></Enumeration>";
 
-        private static string Logic(string name) => "<LogicManager Name=\"" + name + "\" DelayOnText=\"Delay on\" DelayOffText=\"Delay off\" DelayUnits=\"ms\">"
+        internal static string Logic(string name) => "<LogicManager Name=\"" + name + "\" DelayOnText=\"Delay on\" DelayOffText=\"Delay off\" DelayUnits=\"ms\">"
             + "<Input Enumeration=\"Inputs\" /><Input Enumeration=\"Inputs\" /><Input Enumeration=\"Inputs\" /><InitialValue>100 200 Input Or NotInput And Always Start Alarm Stop</InitialValue></LogicManager>";
 
         [Fact]

@@ -9,7 +9,7 @@ namespace Obtanix.Settings.Tests
     /// <summary>Two settings files compared where their SIDs hold structures that are settings.</summary>
     public class StructureDifferencesTests
     {
-        private static string Structure(string name) => "<Structure Name=\"" + name + "\" Access=\"ReadWrite\"><CommunicationProperties Handle=\"1\" />"
+        internal static string Structure(string name) => "<Structure Name=\"" + name + "\" Access=\"ReadWrite\"><CommunicationProperties Handle=\"1\" />"
             + "<DataItem Name=\"Mode\" Access=\"ReadWrite\"><Integer Size=\"8\" IsSigned=\"false\" /><InitialValue>4</InitialValue></DataItem>"
             + "<DataItem Name=\"Limit\" Access=\"ReadWrite\">" + TestFiles.Int16 + "<InitialValue>-300</InitialValue></DataItem><NonVolatileGroupId>1</NonVolatileGroupId></Structure>";
 

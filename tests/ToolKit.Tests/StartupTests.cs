@@ -5,10 +5,12 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using LoopbackCan;
 using Moq;
 using Obtanix.Can;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
+using Obtanix.Tcp;
 using Obtanix.Tests;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Communications;
@@ -205,6 +207,120 @@ namespace ToolKit.Tests
             var recentTools = WpfApplicationProperties.Singleton.ToolMRUList;
             recentTools.Remove(path);
             WpfApplicationProperties.Singleton.ToolMRUList = recentTools;
+        }
+
+        /// <summary>
+        /// A tool file of its own, opened and closed by the file management service, which tells the
+        /// network properties store as ToolKitApplication joins them; the tool is dropped from the recently
+        /// used tools at the end, as the other tests of the user folder expect them.
+        /// </summary>
+        private void WithTool(string name, Action<FileManagementService, string> use)
+        {
+            WpfApplicationProperties.Singleton.Load();
+            var services = new ServiceContainer();
+            var license = new WgcLicense();
+            services.AddService(typeof(ILicenseProvider), license);
+            var files = new FileManagementService(ToolKitApplication.ProductName, provider => { }, tool => { }, new Mock<IUserInteraction>().Object, services,
+                new NullTelemetry(), new OptionsStoreInitializer(SynchronizationContext.Current, license), new MruMenuViewModel<FileMruItem>(WpfApplicationProperties.Singleton.DataLogMRUList, 4, services));
+            files.ToolDocumentOpened += () => NetworkPropertiesStore.Singleton.UpdateToolStatus(true);
+            files.ToolDocumentClosing += tool => NetworkPropertiesStore.Singleton.UpdateToolStatus(false);
+            string path = Path.Combine(Directory.CreateDirectory(Path.Combine(_user.Path, name)).FullName, name + ".wtool");
+            using (var tool = new ToolDocument(new NullSidDocument(new ApplicationIdentifier(name + "_1.0", ".sid"))))
+            using (var file = File.Create(path))
+            {
+                tool.SaveTo(path, file);
+            }
+            try
+            {
+                use(files, path);
+            }
+            finally
+            {
+                files.CloseTool(false);
+                var recentTools = WpfApplicationProperties.Singleton.ToolMRUList;
+                recentTools.Remove(path);
+                WpfApplicationProperties.Singleton.ToolMRUList = recentTools;
+            }
+        }
+
+        [Fact]
+        public void AStoredCanNetworkChangedWithAToolOpenIsAsChangedWhenTheToolOpensAgain()
+        {
+            var adapter = LoopbackCanChannelBuilder.Register(new LoopbackBus(), "heater");
+            var network = CanNetwork.CreateNetworks(NetworkPropertiesStore.Singleton, new ICanApplicationProtocolFactory[] { new Obtanix.CanOpen.ApplicationProtocolFactory() }, false)
+                .Single(n => n.ToString() == "Loopback - heater");
+            try
+            {
+                WithTool("Heater", (files, path) =>
+                {
+                    var store = UserOptionsStore.Singleton;
+                    store.LoadDefaultOptions();
+                    store.SaveNetworkProperties("Loopback - heater", CanProperties(BaudRateMode.Baud_250KBit));
+                    store.SaveOptionsToFile(path);
+
+                    files.OpenFile(path);
+                    ((CanNetwork.NetworkProperties)network.Properties).CurrentBaudRate = BaudRateMode.Baud_500KBit;
+                    files.CloseTool(false);
+                    files.OpenFile(path);
+
+                    Assert.Equal(BaudRateMode.Baud_500KBit, ((CanNetwork.NetworkProperties)network.Properties).CurrentBaudRate);
+                });
+            }
+            finally
+            {
+                network.Dispose();
+                adapter.Unregister();
+            }
+        }
+
+        [Fact]
+        public void TheTcpNetworksProtocolAndDeviceAreKeptWithTheToolAndByTheApplication()
+        {
+            var services = new ServiceContainer();
+            services.AddService(typeof(INetworkPropertiesStore), NetworkPropertiesStore.Singleton);
+            NetworkCollection networks = null;
+            NetworkProperties Properties() => (NetworkProperties)networks[TcpNetwork.NetworkName].Properties;
+            WithTool("Kiln", (files, path) =>
+            {
+                var device = new NetworkProperties.DeviceIdentifier("127.0.0.5", 13400);
+                networks = NetworkCollection.CreateNetworks(null, services);
+                files.OpenFile(path);
+                // As the TCP/IP network's view sets them: the protocol, then a device added.
+                Properties().SelectedProtocol = Properties().Protocols.OfType<Obtanix.Xcp.Tcp.ApplicationProtocolFactory>().Single();
+                Properties().LastUsedDeviceIdsForSelectedProtocol = new[] { device };
+                Properties().LastConnectedDeviceIdsForSelectedProtocol = new[] { device };
+                files.CloseTool(false);
+
+                // The application is started again: its properties are read back from its file.
+                WpfApplicationProperties.Singleton.Save();
+                WpfApplicationProperties.Singleton.Load();
+                networks.ToList().ForEach(network => network.Dispose());
+                networks = NetworkCollection.CreateNetworks(null, services);
+                Assert.IsType<Obtanix.Xcp.Tcp.ApplicationProtocolFactory>(Properties().SelectedProtocol);
+                Assert.Equal(new[] { device }, Properties().LastConnectedDeviceIdsForSelectedProtocol);
+
+                // Changed with no tool open, the tool opened again has its own.
+                Properties().SelectedProtocol = Properties().Protocols.OfType<Obtanix.Servlink.Tcp.ApplicationProtocolFactory>().Single();
+                files.OpenFile(path);
+                Assert.IsType<Obtanix.Xcp.Tcp.ApplicationProtocolFactory>(Properties().SelectedProtocol);
+                Assert.Equal(new[] { device }, Properties().LastUsedDeviceIdsForSelectedProtocol);
+                networks.ToList().ForEach(network => network.Dispose());
+            });
+        }
+
+        [Fact]
+        public void TheOptionsOfAToolNoteTheirChangesThroughTheContextTheInitializerIsGiven()
+        {
+            WpfApplicationProperties.Singleton.Load();
+            var ui = new Mock<SynchronizationContext> { CallBase = true };
+            new OptionsStoreInitializer(ui.Object, new WgcLicense()).Initialize(Path.Combine(_user.Path, "Unsaved.wtool"));
+            var store = UserOptionsStore.Singleton;
+            store.ResetOptionsHasChanges();
+
+            store.Options.UseDefaultPort = !store.Options.UseDefaultPort;
+
+            ui.Verify(context => context.Send(It.IsAny<SendOrPostCallback>(), null), Times.Once());
+            Assert.True(store.HasChanges);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using System.Threading;
 using Newtonsoft.Json;
 
 namespace Obtanix.ToolKit.ToolOptions
@@ -21,6 +22,7 @@ namespace Obtanix.ToolKit.ToolOptions
         private string _lastUsedNetworkName;
         private string _lastUsedCanNetworkName;
         private bool _useDefaultPort;
+        private SynchronizationContext _synchronizer;
 
         public ToolUserOptions()
         {
@@ -78,10 +80,31 @@ namespace Obtanix.ToolKit.ToolOptions
         }
 
         /// <summary>
+        /// The context (the UI's) that the change notifications are raised through, whatever
+        /// thread changes the options (a network's properties may change on its own thread).
+        /// </summary>
+        public void InitializeSynchronizer(SynchronizationContext synchronizer)
+        {
+            _synchronizer = synchronizer;
+        }
+
+        /// <summary>
         /// Marks the user options store as changed when these are its current options, so that the
         /// next save writes them.
         /// </summary>
         public void NotifyChanges()
+        {
+            if (_synchronizer != null)
+            {
+                _synchronizer.Send(state => MarkStoreChanged(), null);
+            }
+            else
+            {
+                MarkStoreChanged();
+            }
+        }
+
+        private void MarkStoreChanged()
         {
             if (UserOptionsStore.Singleton.Options == this)
             {

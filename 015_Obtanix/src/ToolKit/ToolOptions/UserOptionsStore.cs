@@ -145,10 +145,8 @@ namespace Obtanix.ToolKit.ToolOptions
             if (!storedOptionsFound)
             {
                 Singleton.Options.NetworkProperties.Add(new ToolOptionsNetworkProperties(networkName, properties));
-                // Change notification is raised only when a new entry is added, not when an
-                // existing entry's properties are replaced.
-                Singleton.Options.NotifyChanges();
             }
+            Singleton.Options.NotifyChanges();
         }
 
         public string GetLastUsedNetworkName()
