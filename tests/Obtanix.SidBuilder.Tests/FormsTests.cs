@@ -132,8 +132,8 @@ namespace Obtanix.SidBuilder.Tests
 
         /// <summary>
         /// A parameter dropped on the Computed panel gets its Multiplier and Offset typed into the
-        /// panel's grid; the saved project and its SID keep them. A non-numeric entry is refused
-        /// with a message and the expression kept.
+        /// panel's grid; the saved project and its SID keep them. A non-numeric entry, and a
+        /// Multiplier of 0, are refused with a message and the expression kept.
         /// </summary>
         [Fact]
         public void ComputedParameterExpressionIsTypedInTheGrid()
@@ -150,7 +150,7 @@ namespace Obtanix.SidBuilder.Tests
                 var panel = new ComputedItemsPanel();
                 panel.Initialize(spec);
                 panel.AddItemAddedListener(items.ItemAdded);
-                string refusal = null;
+                var refusals = new List<string>();
                 using (var host = new Form())
                 using (var messageCloser = new Timer { Interval = 100 })
                 {
@@ -171,15 +171,16 @@ namespace Obtanix.SidBuilder.Tests
                     {
                         foreach (Form message in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                         {
-                            refusal = message.Text;
+                            refusals.Add(message.Text);
                             message.Close();
                         }
                     };
                     messageCloser.Start();
                     TypeIntoGrid(grid, "Offset", "half");
+                    TypeIntoGrid(grid, "Multiplier", "0");
                 }
 
-                Assert.NotNull(refusal);
+                Assert.Equal(2, refusals.Count);
                 Assert.False(spec.HasChanged);
                 project.SaveAs(Path.Combine(dir, "Plant.wsid_prj"));
                 var reopened = SidProjectDocument.Create(Path.Combine(dir, "Plant.wsid_prj"), _objectFile, new List<string>());

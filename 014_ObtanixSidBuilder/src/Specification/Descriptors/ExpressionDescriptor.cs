@@ -95,6 +95,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
 		}
 
 		[DefaultValue(1.0)]
+		[TypeConverter(typeof(ExpressionDescriptorConverter.MultiplierConverter))]
 		public double Multiplier
 		{
 			get

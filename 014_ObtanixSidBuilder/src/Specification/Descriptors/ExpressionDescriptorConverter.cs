@@ -88,8 +88,8 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
 		}
 
 		/// <summary>
-		/// The property grid calls this when a sub-property changes. A multiplier edited to 0
-		/// throws ArgumentException from the constructor.
+		/// The property grid calls this when a sub-property changes. A multiplier edited to 0 is
+		/// refused before, as MultiplierConverter reads the Multiplier row.
 		/// </summary>
 		public override object CreateInstance(ITypeDescriptorContext
 			context, IDictionary propertyValues)
@@ -106,5 +106,18 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
 			return true;
 		}
 		#endregion TypeConverter overrides
+
+		/// <summary>
+		/// Reads the Multiplier row through the constructor, so a multiplier of 0 throws its
+		/// ArgumentException while the row's text is converted, which Mono's grid catches and
+		/// shows; it does not catch CreateInstance.
+		/// </summary>
+		internal class MultiplierConverter : DoubleConverter
+		{
+			public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+			{
+				return new ExpressionDescriptor(string.Empty, (double)base.ConvertFrom(context, culture, value), 0).Multiplier;
+			}
+		}
 	}
 }
