@@ -43,9 +43,10 @@ namespace Obtanix.Servlink.Serial
         private readonly NetworkProperties _properties;
         private readonly Tcp.ApplicationProtocolFactory _protocol = new Tcp.ApplicationProtocolFactory();
 
-        private ServlinkSerialNetwork(INetworkPropertiesStore propertiesStore, SharedSerialClient client, string portName)
-            : base(new ParameterDocumentBuilder(), propertiesStore)
+        private ServlinkSerialNetwork(INetworkPropertiesStore propertiesStore, SharedSerialClient client, string portName, ParameterDocumentBuilder documentBuilder)
+            : base(documentBuilder, propertiesStore)
         {
+            documentBuilder.Protocol = _protocol;
             _client = client;
             _portName = portName;
             _properties = propertiesStore?.GetNetworkProperties(portName, new NetworkProperties()) as NetworkProperties ?? new NetworkProperties();
@@ -58,7 +59,7 @@ namespace Obtanix.Servlink.Serial
             {
                 return new INetwork[0];
             }
-            return client.PortNames.Select(port => (INetwork)new ServlinkSerialNetwork(propertiesStore, client, port)).ToList();
+            return client.PortNames.Select(port => (INetwork)new ServlinkSerialNetwork(propertiesStore, client, port, new ParameterDocumentBuilder())).ToList();
         }
 
         public override INetworkProperties Properties => _properties;
@@ -96,7 +97,8 @@ namespace Obtanix.Servlink.Serial
 
         private sealed class ParameterDocumentBuilder : IParameterDocumentBuilder
         {
-            private readonly Tcp.ApplicationProtocolFactory _protocol = new Tcp.ApplicationProtocolFactory();
+            /// <summary>The network's protocol, which saves and loads the settings.</summary>
+            public Tcp.ApplicationProtocolFactory Protocol { get; set; }
 
             public IParameterDocument CreateParameterDocument(DataAccess.ISession session, ToolDeviceToSidSpecificationsMap toolDeviceToSpecificationsMap)
             {
@@ -108,7 +110,7 @@ namespace Obtanix.Servlink.Serial
                 IDictionary lookupTableParameters, IDictionary logicManagerParameters, IDictionary structureParameters, ISidDocument sidDocument, DataAccess.ISession session)
             {
                 var settingsSaver = new SettingsSaver(parameters.Values, arrayParameters.Values, lookupTableParameters.Values,
-                    logicManagerParameters.Values, structureParameters.Values, session, _protocol);
+                    logicManagerParameters.Values, structureParameters.Values, session, Protocol);
                 return new DeviceSettings(parameterDocument, parameters, arrayParameters, lookupTableParameters, logicManagerParameters,
                     structureParameters, sidDocument, settingsSaver);
             }
