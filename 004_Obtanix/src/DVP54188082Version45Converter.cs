@@ -39,7 +39,8 @@ namespace Obtanix
             string path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) +
                 @"\Obtanix\ToolKit\SettingsConversion\9927-2265R.dll"; 
 
-            if (!File.Exists(path))
+            if (!File.Exists(path) ||
+                !string.Equals(sAssemblyName, Path.GetFileNameWithoutExtension(path), StringComparison.OrdinalIgnoreCase))
             {
                 return null;
             }
