@@ -71,7 +71,7 @@ namespace Obtanix.Xcp
         private void ReadValueFinished(XcpOperation readOperation)
         {
             // A completion that arrives after AbortReadRequest is ignored.
-            if (_readOperation == null) return;
+            if (_readOperation == null || !ReferenceEquals(readOperation, _readOperation)) return;
             // The value is taken before the field is cleared, because the base-class handler may
             // start a new read.
             SID.TextValue newValue = _readOperation.Value;
