@@ -148,7 +148,7 @@ namespace Obtanix.Xcp
             {
                 try
                 {
-                    if (_pendingOperation == null) return;
+                    if (_pendingOperation == null || _reader.IsDisposed) return;
                     _pendingOperation.CommunicationFailed += SignalCommunicationFailed;
                     _pendingOperation.Execute(_transportChannel,
                                               _reader,
