@@ -110,6 +110,9 @@ namespace XcpSlave
         /// <summary>While set, requests are taken and not answered, as by a hung device.</summary>
         public bool Silent { get; set; }
 
+        /// <summary>A command code whose requests are taken and not answered (SYNCH still is), as by a device hung on that command.</summary>
+        public byte? Unanswered { get; set; }
+
         #endregion
 
         #region Image
@@ -279,7 +282,7 @@ namespace XcpSlave
         internal List<byte[]> Answer(byte[] packet, out bool reset)
         {
             reset = false;
-            if (Silent || packet.Length == 0)
+            if (Silent || packet.Length == 0 || packet[0] == Unanswered)
                 return new List<byte[]>();
             lock (_lock)
             {

@@ -161,5 +161,17 @@ namespace Obtanix.Xcp.Tests
             Assert.True(_device.Await("Reconnected"));
             Assert.Equal("5", _device.Read(speed).AsString());
         }
+
+        [Fact]
+        public void ReportsTheLostDeviceWhenOnlyTheSynchOfARetriedCommandIsAnswered()
+        {
+            _device.Connect();
+            Assert.True(_device.Await("Connected"));
+            var speed = _device.Parameter("Cal.Speed");
+
+            _device.Slave.Unanswered = 0xF4; // SHORT_UPLOAD
+            _device.Run(() => speed.UpdateValue());
+            Assert.True(_device.Await("Reconnecting"));
+        }
     }
 }

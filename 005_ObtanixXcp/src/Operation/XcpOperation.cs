@@ -101,7 +101,8 @@ namespace Obtanix.Xcp.Operation
             if (canHandleError)
             {
                 // Remaining retry counter does not presist through command boundries.
-                _remainingRetriesCount = RetryLimit;
+                if (!_resynching)
+                    _remainingRetriesCount = RetryLimit;
                 // A successful synch resumes the interrupted operation instead of completing it.
                 if (_resynching)
                 {
