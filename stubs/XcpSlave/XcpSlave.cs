@@ -113,6 +113,9 @@ namespace XcpSlave
         /// <summary>A command code whose requests are taken and not answered (SYNCH still is), as by a device hung on that command.</summary>
         public byte? Unanswered { get; set; }
 
+        /// <summary>While set, each answer on TCP is preceded by an empty frame (LEN 0).</summary>
+        public bool SendsEmptyFrames { get; set; }
+
         #endregion
 
         #region Image
@@ -230,7 +233,11 @@ namespace XcpSlave
                     bool reset;
                     var replies = Answer(packet, out reset);
                     foreach (var reply in replies)
+                    {
+                        if (SendsEmptyFrames)
+                            Send(stream, new byte[0]);
                         Send(stream, reply);
+                    }
                     if (reset)
                     {
                         client.Close();

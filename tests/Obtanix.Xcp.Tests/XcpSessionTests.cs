@@ -173,5 +173,16 @@ namespace Obtanix.Xcp.Tests
             _device.Run(() => speed.UpdateValue());
             Assert.True(_device.Await("Reconnecting"));
         }
+
+        [Fact]
+        public void TakesEmptyFramesFromTheDevice()
+        {
+            _device.Slave.Write(Device.Speed, BitConverter.GetBytes((short)5));
+            _device.Slave.SendsEmptyFrames = true;
+            _device.Connect();
+
+            Assert.True(_device.Await("Connected"));
+            Assert.Equal("5", _device.Read(_device.Parameter("Cal.Speed")).AsString());
+        }
     }
 }

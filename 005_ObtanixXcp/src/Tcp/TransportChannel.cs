@@ -232,6 +232,7 @@ namespace Obtanix.Xcp.Tcp
         return;
       }
 
+      _retries++;
       _connectTimer.Interval = ConnectRetryInterval;
       _connectTimer.Start();
     }
@@ -318,6 +319,22 @@ namespace Obtanix.Xcp.Tcp
         // A new buffer per packet, because the finished one is handed off as an array.
         _serviceDataStream = new MemoryStream();
         _inputAction = ProcessServiceData;
+        if (_datasize == 0)
+        {
+          // An empty payload completes the packet at once.
+          _inputAction = ProcessHeader;
+          _headerStream = new MemoryDataStream(HeaderMostSignificantByteFirst, true);
+          var data = new byte[0];
+          _synchronizingObject.Post(
+            delegate (object state)
+            {
+              if (MessageReceived != null)
+              {
+                MessageReceived(this, data);
+              }
+            },
+            null);
+        }
       }
     }
 
