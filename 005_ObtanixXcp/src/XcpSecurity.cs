@@ -33,6 +33,7 @@ namespace Obtanix.Xcp
     internal override void ReInitialize(Action<DataAccess.Security.ISecurity> initialized)
     {
       // A reconnect repeats the same status-then-unlock sequence as the first initialization.
+      this._initialized = initialized;
       this.SendGetStatus(_initializationFailed);
     }
 
@@ -65,7 +66,7 @@ namespace Obtanix.Xcp
     #endregion 
 
     readonly Action<string>            _initializationFailed;
-    readonly Action<DataAccess.Security.ISecurity> _initialized;
+    Action<DataAccess.Security.ISecurity> _initialized;
     private readonly Session           _session;
 
   }
