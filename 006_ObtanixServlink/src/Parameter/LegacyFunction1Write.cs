@@ -75,13 +75,19 @@ namespace Obtanix.Servlink.Parameter
             // waits for the result ready value.
             _writeLock = writeLock; // for future writes
             // Order follows the descriptor's Values enumeration, which must match the order of
-            // parametersValues. A missing input parameter is stored as null and only fails when it
-            // is written.
+            // parametersValues. A missing input parameter ends the function before anything is
+            // written.
             _parameters = new IBasicParameter[_functionDescriptor.ParameterDescriptors.Count];
             int i = 0;
             foreach (ParameterDescriptor descriptor in _functionDescriptor.ParameterDescriptors.Values)
             {
                 _parameters[i] = _paramDocument.Parameter(descriptor);
+                if (_parameters[i] == null)
+                {
+                    OnError("Parameter: " + descriptor.Name.DisplayName +
+                            " is not available in this control application.");
+                    return;
+                }
                 ++i;
             }
             _invokeParameter = _paramDocument.Parameter(_functionDescriptor.InvokeParameterDescriptor);
