@@ -259,9 +259,9 @@ namespace Obtanix.Servlink
             {
                 try
                 {
-                    // OpenOrCreate does not truncate, so a longer existing file at this path could
-                    // keep stale trailing bytes.
-                    var stream = new FileStream(_sidFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
+                    // Create truncates any existing file at this path, so no stale trailing bytes
+                    // remain.
+                    var stream = new FileStream(_sidFilePath, FileMode.Create, FileAccess.Write, FileShare.None);
                     _sidStream = new FormattedStream(stream, FormattedStream.FormatTypes.Sid, 1);
                 }
                 catch (Exception ex)

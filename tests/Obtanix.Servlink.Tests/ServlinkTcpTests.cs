@@ -56,6 +56,22 @@ namespace Obtanix.Servlink.Tests
         }
 
         [Fact]
+        public void ReadsTheSidFromTheDeviceOverALongerFileOfTheSameName()
+        {
+            var sidFile = Path.Combine(Session.SidFolder, "ServlinkDemo-1.sid");
+            var deviceSid = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sid");
+            ServlinkDevice.ServlinkDevice.WriteSidFile(File.ReadAllText(Rig.DemoSidXml), deviceSid);
+            Directory.CreateDirectory(Session.SidFolder);
+            File.WriteAllBytes(sidFile, new byte[1 << 20]);
+            using (var rig = new Rig())
+            {
+                rig.WaitForDocument();
+            }
+            Assert.Equal(new FileInfo(deviceSid).Length, new FileInfo(sidFile).Length);
+            File.Delete(deviceSid);
+        }
+
+        [Fact]
         public void ConnectingAgainToTheConnectedDeviceOpensNoSecondSession()
         {
             using (var rig = new Rig())
