@@ -289,10 +289,16 @@ namespace Obtanix.Servlink.Tcp
         {
             lock (_mutex)
             {
-                // While slow replies are allowed the timer is not restarted, so timeout checks
-                // stop until something else starts it.
-                if (_isDisposed || _allowSlowReplies)
+                // While slow replies are allowed the timeout checks are skipped, but the timer
+                // keeps running.
+                if (_isDisposed)
                 {
+                    return;
+                }
+
+                if (_allowSlowReplies)
+                {
+                    _timeoutTimer.Start();
                     return;
                 }
 
