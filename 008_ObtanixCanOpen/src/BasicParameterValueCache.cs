@@ -77,7 +77,7 @@ namespace Obtanix.CanOpen
         private void ReadFinished(IMessageExchange readOperation, DataStream dataStream)
         {
             // A read cleared by AbortReadRequest finishes here without reporting a value.
-            if (_readOperation == null || _readOperation.Aborted)
+            if (_readOperation == null || !ReferenceEquals(readOperation, _readOperation) || _readOperation.Aborted)
             {
                 return;
             }

@@ -91,6 +91,25 @@ namespace Obtanix.CanOpen.Tests
         }
 
         [Fact]
+        public void AReadReplacedByAMoreUrgentOneReportsTheValueOfTheNewRead()
+        {
+            _bench.Connect();
+            var speed = _bench.Document.Parameter(new ParameterName("Motor.Speed"));
+            string first = null;
+            speed.ValueUpdated += p => first = first ?? (speed.IsValued ? speed.TextValue.AsString() : "unvalued");
+
+            speed.UpdateValue(250);
+            _bench.Context.Pump();
+            // The reply to that read now waits on the context, behind the test.
+            System.Threading.Thread.Sleep(300);
+            _bench.Node.SetObject(CanOpenBench.Speed, BitConverter.GetBytes((short)7), true);
+            speed.UpdateValue(0);
+
+            Assert.True(_bench.Context.PumpUntil(() => first != null));
+            Assert.Equal("7", first);
+        }
+
+        [Fact]
         public void ANodeThatFallsSilentIsReconnectedWhenItComesBack()
         {
             _bench.Connect(0.5);
