@@ -139,7 +139,7 @@ namespace Obtanix.ToolKitWpf.Connection
             {
                 // Check for the requested attribute
                 Attribute attribute = propertyDescriptor.Attributes[attributeType];
-                if (attribute != null)
+                if (attribute != null && !attribute.IsDefaultAttribute())
                 {
                     return attribute;
                 }
