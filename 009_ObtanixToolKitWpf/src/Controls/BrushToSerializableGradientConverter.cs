@@ -38,9 +38,9 @@ namespace Obtanix.ToolKitWpf.Controls
                 if (linearGradientBrush != null)
                 {
                     var serializableLinearGradient = linearGradientBrush;
-                    // The casts to int drop the fractional part of every coordinate, so a start
-                    // point of 0.5,0.7 becomes 0,0.
-                    var linearGradient = new LinearGradientBrush(gradientStopCollection, new Point((int)serializableLinearGradient.StartPoint.X, (int)serializableLinearGradient.StartPoint.Y), new Point((int)serializableLinearGradient.EndPoint.X, (int)serializableLinearGradient.EndPoint.Y));
+                    // Every coordinate keeps its fractional part, so a start point of 0.5,0.7
+                    // stays 0.5,0.7.
+                    var linearGradient = new LinearGradientBrush(gradientStopCollection, new Point(serializableLinearGradient.StartPoint.X, serializableLinearGradient.StartPoint.Y), new Point(serializableLinearGradient.EndPoint.X, serializableLinearGradient.EndPoint.Y));
                     return linearGradient;
                 }
 
@@ -49,14 +49,13 @@ namespace Obtanix.ToolKitWpf.Controls
                 {
                     var serializableRadialGradient = radialGradientBrush;
                     var radialGradient = new RadialGradientBrush(gradientStopCollection);
-                    // Origin and centre are also truncated to whole numbers, while the radii keep
-                    // their fractional values.
-                    radialGradient.GradientOrigin = new Point((int)serializableRadialGradient.GradientOrigin.X,
-                        (int)serializableRadialGradient.GradientOrigin.Y);
+                    // Origin and centre keep their fractional values, as do the radii.
+                    radialGradient.GradientOrigin = new Point(serializableRadialGradient.GradientOrigin.X,
+                        serializableRadialGradient.GradientOrigin.Y);
                     radialGradient.RadiusX = serializableRadialGradient.RadiusX;
                     radialGradient.RadiusY = serializableRadialGradient.RadiusY;
-                    radialGradient.Center = new Point((int)serializableRadialGradient.Center.X,
-                        (int)serializableRadialGradient.Center.Y);
+                    radialGradient.Center = new Point(serializableRadialGradient.Center.X,
+                        serializableRadialGradient.Center.Y);
 
                     return radialGradient;
                 }
