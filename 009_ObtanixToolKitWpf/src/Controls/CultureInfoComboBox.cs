@@ -36,7 +36,7 @@ namespace Obtanix.ToolKitWpf.Controls
                 instance.Items.Clear();
 
                 // Add the cultures as wrapped items for display
-                foreach (var cultureInfo in (CultureInfo[]) e.NewValue)
+                foreach (var cultureInfo in (CultureInfo[]) e.NewValue ?? new CultureInfo[0])
                 {
                     var wrapper = new CultureInfoWrapper(cultureInfo);
                     instance.Items.Add(wrapper);
