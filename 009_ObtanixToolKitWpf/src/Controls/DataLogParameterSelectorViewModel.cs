@@ -105,8 +105,8 @@ namespace Obtanix.ToolKitWpf.Controls
         public IUserInteraction UserInteraction { get; set; }
 
         /// <summary>
-        /// DataLogSource is read again after the await. If it changes during the delay, the newer
-        /// source is the one built and cached.
+        /// DataLogSource is read again after the await. If it changes during the delay, this build is
+        /// skipped and the call made for the newer source builds and caches it.
         /// </summary>
         private async void SetViewModelsAsync()
         {
@@ -124,6 +124,7 @@ namespace Obtanix.ToolKitWpf.Controls
                 return;
             }
 
+            var source = DataLogSource;
             // The finally block pairs this with StopWaiting, so the wait state ends even if
             // building throws.
             UserInteraction?.Wait();
@@ -134,6 +135,9 @@ namespace Obtanix.ToolKitWpf.Controls
             // delay only gives the cursor time to redraw first.
             try
             {
+                if (DataLogSource != source || _viewModelMap.ContainsKey(source))
+                    return;
+
                 var descriptors = new List<ParameterDescriptor>();
                 foreach (var paramLog in DataLogSource.ParameterValueLogs)
                 {
