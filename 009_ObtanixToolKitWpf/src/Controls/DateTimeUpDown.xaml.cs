@@ -219,7 +219,14 @@ namespace Obtanix.ToolKitWpf.Controls
             // field under the caret.
             int oldSelectionStart = _inputTextBox.SelectionStart;
             int oldSelectionLength = _inputTextBox.SelectionLength;
-            UpdateDateTime(1);
+            try
+            {
+                UpdateDateTime(1);
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                // The value is already at the end of the DateTime range.
+            }
             try
             {
                 _inputTextBox.SelectionStart = oldSelectionStart;
@@ -241,7 +248,14 @@ namespace Obtanix.ToolKitWpf.Controls
         {
             int oldSelectionStart = _inputTextBox.SelectionStart;
             int oldSelectionLength = _inputTextBox.SelectionLength;
-            UpdateDateTime(-1);
+            try
+            {
+                UpdateDateTime(-1);
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                // The value is already at the end of the DateTime range.
+            }
             try
             {
                 _inputTextBox.SelectionStart = oldSelectionStart;
@@ -312,7 +326,8 @@ namespace Obtanix.ToolKitWpf.Controls
             }
             else if (e.Key == Key.Left || e.Key == Key.Right)
             {
-                UpdateSelectedDateTimePart();
+                // The caret has not moved yet, so the field is read after the key is processed.
+                Dispatcher.BeginInvoke(new Action(UpdateSelectedDateTimePart));
             }
             else if (e.Key == Key.Up)
             {
