@@ -109,7 +109,7 @@ namespace Obtanix.ToolKitWpf.Controls
                 return;
             }
 
-            ValidateInputType();
+            ValidateInput();
             _focusLostFromKeyboardEvent = false;
             base.OnLostFocus(e);
         }
