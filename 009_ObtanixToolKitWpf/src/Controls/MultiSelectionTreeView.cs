@@ -204,11 +204,12 @@ namespace Obtanix.ToolKitWpf.Controls
             {
                 return;
             }
-            // Clearing the style also empties the old style's setters, so that Style object cannot
-            // be reused.
+            // Clearing the style also empties the old style's setters when it is not yet sealed, so
+            // that Style object cannot be reused.
             if (newItemContainerStyle == null && oldItemContainerStyle != null)
             {
-                oldItemContainerStyle.Setters.Clear();
+                if (!oldItemContainerStyle.IsSealed)
+                    oldItemContainerStyle.Setters.Clear();
                 base.OnItemContainerStyleChanged(oldItemContainerStyle, newItemContainerStyle);
                 return;
             }
@@ -283,6 +284,11 @@ namespace Obtanix.ToolKitWpf.Controls
             // expanded subtrees.
             int lastIndex = VisibleTreeViewItems.IndexOf(_lastClickedItem);
             int curIndex = VisibleTreeViewItems.IndexOf(viewItem);
+            if (lastIndex < 0 || curIndex < 0)
+            {
+                ManageSingleSelection(viewItem);
+                return;
+            }
             if (lastIndex > curIndex)
             {
                 SelectRange(curIndex, lastIndex, _lastClickedItem.ParentItemsControl);
