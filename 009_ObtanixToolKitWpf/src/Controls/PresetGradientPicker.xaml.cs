@@ -107,8 +107,8 @@ namespace Obtanix.ToolKitWpf.Controls
             foreach (Grid grid in this._listBox.Items)
             {
                 Shape shape = grid.Children[0] as Shape;
-                // The brush type is read from brush before any check, so a null brush throws here.
-                if (shape == null || shape.Fill.GetType() != brush.GetType())
+                // A null brush matches no swatch.
+                if (shape == null || brush == null || shape.Fill.GetType() != brush.GetType())
                 {
                     continue;
                 }
