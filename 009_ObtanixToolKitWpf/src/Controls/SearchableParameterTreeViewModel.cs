@@ -137,7 +137,7 @@ namespace Obtanix.ToolKitWpf.Controls
         /// <summary>
         /// Gets the currently selected parameter.
         /// </summary>
-        public IParameterDescriptor SelectedParameterDescriptor => SelectedItem != null ? ( ( ParameterDescriptorTreeNode ) SelectedItem ).ParameterDescriptor : null;
+        public IParameterDescriptor SelectedParameterDescriptor => ( SelectedItem as ParameterDescriptorTreeNode )?.ParameterDescriptor;
 
         /// <summary>
         /// Gets a list of selected parameter descriptors, including those in selected folders.
