@@ -145,7 +145,14 @@ namespace Obtanix.ToolKitWpf.Controls
                 return;
 
             if (!_behaviors.ContainsKey(obj))
-                _behaviors.Add(obj, new TreeViewSelectedItemBehavior(obj as TreeView));
+            {
+                TreeView tree = (TreeView)obj;
+                TreeViewSelectedItemBehavior behavior = new TreeViewSelectedItemBehavior(tree);
+                _behaviors.Add(obj, behavior);
+                // The entry is held only while the tree is loaded, so an unloaded tree can be collected.
+                tree.Unloaded += (sender, args) => _behaviors.Remove(obj);
+                tree.Loaded += (sender, args) => _behaviors[obj] = behavior;
+            }
 
             TreeViewSelectedItemBehavior view = _behaviors[obj];
             view.ChangeSelectedItem(e.NewValue);
