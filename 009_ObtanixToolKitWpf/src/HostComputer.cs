@@ -149,12 +149,20 @@ namespace Obtanix.ToolKitWpf
             var escapedDriveLetter = driveLetter.Replace("\\", "\\\\").Replace("\"", "\\\"");
             var logicalDiskToPartition = new ObjectQuery("ASSOCIATORS OF {win32_logicaldisk.DeviceID=\"" + escapedDriveLetter + "\"} where assocclass=Win32_LogicalDiskToPartition");
             var logicalDiskToPartitionSearcher = new ManagementObjectSearcher(logicalToPartitionscope, logicalDiskToPartition);
+            var diskDriveSearcher = logicalDiskToPartitionSearcher;
+
+            // The first partition of the logical disk leads to the physical disk drive that holds it.
+            foreach (ManagementObject partition in logicalDiskToPartitionSearcher.Get())
+            {
+                diskDriveSearcher = new ManagementObjectSearcher(logicalToPartitionscope, new ObjectQuery("ASSOCIATORS OF {Win32_DiskPartition.DeviceID=\"" + partition["DeviceID"] + "\"} where assocclass=Win32_DiskDriveToDiskPartition"));
+                break;
+            }
             
             string result = null;
 
             // The first drive gets the result. The assumption being that it is highly unlikely a computer would have more than one physical
             // partition that is not media based.
-            foreach (ManagementObject disk in logicalDiskToPartitionSearcher.Get())
+            foreach (ManagementObject disk in diskDriveSearcher.Get())
             {
                 // A plain serial, one without '&', is hashed on its own.
                 result = ExtractSerialNumber(disk, false);
