@@ -161,6 +161,7 @@ namespace Obtanix.GapApi
                     return;
 
                 case "LATCH_AE":
+                case "LATCH_1":
                 case "LATCH1":
                 case "EVENT_MGR":
                     //Gather the input to the IN_# dirty bit
