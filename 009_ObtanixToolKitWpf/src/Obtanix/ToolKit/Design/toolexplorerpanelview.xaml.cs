@@ -63,7 +63,7 @@ namespace Obtanix.ToolKit.Design
       }
       // The upper row takes the whole height change; for example, panel 400 to 500 with row 150
       // gives row 250.
-      _toolExplorerRow.Height = new GridLength(_toolExplorerRow.ActualHeight + (e.NewSize.Height - e.PreviousSize.Height));
+      _toolExplorerRow.Height = new GridLength(System.Math.Max(0, _toolExplorerRow.ActualHeight + (e.NewSize.Height - e.PreviousSize.Height)));
       _toolExplorerRow.MaxHeight = _rootGrid.ActualHeight - _gridSplitterRow.ActualHeight - _propertiesRow.MinHeight;
     }
     #endregion
