@@ -83,8 +83,16 @@ namespace Obtanix.ToolKit.WpfUtility
             if (container.PanelsSize != null)
             {
                 var converter = new System.Windows.GridLengthConverter();
-                container._grid.RowDefinitions[0].Height = (System.Windows.GridLength)converter.ConvertFromString(container.PanelsSize[0]);
-                container._grid.RowDefinitions[2].Height = (System.Windows.GridLength)converter.ConvertFromString(container.PanelsSize[1]);
+                if (container.IsVertical)
+                {
+                    container._grid.RowDefinitions[0].Height = (System.Windows.GridLength)converter.ConvertFromString(container.PanelsSize[0]);
+                    container._grid.RowDefinitions[2].Height = (System.Windows.GridLength)converter.ConvertFromString(container.PanelsSize[1]);
+                }
+                else
+                {
+                    container._grid.ColumnDefinitions[0].Width = (System.Windows.GridLength)converter.ConvertFromString(container.PanelsSize[0]);
+                    container._grid.ColumnDefinitions[2].Width = (System.Windows.GridLength)converter.ConvertFromString(container.PanelsSize[1]);
+                }
             }
         }
         #endregion PanelsSize
