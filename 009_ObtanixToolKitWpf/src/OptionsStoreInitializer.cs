@@ -128,10 +128,7 @@ namespace Obtanix.ToolKitWpf
             try
             {
                 // Migrate data saved by a pre-6.7 version to User Options Store
-                if (UserOptionsStore.Singleton.Options == null)
-                {
-                    UserOptionsStore.Singleton.LoadDefaultOptions();
-                }
+                UserOptionsStore.Singleton.LoadDefaultOptions();
 
                 UserOptionsStore.Singleton.Options.LastUsedNetworkName = WpfApplicationProperties.Singleton.LastUsedNetworkName;
                 UserOptionsStore.Singleton.Options.LastUsedCanNetworkName = WpfApplicationProperties.Singleton.LastUsedCanNetworkName;

@@ -157,11 +157,14 @@ namespace ToolKit.Tests
             Assert.Equal(OptionsInitalizationStatus.InitializedFromOptionFile, store.OptionsInitializationStatus);
             Assert.Equal("CAN 1", store.Options.LastUsedCanNetworkName);
             Assert.Equal(folder, properties.ToolDocumentFileDirectory);
+            store.Options.TrendChartConfigurations.Add(new TrendChartConfiguration("Pump", false, null));
 
             files.OpenFile(withoutOptions);
             Assert.Equal(withoutOptions, files.ToolDocument.FileName);
             Assert.Equal(OptionsInitalizationStatus.InitializedFromWpf, store.OptionsInitializationStatus);
             Assert.Equal("TCP/IP", store.Options.LastUsedNetworkName);
+            // The other tool's trend chart set-ups do not come with it.
+            Assert.Empty(store.Options.TrendChartConfigurations);
             var network = (CanNetwork.NetworkProperties)store.GetNetworkProperties("CAN 3", null);
             Assert.Equal(BaudRateMode.Baud_125KBit, network.CurrentBaudRate);
             Assert.Equal(new[] { withoutOptions, withOptions }, properties.ToolMRUList);
