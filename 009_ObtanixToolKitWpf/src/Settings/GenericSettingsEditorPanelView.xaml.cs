@@ -117,6 +117,19 @@ namespace Obtanix.ToolKitWpf.Settings
                         this.ViewModel.UserInteraction,
                         smoothLayout: true);
 
+                    var previousView = _compositeEditor.Content as FrameworkElement;
+
+                    if (previousView != null)
+                    {
+                        System.Windows.Data.BindingOperations.ClearAllBindings(previousView);
+                        WpfPresentationFactoryBase.DisposeDataContext(previousView);
+
+                        var previousDisposable = previousView as IDisposable;
+
+                        if (previousDisposable != null)
+                            previousDisposable.Dispose();
+                    }
+
                     _compositeEditor.Content = compositeDisplay;
                 }
                 else
@@ -135,6 +148,8 @@ namespace Obtanix.ToolKitWpf.Settings
                         if (disposable != null)
                             disposable.Dispose();
                     }
+
+                    _compositeEditor.Content = null;
                 }
             }
         }
