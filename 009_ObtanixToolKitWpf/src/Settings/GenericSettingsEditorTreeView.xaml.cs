@@ -18,6 +18,8 @@ namespace Obtanix.ToolKitWpf.Settings
     {
         private GenericSettingsEditorLeafNode _selectedItem = null;
 
+        private INotifyPropertyChanged _columnsConfiguration = null;
+
         public GenericSettingsEditorTreeView()
         {
             this.InitializeComponent();
@@ -61,6 +63,7 @@ namespace Obtanix.ToolKitWpf.Settings
             {
                 newDataContext.PropertyChanged += new PropertyChangedEventHandler(this.ViewModelPropertyChanged);
                 newDataContext.ColumnsConfiguration.PropertyChanged += new PropertyChangedEventHandler(this.ColumnsConfigurationPropertyChanged);
+                _columnsConfiguration = newDataContext.ColumnsConfiguration as INotifyPropertyChanged;
 
                 if (newDataContext as GenericSettingsEditorTreeViewModel != null)
                 {
@@ -75,10 +78,21 @@ namespace Obtanix.ToolKitWpf.Settings
 
         private void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Replacing the whole ColumnsConfiguration object reorders columns; the handler on the
-            // previous configuration object stays attached.
+            // Replacing the whole ColumnsConfiguration object reorders columns; the handler moves
+            // from the previous configuration object to the new one.
             if (e.PropertyName.Equals("ColumnsConfiguration"))
             {
+                if (_columnsConfiguration != null)
+                {
+                    _columnsConfiguration.PropertyChanged -= new PropertyChangedEventHandler(this.ColumnsConfigurationPropertyChanged);
+                }
+
+                _columnsConfiguration = (sender as ISettingsColumnsConfigurationViewModel)?.ColumnsConfiguration as INotifyPropertyChanged;
+                if (_columnsConfiguration != null)
+                {
+                    _columnsConfiguration.PropertyChanged += new PropertyChangedEventHandler(this.ColumnsConfigurationPropertyChanged);
+                }
+
                 this.UpdateColumnsOrder();
             }
         }
