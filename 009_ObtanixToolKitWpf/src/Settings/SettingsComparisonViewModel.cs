@@ -206,6 +206,7 @@ namespace Obtanix.ToolKitWpf.Settings
                 // report changes against the new comparison.
                 ClearCurrentComparison();
                 DisposeOpenFiles();
+                _settingsFileDifference = null;
 
                 _file1 = await _settingsManagerService.OpenSettingsFileAsync(_userInteraction, File1SelectionViewModel.FileName);
                 // A null file ends the compare with nothing listed.
@@ -434,9 +435,21 @@ namespace Obtanix.ToolKitWpf.Settings
             }
 
             _userInteraction.Wait();
-            // The configured decimal precision is passed as text.
-            _settingsFileDifference.Export(fileName, WpfApplicationProperties.Singleton.DecimalPrecision.ToString());
-            _userInteraction.StopWaiting();
+            try
+            {
+                // The configured decimal precision is passed as text.
+                _settingsFileDifference.Export(fileName, WpfApplicationProperties.Singleton.DecimalPrecision.ToString());
+            }
+            catch (Exception exception)
+            {
+                string message = "Error occurred while exporting settings differences: " + exception.Message;
+                Trace.WriteLine(message);
+                DisplayError(message);
+            }
+            finally
+            {
+                _userInteraction.StopWaiting();
+            }
         }
 
         /// <summary>
@@ -454,8 +467,14 @@ namespace Obtanix.ToolKitWpf.Settings
         /// </summary>
         private void File1Changed(object sender, FileSystemEventArgs e)
         {
+            var file1 = _file1;
+            if (file1 == null)
+            {
+                return;
+            }
+
             StatusDisplayType = StatusDisplay.StatusType.Information;
-            ComparisonStatusMessage = "File " + Path.GetFileName(_file1.FilePath) + " changed since the compare was executed.  Press the compare button again to reload the file";
+            ComparisonStatusMessage = "File " + Path.GetFileName(file1.FilePath) + " changed since the compare was executed.  Press the compare button again to reload the file";
         }
 
         private void File2Changed(object sender, FileSystemEventArgs e)
