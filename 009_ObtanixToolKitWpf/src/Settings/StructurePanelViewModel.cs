@@ -86,9 +86,10 @@ namespace Obtanix.ToolKitWpf.Settings
 
         public void HighlightDifferences(IParameterDocument parameterDocument)
         {
-            // Highlighted when the other document's text value is not Equal to the value captured
-            // at construction.
-            this.IsHighlighted = !((IBasicOrArrayParameter)parameterDocument.Parameter(_parameterDescriptor.Name)).TextValue.Equals(_textValue);
+            // Highlighted when the other document lacks the field or its text value is not Equal to
+            // the value captured at construction.
+            var otherParameter = parameterDocument.Parameter(_parameterDescriptor.Name);
+            this.IsHighlighted = otherParameter == null || !((IBasicOrArrayParameter)otherParameter).TextValue.Equals(_textValue);
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsHighlighted"));
         }
     }
