@@ -37,7 +37,16 @@ namespace Obtanix.ToolKitWpf
             len = ioStream.ReadByte() * 256;
             len += ioStream.ReadByte();
             var inBuffer = new byte[len];
-            ioStream.Read(inBuffer, 0, len);
+            var read = 0;
+            while (read < len)
+            {
+                var n = ioStream.Read(inBuffer, read, len - read);
+                if (n == 0)
+                {
+                    break;
+                }
+                read += n;
+            }
 
             return this.streamEncoding.GetString(inBuffer);
         }
