@@ -532,8 +532,9 @@ namespace Obtanix.ToolKitWpf.Tool
         ///-----------------------------------------------------------------------------------------
         protected override void OnLostFocus(RoutedEventArgs e)
         {
-            // Clear selection immediately unless cell editing is underway
-            if (ArrayGridViewModel != null && !ArrayGridViewModel.IsEditingCell)
+            // Clear selection immediately unless cell editing is underway or the movable text box,
+            // which decides on the selection itself, lost the focus
+            if (ArrayGridViewModel != null && !ArrayGridViewModel.IsEditingCell && e.OriginalSource != _movableTextBox)
             {
                 ArrayGridViewModel.ClearSelection();
                 _mouseSelectionAnchorLabel = null;
