@@ -272,7 +272,7 @@ namespace Obtanix.ToolKitWpf.Tool
             {
                 // Called only when the units are set and differ from the axis title, so matching
                 // units raise nothing.
-                _connectedUnitsDiffer.Invoke();
+                _connectedUnitsDiffer?.Invoke();
             }
         }
 
