@@ -214,10 +214,15 @@ namespace Obtanix.ToolKitWpf.Tool
 
         /// <summary>
         /// Joins the calendar date with the time field's clock value, e.g. date 2024-03-05 and time
-        /// 14:30:15.250 give 2024-03-05 14:30:15.250. Throws if either half is still null.
+        /// 14:30:15.250 give 2024-03-05 14:30:15.250. Does nothing if either half is still null.
         /// </summary>
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
+            if (!this.SelectedDate.HasValue || !this.SelectedTime.HasValue)
+            {
+                return;
+            }
+
             this.SelectedDateTime = new DateTime(
                 this.SelectedDate.Value.Year,
                 this.SelectedDate.Value.Month,
