@@ -28,11 +28,11 @@ namespace Obtanix.ToolKitWpf.Tool
             // integer text, or to empty when it is not a whole number.
             var baseFormatted = base.FormatLabel(dataValue);
 
-            // The (double) cast requires a boxed double; FirstOrDefault picks the first element
-            // when several share a value.
+            // The value is converted to double so boxed integers and booleans also match; FirstOrDefault
+            // picks the first element when several share a value.
             var matchingElement =
                 _parameterValueLog.Enumeration.Elements.FirstOrDefault(
-                    element => element.NonLocalizedElement.Value == (double)dataValue);
+                    element => element.NonLocalizedElement.Value == Convert.ToDouble(dataValue));
             if (matchingElement != null)
                 return _parameterValueLog.Enumeration.GetDisplayString(matchingElement.DefaultText);
 
