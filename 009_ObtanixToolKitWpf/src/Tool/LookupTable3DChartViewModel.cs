@@ -654,9 +654,9 @@ namespace Obtanix.ToolKitWpf.Tool
             double xPos = _inputParameters[HorizontalIndex].TextValue.AsDouble();
             double yPos = _inputParameters[VerticalIndex].TextValue.AsDouble();
             var zPos = Interpolate(_dataSeries.To2DArray(), horzUpperIndex, vertUpperIndex, xPos, yPos);
-            // Append takes x, y, z. The horizontal input goes to x, the interpolated output to y
-            // (height), and the vertical input to z. The marker size is 6.
-            _operatingPointDataSeries.Append(xPos, zPos, yPos, new SciChart.Charting3D.Model.PointMetadata3D(System.Windows.Media.Color.FromArgb(OperatingPointColor.A, OperatingPointColor.R, OperatingPointColor.G, OperatingPointColor.B), 6f));
+            // Append takes x, y, z. The vertical input goes to x, the interpolated output to y
+            // (height), and the horizontal input to z. The marker size is 6.
+            _operatingPointDataSeries.Append(yPos, zPos, xPos, new SciChart.Charting3D.Model.PointMetadata3D(System.Windows.Media.Color.FromArgb(OperatingPointColor.A, OperatingPointColor.R, OperatingPointColor.G, OperatingPointColor.B), 6f));
         }
 
         /// <summary>
