@@ -85,7 +85,7 @@ namespace Obtanix.ToolKitWpf.Tool.NumericView
 			return CreatePropertyDescriptorDefaultDisplayName(typeof(NumericViewDescriptor), typeof(uint),
 				BehaviorCategoryName, "FastIncrementPercentage",
 				"Defines the speed that the fast spin button will increment/decrement the value, expressed as a percentage.",
-				10);
+				(uint)10);
 		}
 
 		private PropertyDescriptor CreateSlowIncrementPercentagePropertyDescriptor()
@@ -93,7 +93,7 @@ namespace Obtanix.ToolKitWpf.Tool.NumericView
 			return CreatePropertyDescriptorDefaultDisplayName(typeof(NumericViewDescriptor), typeof(uint),
 				BehaviorCategoryName, "SlowIncrementPercentage",
 				"Defines the speed that the slow spin button will increment/decrement the value, expressed as a percentage.",
-				1);
+				(uint)1);
 		}
 
 		private PropertyDescriptor CreateEnumerationPropertyDescriptor()
@@ -107,8 +107,8 @@ namespace Obtanix.ToolKitWpf.Tool.NumericView
 		private PropertyDescriptor CreateValueWidthPropertyDescriptor()
 		{
 			// The default is cast to uint because a plain 100 would box as int and not match the
-			// declared uint property type; the increment defaults above are cast nowhere, so their
-			// boxed type is int.
+			// declared uint property type; the increment defaults above are cast the same way, so
+			// their boxed type is uint.
 			return CreatePropertyDescriptorDefaultDisplayName(typeof(NumericViewDescriptor), typeof(uint),
 				LayoutCategoryName, "ValueWidth",
 				"Determines the width in pixels of the value part of the component.",
