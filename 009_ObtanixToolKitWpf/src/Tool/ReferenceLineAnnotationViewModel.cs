@@ -72,6 +72,12 @@ namespace Obtanix.ToolKitWpf.Tool
                 SignalRefreshRequested();
                 return;
             }
+
+            if (e.PropertyName == nameof(ReferenceLine.Label))
+            {
+                SignalPropertyChanged(nameof(Label));
+                SignalRefreshRequested();
+            }
         }
         #endregion
         
