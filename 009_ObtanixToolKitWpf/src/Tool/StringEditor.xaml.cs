@@ -37,9 +37,15 @@ namespace Obtanix.ToolKitWpf.Tool
         private static void OnTextBoxStyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // The validation trigger is added to the style object that was passed in, so any other
-            // control sharing that style also gets the trigger.
+            // control sharing that style also gets the trigger. A sealed style is replaced by an
+            // unsealed style based on it, which then receives the trigger.
             if (d is StringEditor stringView && e.NewValue is Style textBoxStyle)
             {
+                if (textBoxStyle.IsSealed)
+                {
+                    stringView.SetCurrentValue(TextBoxStyleProperty, new Style(textBoxStyle.TargetType, textBoxStyle));
+                    return;
+                }
                 if (stringView.TryFindResource("ValidationTrigger") is Trigger trigger)
                 {
                     textBoxStyle.Triggers.Add(trigger);
@@ -182,16 +188,17 @@ namespace Obtanix.ToolKitWpf.Tool
 
         private void StringView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is INotifyPropertyChanged npcOld)
+            {
+                npcOld.PropertyChanged -= this.VmPropertyChanged;
+            }
+
             if (e.NewValue is INotifyPropertyChanged npcNew)
             {
                 // Unsubscribing first keeps the handler from being attached twice when the same
                 // object becomes the data context again.
                 npcNew.PropertyChanged -= this.VmPropertyChanged;
                 npcNew.PropertyChanged += this.VmPropertyChanged;
-            }
-            else
-            {
-                ((INotifyPropertyChanged)e.OldValue).PropertyChanged -= this.VmPropertyChanged;
             }
         }
 
