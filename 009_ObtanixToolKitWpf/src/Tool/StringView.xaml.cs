@@ -130,9 +130,9 @@ namespace Obtanix.ToolKitWpf.Tool
                 npcNew.PropertyChanged -= this.VmPropertyChanged;
                 npcNew.PropertyChanged += this.VmPropertyChanged;
             }
-            else
+            else if (e.OldValue is INotifyPropertyChanged npcOld)
             {
-                ((INotifyPropertyChanged)e.OldValue).PropertyChanged -= this.VmPropertyChanged;
+                npcOld.PropertyChanged -= this.VmPropertyChanged;
             }
         }
 
