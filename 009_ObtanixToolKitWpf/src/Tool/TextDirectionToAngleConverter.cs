@@ -18,17 +18,17 @@ namespace Obtanix.ToolKitWpf.Tool
                 switch ((ToolLabelDescriptor.TextDir)value)
                 {
                     case ToolLabelDescriptor.TextDir.VERTICAL_BOTTOM:
-                        return 270;
+                        return 270d;
                     case ToolLabelDescriptor.TextDir.VERTICAL_TOP:
-                        return 90;
+                        return 90d;
                     case ToolLabelDescriptor.TextDir.HORIZONTAL_INVERTED:
-                        return 180;
+                        return 180d;
                     default:
-                        return 0;
+                        return 0d;
                 }
             }
 
-            return 0;
+            return 0d;
         }
 
         /// <summary>
