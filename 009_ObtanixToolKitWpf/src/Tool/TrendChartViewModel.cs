@@ -1147,6 +1147,10 @@ namespace Obtanix.ToolKitWpf.Tool
                     // 10:05 and 10:02 to 10:08 give 10:00 to 10:08.
                     foreach (var plotVm in ChartViewModel.PlotViewModels)
                     {
+                        if (plotVm.DataSeries.Count == 0)
+                        {
+                            continue;
+                        }
                         var start = (DateTime) plotVm.DataSeries.XValues[0];
                         var end = (DateTime) plotVm.DataSeries.XValues[plotVm.DataSeries.Count - 1];
                         startRange = startRange > start ? start : startRange;
