@@ -73,6 +73,7 @@ namespace Obtanix.ToolKitWpf.Tool
          // could add one twice.
          foreach (DataSeries dataSeries in _descriptor.Data)
          {
+            dataSeries.PropertyChanged += DataSeriesPropertyChanged;
             Data.Add(new DataSeriesViewModel(dataSeries, _registry, _pollingGroupProvider, ServiceProvider, _userInteraction));
          }
 
@@ -90,6 +91,10 @@ namespace Obtanix.ToolKitWpf.Tool
          // Unsubscribe before disposing the series, so a list change arriving during teardown
          // cannot add a view model to Data after it has been cleared.
          _descriptor.Data.CollectionChanged -= DataSeriesCollectionChanged;
+         foreach (DataSeries dataSeries in _descriptor.Data)
+         {
+            dataSeries.PropertyChanged -= DataSeriesPropertyChanged;
+         }
          foreach (var viewModel in Data)
          {
             viewModel.Dispose();
@@ -333,7 +338,7 @@ namespace Obtanix.ToolKitWpf.Tool
       }
 
       /// <summary>
-      /// Keeps Data in step with the descriptor's series list. Add and Remove are mirrored here.
+      /// Keeps Data in step with the descriptor's series list. Add, Remove and Reset are mirrored here.
       /// </summary>
       private void DataSeriesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
       {
@@ -343,6 +348,7 @@ namespace Obtanix.ToolKitWpf.Tool
             // removals from any position work. A series with no view model is skipped.
             foreach (DataSeries dataSeries in e.OldItems)
             {
+               dataSeries.PropertyChanged -= DataSeriesPropertyChanged;
                var viewModel = Data.FirstOrDefault(item => item.IsViewModelFor(dataSeries));
                if (viewModel != null)
                {
@@ -357,6 +363,21 @@ namespace Obtanix.ToolKitWpf.Tool
          {
             foreach (DataSeries dataSeries in e.NewItems)
             {
+               dataSeries.PropertyChanged += DataSeriesPropertyChanged;
+               Data.Add(new DataSeriesViewModel(dataSeries, _registry, _pollingGroupProvider, ServiceProvider, _userInteraction));
+            }
+         }
+         else if (e.Action == NotifyCollectionChangedAction.Reset)
+         {
+            foreach (var viewModel in Data)
+            {
+               viewModel.Dispose();
+            }
+            Data.Clear();
+            foreach (DataSeries dataSeries in _descriptor.Data)
+            {
+               dataSeries.PropertyChanged -= DataSeriesPropertyChanged;
+               dataSeries.PropertyChanged += DataSeriesPropertyChanged;
                Data.Add(new DataSeriesViewModel(dataSeries, _registry, _pollingGroupProvider, ServiceProvider, _userInteraction));
             }
          }
