@@ -30,6 +30,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Adorners
 
             // A resource reference follows theme changes to the brush at runtime.
             _textBlock.SetResourceReference(Control.ForegroundProperty, "ForegroundBrush");
+            AddVisualChild(_textBlock);
         }
 
         #endregion
