@@ -61,16 +61,16 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Adorners
             {
                 return;
             }
-            // Pivot is the render transform origin scaled by Width and Height, mapped into parent
-            // coordinates so it matches Mouse.GetPosition below. Width and Height must be set
-            // explicitly; NaN from auto sizing yields a NaN pivot.
+            // Pivot is the render transform origin scaled by ActualWidth and ActualHeight, mapped into parent
+            // coordinates so it matches Mouse.GetPosition below. The measured size also covers
+            // auto-sized elements.
             _centerPoint = _adornedElement.TranslatePoint
                 (
                     new Point
                     (
-                        _adornedElement.Width * 
+                        _adornedElement.ActualWidth * 
                         _adornedElement.RenderTransformOrigin.X,
-                        _adornedElement.Height * 
+                        _adornedElement.ActualHeight * 
                         _adornedElement.RenderTransformOrigin.Y
                     ),
                     _parentElement
