@@ -229,7 +229,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             // At most one non-control node is skipped; if the next node is not a control either,
             // null is returned.
             var node = selectionStack.Pop();
-            if (!(node is IControlDescriptor))
+            if (!(node is IControlDescriptor) && selectionStack.Count > 0)
                 node = selectionStack.Pop();
             return node as IControlDescriptor;
         }
@@ -277,6 +277,8 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
                 return;
             }
             var node = selectionStack.Pop();
+            if (!(node is IControlDescriptor) && selectionStack.Count > 0)
+                node = selectionStack.Pop();
             if (node is SwitchablePanelViewDescriptor)
             {
                 DeselectSwitchablePanel(selectionStack, (SwitchablePanelViewDescriptor)node);
