@@ -64,6 +64,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             if (_designToolsView == null)
             {
                 _designToolsView = new DesignToolsView();
+                _designToolsView.Closed += OnDesignToolsViewClosed;
             }
             // The view model is built only once; later calls just register another selection
             // service.
@@ -100,6 +101,19 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
         public void CloseDesignToolsView()
         {
             _designToolsView?.Close();
+        }
+
+        private void OnDesignToolsViewClosed(object sender, EventArgs e)
+        {
+            if (sender != _designToolsView)
+            {
+                return;
+            }
+            _designToolsView.DataContext = null;
+            _designToolsView = null;
+            _designToolsViewModel?.Dispose();
+            _designToolsViewModel = null;
+            _serviceContainer.RemoveService(typeof(DesignToolsView));
         }
     }
 }
