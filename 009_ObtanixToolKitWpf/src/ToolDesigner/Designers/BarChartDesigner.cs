@@ -57,15 +57,15 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
             if (dragData.DescriptorProvider == null || parameterDescriptors.Count == 0)
                 return false;
 
-            // Bars[0] is read unchecked, so a chart with no bars throws here.
-            if (_barChartDescriptor.Bars[0].Descriptor.DataTypeDescriptor is INumericDescriptor
+            // A chart with no bars accepts any parameter type.
+            if (_barChartDescriptor.Bars.Any() && _barChartDescriptor.Bars[0].Descriptor.DataTypeDescriptor is INumericDescriptor
                 && parameterDescriptors.Any(descriptorKvp => !(descriptorKvp.Value is ParameterDescriptor parametererDescriptor && parametererDescriptor.DataTypeDescriptor is INumericDescriptor)))
             {
                 return false;
             }
 
             // Types other than numeric or boolean are not type-checked.
-            if (_barChartDescriptor.Bars[0].Descriptor.DataTypeDescriptor is BooleanDescriptor
+            if (_barChartDescriptor.Bars.Any() && _barChartDescriptor.Bars[0].Descriptor.DataTypeDescriptor is BooleanDescriptor
                 && parameterDescriptors.Any(descriptorKvp => !(descriptorKvp.Value is ParameterDescriptor parametererDescriptor && parametererDescriptor.DataTypeDescriptor is BooleanDescriptor)))
             {
                 return false;
