@@ -982,7 +982,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
 
             // The preview may have been removed from the layer, for example by leaving the
             // container and coming back, so it is added again.
-            if (!_adornerLayer.GetAdorners(_element).Contains(_dropPreviewAdorner))
+            if (!(_adornerLayer.GetAdorners(_element)?.Contains(_dropPreviewAdorner) ?? false))
             {
                 _adornerLayer.Add(_dropPreviewAdorner);
             }
