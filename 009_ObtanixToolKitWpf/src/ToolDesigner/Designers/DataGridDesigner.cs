@@ -66,9 +66,9 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
             // during construction.
             _dataGridDescriptor = (DataGridDescriptor)element.Tag;
             _dropTargetAdapter = new ContainerDropTargetAdapter(DragDropAdorner, this);
-            // Captured once at construction, so the highlight is added to and removed from the
-            // same layer. If the element is not yet in a visual tree with an adorner decorator,
-            // GetAdornerLayer returns null and the later Add and Remove calls would throw.
+            // Captured once, so the highlight is added to and removed from the same layer. If the
+            // element is not yet in a visual tree with an adorner decorator, GetAdornerLayer
+            // returns null here and the layer is looked up again when the highlight is created.
             _adornerLayer = AdornerLayer.GetAdornerLayer(_element);
         }
 
@@ -211,6 +211,15 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
             if (!AllowDrop(e.Data))
             {
                 return;
+            }
+
+            if (_adornerLayer == null)
+            {
+                _adornerLayer = AdornerLayer.GetAdornerLayer(_element);
+                if (_adornerLayer == null)
+                {
+                    return;
+                }
             }
 
             _highlightAdorner = new HighlightAdorner(_element);
