@@ -249,8 +249,10 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.DragDrop
 
         private void NotifyGraphToStopAggregatingChanges(IContainerDesigner dropParentDesigner)
         {
-            // Null-conditional because new-item drags have no source designer.
-            _dragParentDesigner?.EndAggregatingChangeOperations();
+            // New-item drags have no source designer, and the source only began its own step
+            // when the roots differ.
+            if (!(_dragParentDesigner is null) && !HasCommonDesignerParent(_dragParentDesigner, dropParentDesigner))
+                _dragParentDesigner.EndAggregatingChangeOperations();
             dropParentDesigner.EndAggregatingChangeOperations();
         }
 
