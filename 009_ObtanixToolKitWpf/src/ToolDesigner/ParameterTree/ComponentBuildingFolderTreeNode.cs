@@ -59,10 +59,9 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ParameterTree
             }
 
             DataObject dataObject = new DataObject();
-            // Throws if no selected node produced a control descriptor, since the first element is
-            // read unconditionally. Multiple parameters are flagged when more than one distinct
-            // parameter was collected.
-            dataObject.SetData("DragDataFormat", new DragData(controlDescriptors.ToArray(), parameterDescriptors, new Point(0, 0), parameterDescriptors.Count > 1, controlDescriptors[0], _descriptorProvider));
+            // The first control descriptor is null if no selected node produced one. Multiple
+            // parameters are flagged when more than one distinct parameter was collected.
+            dataObject.SetData("DragDataFormat", new DragData(controlDescriptors.ToArray(), parameterDescriptors, new Point(0, 0), parameterDescriptors.Count > 1, controlDescriptors.FirstOrDefault(), _descriptorProvider));
             return dataObject;
         }
 
