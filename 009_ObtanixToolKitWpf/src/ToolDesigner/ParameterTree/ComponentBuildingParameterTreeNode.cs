@@ -146,9 +146,8 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ParameterTree
                 }
             }
 
-            // Throws if the selection yielded no control descriptors, because the first element is
-            // read unconditionally.
-            dataObject.SetData("DragDataFormat", new DragData(controlDescriptors.ToArray(), parameterDescriptors, new Point(0, 0), parameterDescriptors.Count > 1, controlDescriptors[0], _descriptorProvider));
+            // The first control descriptor is null if the selection yielded no control descriptors.
+            dataObject.SetData("DragDataFormat", new DragData(controlDescriptors.ToArray(), parameterDescriptors, new Point(0, 0), parameterDescriptors.Count > 1, controlDescriptors.FirstOrDefault(), _descriptorProvider));
             return dataObject;
         }
 
