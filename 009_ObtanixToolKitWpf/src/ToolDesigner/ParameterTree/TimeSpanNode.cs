@@ -71,7 +71,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ParameterTree
         public void AddReadWriteComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels)
         {
             // read write components -- NOTE: read write timespan doesn't exist
-            componentViewModels.Add(NumericNode.BuildParameterGroupReadOnlyViewModel(ToolParameterName, _paramDescriptor, _descriptorProvider));
+            AddReadOnlyComponentsListItemViewModels(componentViewModels);
         }
 
         /// <summary>
