@@ -23,11 +23,13 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
             _animationRepository = animationRepository;
 
             // Builds one row per existing mapping, in dictionary order, and each row's change
-            // command edits the selected row.
+            // command edits that row.
             ValueAnimationPairingViewModels = new ObservableCollection<ValueAnimationPairingViewModel>();
             foreach (KeyValuePair<string, Animation> mapping in switchableImageDescriptor.AnimationMappings)
             {
-                ValueAnimationPairingViewModels.Add(new ValueAnimationPairingViewModel(new ValueAnimationPairing(mapping.Key, mapping.Value), ChangeAnimation));
+                ValueAnimationPairingViewModel row = null;
+                row = new ValueAnimationPairingViewModel(new ValueAnimationPairing(mapping.Key, mapping.Value), () => ChangeAnimationOf(row));
+                ValueAnimationPairingViewModels.Add(row);
 
                 // Animations already used by the descriptor are added to the repository so the
                 // picker dialog can list them. Null mappings are skipped.
@@ -78,6 +80,20 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         public void SetUserInteraction(IUserInteraction userInteraction)
         {
             _userInteraction = userInteraction;
+        }
+
+        private void ChangeAnimationOf(ValueAnimationPairingViewModel row)
+        {
+            ValueAnimationPairingViewModel previous = SelectedValueAnimationPairingViewModel;
+            SelectedValueAnimationPairingViewModel = row;
+            try
+            {
+                ChangeAnimation();
+            }
+            finally
+            {
+                SelectedValueAnimationPairingViewModel = previous;
+            }
         }
 
         /// <summary> Determines whether this instance can change animation. </summary>
@@ -154,8 +170,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
             /// <summary> Changes the animation. </summary>
             public void ChangeAnimation()
             {
-                // This runs the parent's ChangeAnimation, which edits the parent's selected row
-                // and not necessarily this one.
+                // This runs the parent's ChangeAnimation for this row.
                 _changeAnimationDelegate();
             }
 
