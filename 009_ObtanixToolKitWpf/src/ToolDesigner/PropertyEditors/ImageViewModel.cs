@@ -72,7 +72,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
                 if (!_isRenameCanceled)
                 {
                     var renameAllowed = _validateAndCommitRenameDelegate?.Invoke(Image.Name, value);
-                    if (renameAllowed.Value)
+                    if (renameAllowed == true)
                         Image.Name = value;
                 }
 
@@ -113,12 +113,12 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         #region methods
 
         /// <summary>
-        /// commitRename is copied into _isRenameCanceled, and the next Name assignment is skipped
-        /// when it is true.
+        /// The negation of commitRename is stored in _isRenameCanceled, and the next Name assignment
+        /// is skipped when commitRename is false.
         /// </summary>
         public void RenameImageFinished(object commitRename)
         {
-            _isRenameCanceled = (bool)commitRename;
+            _isRenameCanceled = !(bool)commitRename;
 
             IsImageRenaming = false;
         }
