@@ -79,9 +79,10 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
 
                 if (pm != null)
                 {
-                    // The merged Value is unboxed straight to double, so it must be a double here;
-                    // null or another type throws.
-                    return (double)new MergedPropertyModel( ( ( System.Collections.Generic.IList<object> )pm.Values ).Select<object, IPropertyModel>( descriptor => new PropertyDescriptorPropertyModel( descriptor, System.ComponentModel.TypeDescriptor.GetProperties( descriptor )[ "ConstantValue" ] ) ).ToList() ).Value;
+                    // When the merged Value is not a double (the descriptors differ), the first
+                    // descriptor's value is shown, as in the constructor.
+                    object merged = new MergedPropertyModel( ( ( System.Collections.Generic.IList<object> )pm.Values ).Select<object, IPropertyModel>( descriptor => new PropertyDescriptorPropertyModel( descriptor, System.ComponentModel.TypeDescriptor.GetProperties( descriptor )[ "ConstantValue" ] ) ).ToList() ).Value;
+                    return merged is double ? (double)merged : ( (DoubleValueSourceDescriptor)( (System.Collections.Generic.IList<object>)pm.Values )[ 0 ] ).ConstantValue;
                 }
 
                 return ( (DoubleValueSourceDescriptor)this.PropertyModel.Value ).ConstantValue;
