@@ -59,10 +59,10 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
 
                         // Builds a merged model over each descriptor's UseSidDescription property,
                         // so the value shown reflects all selected descriptors at once.
-                        return (bool)new MergedPropertyModel(
+                        return (new MergedPropertyModel(
                             mergedPropertyModel.Values
                                                .Select(descriptor => (IPropertyModel)new PropertyDescriptorPropertyModel(descriptor, TypeDescriptor.GetProperties(descriptor)["UseSidDescription"]))
-                                               .ToList()).Value;
+                                               .ToList()).Value as bool?) ?? false;
                     }
                 }
 
