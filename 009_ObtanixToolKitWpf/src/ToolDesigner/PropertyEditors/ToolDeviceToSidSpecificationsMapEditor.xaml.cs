@@ -49,6 +49,11 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         /// </summary>
         private void ToolDeviceSidSpecificationsEditor_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (DataContext == null)
+            {
+                return;
+            }
+
             _propertyModel = (IPropertyModel)((CategoryEditorModel)DataContext).Children[0];
             IServiceProvider serviceProvider = (IServiceProvider)_propertyModel.Target;
             _designToolsViewModel = (DesignToolsViewModel)((DesignToolsView)serviceProvider.GetService(typeof(DesignToolsView))).DataContext;
