@@ -61,7 +61,8 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         /// <summary />
         public void Dispose()
         {
-            _chartDescriptor.PropertyChanged -= _chartDescriptor_PropertyChanged;
+            if (_chartDescriptor != null)
+                _chartDescriptor.PropertyChanged -= _chartDescriptor_PropertyChanged;
             // Releases the view's handlers after the chart handler is removed.
             PropertyChanged = null;
         }
