@@ -47,8 +47,10 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
                 viewModel?.Dispose();
             }
 
-            // The data context must be an IDataModel, and its children feed the new view model.
-            _mappingsValueSourceDescriptorEditor.DataContext = new DataModelsValueSourceDescriptorEditorViewModel(((IDataModel)this.DataContext).Children);
+            // A non-null data context must be an IDataModel, and its children feed the new view model.
+            _mappingsValueSourceDescriptorEditor.DataContext = this.DataContext == null
+                ? null
+                : new DataModelsValueSourceDescriptorEditorViewModel(((IDataModel)this.DataContext).Children);
         }
 
         #endregion
