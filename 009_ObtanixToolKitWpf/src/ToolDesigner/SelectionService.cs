@@ -336,11 +336,11 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
 
         internal void ToggleSelection(Designers.Designer designer)
         {
-            // Uses the designer's own node, so a designer selected through a switchable panel is
-            // not matched here and would be selected again.
-            if (SelectionContains(designer.GraphNode))
+            // Matches by designer, so a designer selected through a switchable panel is found too.
+            Selection existingSelection = _selections.FirstOrDefault(delegate(Selection selection) { return selection.Designer == designer; });
+            if (existingSelection != null)
             {
-                Deselect(designer.GraphNode);
+                Deselect(existingSelection.Node);
             }
             else
             {
@@ -372,7 +372,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
 
         internal void Select(Designers.Designer designer, SwitchablePanel switchablePanel)
         {
-            if (SelectionContains(designer.GraphNode))
+            if (SelectionContains(switchablePanel ?? designer.GraphNode))
             {
                 return;
             }
@@ -458,8 +458,13 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
 
         internal void ChangePrimarySelection(IToolGraphNode node)
         {
-            // If the node is not selected, a null entry is inserted at the front of the list.
+            // If the node is not selected, nothing changes.
             Selection existingSelection = _selections.FirstOrDefault(delegate(Selection selection) { return selection.Node == node; });
+
+            if (existingSelection == null)
+            {
+                return;
+            }
 
             _selections.Remove(existingSelection);
             _selections.Insert(0, existingSelection);
