@@ -54,6 +54,10 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
                 {
                     // Convert from Named Color
                     var color = System.Drawing.Color.FromName(valueString);
+                    if (!color.IsKnownColor)
+                    {
+                        return base.ConvertFrom(context, culture, value);
+                    }
                     return new SerializableColor(color.A, color.R, color.G, color.B);
                 }
                 else if (valueString.Length == 7 && valueString[0] == '#'
