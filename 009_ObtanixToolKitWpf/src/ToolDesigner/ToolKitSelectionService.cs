@@ -403,6 +403,13 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
                              _lastSelectionInitiatedOutsideToolTree = initiatedOutsideToolTree;
                              _navigationOrClearInProcess = false;
                          });
+                }
+                else
+                {
+                    SelectionChanged?.Invoke();
+
+                    _lastSelectionInitiatedOutsideToolTree = initiatedOutsideToolTree;
+                    _navigationOrClearInProcess = false;
                 }               
             }
             else
@@ -543,10 +550,10 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             }
             else
             {
-                componentSelectionService.ClearSelection();
-
                 if (componentSelectionService != null)
                 {
+                    componentSelectionService.ClearSelection();
+
                     componentSelectionService.SelectComponent(navigationStack,
                          () =>
                          {
