@@ -36,8 +36,12 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 
 		public void UpdateDevices()
 		{
-			// Rebuilds every device node from the document. The nodes cleared here are not
-			// disposed.
+			// Rebuilds every device node from the document. The nodes cleared here are
+			// disposed first.
+			foreach (var childNode in ChildNodes)
+			{
+				(childNode as DeviceTreeNode)?.Dispose();
+			}
 			ChildNodes.Clear();
 
 			// Only online view 0 is read, so at least one view must exist.
