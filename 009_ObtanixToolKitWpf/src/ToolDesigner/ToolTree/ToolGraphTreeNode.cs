@@ -413,9 +413,9 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 			var destinationIndex = 0;
 			foreach (var graphNode in _graphNode.Children)
 			{
-				// The cast assumes every child here is a graph tree node once children are
-				// populated.
-				var movedTreeNode = (ToolGraphTreeNode)ChildNodes.FirstOrDefault(toolGraphTreeNode => ((ToolGraphTreeNode)toolGraphTreeNode).GraphNode == graphNode);
+				// Tree children that are not graph tree nodes, such as child collection nodes,
+				// are not matched.
+				var movedTreeNode = (ToolGraphTreeNode)ChildNodes.FirstOrDefault(toolGraphTreeNode => (toolGraphTreeNode is ToolGraphTreeNode) && ((ToolGraphTreeNode)toolGraphTreeNode).GraphNode == graphNode);
 				if (movedTreeNode != null)
 				{
 					ChildNodes.Move(ChildNodes.IndexOf(movedTreeNode), destinationIndex);
