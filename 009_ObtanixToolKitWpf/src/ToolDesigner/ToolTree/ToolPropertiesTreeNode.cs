@@ -43,7 +43,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ToolTree
 
 		public override bool IsDeleteSupported
 		{
-			get { return true; }
+			get { return false; }
 		}
 
 		public override bool IsMoveUpSupported
