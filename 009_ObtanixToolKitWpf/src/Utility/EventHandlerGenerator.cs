@@ -40,6 +40,8 @@ namespace Obtanix.ToolKitWpf.Utility
                 il.Emit(OpCodes.Ldloc, argsArray);
                 il.Emit(OpCodes.Ldc_I4, i);
                 il.Emit(OpCodes.Ldarg, i);
+                if (dmParams[i].IsValueType)
+                    il.Emit(OpCodes.Box, dmParams[i]);
                 il.Emit(OpCodes.Stelem_Ref);
             }
 
