@@ -18,6 +18,7 @@ namespace Obtanix.ToolKitWpf.Utility
         {
             this.Initialized += new EventHandler(FixedWindowsFormsHost_Initialized);
             this.Unloaded += new RoutedEventHandler (FixedWindowsFormsHost_Unloaded);
+            this.Loaded += new RoutedEventHandler (FixedWindowsFormsHost_Loaded);
         }
 
         protected override HandleRef BuildWindowCore(HandleRef hwndParent)
@@ -55,6 +56,12 @@ namespace Obtanix.ToolKitWpf.Utility
         // based on the current system font scaling in the OS
         private void FixedWindowsFormsHost_Initialized(object sender, EventArgs e)
         {
+            this.DpiChanged += new System.Windows.DpiChangedEventHandler(FixedWindowsFormsHost_DpiChanged);
+        }
+
+        private void FixedWindowsFormsHost_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.DpiChanged -= new System.Windows.DpiChangedEventHandler(FixedWindowsFormsHost_DpiChanged);
             this.DpiChanged += new System.Windows.DpiChangedEventHandler(FixedWindowsFormsHost_DpiChanged);
         }
 
