@@ -531,7 +531,13 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 return;
             }
 
+            var plotVms = _plotViewModels.ToArray();
             _plotViewModels.Clear();
+            foreach ( PlotViewModelBase plotVm in plotVms )
+            {
+                plotVm.PropertyChanged -= PlotViewModel_PropertyChanged;
+                plotVm.Dispose();
+            }
 
             foreach ( BaseVerticalAxisViewModel vAxis in _verticalAxes )
             {
@@ -575,6 +581,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                     vm.UpdateDataSeries( offset );
                 }
             }
+            UpdateErrorAnnotations();
         }
 
         public void ClearPlotDataSeries()
