@@ -86,6 +86,10 @@ namespace Obtanix.ToolKitWpf.ViewModels.DataLog
             set
             {
                 _selectedSourceName = value;
+                if (!_dataLogOptionsSources.ContainsKey(_selectedSourceName))
+                {
+                    _dataLogOptionsSources.Add(_selectedSourceName, new ObservableCollection<DataLogSourceFile>());
+                }
                 // The shown list is the source's own collection, not a copy, so later adds and
                 // removes land in that source's list.
                 SourceFilePaths = _dataLogOptionsSources[_selectedSourceName];
