@@ -348,7 +348,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 return;
             }
 
-            ChartViewModel.ZoomHistory.Clear();
+            ChartViewModel?.ZoomHistory.Clear();
             TryReadFiles(fileNames);
         }
 
@@ -533,9 +533,9 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 return false;
             }
 
-            // Merged files must match the extension of the first source, not that of the source
-            // passed in.
-            var extension = DataLogOptions.Sources[0].FileExtension;
+            // Merged files must match the extension of the source passed in, or of the first
+            // source when none is given.
+            var extension = dataLogSource?.FileExtension ?? DataLogOptions.Sources[0].FileExtension;
             if(fileNames.Any(fileName => Path.GetExtension(fileName) != extension))
             {
                 _userInteraction.DisplayError("File Types Mismatch", "Data Log files must be of the same type.");
@@ -937,7 +937,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
             if (DataLogOptions != null && DataLogOptions.HasChanges)
             {
                 // While the save prompt is up, a second close request returns false instead of
-                // asking again. The flag is reset on Cancel and No.
+                // asking again. The flag is reset once the prompt has been answered.
                 if (_closingInProcess)
                 {
                     return false;
@@ -954,6 +954,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                 if (result == UserSelection.Yes)
                 {
                     SaveOptions();
+                    _closingInProcess = false;
                 }
                 else
                 {
@@ -1204,7 +1205,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
         /// <returns>True if the Export can run.</returns>
         public bool CanExport()
         {
-            return true;
+            return ChartViewModel != null && DataLogOptions != null;
         }
 
         /// <summary>
@@ -1449,7 +1450,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
                     MergeDataLogFile(SelectedDataLogSource, files.ToArray());
                 }
             }
-            else if (dataLogFileOpenAction == DataLogFileOpenAction.Overlay)
+            else if (dataLogFileOpenAction == DataLogFileOpenAction.Overlay && CanOverlayDataLogFile())
             {
                 OverlayDataLogFile(files.ToArray());
             }
