@@ -51,8 +51,8 @@ namespace Obtanix.ToolKitWpf.ViewModels.Ribbon
         /// <returns>Whether this instance can be executed.</returns>
         public bool CanExecute()
         {
-            // Always true, whatever state the wrapped command reports.
-            return true;
+            // Reports the state of the wrapped command.
+            return _command.CanExecute(null);
         }
 
         /// <summary>
@@ -62,7 +62,8 @@ namespace Obtanix.ToolKitWpf.ViewModels.Ribbon
         {
             // Passes no parameter. For routed commands such as ApplicationCommands.New, WPF then
             // targets the element with keyboard focus.
-            _command.Execute(null);
+            if (CanExecute())
+                _command.Execute(null);
         }
     }
 }
