@@ -254,6 +254,13 @@ namespace Obtanix.ToolKitWpf.Wizard
 
         private void InitializeDeviceSelectionView(ISession[] sessions, Action deviceSelected, Action deviceDoubleClicked)
         {
+            foreach (var deviceViewModel in DeviceViewModels)
+            {
+                deviceViewModel.Dispose();
+            }
+
+            DeviceViewModels.Clear();
+
             foreach (var session in sessions)
             {
                 DeviceViewModels.Add(new DeviceViewModel(session, deviceSelected, deviceDoubleClicked));
