@@ -91,6 +91,7 @@ namespace Obtanix.ToolKitWpf.Wizard
                         && File.Exists(value)
                         && !_userInteraction.AskUserYesNo("Save As", "'" + value + "' already exists.\nDo you want to replace it?"))
                     {
+                        SignalPropertyChanged("SelectedMruFilePath");
                         return;
                     }
 
@@ -141,6 +142,7 @@ namespace Obtanix.ToolKitWpf.Wizard
             {
                 _fileName = value;
                 SignalPropertyChanged("FileName");
+                SignalPropertyChanged("SelectedMruFilePath");
                 // UseFileMRU depends only on the list, but it is raised here as well so the combo
                 // box visibility gets refreshed.
                 SignalPropertyChanged("UseFileMRU");
