@@ -377,6 +377,8 @@ namespace Obtanix.ToolKitWpf.Wizard
         private void FirmwareFileIncompatible()
         {
             _wizardUI.ShowReadyState();
+            _currentState = State.WaitForFileSelectResponse;
+            _wizardUI.SwitchPanel(_fileSelectionView, "Application File Selection", "Select the application file to load.");
             _nextAction = ApplicationFileNameSelected;
             _fileSelectionViewModel.ErrorMessage = "The file selected is not compatible with this device.  Choose another file and try again.";
             _wizardUI.NextButtonEnabled = true;
