@@ -401,6 +401,7 @@ namespace Obtanix.ToolKitWpf.Wizard
                 if (_settingsConversionMessagesViewModel.MessageCount > 0)
                 {
                     DisplayConversionMessages();
+                    _nextAction = () => _loadProcedure.ContinueLoadAfterConversion(conversionSettings);
                     return;
                 }
             }
