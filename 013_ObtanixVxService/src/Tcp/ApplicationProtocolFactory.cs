@@ -60,9 +60,9 @@ namespace Obtanix.VxService.Tcp
                     {
                         // The data for the device identifier was insufficient to build a device identifier.
                         ConnectRequestFailed(e, id.ToString());
-                        // Stops at the first identifier that cannot be built. The remaining
-                        // devices are not attempted.
-                        break;
+                        // Skips the identifier that cannot be built. The remaining
+                        // devices are still attempted.
+                        continue;
                     }
                 }
             }
