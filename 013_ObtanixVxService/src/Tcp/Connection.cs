@@ -285,6 +285,10 @@ namespace Obtanix.VxService.Tcp
             {
                 if (_isDisposed || _allowSlowReplies)
                 {
+                    if (!_isDisposed)
+                    {
+                        _timeoutTimer.Start();
+                    }
                     return;
                 }
 
@@ -301,7 +305,7 @@ namespace Obtanix.VxService.Tcp
                 }
 
                 // The timer is restarted only while the connection is healthy. Returning early
-                // above leaves it stopped.
+                // on disposal or a timeout leaves it stopped.
                 _timeoutTimer.Start();
             }
         }
