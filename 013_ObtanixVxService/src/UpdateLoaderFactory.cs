@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
 using Obtanix.Firmware;
@@ -138,9 +139,15 @@ namespace Obtanix.VxService
             }
             else
             {
-                // With no open session, the first last-connected device is used. This throws if
+                // With no open session, the first last-connected device is used. The build fails if
                 // that list is empty.
-                hostName = ((global::Obtanix.Tcp.NetworkProperties)applicationNetwork.Properties).LastConnectedDeviceIdsForSelectedProtocol[0].Host;
+                var lastConnectedDeviceIds = ((global::Obtanix.Tcp.NetworkProperties)applicationNetwork.Properties).LastConnectedDeviceIdsForSelectedProtocol;
+                if (!lastConnectedDeviceIds.Any())
+                {
+                    SignalFailed("No previously connected device was found.");
+                    return;
+                }
+                hostName = lastConnectedDeviceIds[0].Host;
             }
 
             StartCompatibilityCheck(hostName);
@@ -271,11 +278,19 @@ namespace Obtanix.VxService
 
         private void BuildUpdateLoader()
         {
+            if (_currentState == State.CancelledOrFailed)
+            {
+                return;
+            }
+
             _currentState = State.Succeeded;
             // Listeners are removed before handing off. The network and session now belong to the
             // UpdateLoader, and later session events must not reach this factory.
             RemoveCommunicationListeners();
-            _finished(new UpdateLoader(_updateInfo, _network, _session, _applicationNetwork, _securityCredentials));
+            var updateLoader = new UpdateLoader(_updateInfo, _network, _session, _applicationNetwork, _securityCredentials);
+            _network = null;
+            _session = null;
+            _finished(updateLoader);
         }
 
         private void NetworkConnectFailed(string deviceId)

@@ -62,6 +62,16 @@ namespace Obtanix.VxService.Tests
             }
         }
 
+        [Fact]
+        public void NoSessionAndNoDeviceConnectedBeforeFailTheBuild()
+        {
+            var protocol = Loop.Instance.Run(() => new Tcp.ApplicationProtocolFactory());
+            using (var application = new Application(new TcpNetwork(new MemoryPropertiesStore(), new ITcpApplicationProtocolFactory[] { protocol }), null, "5418-1234", Device.Account))
+            {
+                Assert.Equal("No previously connected device was found.", Loop.Wait(application.Failure.Task));
+            }
+        }
+
         [SkippableFact]
         public void PlatformMismatchBuildsTheLoaderOnlyOnceAccepted()
         {
