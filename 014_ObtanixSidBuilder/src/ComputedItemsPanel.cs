@@ -352,6 +352,13 @@ namespace Obtanix.SidBuilder
 
                 foreach (TreeNode node in dummyArray)
                 {
+                    // Nodes already taken out with an earlier selected branch are skipped, and a
+                    // remove-query listener may keep a node.
+                    if (node.TreeView == null || !NotifyItemRemoveQueryListeners(node.FullPath))
+                    {
+                        continue;
+                    }
+                    string itemName = node.FullPath;
                     // A leaf is removed directly. A branch has every leaf under it removed, which
                     // also prunes the emptied branch.
                     if (node.Nodes.Count == 0)
@@ -362,6 +369,7 @@ namespace Obtanix.SidBuilder
                     {
                         RemoveChildNodes(node);
                     }
+                    NotifyItemRemovedListeners(itemName);
                 }
                 // The grid is cleared only when nothing is left selected. Otherwise AfterSelect
                 // has already refreshed it.
@@ -529,6 +537,8 @@ namespace Obtanix.SidBuilder
             foreach (ComputedParameterDescriptor descriptor in removeDescriptors)
             {
                 _delimitedNameTreeView.RemoveNode(descriptor);
+                _sidSpecDocument.ComputedParamDescriptors.Remove(descriptor.Name);
+                NotifyDataChanged();
             }
             // The grid is cleared only when the selection became empty. Otherwise AfterSelect has
             // already updated it.

@@ -278,6 +278,25 @@ namespace Obtanix.SidBuilder.Tests
             }
         }
 
+        /// <summary>
+        /// A parameter deleted on the Parameters panel takes its computed parameter out of the
+        /// project, not only out of the Computed panel's tree.
+        /// </summary>
+        [Fact]
+        public void DeletedParameterTakesItsComputedParameterAlong()
+        {
+            var project = SidProjectDocument.Create(null, CompileObject(), new List<string>());
+            var spec = project.SidSpecDocument;
+            var gainCalc = new ComputedParameterDescriptor("GainCalc", Specification.AccessType.ReadWrite, 0, 0, null, null, null, null, null, 0, new Specification.Descriptors.ExpressionDescriptor("Gain"));
+            spec.ComputedParamDescriptors.Add(gainCalc.Name, gainCalc);
+            var panel = new ComputedItemsPanel();
+            panel.Initialize(spec);
+
+            panel.ItemRemoved(new ParameterName("Gain"));
+
+            Assert.False(spec.ComputedParamDescriptors.Contains(gainCalc.Name));
+        }
+
         private string CompileObject()
         {
             Process.Start(new ProcessStartInfo("gcc", $"-g -c \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "plant.c")}\" -o \"{_objectFile}\"") { UseShellExecute = false }).WaitForExit();
