@@ -96,15 +96,33 @@ namespace Obtanix.SidBuilder
 		}
 
 		/// <summary>
-		/// Matches only the last path segment, anywhere in the tree, and removes the first node
-		/// found in depth-first order, folders included. The name needs at least one segment.
+		/// Follows the folder path of the name and removes the first item node, not a folder, with
+		/// the last path segment as its text. The name needs at least one segment.
 		/// </summary>
 		public void RemoveNode(IParameterDescriptor descriptor)
 		{
 			string[] pathNames = descriptor.Name.AsArray;
 			string nodeName = pathNames[pathNames.Length-1];
 
-			TreeNode node = FindNodeInHierarchy(nodeName, Nodes);
+			TreeNodeCollection currentNodes = Nodes;
+			for (int i = 0; i < pathNames.Length-1 && currentNodes != null; i++)
+			{
+				TreeNode folder = FindNode(pathNames[i], currentNodes);
+				currentNodes = folder != null ? folder.Nodes : null;
+			}
+
+			TreeNode node = null;
+			if (currentNodes != null)
+			{
+				foreach (TreeNode candidate in currentNodes)
+				{
+					if (candidate.Text.Equals(nodeName) && candidate.ImageIndex != CLOSED_FOLDER_IMAGE_INDEX)
+					{
+						node = candidate;
+						break;
+					}
+				}
+			}
 
 			if (node != null)
 			{
