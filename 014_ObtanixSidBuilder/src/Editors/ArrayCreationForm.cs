@@ -208,7 +208,7 @@ namespace Obtanix.SidBuilder.Editors
       this.PerformLayout();
     }
 
-    private void _arrayParamsListBox_DragEnter(object sender, System.Windows.Forms.DragEventArgs e) => e.Effect = System.Windows.Forms.DragDropEffects.Copy;
+    private void _arrayParamsListBox_DragEnter(object sender, System.Windows.Forms.DragEventArgs e) => e.Effect = e.Data.GetDataPresent(typeof (System.Collections.ArrayList)) ? System.Windows.Forms.DragDropEffects.Copy : System.Windows.Forms.DragDropEffects.None;
 
     private void _arrayParamsListBox_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
     {
