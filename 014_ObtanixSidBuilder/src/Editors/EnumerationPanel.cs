@@ -134,9 +134,10 @@ namespace Obtanix.SidBuilder.Editors
             // refresh the EnumerationDescriptors listbox in case the user made changes
             object[] items = new object[_enumsListBox.Items.Count];
             _enumsListBox.Items.CopyTo(items, 0);
+            EnumerationDescriptor selected = _descriptor.Enumeration;
             _enumsListBox.Items.Clear();
             _enumsListBox.Items.AddRange(items);
-            _enumsListBox.SelectedItem = _descriptor.Enumeration;
+            _enumsListBox.SelectedItem = selected;
         }
         #endregion
 
