@@ -27,10 +27,9 @@ namespace Obtanix.SidBuilder.Editors
 
             FunctionEditorForm editorForm = new FunctionEditorForm((SpecItemDescriptor)value, document, specDocument);
             // Shown modally through the editor service. The form's ParameterDescriptor becomes the
-            // new value whatever the dialog result.
-            _edSvc.ShowDialog(editorForm);
-
-            value = editorForm.ParameterDescriptor;
+            // new value when the dialog is confirmed with OK.
+            if (_edSvc.ShowDialog(editorForm) == DialogResult.OK)
+                value = editorForm.ParameterDescriptor;
 
             // The base editor returns the value unchanged.
             return base.EditValue(context, provider, value);
