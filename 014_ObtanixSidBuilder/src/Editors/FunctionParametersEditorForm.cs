@@ -236,6 +236,7 @@ namespace Obtanix.SidBuilder.Editors
                 {
                     specItemDescriptor = new SpecItemDescriptor(descriptor, _sidSpecDocument);
                 }
+                if (_descriptors.Contains(specItemDescriptor.Name)) continue;
                 _functionParamsListBox.Items.Add(specItemDescriptor);
                 // Keyed by Name, the same key the Delete handler removes.
                 _descriptors.Add(specItemDescriptor.Name,specItemDescriptor);
