@@ -138,9 +138,11 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
             // Items are copied out before Clear empties the collection. Re-adding every item makes
             // the list box redraw each descriptor's text with its edited values.
             _lbObjectList.Items.CopyTo(items, 0);
+            int selectedIndex = _lbObjectList.SelectedIndex;
             _lbObjectList.Items.Clear();
             foreach (Specification.Descriptors.EventDescriptor o in items)
                 _lbObjectList.Items.Add(o);
+            _lbObjectList.SelectedIndex = selectedIndex;
         }
 
         /// <summary>
