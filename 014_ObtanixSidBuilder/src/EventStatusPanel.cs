@@ -189,11 +189,15 @@ namespace Obtanix.SidBuilder
 
         private void _eventStatusList_DragDrop(object sender, DragEventArgs e)
         {
-			// foreach casts every dropped element, so each one must be a Obtanix.Sid event status
-			// descriptor.
-			foreach (Obtanix.Sid.Descriptors.EventStatusDescriptor descriptor in (ArrayList) e.Data.GetData(typeof (ArrayList)))
+			// Dropped elements that are not Obtanix.Sid event status descriptors are skipped.
+			foreach (object obj in (ArrayList) e.Data.GetData(typeof (ArrayList)))
 			{
-                if (!_sidSpecDocument.ParameterDescriptors.ContainsKey(descriptor.Name))
+                Obtanix.Sid.Descriptors.EventStatusDescriptor descriptor = obj as Obtanix.Sid.Descriptors.EventStatusDescriptor;
+                if (descriptor == null)
+                {
+                    continue;
+                }
+                if (!_sidSpecDocument.EventStatusDescriptors.Contains(descriptor.Name))
                 {
                     // Wraps the dragged descriptor in a specification descriptor that is stored
                     // under its own name, and the list shows that name.
