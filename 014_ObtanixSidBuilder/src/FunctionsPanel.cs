@@ -166,6 +166,7 @@ namespace Obtanix.SidBuilder {
 
 			if( (this._sidSpecDocument.NonVolatileProtocol == NonVolatileProtocolType.None)
 					|| (this._sidSpecDocument.NonVolatileProtocol == NonVolatileProtocolType.IntegratedInToolCommunication) ) {
+				this.PopulateListBoxItems();
 				return;
 			}
 			if( this._sidSpecDocument.NonVolatileProtocol == NonVolatileProtocolType.NonVolatile ) {
