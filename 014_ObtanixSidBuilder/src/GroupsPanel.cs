@@ -398,6 +398,10 @@ namespace Obtanix.SidBuilder
 		private void _groupsTreeView_DragDrop(object sender, DragEventArgs e)
 		{
 			ArrayList dragData = (ArrayList)e.Data.GetData(typeof(ArrayList));
+			if (dragData == null || _groupsTreeView.SelectedNode == null)
+			{
+				return;
+			}
 			// Items go into the selected group, or into the parent group when a child item is
 			// selected, not into the node under the cursor.
 			TreeNode groupTreeNode = _groupsTreeView.SelectedNode;
@@ -471,11 +475,13 @@ namespace Obtanix.SidBuilder
 		{
 			foreach (TreeNode node in _groupsTreeView.Nodes)
 			{
-				foreach (TreeNode item in node.Nodes)
+				for (int i = node.Nodes.Count - 1; i >= 0; i--)
 				{
-					// Tags hold descriptors, so this compares a descriptor with a ParameterName.
-					if(item.Tag.Equals(itemName))
+					TreeNode item = node.Nodes[i];
+					// Tags hold descriptors, so their names are compared with the ParameterName.
+					if(((SpecItemDescriptor)item.Tag).Name.Equals(itemName))
 					{
+						((GroupDescriptor)node.Tag).ParameterNames.Remove(itemName);
 						item.Remove();
 					}
 				}

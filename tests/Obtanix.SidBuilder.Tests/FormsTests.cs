@@ -297,6 +297,23 @@ namespace Obtanix.SidBuilder.Tests
             Assert.False(spec.ComputedParamDescriptors.Contains(gainCalc.Name));
         }
 
+        /// <summary>A parameter deleted on the Parameters panel leaves the group that listed it.</summary>
+        [Fact]
+        public void DeletedParameterLeavesItsGroup()
+        {
+            var project = SidProjectDocument.Create(null, CompileObject(), new List<string>());
+            var spec = project.SidSpecDocument;
+            var speed = new SpecItemDescriptor((ParameterDescriptor)project.AllItemsSidDocument.ParameterDescriptors[new ParameterName("Speed")], spec);
+            spec.ParameterDescriptors.Add(speed.Name, speed);
+            spec.GroupDescriptors.Add("Tuning", new GroupDescriptor("Tuning", GroupDescriptor.GroupType.Settings, new List<ParameterName> { speed.Name }));
+            var panel = new GroupsPanel();
+            panel.Initialize(spec, project.AllItemsSidDocument);
+
+            panel.ItemRemoved(speed.Name);
+
+            Assert.Empty(spec.GroupDescriptors["Tuning"].ParameterNames);
+        }
+
         private string CompileObject()
         {
             Process.Start(new ProcessStartInfo("gcc", $"-g -c \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "plant.c")}\" -o \"{_objectFile}\"") { UseShellExecute = false }).WaitForExit();
