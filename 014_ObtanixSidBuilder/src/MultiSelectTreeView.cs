@@ -37,7 +37,10 @@ namespace Obtanix.SidBuilder
             {
                 this.RemovePaintFromNodes();
 
-                this._selectedNodes.Clear();
+                if (!ReferenceEquals(this._selectedNodes, value))
+                {
+                    this._selectedNodes.Clear();
+                }
                 // The caller's list becomes the live selection, so later changes to it show up
                 // here. It must not be null, or PaintSelectedNodes throws.
                 this._selectedNodes = value;
