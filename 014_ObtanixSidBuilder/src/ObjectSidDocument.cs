@@ -418,7 +418,12 @@ namespace Obtanix.SidBuilder
         {
             // BasicTypeAsDescriptor yields null for encodings other than float, signed and
             // unsigned. The overload below needs a descriptor to read range limits from.
-            OnDataItem(name,address,BasicTypeAsDescriptor(type),initialValue);
+            IDataTypeDescriptor dataTypeDescriptor = BasicTypeAsDescriptor(type);
+            if (dataTypeDescriptor == null)
+            {
+                return;
+            }
+            OnDataItem(name,address,dataTypeDescriptor,initialValue);
         }
 
         /// <summary>
