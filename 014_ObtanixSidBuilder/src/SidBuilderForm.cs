@@ -44,6 +44,7 @@ namespace Obtanix.SidBuilder
         private readonly IServiceProvider _serviceProvider;
         private string _sidSpecFileDirectory;
         private string _lastUsedObjectFile;
+        private bool _panelListenersAdded;
 
         #region Constructor / Destructor
         public SidBuilderForm()
@@ -340,7 +341,12 @@ namespace Obtanix.SidBuilder
                 return false;
 
             if( result == DialogResult.Yes )
+            {
+                if( !IsValid() )
+                    return false;
                 Save();
+                return !_sidProjectDocument.HasChanged;
+            }
 
             return true;
         }
@@ -579,13 +585,16 @@ namespace Obtanix.SidBuilder
             _itemsPanel.Initialize( _sidProjectDocument.AllItemsSidDocument, _sidProjectDocument.SidSpecDocument );
             // Removal queries go to groups, functions and lookup tables, which can refuse a
             // removal, while removal notices go to groups and computed items.
-            _itemsPanel.AddItemRemovedListener( _groupsPanel.ItemRemoved );
-            _itemsPanel.AddItemRemoveQueryListener( _groupsPanel.IsOkToRemoveItem );
-            _itemsPanel.AddItemRemoveQueryListener( _functionsPanel.IsOkToRemoveItem );
-            _itemsPanel.AddItemRemoveQueryListener( _lookupTablePanel.IsOkToRemoveItem );
-            _itemsPanel.AddItemRemovedListener( _computedItemsPanel.ItemRemoved );
+            if( !_panelListenersAdded )
+            {
+                _itemsPanel.AddItemRemovedListener( _groupsPanel.ItemRemoved );
+                _itemsPanel.AddItemRemoveQueryListener( _groupsPanel.IsOkToRemoveItem );
+                _itemsPanel.AddItemRemoveQueryListener( _functionsPanel.IsOkToRemoveItem );
+                _itemsPanel.AddItemRemoveQueryListener( _lookupTablePanel.IsOkToRemoveItem );
+                _itemsPanel.AddItemRemovedListener( _computedItemsPanel.ItemRemoved );
 
-            _computedItemsPanel.AddItemAddedListener( _itemsPanel.ItemAdded );
+                _computedItemsPanel.AddItemAddedListener( _itemsPanel.ItemAdded );
+            }
             // Set before Initialize so the explorer hears about descriptors produced while the
             // panel loads.
             _computedItemsPanel.DescriptorsChangeListener = _allItemsExplorer.ComputedDescriptorsChanged;
@@ -595,14 +604,17 @@ namespace Obtanix.SidBuilder
             _securityProtocolPanel.Initialize( _sidProjectDocument.SidSpecDocument, _sidProjectDocument.AllItemsSidDocument );
             _groupsPanel.ItemAddedListener = _itemsPanel.ItemAdded;
             _groupsPanel.Initialize( _sidProjectDocument.SidSpecDocument, _sidProjectDocument.AllItemsSidDocument );
-            _lookupTablePanel.AddItemAddedListener( _itemsPanel.ItemAdded );
+            if( !_panelListenersAdded )
+                _lookupTablePanel.AddItemAddedListener( _itemsPanel.ItemAdded );
+            _panelListenersAdded = true;
             _lookupTablePanel.Initialize( _sidProjectDocument.SidSpecDocument,
                                           _sidProjectDocument.AllItemsSidDocument );
             _applicationPropertiesPanel.Initialize( _sidProjectDocument.AllItemsSidDocument, _sidProjectDocument.SidSpecDocument );
             _eventStatusPanel.Initialize( _sidProjectDocument.SidSpecDocument, _sidProjectDocument.AllItemsSidDocument );
-            // The first selected panel copies its bounds from _centerPanel, and _centerPanel is
-            // removed from Controls when that panel is added.
-            _currentPanel = _centerPanel;
+            // For the first project, the first selected panel copies its bounds from _centerPanel,
+            // and _centerPanel is removed from Controls when that panel is added.
+            if( _currentPanel == null )
+                _currentPanel = _centerPanel;
         }
         #endregion
 
@@ -640,7 +652,10 @@ namespace Obtanix.SidBuilder
                     e.Cancel = true;
                 else if( dlgResult == DialogResult.Yes )
                     if( IsValid() )
+                    {
                         Save();
+                        e.Cancel = _sidProjectDocument.HasChanged;
+                    }
                     else
                         e.Cancel = true;
             }
@@ -749,10 +764,15 @@ namespace Obtanix.SidBuilder
         private void _parameterExplorerMenuItem_Click( object sender, EventArgs e )
         {
             // The explorer form may have been closed and disposed by the user, so it is rebuilt;
-            // the new one is not initialized with the project documents.
+            // the new one is initialized with the open project's documents.
             if( _allItemsExplorer == null || _allItemsExplorer.IsDisposed )
             {
                 _allItemsExplorer = new ParameterExplorerForm();
+                if( _sidProjectDocument != null )
+                {
+                    _allItemsExplorer.Initialize( _sidProjectDocument.AllItemsSidDocument, _sidProjectDocument.SidSpecDocument );
+                    _computedItemsPanel.DescriptorsChangeListener = _allItemsExplorer.ComputedDescriptorsChanged;
+                }
                 ParametersExplorerWindowCreated?.Invoke( _allItemsExplorer );
                 _allItemsExplorer.Owner = this;
             }
