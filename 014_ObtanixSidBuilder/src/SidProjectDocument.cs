@@ -174,7 +174,7 @@ namespace Obtanix.SidBuilder
         {
             // The current file is backed up before the rename, and Save then backs up the new
             // target if it already exists.
-            BackupFile(_sidSpecDocument.FileName);
+            if (!string.IsNullOrEmpty(_sidSpecDocument.FileName)) BackupFile(_sidSpecDocument.FileName);
             _sidSpecDocument.FileName = fileName;
             Save();
         }
