@@ -366,8 +366,8 @@ namespace Obtanix.SidBuilder.SidWriter
                 {
                     // <xs:element name="Minimum" type="range:Range" minOccurs="0" maxOccurs="1" />
                     // <xs:element name="Maximum" type="range:Range" minOccurs="0" maxOccurs="1" />
-                    if ((descriptor.Minimum != null && descriptor.Minimum.ConstantValue.AsDouble() != descriptor.DataTypeDescriptor.DefaultMinimumRangeLimit().ConstantValue.AsDouble()) ||
-                        (descriptor.Maximum != null && descriptor.Maximum.ConstantValue.AsDouble() != descriptor.DataTypeDescriptor.DefaultMaximumRangeLimit().ConstantValue.AsDouble()))
+                    if ((descriptor.Minimum != null && (descriptor.Minimum.ConstantValue == null || descriptor.Minimum.ConstantValue.AsDouble() != descriptor.DataTypeDescriptor.DefaultMinimumRangeLimit().ConstantValue.AsDouble())) ||
+                        (descriptor.Maximum != null && (descriptor.Maximum.ConstantValue == null || descriptor.Maximum.ConstantValue.AsDouble() != descriptor.DataTypeDescriptor.DefaultMaximumRangeLimit().ConstantValue.AsDouble())))
                     {
                         WriteRange(descriptor.Minimum, "Minimum");
                         WriteRange(descriptor.Maximum, "Maximum");
