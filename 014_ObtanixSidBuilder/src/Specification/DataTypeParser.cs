@@ -210,6 +210,10 @@ namespace Obtanix.SidBuilder.Specification
 
             foreach (XmlNode bitDefinition in dataTypeNode.ChildNodes)
             {
+                if (bitDefinition.NodeType != XmlNodeType.Element)
+                {
+                    continue;
+                }
                 string name = null;
                 int position = -1;
                 foreach (XmlNode attributeNode in bitDefinition.Attributes)
@@ -270,6 +274,10 @@ namespace Obtanix.SidBuilder.Specification
 
             foreach (XmlNode bitDefinition in dataTypeNode.ChildNodes)
             {
+                if (bitDefinition.NodeType != XmlNodeType.Element)
+                {
+                    continue;
+                }
                 string name = null;
                 int position = -1;
                 foreach (XmlNode attributeNode in bitDefinition.Attributes)
