@@ -73,8 +73,15 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
             IEnumerator enumerator = invokeDataItem.Values.GetEnumerator();
             enumerator.MoveNext();
             // Goes through the setter, so a file with a non-8-bit or read-only invoke item throws
-            // ArgumentException, which Parse does not catch.
-            InvokeParameterDescriptor = (SpecItemDescriptor)enumerator.Current;
+            // ArgumentException, which is rethrown as FormatException for Parse to trace.
+            try
+            {
+                InvokeParameterDescriptor = (SpecItemDescriptor)enumerator.Current;
+            }
+            catch (ArgumentException exception)
+            {
+                throw new FormatException(exception.Message, exception);
+            }
         }
 
         public LegacyFunction3Descriptor(string name, SpecItemDescriptor invokeParameterDescriptor)
