@@ -19,7 +19,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors {
             _inputParameterNames = inputParameterNames;
         }
 
-        public ParameterName Name { get { return _outputArrayDescriptor.Name; }}
+        public ParameterName Name { get { return _outputArrayDescriptor == null ? default(ParameterName) : _outputArrayDescriptor.Name; }}
         public int IndexCount { get { return _indexArrayDescriptors.Length; }}
         public SpecItemDescriptor OutputArrayDescriptor { get { return _outputArrayDescriptor; }}
         public SpecItemDescriptor[] IndexArrayDescriptors { get { return _indexArrayDescriptors; }}
@@ -81,10 +81,14 @@ namespace Obtanix.SidBuilder.Specification.Descriptors {
         private void ValidateInputAndIndex( int index, IUserMessages messages, SidSpecDocument sidSpecDocument ) {
 
             ParameterName inputParameterName = InputParameterNames[index];
-            // The cast gives null when the index array is not a multi-parameter array, and the
-            // checks below then dereference that null.
+            // The cast gives null when the index array is not a multi-parameter array, which is
+            // reported as an error below.
             MultiParamArrayParameterDescriptor indexArrayParameterDescriptor = IndexArrayDescriptors[index] as MultiParamArrayParameterDescriptor;
             SpecItemDescriptor indexSpecItemDescriptor = IndexArrayDescriptors[index];
+            if (indexArrayParameterDescriptor == null) {
+                messages.AddError("Lookup Table: " + Name + " index array " + index + " is not a multi-parameter array.");
+                return;
+            }
 
             SpecItemDescriptor inputSpecItemDescriptor =  (SpecItemDescriptor)sidSpecDocument.AllParameterDescriptors[inputParameterName];
             if (inputSpecItemDescriptor == null) {
