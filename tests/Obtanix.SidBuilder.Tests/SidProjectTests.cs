@@ -240,6 +240,23 @@ namespace Obtanix.SidBuilder.Tests
             Assert.Null(speed.InitialValue);
         }
 
+        /// <summary>A computed parameter goes with its base parameter when the object file drops it.</summary>
+        [Fact]
+        public void MergeRemovesComputedParameterWhoseBaseLeftTheObject()
+        {
+            var project = SidProjectDocument.Create(null, CompileObject("plant.elf"), new List<string>());
+            AddParameters(project, "Speed");
+            var speedCalc = new ComputedParameterDescriptor("SpeedCalc", Specification.AccessType.ReadWrite, 0, 0, null, null, null, null, null, 0, new Specification.Descriptors.ExpressionDescriptor("Speed"));
+            project.SidSpecDocument.ComputedParamDescriptors.Add(speedCalc.Name, speedCalc);
+            project.SidSpecDocument.ApplicationDescription = "Plant controller";
+            string projectFile = Path.Combine(_dir, "Plant.wsid_prj");
+            project.SaveAs(projectFile);
+
+            var reopened = SidProjectDocument.Create(projectFile, CompileObject("changed.elf", "-DCHANGED"), new List<string>());
+
+            Assert.False(reopened.SidSpecDocument.ComputedParamDescriptors.Contains(speedCalc.Name));
+        }
+
         [Fact]
         public void UnreadableProjectFileIsReportedAsInvalid()
         {

@@ -1166,9 +1166,10 @@ namespace Obtanix.SidBuilder.Specification
 		{
 			// MergeParameter returns null when the invoke parameter is missing from the object
 			// file, so the invoke parameter becomes null in that case.
-			functionDescriptor.InvokeParameterDescriptor = MergeParameter(sidDocument,
-			                                                              functionDescriptor.InvokeParameterDescriptor,
-			                                                              errorStrings, invalidItems);
+			if (functionDescriptor.InvokeParameterDescriptor != null)
+				functionDescriptor.InvokeParameterDescriptor = MergeParameter(sidDocument,
+				                                                              functionDescriptor.InvokeParameterDescriptor,
+				                                                              errorStrings, invalidItems);
 			if (functionDescriptor is FunctionDescriptor)
 				MergeFunctionParameters(sidDocument, errorStrings, invalidItems, (FunctionDescriptor) functionDescriptor);
 		}
@@ -1269,7 +1270,8 @@ namespace Obtanix.SidBuilder.Specification
 				// access.
 				foreach (SpecItemDescriptor itemDescriptor in _parameterDescriptors.Values)
 				{
-					if (itemDescriptor.Name.Equals(computedDescriptor.ExpressionDescriptor.ParameterName))
+					if (itemDescriptor.Name.Equals(computedDescriptor.ExpressionDescriptor.ParameterName) &&
+						!invalidItems.Contains(itemDescriptor.Name))
 					{
 						computedDescriptor.InitialAccess = itemDescriptor.InitialAccess;
 						foundExpression = true;
