@@ -233,6 +233,7 @@ namespace Obtanix.SidBuilder.Wizard {
                 SpecItemDescriptor selectedValue = (SpecItemDescriptor)_arraysListBox.SelectedItem;
 
                 foreach (SpecItemDescriptor descriptor in _sidSpecDocument.ArrayDescriptors.Values) {
+                    if (ReferenceEquals(descriptor, selectedValue)) continue;
                     if (!descriptor.Name.EscapedName.Equals(e.ChangedItem.Value)) continue;
 
                     MessageBox.Show(this, "Array user name already exists.", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);
