@@ -120,9 +120,11 @@ namespace Obtanix.SidBuilder.Wizard {
 						return;
 					}
 
-					// Raised before the label is updated, so handlers reading FileNameSelected
-					// here still see the previous value.
+					// Raised after the label is updated, so handlers reading FileNameSelected
+					// here see the new value.
+					_orientableLabel1.Text = value;
 					FileNameChanged?.Invoke();
+					return;
 				}
 				_orientableLabel1.Text = value;
 			}
