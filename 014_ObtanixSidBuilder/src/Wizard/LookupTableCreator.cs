@@ -229,6 +229,7 @@ namespace Obtanix.SidBuilder.Wizard
             }
             catch (Exception e)
             {
+                _cancelled = true;
                 Trace.WriteLine("Exception calling method delegate in DispatchEvent().  Method name: " +
                                 methodDelegate.Method.Name,
                                 "Settings Loader");
