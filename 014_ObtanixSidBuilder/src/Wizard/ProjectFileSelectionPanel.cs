@@ -174,6 +174,7 @@ namespace Obtanix.SidBuilder.Wizard
                     if (System.IO.File.Exists(value))
                     {
                         this._openRadioButton.Checked = true;
+                        _filenameLabel.Text = value;
                         if(FileNameChanged != null)
                             FileNameChanged();
                     }
