@@ -399,6 +399,7 @@ namespace Obtanix.ToolKit
          {
             Trace.WriteLine("OpenFile() called with unsupported file type: " + _startupFileName + ".");
          }
+         _startupFileName = null;
       }
 
       /// <summary>
@@ -527,6 +528,8 @@ namespace Obtanix.ToolKit
 
          if ((_toolDocument != null) && !CloseToolDocument(true))
          {
+            _userInteraction.StopWaiting();
+            _workspacePanel.Cursor = Cursors.Default;
             return;
          }
 
@@ -643,7 +646,10 @@ namespace Obtanix.ToolKit
          catch (Exception ex)
          {
             // Cleans up without any prompts.
-            CloseToolDocument(false);
+            if (_toolDocument != null)
+            {
+               CloseToolDocument(false);
+            }
             Trace.WriteLine(string.Format("Unable to create tool: {0}", ex));
             UserInteraction.InformUser(null, "Unable to create tool: " + ex.Message);
          }
@@ -1585,7 +1591,10 @@ namespace Obtanix.ToolKit
             return MessageBoxResult.Cancel;
          }
 
-         SaveToolDocument(saveFileDialog.FileName);
+         if (!SaveToolDocument(saveFileDialog.FileName))
+         {
+            return MessageBoxResult.Cancel;
+         }
          SetMainWindowTitle(saveFileDialog.FileName);
          UpdateToolsMruMenu(saveFileDialog.FileName);
          return MessageBoxResult.OK;   
@@ -1900,7 +1909,7 @@ namespace Obtanix.ToolKit
          // matching the session's SID specification is picked. When this is the only connected
          // device and no view is selected, the user picks one. If no view ends up selected, a
          // disconnect is queued below.
-         var selected = false;
+         var selected = _toolDocument.CurrentOnlineView != null;
          if (ApplicationProperties.Singleton.AlwaysPromptForViews)
          {
             selected = _toolController.SelectView();
