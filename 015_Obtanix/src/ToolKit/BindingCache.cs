@@ -305,7 +305,10 @@ namespace Obtanix.ToolKit
             if (_onlineView != null && _bindings.Keys.Contains(FullDeviceNetworkId(session.DeviceNetworkId)))
             {
                 var toolDevice = _onlineView.GetDeviceName(_bindings[FullDeviceNetworkId(session.DeviceNetworkId)]);
-                return new DeviceBinding(session, _onlineView.ToolDeviceToSidSpecificationsMaps[toolDevice]);
+                if (toolDevice != null)
+                {
+                    return new DeviceBinding(session, _onlineView.ToolDeviceToSidSpecificationsMaps[toolDevice]);
+                }
             }
 
             return null;
