@@ -140,8 +140,8 @@ namespace Obtanix.ToolKit
 			// Update the component hierarchy link label 
 			Control primarySelectedControl = _currentSelectionService.PrimarySelection as Control;
 			// The && short-circuits, so Parent is read only when exactly one component is
-			// selected. With several selected, or none, the link is disabled.
-			_selectNextComponentLinkLabel.Enabled = _currentSelectionService.SelectionCount == 1 && primarySelectedControl.Parent is IControlCollectionService;
+			// selected and it is a Control. With several selected, or none, the link is disabled.
+			_selectNextComponentLinkLabel.Enabled = _currentSelectionService.SelectionCount == 1 && primarySelectedControl != null && primarySelectedControl.Parent is IControlCollectionService;
 		}
 
 		/// <summary>
