@@ -110,18 +110,33 @@ namespace Obtanix.ToolKit
         #region Public Methods
 
         /// <summary>
-        /// Only the last name token is matched, anywhere in the tree, so with two parameters ending
-        /// in the same token the first one found in depth-first order is removed. Parent folders
+        /// Each name token is resolved under its own parent folder, so only the node at the
+        /// parameter's full path is removed. Parent folders
         /// are left in place even when they become empty.
         /// </summary>
         public void RemoveNode(IParameterDescriptor descriptor)
         {
             string[] tokens = descriptor.Name.AsArray;
 
-            TreeNode node = FindNodeInHierarchy(tokens[tokens.Length - 1], Nodes);
-            if (node != null)
+            TreeNodeCollection nodesCollection = Nodes;
+            for (int i = 0; i < tokens.Length - 1; i++)
             {
-                node.Remove();
+                TreeNode folder = FindNode(tokens[i], nodesCollection);
+                if (folder == null)
+                {
+                    return;
+                }
+                nodesCollection = folder.Nodes;
+            }
+            // A folder may have the same text as the parameter, so a folder node is never taken
+            // for the last token.
+            foreach (TreeNode node in nodesCollection)
+            {
+                if (node.Text.Equals(tokens[tokens.Length - 1]) && node.ImageIndex != CLOSED_FOLDER_IMAGE_INDEX)
+                {
+                    node.Remove();
+                    return;
+                }
             }
         }
 
