@@ -302,11 +302,15 @@ namespace Obtanix.ToolKit
         #endregion
 
         /// <summary>
-        /// Because the close is cancelled, the form is only hidden, and the caller must dispose it
+        /// Because a close by the user is cancelled, the form is only hidden, and the caller must dispose it
         /// explicitly when it is no longer needed.
         /// </summary>
         private void DesignToolsForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (e.CloseReason != CloseReason.UserClosing)
+            {
+                return;
+            }
             // prevent this window from actually closing so that we can re-open it later without
             // creating a new instance.
             e.Cancel = true;
