@@ -56,9 +56,9 @@ namespace Obtanix.ToolKit.Images
             Stream resourceStream;
             byte[] cursorData;
             FileStream cursorStream = null;
-            // StartupPath has no trailing separator, so the file name is appended straight onto
-            // the folder name rather than placed inside the folder.
-            string tempCursor = Application.StartupPath + cursorResourceName;
+            // StartupPath has no trailing separator, so the file name is joined with Path.Combine
+            // to place it inside the folder.
+            string tempCursor = Path.Combine(Application.StartupPath, cursorResourceName);
 
             IntPtr cursorPtr = IntPtr.Zero;
 
@@ -70,7 +70,7 @@ namespace Obtanix.ToolKit.Images
                 ns = type.Namespace;
 
                 // create temporary file stream of the file we are extracting from the manifest.
-                cursorStream = File.Create(Application.StartupPath + cursorResourceName);
+                cursorStream = File.Create(tempCursor);
                 // Returns null when no resource has this name, which makes the next line throw and
                 // lands in the catch.
                 resourceStream = type.Assembly.GetManifestResourceStream(ns + "." + cursorResourceName);
