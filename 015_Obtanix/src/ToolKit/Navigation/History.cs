@@ -233,12 +233,18 @@ namespace Obtanix.ToolKit.Navigation
 
             foreach (var history in this._fullEntireHistory)
             {
-                history.Dispose();
+                if (history != this._currentHistoryItem)
+                {
+                    history.Dispose();
+                }
             }
 
             foreach (var history in this._filteredEntireHistory)
             {
-                history.Dispose();
+                if (history != this._currentHistoryItem)
+                {
+                    history.Dispose();
+                }
             }
 
             this._fullBackHistory.Clear();
