@@ -111,6 +111,25 @@ namespace Obtanix.ToolKit.Tests
             Assert.Null(broken.GetProperty("LastUsedNetworkName"));
         }
 
+        private sealed class Unwritable
+        {
+            public string Value => throw new InvalidOperationException("not writable");
+        }
+
+        [Fact]
+        public void APropertyThatFailsToSaveLosesNoSavedProperties()
+        {
+            var path = Path.Combine(_folder, "Kept.properties");
+            var properties = new TestProperties(path);
+            properties.SetProperty("LastUsedNetworkName", "TCP");
+            properties.SetProperty("Broken", new Unwritable());
+            Assert.Equal("TCP", properties.GetProperty("LastUsedNetworkName"));
+
+            var reloaded = new TestProperties(path);
+            reloaded.Load();
+            Assert.Equal("TCP", reloaded.GetProperty("LastUsedNetworkName"));
+        }
+
         [Fact]
         public void AFingerprintIsTrustedOrRejectedThroughItsViewModel()
         {

@@ -166,8 +166,10 @@ namespace Obtanix.ToolKit
             FileStream outStream = null;
             try
             {
+                var buffer = new MemoryStream();
+                Save(buffer);
                 outStream = new FileStream(filePath, FileMode.Create, FileAccess.Write);
-                Save(outStream);
+                buffer.WriteTo(outStream);
             }
             catch (IOException ex)
             {
@@ -176,14 +178,15 @@ namespace Obtanix.ToolKit
             catch (Exception ex)
             {
                 LogPropertiesSaveFailure("Properties save failed due to an unexpected error", ex);
-                // After an unexpected error the in-memory settings are discarded.
+                // After an unexpected error the in-memory settings are discarded and reloaded from the file.
                 _cache = new Hashtable();
+                Load();
             }
             finally
             {
                 try
                 {
-                    // If the FileStream constructor threw, outStream is null and this throws; the
+                    // If the FileStream was not created, outStream is null and this throws; the
                     // catch below only traces it.
                     outStream.Close();
                 }
