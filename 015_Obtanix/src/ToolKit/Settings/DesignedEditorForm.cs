@@ -381,6 +381,7 @@ namespace Obtanix.ToolKit.Settings
             // Delete is only a shortcut while designing. In run mode it is cleared so the Delete
             // key keeps working in editable controls.
             _deleteToolStripMenuItem.ShortcutKeys = Keys.Delete;
+            _deleteToolStripMenuItem.Enabled = true;
         }
 
         /// <summary>
@@ -489,6 +490,8 @@ namespace Obtanix.ToolKit.Settings
                     _settingsFile = null;
                     SetFileMenuEnable(false);
                     _notesTextBox.Enabled = false;
+                    _exportToolStripMenuItem.Enabled = false;
+                    _propertiesToolStripMenuItem.Enabled = false;
                 }
                 finally
                 {
@@ -513,9 +516,13 @@ namespace Obtanix.ToolKit.Settings
                 return true;
             }
 
-            UserSelection userSelection = _userInteraction.AskUserYesNoCancel(
-                 Application.ProductName,
-                 "Do you want to save changes to the settings file?");
+            UserSelection userSelection;
+            do
+            {
+                userSelection = _userInteraction.AskUserYesNoCancel(
+                     Application.ProductName,
+                     "Do you want to save changes to the settings file?");
+            } while (!allowCancel && userSelection == UserSelection.Cancel);
       
             if (userSelection == UserSelection.Cancel)
             {
