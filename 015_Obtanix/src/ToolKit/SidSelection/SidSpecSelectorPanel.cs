@@ -108,7 +108,7 @@ namespace Obtanix.ToolKit.SidSelection
             {
                 // Created on first read from the item selected at that moment. That needs at least
                 // one selected item, or SelectedItems[0] throws. Later reads return the cached
-                // document until a double-click opens another.
+                // document until the selection changes or a double-click opens another.
                 if (this._sidDocument == null)
                 {
                     // This also raises SidSelected or SidCreationError, so reading the property
@@ -246,6 +246,8 @@ namespace Obtanix.ToolKit.SidSelection
         /// </summary>
         private void _listView_SelectedIndexChanged(object sender, EventArgs e)
         {
+            this._sidDocument = null;
+
             if (this.SidSelectionChanged != null)
             {
                 // True means exactly one item is selected. MultiSelect is off, so this is one item
@@ -310,7 +312,7 @@ namespace Obtanix.ToolKit.SidSelection
             // Reused for every row; each ListViewItem builds its own sub-items from the array's
             // current strings.
             string[] items = new string[2];
-            SidFileProperties[] properties = e.Result as SidFileProperties[];
+            SidFileProperties[] properties = e.Error == null ? e.Result as SidFileProperties[] : null;
 
             // A null or non-array result leaves the list empty, but the cursor and button are
             // still restored below.
