@@ -40,6 +40,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
             }
             set
             {
+                value.ThresholdChanged += new Action<Threshold>(ThresholdChanged);
                 List[index] = value;
             }
         }
@@ -94,6 +95,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
         /// <param name="value">The object to insert. The value can be null.</param>
         public void Insert(int index, Threshold value)
         {
+            value.ThresholdChanged += new Action<Threshold>(ThresholdChanged);
             List.Insert(index, value);
         }
 
