@@ -48,6 +48,10 @@ namespace Obtanix.ToolKit.Tool.BarChart
                     (IUserInteraction)getOwnerServiceProvider(context).GetService(typeof(IUserInteraction)),
                     (ObservableCollection<Threshold>)value, context.PropertyDescriptor.Name, getSiteFromContext(context));
             }
+            else
+            {
+                return value;
+            }
             // The same collection reference is returned once the dialog closes.
             _thresholdCollectionEditorViewModel.ShowDialog();
             return value;
