@@ -118,6 +118,8 @@ namespace Obtanix.ToolKit.Tool
 
 		private void SetArrayGridViewModel(Sid.Descriptors.ParameterDescriptor parameterDescriptor)
 		{
+			_editorArray1DDescriptor?.Dispose();
+			ArrayViewModel?.Dispose();
 			_editorArray1DDescriptor = new Array1DDescriptor(null, _dataGridArrayRowDescriptor.ToolParameterName, parameterDescriptor)
 			{ Orientation = Array1DDescriptor.ArrayOrientation.Vertical, NumberFormat = _dataGridArrayRowDescriptor.NumberFormat };
 
