@@ -230,7 +230,7 @@ namespace Obtanix.ToolKit.Tool
 
 			// The parsed string is the one built from DateTimeFormat with the current culture;
 			// text that does not parse gives null rather than an exception.
-			if (!DateTime.TryParse(this.ParameterValue, out dateTime))
+			if (!DateTime.TryParseExact(this.ParameterValue, this.DateTimeFormat, CultureInfo.CurrentCulture, DateTimeStyles.None, out dateTime))
 			{
 				return null;
 			}
