@@ -75,6 +75,7 @@ namespace Obtanix.ToolKit.Tool
         public DataGridDescriptor(DataGridDescriptor descriptor, DataGridColumnsConfiguration columnsConfiguration)
 		{
 			this._bounds = descriptor._bounds;
+			this._updatePriority = descriptor._updatePriority;
             this._columnsConfiguration = columnsConfiguration;
             // Rows are deep copied so the new grid never shares row nodes with the source grid.
             foreach (DataGridRowDescriptor dataGridRowDescriptor in descriptor.Rows)
