@@ -41,7 +41,7 @@ namespace Obtanix.ToolKit.Tool
 				DateTime value;
 				// A value that cannot be parsed, including an empty one, gives null so the editor
 				// shows no date.
-				if (!DateTime.TryParse(ParameterValue, out value))
+				if (!DateTime.TryParseExact(ParameterValue, DateTimeFormat, CultureInfo.CurrentCulture, DateTimeStyles.None, out value))
 				    return null;
 
 				return value;
