@@ -92,13 +92,17 @@ namespace Obtanix.ToolKit.Tool
                 if(Registry.IsRegistered(this))
                 {
                     Registry.UnregisterParameterDocumentUser(this);
-                    foreach (var valueMapping in _valueMappings)
-                    {
-                        valueMapping.Value.PropertyChanged -= ValueMappingPropertyChanged;
-                        valueMapping.Value.Unregister(Registry);
-                        valueMapping.Value.Dispose();
-                    }
-                    _valueMappings.Clear();
+                }
+                foreach (var valueMapping in _valueMappings)
+                {
+                    valueMapping.Value.PropertyChanged -= ValueMappingPropertyChanged;
+                    valueMapping.Value.Unregister(Registry);
+                    valueMapping.Value.Dispose();
+                }
+                _valueMappings.Clear();
+                if(_descriptor.ValueMappings != null)
+                {
+                    _descriptor.ValueMappings.CollectionChanged -= DescriptorValueMappingsChanged;
                 }
                 
                 // With Source None nothing registers and no children are built. SetValue then
@@ -216,11 +220,11 @@ namespace Obtanix.ToolKit.Tool
 
         private void ValueMappingPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // A child's value change is passed up unchanged and does not call SetValue, so _value
-            // here keeps its last computed value until this view model recomputes it.
+            // A child's value change makes this view model recompute _value, which signals
+            // Value only when the result differs.
             if(e.PropertyName.Equals(nameof(Value)))
             {
-                SignalPropertyChanged(nameof(Value));
+                SetValue();
             }
         }
     }
