@@ -31,6 +31,7 @@ namespace Obtanix.ToolKit.Tool
 
         /// <inheritdoc />
         public GridSplitterDescriptor(SerializationInfo info, StreamingContext context)
+            : base(info, context)
         {
             Size = info.Get<SerializableSize>(nameof(Size));
             _layoutProperties = info.Get<object>(nameof(_layoutProperties));
