@@ -47,9 +47,10 @@ namespace Obtanix.ToolKit.Tool
         /// <exception cref="ArgumentNullException"><paramref name="other"/> is <c>null</c>.</exception>
         public HelpInformationDescriptor(HelpInformationDescriptor other)
         {
-            // Only the description and link are copied; the link type falls back to its default.
+            // The description, link and link type are copied.
             _description = new LocalizedString(other._description);
             _helpLink = other._helpLink;
+            _helpLinkType = other._helpLinkType;
         }
 
         /// <inheritdoc />
