@@ -128,7 +128,7 @@ namespace Obtanix.ToolKit.Tool
                 SignalPropertyChanged("IsHelpAvailable");
                 SignalPropertyChanged("HelpText");
             }
-            else if (e.PropertyName.Equals("HelpLink"))
+            else if (e.PropertyName.Equals("HelpLink") || e.PropertyName.Equals("LinkType"))
             {
                 SignalPropertyChanged("HasLink");
                 SignalPropertyChanged("IsHelpAvailable");
