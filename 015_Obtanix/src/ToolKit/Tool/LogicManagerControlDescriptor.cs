@@ -77,8 +77,8 @@ namespace Obtanix.ToolKit.Tool
         #region Initialization
         /// <summary>
         /// This is the copy constructor. Text fields are wrapped in new LocalizedString instances.
-        /// _inputEnumerations is the same array instance as the source's, so edits to its entries
-        /// show in both descriptors.
+        /// _inputEnumerations is a separate array holding the same enumeration instances as the
+        /// source's.
         /// </summary>
         private LogicManagerControlDescriptor(LogicManagerControlDescriptor descriptor)
         {
@@ -93,7 +93,9 @@ namespace Obtanix.ToolKit.Tool
             _delayOnText = new LocalizedString(descriptor._delayOnText);
             _delayOffUnits = new LocalizedString(descriptor._delayOffUnits);
             _delayOnUnits = new LocalizedString(descriptor._delayOnUnits);
-            _inputEnumerations = descriptor._inputEnumerations;
+            _inputEnumerations = descriptor._inputEnumerations == null
+                ? null
+                : (LocalizedEnumeration[]) descriptor._inputEnumerations.Clone();
 
             // The copy gets its own help child, built from the source's help information.
             AddChild(new SidHelpInformationDescriptor(descriptor.HelpInformation, _toolParameterName));
