@@ -61,6 +61,10 @@ namespace Obtanix.ToolKit.Tool
         public void UndoValueEdit()
         {
             EditedValue = new LogicManagerValue((LogicManagerValue)Parameter.Value);
+            _invalidDelayOn = null;
+            _invalidDelayOff = null;
+            AssignError(nameof(DelayOnValue), false);
+            AssignError(nameof(DelayOffValue), false);
             SignalValueChanged();
             ValidateValue();
         }
@@ -597,12 +601,16 @@ namespace Obtanix.ToolKit.Tool
         {
             LogicManagerValue myValue = EditedValue;
             LogicManagerValue otherValue = (LogicManagerValue)other.Value;
+            if (myValue == null)
+            {
+                return;
+            }
 
             IsDelayOnHighlighted = !(myValue.DelayOn == otherValue.DelayOn);
             IsDelayOffHighlighted = !(myValue.DelayOff == otherValue.DelayOff);
-            IsInput1Highlighted = !myValue.InputSelector1.Equals(otherValue.InputSelector1);
-            IsInput2Highlighted = !myValue.InputSelector2.Equals(otherValue.InputSelector2);
-            IsInput3Highlighted = !myValue.InputSelector3.Equals(otherValue.InputSelector3);
+            IsInput1Highlighted = !Equals(myValue.InputSelector1, otherValue.InputSelector1);
+            IsInput2Highlighted = !Equals(myValue.InputSelector2, otherValue.InputSelector2);
+            IsInput3Highlighted = !Equals(myValue.InputSelector3, otherValue.InputSelector3);
             IsUnary1Highlighted = !(myValue.UnaryOperator1 == otherValue.UnaryOperator1);
             IsUnary2Highlighted = !(myValue.UnaryOperator2 == otherValue.UnaryOperator2);
             IsUnary3Highlighted = !(myValue.UnaryOperator3 == otherValue.UnaryOperator3);
