@@ -129,7 +129,7 @@ namespace Obtanix.ToolKit.Tool
                     return NotAuthorizedText;
                 if (Status == ParameterStatus.SidMismatch || Status == ParameterStatus.SidMissing)
                     return ErrorText;
-                if (Parameter == null || !Parameter.IsValued)
+                if (Parameter == null || !Parameter.IsValued || Status == ParameterStatus.MissingValue)
                     return String.Empty;
 
                 LogicManagerValue lmValue = Value;
@@ -144,7 +144,7 @@ namespace Obtanix.ToolKit.Tool
                     return NotAuthorizedText;
                 if (Status == ParameterStatus.SidMismatch || Status == ParameterStatus.SidMissing)
                     return ErrorText;
-                if (Parameter == null || !Parameter.IsValued)
+                if (Parameter == null || !Parameter.IsValued || Status == ParameterStatus.MissingValue)
                     return String.Empty;
 
                 // Delays use two decimals in the current culture, for example 1.5 shown as "1.50",
@@ -162,7 +162,7 @@ namespace Obtanix.ToolKit.Tool
                     return NotAuthorizedText;
                 if (Status == ParameterStatus.SidMismatch || Status == ParameterStatus.SidMissing)
                     return ErrorText;
-                if (Parameter == null || !Parameter.IsValued)
+                if (Parameter == null || !Parameter.IsValued || Status == ParameterStatus.MissingValue)
                     return String.Empty;
 
                 return Value.DelayOffAsString(DelayNumberFormat, CultureInfo.CurrentCulture);
