@@ -167,6 +167,14 @@ namespace Obtanix.ToolKit.Tool
             _updateIndexContinuously = info.GetBoolean("UpdateIndexContinuously");
             _updateOutputPriority = info.Get<Priority>("_updateOutputPriority");
             _updateIndexPriority = info.Get<Priority>("_updateIndexPriority");
+            if(info.Exists("_updateInputParameterPriority"))
+            {
+                _updateInputParameterPriority = info.Get<Priority>("_updateInputParameterPriority");
+            }
+            if(info.Exists("Bounds"))
+            {
+                _bounds = info.Get<SerializableBounds>("Bounds");
+            }
             _indexNumberFormat = info.Get<NumberFormat>("IndexNumberFormat");
             _outputNumberFormat = info.Get<NumberFormat>("OutputNumberFormat");
             _layoutProperties = info.Get<object>("_layoutProperties");
