@@ -76,6 +76,7 @@ namespace Obtanix.ToolKit.Tool
             _outputScaleHigh = descriptor._outputScaleHigh;
 
             _bounds = descriptor._bounds;
+            _layoutProperties = descriptor._layoutProperties;
             _toolParameterName = new ToolParameterName(descriptor._toolParameterName);
 
             _parameterDescriptor = descriptor._parameterDescriptor;
