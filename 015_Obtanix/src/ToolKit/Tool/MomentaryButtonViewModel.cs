@@ -42,6 +42,7 @@ namespace Obtanix.ToolKit.Tool
       readonly MomentaryButtonDescriptor _descriptor;
       readonly IUserInteraction _userInteraction;
       readonly System.Timers.Timer _pulseTimer = new System.Timers.Timer();
+      readonly object _stateLock = new object();
       ToolParameterName _toolFunctionName = new ToolParameterName(null, ParameterName.NullParameterName);
       MomentaryFunctionDescriptor _functionDescriptor = null;
       State _currentState;
@@ -300,12 +301,18 @@ namespace Obtanix.ToolKit.Tool
 
       public void StartPressAction()
       {
-         DispatchEvent(_stateTable[(int)_currentState, (int)Event.UserInvoke]);
+         lock(_stateLock)
+         {
+            DispatchEvent(_stateTable[(int)_currentState, (int)Event.UserInvoke]);
+         }
       }
 
       public void StopPressAction()
       {
-         DispatchEvent(_stateTable[(int)_currentState, (int)Event.UserStop]);
+         lock(_stateLock)
+         {
+            DispatchEvent(_stateTable[(int)_currentState, (int)Event.UserStop]);
+         }
       }
 
       void InvokeParameterWriteFinished(bool succeeded)
@@ -322,11 +329,17 @@ namespace Obtanix.ToolKit.Tool
             _userInteraction.DisplayError(null, "Value could not be written to the device.");
             // A failed write resets to idle without stopping the device function explicitly; the
             // device timeout ends it.
-            _currentState = State.WaitForUserInvoked;
+            lock(_stateLock)
+            {
+               _currentState = State.WaitForUserInvoked;
+            }
          }
          else
          {
-            DispatchEvent(_stateTable[(int)_currentState, (int)Event.ValueWritten]);
+            lock(_stateLock)
+            {
+               DispatchEvent(_stateTable[(int)_currentState, (int)Event.ValueWritten]);
+            }
          }
       }
 
@@ -344,7 +357,10 @@ namespace Obtanix.ToolKit.Tool
       {
          // Runs on a thread-pool thread from System.Timers.Timer, not on the UI thread that
          // handles presses.
-         DispatchEvent(_stateTable[(int)_currentState, (int)Event.TimerElapsed]);
+         lock(_stateLock)
+         {
+            DispatchEvent(_stateTable[(int)_currentState, (int)Event.TimerElapsed]);
+         }
       }
 
       void DispatchEvent(System.Action methodDelegate)
