@@ -80,6 +80,16 @@ namespace Obtanix.ToolKit.Tool
         {
         }
 
+        [OnDeserialized]
+        private void OnJsonDeserialized(StreamingContext context)
+        {
+            if (WorkingPageContainerVisibilityMappings == null)
+            {
+                WorkingPageContainerVisibilityMappings =
+                    new Dictionary<Guid, PageContainerVisibilityMap>(PageContainerVisibilityMappings);
+            }
+        }
+
         #region Serialization / De-Serialization
 
         public PageContainersVisibilityConfiguration(SerializationInfo info, StreamingContext context)
