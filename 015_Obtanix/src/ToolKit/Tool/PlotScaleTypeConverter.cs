@@ -97,7 +97,7 @@ namespace Obtanix.ToolKit.Tool
                         }
 
                         // "Low: 0.5" becomes " 0.5" once the label is removed; float.TryParse
-                        // allows the leading space and uses the current culture.
+                        // allows the leading space and uses the invariant culture.
                         float low = GetFloatValue(strScales[0].Trim().ToUpper().Replace("LOW:", ""));
                         float high = GetFloatValue(strScales[1].Trim().ToUpper().Replace("HIGH:", ""));
 
@@ -119,7 +119,7 @@ namespace Obtanix.ToolKit.Tool
         {
             float result;
 
-            if (float.TryParse(textValue, out result))
+            if (float.TryParse(textValue, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
             {
                 return result;
             }
