@@ -220,18 +220,23 @@ namespace Obtanix.ToolKit.Tool.PlottingData
           dataPointViewModel.PropertyChanged -= DataPointViewModel_PropertyChanged;
           dataPointViewModel.ValueChanged -= DataPointViewModel_ValueChanged;
           DataPointViewModels.Remove(dataPointViewModel);
+          dataPointViewModel.Dispose();
         }
       }
       // Removals are handled before additions, so a replace event that swaps one point for another
       // never leaves two view models for the same slot.
       if (e.NewItems != null)
       {
+        int index = e.NewStartingIndex;
         foreach (DataPoint dataPoint in e.NewItems)
         {
           var dataPointViewModel = new DataPointViewModel(dataPoint, this.Registry, this.PollingGroupProvider, ServiceProvider, _userInteraction);
           dataPointViewModel.PropertyChanged += DataPointViewModel_PropertyChanged;
           dataPointViewModel.ValueChanged += DataPointViewModel_ValueChanged;
-          DataPointViewModels.Add(dataPointViewModel);
+          if (index < 0)
+            DataPointViewModels.Add(dataPointViewModel);
+          else
+            DataPointViewModels.Insert(index++, dataPointViewModel);
         }
       }
     }
