@@ -30,7 +30,13 @@ namespace Obtanix.ToolKit.Tool.ReferenceLine
             get { return (ReferenceLine)List[index]; }
             // Assignment passes through OnValidate and OnSet, so only exact ReferenceLine values
             // are stored.
-            set { List[index] = value; }
+            set
+            {
+                ReferenceLine oldValue = (ReferenceLine)List[index];
+                List[index] = value;
+                oldValue.ReferenceLineChanged -= ReferenceLineChanged;
+                value.ReferenceLineChanged += ReferenceLineChanged;
+            }
         }
 
         #region Events
@@ -89,6 +95,7 @@ namespace Obtanix.ToolKit.Tool.ReferenceLine
         /// <param name="value">The referenceLine to insert.</param>
         public void Insert(int index, ReferenceLine value)
         {
+            value.ReferenceLineChanged += ReferenceLineChanged;
             List.Insert(index, value);
         }
 
