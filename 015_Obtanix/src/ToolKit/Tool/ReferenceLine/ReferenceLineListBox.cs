@@ -26,6 +26,7 @@ namespace Obtanix.ToolKit.Tool.ReferenceLine
             // which sizes the swatch.
             this.DrawMode = DrawMode.OwnerDrawFixed;
             this.SelectionMode = SelectionMode.One;
+            _referenceLineCollection.ListChanged += _referenceLineCollection_ListChanged;
         }
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)
