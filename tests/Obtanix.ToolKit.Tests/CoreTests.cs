@@ -407,5 +407,38 @@ namespace Obtanix.ToolKit.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void ASealedToolListsItsSidsBeforeItsToolIsRead()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "CoreTests-" + Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                using (var sid = new PumpSid())
+                {
+                    var tool = new ToolDocument(sid.Document);
+                    string toolPath = Path.Combine(folder, "pump.tool");
+                    using (var file = File.Create(toolPath))
+                    {
+                        tool.SaveTo(toolPath, file);
+                    }
+                    string sealedPath = Path.Combine(folder, "pump.stool");
+                    using (var file = File.Create(sealedPath))
+                    {
+                        var sealedTool = new SealedToolDocument(file, tool);
+                        sealedTool.AddSidFileName(((SidDocument)sid.Document).FilePath);
+                        sealedTool.Save();
+                    }
+                    using (var opened = SealedToolDocument.Open(sealedPath, "pump", null, null))
+                    {
+                        Assert.Equal("Pump Version-2", Assert.Single(opened.GetSidFileProperties()).Specification);
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

@@ -240,13 +240,13 @@ namespace Obtanix.ToolKit.Tool
 				// Frist we need to get the full path from the zipFile. This can be done with the following LINQ
 				// expression.
 				string truePathName = zipFile.First(entry => entry.FileName.EndsWith(sidFileName)).FileName;
-				// Uses the member-level _toolDocument for Location, so ToolDocument should be
-				// loaded before this runs.
+				// Uses the member-level _toolDocument for Location when loaded, otherwise the
+				// first zip entry name, which is what the tool document's FileName is set to.
 				using (ISidDocument sidDoc = new SidDocument(ExtractFileFromZip(zipFile, truePathName)))
 				{
 					sidFileProperties = new SidFileProperties();
 					sidFileProperties.Identifier = sidDoc.Identifier;
-					sidFileProperties.Location = "Sealed Tool : " + _toolDocument.FileName;
+					sidFileProperties.Location = "Sealed Tool : " + (_toolDocument != null ? _toolDocument.FileName : zipFile.EntryFilenames[0]);
 					sidFileProperties.Specification = sidDoc.Specification;
 					sidFileProperties.Description = sidDoc.ApplicationDescription;
 					sidFileProperties.FileName = sidFileName;
