@@ -34,12 +34,21 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         }
 
         /// <summary>
+        /// Creates an empty index without reading the stored index from the file.
+        /// </summary>
+        private BlockIndex(BinaryReader reader, Header header, bool skipStoredIndex)
+        {
+            _reader = reader;
+            _header = header;
+        }
+
+        /// <summary>
         /// Rebuilds the block list by walking the blocks themselves from the start of the file, for
         /// when the stored index is missing or damaged.
         /// </summary>
         public static BlockIndex Recover(BinaryReader reader, Header header)
         {
-            var retval = new BlockIndex(reader, header);
+            var retval = new BlockIndex(reader, header, true);
 
             // Next Block Start Location
             reader.BaseStream.Position = 16;
