@@ -238,6 +238,8 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
                         SetState(ParameterValueLogState.Enabled);
                         // ValueUpdated is subscribed before the parameter joins the polling group,
                         // so the first polled value is not missed.
+                        parameterVariable.Parameter.ValueUpdated -= ValueUpdated;
+                        parameterVariable.Parameter.RemoveFromPollingGroup(pollingGroupProvider.GetParameterPollingGroup(Priority.HighMedium), this);
                         parameterVariable.Parameter.ValueUpdated += ValueUpdated;
                         parameterVariable.Parameter.AddToPollingGroup(pollingGroupProvider.GetParameterPollingGroup(Priority.HighMedium), this);
                     }
