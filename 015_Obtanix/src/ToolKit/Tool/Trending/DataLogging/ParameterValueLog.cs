@@ -359,9 +359,10 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             else
             {
                 SetState(ParameterValueLogState.Enabled);
-                // Each unrestricted call subscribes again, so repeated calls without a restriction
-                // in between add duplicate handlers.
+                // Any earlier subscription is removed first, so repeated calls keep a single handler.
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
+                _parameter.RemoveFromPollingGroup(pollingGroupProvider.GetParameterPollingGroup(Priority.Low), this);
                 _parameter.AddToPollingGroup(pollingGroupProvider.GetParameterPollingGroup(Priority.Low), this);
             }
         }
