@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -222,6 +223,39 @@ namespace Obtanix.ToolKit.Tests
                 Assert.Equal(new[] { 166, 166, 166.5, 166.5, 167 }, temp.Select(sample => sample.Value));
             }
             Assert.Empty(messages);
+        }
+
+        [Fact]
+        public void ExportWithoutACommonTimeColumnGoesOnAfterTheFirstParameterEndsInAnyCulture()
+        {
+            string logPath = Path.Combine(_folder, "short.log");
+            using (var buffer = new BinaryDataLogBuffer(logPath, CancellationToken.None, null, true))
+            {
+                buffer.Add(Name("Speed"), (ParameterDescriptor)_session.SidDocument.ParameterDescriptors[new ParameterName("Speed")]);
+                buffer.StoreValue(Name("Speed"), new ParameterValueSample(Start, 1));
+                buffer.StoreValue(Name("Temp"), new ParameterValueSample(Start, 2));
+                buffer.StoreValue(Name("Temp"), new ParameterValueSample(Start.AddSeconds(1.5), 3));
+            }
+
+            string csvPath = Path.Combine(_folder, "short.csv");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var log = new BinaryDataLogBuffer(logPath, CancellationToken.None, null, false))
+                using (var stream = new FileStream(csvPath, FileMode.Create))
+                {
+                    var duration = TimeSpan.FromSeconds(2);
+                    var exportDescriptor = new ExportDescriptor(Start, duration, 0f,
+                        log.GetParameterValueSampleProviders(Start, duration, null, TimeSpan.Zero, null, null), false, false, false);
+                    new DataLogExporter(exportDescriptor, stream, new DataLogCsvFormatter(), false, CancellationToken.None, new SynchronousProgress(count => { })).Export();
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal("1.5,,3", File.ReadAllLines(csvPath).Last());
         }
 
         [Fact]

@@ -109,9 +109,15 @@ namespace Obtanix.ToolKit.Tool.Trending.Export
 
 		private void WriteRow(ExportDescriptor exportDescriptor, Dictionary<DataLogParameterDescriptor, ParameterValueSample> parameterValueSamples)
 		{
-			// The row time comes from the first provider's sample, so that provider must have an
-			// entry in every row passed in.
-			var timeStamp = parameterValueSamples[exportDescriptor.ParameterValueSampleProviders[0].DataLogParameterDescriptor];
+			// The row time comes from the first provider in order that has a sample in this row.
+			var timeStamp = default(ParameterValueSample);
+			foreach (var sampleProvider in exportDescriptor.ParameterValueSampleProviders)
+			{
+				if (parameterValueSamples.TryGetValue(sampleProvider.DataLogParameterDescriptor, out timeStamp))
+				{
+					break;
+				}
+			}
 			_csvWriter.WriteField(GetTimeStampString(timeStamp.Time, exportDescriptor));
 
             foreach (var sampleProvider in exportDescriptor.ParameterValueSampleProviders)
@@ -135,8 +141,8 @@ namespace Obtanix.ToolKit.Tool.Trending.Export
 			{
 				return timestamp.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF");
 			}
-			// Seconds since the export start in the current culture, e.g. 90 seconds gives "90".
-			return (timestamp - exportDescriptor.StartDate).TotalSeconds.ToString();
+			// Seconds since the export start in the invariant culture, e.g. 90 seconds gives "90".
+			return (timestamp - exportDescriptor.StartDate).TotalSeconds.ToString(CultureInfo.InvariantCulture);
 		}
 	}
 }
