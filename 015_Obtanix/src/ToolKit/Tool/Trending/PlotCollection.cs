@@ -92,7 +92,7 @@ namespace Obtanix.ToolKit.Tool.Trending
             base.SetItem(index, item);
             if (oldItem != null) { oldItem.PlotChanged -= PlotChanged; }
             if (item != null) { item.PlotChanged += PlotChanged; }
-            OnListChanged(new PlotListChangedEventArgs(ListChangedType.ItemDeleted, item));
+            OnListChanged(new PlotListChangedEventArgs(ListChangedType.ItemChanged, item, oldItem));
         }
 
         private void OnListChanged(PlotListChangedEventArgs ev)
