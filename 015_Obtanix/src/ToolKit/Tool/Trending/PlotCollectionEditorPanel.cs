@@ -373,6 +373,7 @@ namespace Obtanix.ToolKit.Tool.Trending
 			Plot plot = _plotListBox.SelectedItem;
 			if (plot == null)
 			{
+				UnsubscribeScaleChanged();
 				SetScaleControlsEnable(false);
 				_scaleHighTextBox.Text = string.Empty;
 				_scaleLowTextBox.Text = string.Empty;
