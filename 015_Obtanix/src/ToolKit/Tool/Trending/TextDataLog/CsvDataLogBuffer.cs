@@ -112,6 +112,7 @@ namespace Obtanix.ToolKit.Tool.Trending.TextDataLog
         public override IEnumerable<ParameterValueSample> GetAllSamples(ToolParameterName toolParameterName)
         {
             var valueList = new List<ParameterValueSample>();
+            CsvDataLogFileReader reader = null;
            
             try
             {
@@ -121,7 +122,7 @@ namespace Obtanix.ToolKit.Tool.Trending.TextDataLog
                     return valueList;
                 }
 
-                CsvDataLogFileReader reader = new CsvDataLogFileReader(FilePath);
+                reader = new CsvDataLogFileReader(FilePath);
                 CsvValueEnumerator valueEnumerator = new CsvValueEnumerator(reader, _dataLogParamDescriptors[toolParameterName]);
 
                 while (valueEnumerator.MoveNext())
@@ -155,6 +156,10 @@ namespace Obtanix.ToolKit.Tool.Trending.TextDataLog
                 // Samples collected before the error are still returned.
                 _informUser("Error reading sample in: " + Path.GetFileName(FilePath)
                     + ".\nParameter: " + toolParameterName.ParameterName.DisplayName + "\n\n" + e.Message);
+            }
+            finally
+            {
+                reader?.Dispose();
             }
 
             return valueList;
