@@ -259,6 +259,27 @@ namespace Obtanix.ToolKit.Tests
         }
 
         [Fact]
+        public void CsvDataLogSecondsAreReadTheSameInACommaDecimalCulture()
+        {
+            string path = Path.Combine(_folder, "comma.csv");
+            File.WriteAllLines(path, new[] { "Time,Pressure", "Seconds,Analog", "0,1", "0.5,2" });
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var log = new CsvDataLogProvider().OpenReadOnlyDataLogBuffer(path, CancellationToken.None, _ => { }))
+                {
+                    var name = log.DataLogParameterDescriptors.Single().Name;
+                    Assert.Equal(new[] { 0.0, 0.5 }, log.GetAllSamples(name).Select(sample => (sample.Time - DataLogBuffer.DataLogMinDate).TotalSeconds));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void CsvDataLogWithSecondsAndRepeatedColumnsOpens()
         {
             string path = Path.Combine(_folder, "bench.csv");

@@ -204,7 +204,7 @@ namespace Obtanix.ToolKit.Tool.Trending.TextDataLog
         private DateTime GetDateTime(string strValue)
         {
             double result;
-            if (double.TryParse(strValue, out result))
+            if (double.TryParse(strValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
             {
                 long ticks = (long)Math.Round(result * 10000000, 7);
                 return DataLogBuffer.DataLogMinDate.AddTicks(ticks);
