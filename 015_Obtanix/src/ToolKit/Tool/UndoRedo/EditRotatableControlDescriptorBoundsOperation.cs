@@ -30,7 +30,7 @@ namespace Obtanix.ToolKit.Tool.UndoRedo
 
         public override void Redo()
         {
-            _node.UndoRedoBoundsChange(_newValue);
+            _node.UndoRedoBoundsChange((SerializableBounds)NewValue);
         }
     }
 }
