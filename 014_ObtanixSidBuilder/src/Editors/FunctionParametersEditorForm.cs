@@ -216,8 +216,9 @@ namespace Obtanix.SidBuilder.Editors
         #region UI Callbacks
         private void _functionParamsListBox_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
         {
-            // Copy is always offered, so the tree keeps its nodes after a drop.
-            e.Effect = DragDropEffects.Copy;
+            // Copy is offered for the tree's list of parameters, so the tree keeps its nodes after
+            // a drop; other data is refused.
+            e.Effect = e.Data.GetDataPresent(typeof(ArrayList)) ? DragDropEffects.Copy : DragDropEffects.None;
         }
 
         private void _functionParamsListBox_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
