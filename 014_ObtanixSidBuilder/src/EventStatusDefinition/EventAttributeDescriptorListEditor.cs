@@ -92,15 +92,17 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
          // Captured first, because Clear below drops the selection.
          EventConstantAttributeDescriptor selectedDescriptor = _lbObjectList.SelectedItem as EventConstantAttributeDescriptor;
          // Re-adding every item makes the list redraw each entry's text after a property edit.
-         // Nothing is selected afterwards, so Remove and Move end up disabled.
+         // The selection is restored afterwards, so the grid and buttons stay on the edited entry.
          object[] objectList = new object[_lbObjectList.Items.Count];
          _lbObjectList.Items.CopyTo(objectList, 0);
+         int selectedIndex = _lbObjectList.SelectedIndex;
          _lbObjectList.Items.Clear();
 
          foreach(EventAttributeDescriptor attributeDescriptor in objectList)
          {
             _lbObjectList.Items.Add(attributeDescriptor);
          }
+         _lbObjectList.SelectedIndex = selectedIndex;
          if (selectedDescriptor != null)
          {
             ChangeConstantEntryType(selectedDescriptor);
