@@ -265,14 +265,14 @@ namespace Obtanix.SidBuilder
         private void _delimitedNameTreeView_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
         {
             // Copy is allowed only when every dragged item is a plain parameter without an array
-            // data type. One computed parameter or array rejects the whole drop. Data that is not
-            // an ArrayList is rejected too.
+            // data type. One computed parameter, event status or array rejects the whole drop. Data
+            // that is not an ArrayList is rejected too.
             if (e.Data.GetDataPresent(typeof(ArrayList)))
             {
                 ArrayList parameters = (ArrayList)e.Data.GetData(typeof(ArrayList));
                 foreach (object param in parameters)
                 {
-                    if (param is ComputedParameterDescriptor || ((ParameterDescriptor)param).DataTypeDescriptor is ArrayDescriptor)
+                    if (!(param is ParameterDescriptor) || ((ParameterDescriptor)param).DataTypeDescriptor is ArrayDescriptor)
                     {
                         e.Effect = DragDropEffects.None;
                         return;
