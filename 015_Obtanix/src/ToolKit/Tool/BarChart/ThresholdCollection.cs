@@ -40,8 +40,11 @@ namespace Obtanix.ToolKit.Tool.BarChart
             }
             set
             {
+                // The replaced threshold is unsubscribed, so its later edits are not reported here.
+                Threshold oldValue = (Threshold)List[index];
                 value.ThresholdChanged += new Action<Threshold>(ThresholdChanged);
                 List[index] = value;
+                oldValue.ThresholdChanged -= new Action<Threshold>(ThresholdChanged);
             }
         }
 
