@@ -41,6 +41,10 @@ namespace Obtanix.ToolKit.Tool.Trending
 					(IUserInteraction)trendChart.GetService(typeof(IUserInteraction)),
 					(ObservableCollection<Plot>)value, trendChart.Site);
             }
+            else
+            {
+                return value;
+            }
 
             // Both paths hand over the same collection, and that reference is returned once the
             // dialog closes.
