@@ -41,6 +41,10 @@ namespace Obtanix.ToolKit.Tool.BarChart
                     (IUserInteraction)barChart.GetService(typeof(IUserInteraction)),
                     (ObservableCollection<Bar>)value, barChart.Site);
             }
+            else
+            {
+                return value;
+            }
 
             // Both paths hand over the same collection, and that reference is returned once the
             // dialog closes.
