@@ -54,6 +54,10 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
                     (ObservableCollection<ViewColumn>)value,
                     ((System.ComponentModel.Design.DesignerActionList)(context.Instance)).Component.Site);
             }
+            else
+            {
+                return value;
+            }
             // The same collection reference is always returned, so any change has to be made on it
             // by the view model.
             _viewColumnCollectionEditorViewModel.ShowDialog();
