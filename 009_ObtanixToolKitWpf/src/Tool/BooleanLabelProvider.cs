@@ -26,12 +26,11 @@ namespace Obtanix.ToolKitWpf.Tool
         {
             // Its result is discarded; only the enumeration lookup decides the text.
             base.FormatLabel(dataValue);
-            // The (double) cast requires dataValue to be a boxed double; an int or bool throws
-            // InvalidCastException. Exact equality means a tick between enumeration values gets no
-            // label.
+            // The value is converted to double so boxed integers and booleans also match. Exact
+            // equality means a tick between enumeration values gets no label.
             var matchingElement =
                 _parameterValueLog.Enumeration.Elements.FirstOrDefault(
-                    element => element.NonLocalizedElement.Value == (double)dataValue);
+                    element => element.NonLocalizedElement.Value == Convert.ToDouble(dataValue));
 
             if (matchingElement != null)
                 return _parameterValueLog.Enumeration.GetDisplayString(matchingElement.DefaultText);
