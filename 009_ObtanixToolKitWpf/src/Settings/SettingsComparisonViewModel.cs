@@ -479,8 +479,14 @@ namespace Obtanix.ToolKitWpf.Settings
 
         private void File2Changed(object sender, FileSystemEventArgs e)
         {
+            var file2 = _file2;
+            if (file2 == null)
+            {
+                return;
+            }
+
             StatusDisplayType = StatusDisplay.StatusType.Information;
-            ComparisonStatusMessage = "File " + Path.GetFileName(_file2.FilePath) + " changed since the compare was executed.  Press the compare button again to reload the file";
+            ComparisonStatusMessage = "File " + Path.GetFileName(file2.FilePath) + " changed since the compare was executed.  Press the compare button again to reload the file";
         }
 
         private void ClearCurrentComparison()
