@@ -27,7 +27,8 @@ namespace Obtanix.ToolKitWpf.Tool
 
         /// <summary>
         /// The validation trigger is appended to whatever style is assigned, so error display
-        /// survives a style change; if the resource is missing the style is used unchanged.
+        /// survives a style change; if the resource is missing the style is used unchanged. A
+        /// sealed style is replaced by an unsealed style based on it, which then receives the trigger.
         /// </summary>
         private static void OnTextBoxStyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -37,6 +38,11 @@ namespace Obtanix.ToolKitWpf.Tool
                 var newStyle = e.NewValue as Style;
                 if (newStyle != null)
                 {
+                    if (newStyle.IsSealed)
+                    {
+                        numericEditor.SetCurrentValue(TextBoxStyleProperty, new Style(newStyle.TargetType, newStyle));
+                        return;
+                    }
                     var trigger = numericEditor.TryFindResource("ValidationTrigger") as Trigger;
                     if (trigger != null)
                     {
