@@ -123,16 +123,17 @@ namespace Obtanix.ToolKitWpf.Tool
 
         private void StringView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is INotifyPropertyChanged npcOld)
+            {
+                npcOld.PropertyChanged -= this.VmPropertyChanged;
+            }
+
             if (e.NewValue is INotifyPropertyChanged npcNew)
             {
                 // Unsubscribing first keeps the handler from being attached twice when the same
                 // object becomes the data context again.
                 npcNew.PropertyChanged -= this.VmPropertyChanged;
                 npcNew.PropertyChanged += this.VmPropertyChanged;
-            }
-            else if (e.OldValue is INotifyPropertyChanged npcOld)
-            {
-                npcOld.PropertyChanged -= this.VmPropertyChanged;
             }
         }
 
