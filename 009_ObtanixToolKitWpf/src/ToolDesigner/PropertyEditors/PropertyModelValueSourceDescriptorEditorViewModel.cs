@@ -199,8 +199,8 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
 
                 if (pm != null)
                 {
-                    return (bool)new MergedPropertyModel( ( (System.Collections.Generic.IList<object>)pm.Values ).Select<object, IPropertyModel>( descriptor => new PropertyDescriptorPropertyModel( descriptor, 
-                                System.ComponentModel.TypeDescriptor.GetProperties( descriptor )[ "UpdateContinuously" ] ) ).ToList() ).Value;
+                    return ( new MergedPropertyModel( ( (System.Collections.Generic.IList<object>)pm.Values ).Select<object, IPropertyModel>( descriptor => new PropertyDescriptorPropertyModel( descriptor, 
+                                System.ComponentModel.TypeDescriptor.GetProperties( descriptor )[ "UpdateContinuously" ] ) ).ToList() ).Value as bool? ) ?? false;
                 }
 
                 return ( (DoubleValueSourceDescriptor)this.PropertyModel.Value ).UpdateContinuously;
