@@ -32,8 +32,7 @@ namespace Obtanix.Servlink.Tcp
       private const int SendTimeoutMillisec = 1500;
       private const int ConnectRetryInterval = 4000;
       /// <summary>
-      /// The timer stops being restarted once _retries exceeds this value, but nothing shown here
-      /// ever increments _retries.
+      /// The timer stops being restarted once _retries exceeds this value; each restart counts one.
       /// </summary>
       private const int MaxConnectionRetries = 60;
       private const int SshPort = 22;
@@ -609,6 +608,7 @@ namespace Obtanix.Servlink.Tcp
             return;
          }
 
+         _retries++;
          _connectTimer.Start();
       }
 
