@@ -184,6 +184,12 @@ namespace Obtanix.CanOpen
 
         private void ReadOperationFinished(IMessageExchange readOperation, DataStream dataStream)
         {
+            // A read aborted or replaced since it was sent reports nothing.
+            if (!ReferenceEquals(readOperation, _readOperation))
+            {
+                return;
+            }
+
             try
             {
                 // A failed read or a parse exception leaves the value null, and listeners are
