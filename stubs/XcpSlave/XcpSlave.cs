@@ -110,6 +110,12 @@ namespace XcpSlave
         /// <summary>While set, requests are taken and not answered, as by a hung device.</summary>
         public bool Silent { get; set; }
 
+        /// <summary>A command code whose requests are taken and not answered (SYNCH still is), as by a device hung on that command.</summary>
+        public byte? Unanswered { get; set; }
+
+        /// <summary>While set, each answer on TCP is preceded by an empty frame (LEN 0).</summary>
+        public bool SendsEmptyFrames { get; set; }
+
         #endregion
 
         #region Image
@@ -227,7 +233,11 @@ namespace XcpSlave
                     bool reset;
                     var replies = Answer(packet, out reset);
                     foreach (var reply in replies)
+                    {
+                        if (SendsEmptyFrames)
+                            Send(stream, new byte[0]);
                         Send(stream, reply);
+                    }
                     if (reset)
                     {
                         client.Close();
@@ -279,7 +289,7 @@ namespace XcpSlave
         internal List<byte[]> Answer(byte[] packet, out bool reset)
         {
             reset = false;
-            if (Silent || packet.Length == 0)
+            if (Silent || packet.Length == 0 || packet[0] == Unanswered)
                 return new List<byte[]>();
             lock (_lock)
             {

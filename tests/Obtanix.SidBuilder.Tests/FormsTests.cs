@@ -278,6 +278,42 @@ namespace Obtanix.SidBuilder.Tests
             }
         }
 
+        /// <summary>
+        /// A parameter deleted on the Parameters panel takes its computed parameter out of the
+        /// project, not only out of the Computed panel's tree.
+        /// </summary>
+        [Fact]
+        public void DeletedParameterTakesItsComputedParameterAlong()
+        {
+            var project = SidProjectDocument.Create(null, CompileObject(), new List<string>());
+            var spec = project.SidSpecDocument;
+            var gainCalc = new ComputedParameterDescriptor("GainCalc", Specification.AccessType.ReadWrite, 0, 0, null, null, null, null, null, 0, new Specification.Descriptors.ExpressionDescriptor("Gain"));
+            spec.ComputedParamDescriptors.Add(gainCalc.Name, gainCalc);
+            var panel = new ComputedItemsPanel();
+            panel.Initialize(spec);
+
+            panel.ItemRemoved(new ParameterName("Gain"));
+
+            Assert.False(spec.ComputedParamDescriptors.Contains(gainCalc.Name));
+        }
+
+        /// <summary>A parameter deleted on the Parameters panel leaves the group that listed it.</summary>
+        [Fact]
+        public void DeletedParameterLeavesItsGroup()
+        {
+            var project = SidProjectDocument.Create(null, CompileObject(), new List<string>());
+            var spec = project.SidSpecDocument;
+            var speed = new SpecItemDescriptor((ParameterDescriptor)project.AllItemsSidDocument.ParameterDescriptors[new ParameterName("Speed")], spec);
+            spec.ParameterDescriptors.Add(speed.Name, speed);
+            spec.GroupDescriptors.Add("Tuning", new GroupDescriptor("Tuning", GroupDescriptor.GroupType.Settings, new List<ParameterName> { speed.Name }));
+            var panel = new GroupsPanel();
+            panel.Initialize(spec, project.AllItemsSidDocument);
+
+            panel.ItemRemoved(speed.Name);
+
+            Assert.Empty(spec.GroupDescriptors["Tuning"].ParameterNames);
+        }
+
         private string CompileObject()
         {
             Process.Start(new ProcessStartInfo("gcc", $"-g -c \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "plant.c")}\" -o \"{_objectFile}\"") { UseShellExecute = false }).WaitForExit();

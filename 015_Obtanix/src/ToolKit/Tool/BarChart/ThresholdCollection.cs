@@ -40,7 +40,11 @@ namespace Obtanix.ToolKit.Tool.BarChart
             }
             set
             {
+                // The replaced threshold is unsubscribed, so its later edits are not reported here.
+                Threshold oldValue = (Threshold)List[index];
+                value.ThresholdChanged += new Action<Threshold>(ThresholdChanged);
                 List[index] = value;
+                oldValue.ThresholdChanged -= new Action<Threshold>(ThresholdChanged);
             }
         }
 
@@ -94,6 +98,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
         /// <param name="value">The object to insert. The value can be null.</param>
         public void Insert(int index, Threshold value)
         {
+            value.ThresholdChanged += new Action<Threshold>(ThresholdChanged);
             List.Insert(index, value);
         }
 
