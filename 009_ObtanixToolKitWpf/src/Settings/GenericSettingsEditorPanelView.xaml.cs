@@ -107,50 +107,35 @@ namespace Obtanix.ToolKitWpf.Settings
             // is first set.
             if (e.PropertyName == "CompositeControlDescriptor")
             {
+                FrameworkElement compositeDisplay = null;
+
                 if (this.ViewModel != null && this.ViewModel.CompositeControlDescriptor != null)
                 {
-                    FrameworkElement compositeDisplay = _presentationFactory.BuildFrameworkElement(
+                    compositeDisplay = _presentationFactory.BuildFrameworkElement(
                         this.ViewModel.CompositeControlDescriptor,
                         this.ViewModel.ParameterDocumentUserRegistry,
                         _pollingGroupProvider,
                         this.ViewModel, // display context
                         this.ViewModel.UserInteraction,
                         smoothLayout: true);
-
-                    var previousView = _compositeEditor.Content as FrameworkElement;
-
-                    if (previousView != null)
-                    {
-                        System.Windows.Data.BindingOperations.ClearAllBindings(previousView);
-                        WpfPresentationFactoryBase.DisposeDataContext(previousView);
-
-                        var previousDisposable = previousView as IDisposable;
-
-                        if (previousDisposable != null)
-                            previousDisposable.Dispose();
-                    }
-
-                    _compositeEditor.Content = compositeDisplay;
                 }
-                else
+
+                var currentView = _compositeEditor.Content as FrameworkElement;
+
+                if (currentView != null)
                 {
-                    var currentView = _compositeEditor.Content as FrameworkElement;
+                    // Bindings are cleared and the data context disposed so the removed or replaced
+                    // page stops tracking the view model.
+                    System.Windows.Data.BindingOperations.ClearAllBindings(currentView);
+                    WpfPresentationFactoryBase.DisposeDataContext(currentView);
 
-                    if (currentView != null)
-                    {
-                        // Bindings are cleared and the data context disposed so the removed page
-                        // stops tracking the view model.
-                        System.Windows.Data.BindingOperations.ClearAllBindings(currentView);
-                        WpfPresentationFactoryBase.DisposeDataContext(currentView);
+                    var disposable = currentView as IDisposable;
 
-                        var disposable = currentView as IDisposable;
-
-                        if (disposable != null)
-                            disposable.Dispose();
-                    }
-
-                    _compositeEditor.Content = null;
+                    if (disposable != null)
+                        disposable.Dispose();
                 }
+
+                _compositeEditor.Content = compositeDisplay;
             }
         }
     }
