@@ -706,7 +706,7 @@ namespace Obtanix.ToolKit.Tool
 
         private bool ShouldSerializeGridBorderStyle()
         {
-            return GridBorderStyle.LineStyle.Equals(GridBorderStyleDefault.LineStyle);
+            return !GridBorderStyle.LineStyle.Equals(GridBorderStyleDefault.LineStyle);
         }
 
         public double GridLineThickness 
@@ -737,7 +737,7 @@ namespace Obtanix.ToolKit.Tool
 
         private bool ShouldSerializeGridLineStyle()
         {
-            return GridLineStyle.LineStyle.Equals(GridLineStyleDefault.LineStyle);
+            return !GridLineStyle.LineStyle.Equals(GridLineStyleDefault.LineStyle);
         }
 
         public LocalizedString Title
@@ -1124,7 +1124,7 @@ namespace Obtanix.ToolKit.Tool
 
         private bool ShouldSerializeLegendBorderColor()
         {
-            return LegendBorderColor.Equals(LegendBorderDefaultColor);
+            return !LegendBorderColor.Equals(LegendBorderDefaultColor);
         }
 
         public SerializableGradient LegendBackgroundFill 
