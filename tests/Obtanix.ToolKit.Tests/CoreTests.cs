@@ -230,6 +230,21 @@ namespace Obtanix.ToolKit.Tests
         }
 
         [Fact]
+        public void TheToolPropertiesEditorEditsTheToolUntilItsControllerIsDisposed()
+        {
+            using (var panel = new ToolPropertiesEditorPanel())
+            {
+                var controller = new ToolPropertiesEditorPanelController(panel, _tool, null);
+                panel.ShowToolPropertiesOnHomePage = true;
+                Assert.True(_tool.ShowPropertiesOnHomePage);
+
+                controller.Dispose();
+                panel.ShowToolPropertiesOnHomePage = false;
+                Assert.True(_tool.ShowPropertiesOnHomePage);
+            }
+        }
+
+        [Fact]
         public void TheToolPropertiesPanelOfTheHomePageIsCheckedForItsHeightOnly()
         {
             _tool.IncludeHomePageInOnlineViews();

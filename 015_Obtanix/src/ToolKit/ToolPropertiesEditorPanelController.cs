@@ -54,6 +54,10 @@ namespace Obtanix.ToolKit
             // removing a handler that is not attached does nothing.
             ListenToToolPropertiesEditor(false);
             _toolPropertiesEditorPanel.HideHomePageChangeRequest -= HideHomePageChanged;
+            _toolPropertiesEditorPanel.ShowToolPropertiesChangeRequest -= ShowToolPropertiesChanged;
+            _toolPropertiesEditorPanel.LocalizeToolNameRequest -= LocalizeToolNameText;
+            _toolPropertiesEditorPanel.LocalizeVersionRequest -= LocalizeVersionText;
+            _toolPropertiesEditorPanel.LocalizeDescriptionRequest -= LocalizeDescriptionText;
             _toolPropertiesEditorPanel.HelpFileNameChangeRequest -= EditHelpFileName;
 
             if (_toolDocument != null)
