@@ -45,9 +45,9 @@ namespace Obtanix.ToolKit.ToolSpecification
             _validationOutput = new List<string>();
             XmlSchemaSet schemas = new XmlSchemaSet();
 
-            // An empty namespace makes the set use the target namespace declared in the schema
+            // A null namespace makes the set use the target namespace declared in the schema
             // file.
-            schemas.Add("", _schemaFilePath);
+            schemas.Add(null, _schemaFilePath);
             // Reparsing the serialized XML lets the LINQ to XML validator run and name the
             // offending XObject in each message.
             XDocument document = XDocument.Parse(specification.OuterXml);
