@@ -20,8 +20,13 @@ namespace Obtanix.ToolKitCore.Tool.Serialization.Json
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // A JSON null deserializes to a null list here, which makes the loop below throw.
+            // A JSON null deserializes to a null list here and is read back as a null dictionary.
             List<LocalizedCommandSerializableEntry> serializableCommands = serializer.Deserialize<List<LocalizedCommandSerializableEntry>>(reader);
+
+            if (serializableCommands == null)
+            {
+                return null;
+            }
 
             var localizedCommands = new Dictionary<EventStatusDescriptor.CommandDescriptor, LocalizedString>();
 
