@@ -59,7 +59,8 @@ namespace Obtanix.DataSerialization
 
         protected bool IsJson(string text)
         {
-            if (!text.StartsWith("{") || !text.EndsWith("}"))
+            var trimmed = text.Trim();
+            if (!trimmed.StartsWith("{") || !trimmed.EndsWith("}"))
             {
                 return false;
             }

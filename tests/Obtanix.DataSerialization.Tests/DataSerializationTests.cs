@@ -121,5 +121,12 @@ namespace Obtanix.DataSerialization.Tests
             Assert.False(unresolved.CanResolve);
             Assert.Equal("Schema not found for identifer ToolUserOptions and version 2", unresolved.Message);
         }
+
+        [Fact]
+        public void FileTextWithLeadingWhitespaceAndATrailingNewlineIsReadAsJson()
+        {
+            var result = _service.ValidateUserOptions("\n  { \"Version\": 1, \"LastUsedNetworkName\": \"CAN 1\" }\r\n");
+            Assert.True(result.IsValid, result.Message);
+        }
     }
 }
