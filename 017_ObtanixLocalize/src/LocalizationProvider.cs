@@ -155,6 +155,11 @@ namespace Obtanix.Localize
         {
             // A null or default culture, a missing folder (the path is null) and a missing file
             // all leave no set. LocalizedText then returns the caller's default text.
+            if (_resourceSet != null)
+            {
+                _resourceSet.Close();
+                _resourceSet = null;
+            }
             if (_currentCulture == null || _currentCulture.Equals(_defaultLocale))
             {
                 _resourceSet = null;

@@ -72,6 +72,8 @@ namespace Obtanix.Localize.Tests
             }
             Assert.Equal(new[] { "de-DE:Hallo", "fr-FR:Hello", "en-US:Hello" }, raised);
             Assert.True(LocalizationProvider.ResourceLocalesAvailable);
+            // the de-DE file is no longer held open, so it can be rewritten
+            File.Open(Path.Combine(folder, "de-DE.resources"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Fact]
