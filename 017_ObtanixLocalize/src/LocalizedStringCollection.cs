@@ -75,9 +75,13 @@ namespace Obtanix.Localize
 
         private class LocalizedStringPropertyDescriptor : TypeConverter.SimplePropertyDescriptor
         {
-            public LocalizedStringPropertyDescriptor(string name)
-                : base(typeof(LocalizedStringCollection), name, typeof(string))
+            private readonly string _defaultText;
+
+            // A member name must not be empty, so an empty default text gets the row name " ".
+            public LocalizedStringPropertyDescriptor(string defaultText)
+                : base(typeof(LocalizedStringCollection), string.IsNullOrEmpty(defaultText) ? " " : defaultText, typeof(string))
             {
+                _defaultText = defaultText;
             }
 
             #region Overrides of SimplePropertyDescriptor
@@ -92,9 +96,9 @@ namespace Obtanix.Localize
                 var locStrings = (LocalizedStringCollection)component;
                 foreach (var locString in locStrings)
                 {
-                    // Finds the first string whose default text matches the row name. If none
+                    // Finds the first string whose default text matches the row's. If none
                     // matches, the row shows null.
-                    if (locString.DefaultText.Equals(Name))
+                    if (locString.DefaultText.Equals(_defaultText))
                     {
                         return locString.LocalizationIndex;
                     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -74,6 +75,14 @@ namespace Obtanix.Localize.Tests
             Assert.True(LocalizationProvider.ResourceLocalesAvailable);
             // the de-DE file is no longer held open, so it can be rewritten
             File.Open(Path.Combine(folder, "de-DE.resources"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
+        [Fact]
+        public void CommandButtons_ExpandToOneRowPerText_AnEmptyTextToo()
+        {
+            var buttons = new LocalizedStringCollection { new LocalizedString("Acknowledge", "Ack|1"), new LocalizedString(null, "Blank|2") };
+            var rows = new LocalizedStringCollectionConverter().GetProperties(null, buttons, null);
+            Assert.Equal(new[] { "Ack|1", "Blank|2" }, rows.Cast<PropertyDescriptor>().Select(row => row.GetValue(buttons)));
         }
 
         [Fact]
