@@ -24,6 +24,7 @@ namespace GAPAPI
         public event Action<GAPAPIService> Connected;
         public event Action<GAPAPIService> Disposed;
         private readonly CommandFactory _commandFactory = new CommandFactory();
+        private readonly object _writeLock = new object();
 
         public GAPAPIService()
         {
@@ -58,15 +59,18 @@ namespace GAPAPI
         /// </summary>
         public void Reply(CommandBase command)
         {
-            if (_serverStream != null && _serverStream.IsConnected)
+            lock (_writeLock)
             {
-                try
+                if (_serverStream != null && _serverStream.IsConnected)
                 {
-                    command.Send(_streamWriter);
-                }
-                catch (Exception e)
-                {
-                    Trace.WriteLine($"Error in GAP API named pipe: {e}");
+                    try
+                    {
+                        command.Send(_streamWriter);
+                    }
+                    catch (Exception e)
+                    {
+                        Trace.WriteLine($"Error in GAP API named pipe: {e}");
+                    }
                 }
             }
         }
@@ -122,9 +126,11 @@ namespace GAPAPI
 
         private void DisconnectAndDisposeStreams()
         {
+            lock (_writeLock)
             try
             {
-                _serverStream?.Disconnect();
+                if (_serverStream != null && _serverStream.IsConnected)
+                    _serverStream.Disconnect();
                 _serverStream?.Dispose();
                 _serverStream = null;
                 _streamReader?.Dispose();

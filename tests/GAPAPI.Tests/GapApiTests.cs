@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -70,6 +71,20 @@ namespace GAPAPI.Tests
                 Assert.Equal("NAME", (await client.GetBlockPropertiesAsync(block.Value)).Value.Type);
                 Assert.Equal(new[] { "A01.TRIP_NAME.IN" }, (await client.GetBlockInputFieldsAsync(block.Value)).Value);
                 Assert.Equal(ResultCode.SUCCESS, (await client.GoToFieldAsync("A01.TRIP_NAME.IN", false)).ResultCode);
+            }
+        }
+
+        [Fact(Timeout = 120000)]
+        public async Task AServiceDisposedWhileWaitingForAClientClosesItsPipe()
+        {
+            var service = new GAPAPIService();
+            service.Start();
+            await Task.Delay(1000); // the service opens its pipe and waits for a client
+            service.Dispose();
+
+            using (var client = new NamedPipeClientStream(".", $"GAPAPI-{Process.GetCurrentProcess().Id}", PipeDirection.InOut))
+            {
+                Assert.Throws<TimeoutException>(() => client.Connect(1000));
             }
         }
 
