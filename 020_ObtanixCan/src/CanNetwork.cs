@@ -103,6 +103,7 @@ namespace Obtanix.Can
                     _currentProtocol = _protocols.Where(x => x.ToString().Equals(otherNetworkCurrentProtocolName)).FirstOrDefault();
                 else
                     _currentProtocol = _protocols.FirstOrDefault();
+                _selectedProtocolIndex = Array.FindIndex(_protocols, item => item.Equals(_currentProtocol));
                 _currentProtocol.PropertyChanged += SignalNetworkPropertyChanged;
             }
 
@@ -151,6 +152,7 @@ namespace Obtanix.Can
                         _protocols = list.ToArray();
                     }
                 }
+                _selectedProtocolIndex = Array.FindIndex(_protocols, item => item.Equals(_currentProtocol));
                 _currentProtocol.PropertyChanged += SignalNetworkPropertyChanged;
             }
 

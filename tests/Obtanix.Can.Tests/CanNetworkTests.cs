@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using LoopbackCan;
+using Newtonsoft.Json;
 using Obtanix.DataAccess;
 using Obtanix.Tests;
 using Xunit;
@@ -74,6 +75,24 @@ namespace Obtanix.Can.Tests
             Assert.Equal(xcp.DeviceId, restoredXcp.DeviceId);
             Assert.True(restored.AreValid);
             Assert.IsType<CanOpenProtocolProperties>(restored.Protocols[0]);
+        }
+
+        [Fact]
+        public void AJsonSaveKeepsTheSelectedProtocolOfACopyAndOfBinaryLoadedSettings()
+        {
+            var properties = (CanNetwork.NetworkProperties)CreateNetwork().Properties;
+            properties.CurrentProtocol = properties.Protocols.OfType<XcpProtocolProperties>().Single();
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, properties);
+            stream.Position = 0;
+            var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+
+            // A new adapter starts from a copy of the last used adapter's settings; binary settings are saved again as JSON.
+            foreach (var loaded in new[] { new CanNetwork.NetworkProperties(properties), (CanNetwork.NetworkProperties)new BinaryFormatter().Deserialize(stream) })
+            {
+                var saved = JsonConvert.SerializeObject(loaded, settings);
+                Assert.IsType<XcpProtocolProperties>(JsonConvert.DeserializeObject<CanNetwork.NetworkProperties>(saved, settings).CurrentProtocol);
+            }
         }
     }
 }
