@@ -160,11 +160,11 @@ namespace Obtanix.DataExporter
             IEnumerable<string> namespaces = GetParameterNamespaces(name);
             HtmlElement lastRow = null;
 
-            // Once a level differs, every deeper level is also treated as new, because it is
-            // compared at the same index.
+            // Once a level differs, every deeper level is also treated as new, even where its text
+            // matches the previous name's at the same index.
             for (int i = 0; i < namespaces.Count(); i++)
             {
-                if(PreviousNamespaces == null
+                if(lastRow != null || PreviousNamespaces == null
                     || PreviousNamespaces.Length - 1 < i
                     || !namespaces.ElementAt(i).Equals(PreviousNamespaces[i]))
                 {
@@ -197,7 +197,7 @@ namespace Obtanix.DataExporter
 
             for (int i = 0; i < namespaces.Count(); i++)
             {
-                if(PreviousNamespaces == null 
+                if(lastTable != null || PreviousNamespaces == null 
                     || PreviousNamespaces.Length - 1 < i 
                     || !namespaces.ElementAt(i).Equals(PreviousNamespaces[i]))
                 {

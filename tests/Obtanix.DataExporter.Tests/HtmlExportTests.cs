@@ -44,6 +44,21 @@ namespace Obtanix.DataExporter.Tests
         }
 
         [Fact]
+        public void ANameTreeRepeatsTheDeeperHeadingsUnderAChangedGroup()
+        {
+            using (var files = new TestFiles())
+            {
+                var formatter = new HtmlHierarchichalSettingsFormatter(files.PathOf("tree.htm"));
+                formatter.RenderBasicParameter(Name("Pump.Inlet.Sensor.Offset"), "1", "bar");
+                formatter.RenderBasicParameter(Name("Pump.Outlet.Sensor.Offset"), "2", "bar");
+                formatter.RenderArrayParameter(Name("Pump.Inlet.Sensor.Limits"), new[] { "0", "9" }, "bar");
+                formatter.Close();
+
+                Assert.Equal(3, Regex.Matches(Read(files.PathOf("tree.htm")), "class=\"ParameterName\">Sensor<").Count);
+            }
+        }
+
+        [Fact]
         public void AComparisonIsExportedWithBothFilesValues()
         {
             using (var files = new TestFiles())
