@@ -58,9 +58,9 @@ namespace Obtanix.DataExporter
     {
       HtmlElement row = Tag.Tr;
       row.Add(GetParameterNameDataCell(name));
-      // Neither value is escaped here, unlike the name cell.
-      row.Add(GetBasicParameterValueDifferenceDataCell(value2));
-      row.Add(GetBasicParameterValueDifferenceDataCell(value1));
+      // Both values are escaped here, as the name cell is.
+      row.Add(GetBasicParameterValueDifferenceDataCell(GetFormattedParameterName(value2)));
+      row.Add(GetBasicParameterValueDifferenceDataCell(GetFormattedParameterName(value1)));
       _valueDifferencesTable.Add(row);
     }
 

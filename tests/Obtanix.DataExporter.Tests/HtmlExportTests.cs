@@ -83,6 +83,19 @@ namespace Obtanix.DataExporter.Tests
         }
 
         [Fact]
+        public void AComparedValueWithAngleBracketsIsShownAsText()
+        {
+            using (var files = new TestFiles())
+            {
+                var formatter = new HtmlSettingsFileDifferenceFormatter(files.PathOf("differences.htm"), "F0", 1, "reference.wset", "edited.wset", 0);
+                formatter.RenderBasicParameterValueDifference("Pump.Mode", "Auto", "<Off>");
+                formatter.Close();
+
+                Assert.Contains("<td class=\"BasicParameterDifference\"><table><tr><td>&lt;Off&gt;</td></tr></table></td>", Read(files.PathOf("differences.htm")));
+            }
+        }
+
+        [Fact]
         public void AnEventTableAlternatesItsRowsAndAlignsNumbersRight()
         {
             using (var files = new TestFiles())
