@@ -169,7 +169,7 @@ namespace Obtanix.DataExporter
                     }
                     else
                     {
-                        tableRow.Add(outputValues[(row * (horzIndexValues.Count - row)) + column].GetHtmlElement(HtmlStyle.LookupTableCellStyleName));
+                        tableRow.Add(outputValues[(row * (horzIndexValues.Count - 1)) + column].GetHtmlElement(HtmlStyle.LookupTableCellStyleName));
                     }
                 }
 

@@ -59,6 +59,21 @@ namespace Obtanix.DataExporter.Tests
         }
 
         [Fact]
+        public void A3DTableWithoutItsLastRowAndColumnOfOutputsShowsEachOutputOnce()
+        {
+            using (var files = new TestFiles())
+            {
+                var formatter = new HtmlHierarchichalSettingsFormatter(files.PathOf("tree.htm"));
+                formatter.RenderLookupTable3DParameter(Name("Map.Speed"), new[] { "0", "1", "2", "3" }, "rpm", Name("Map.Load"), new[] { "0", "50", "100" }, "%",
+                    Name("Map.Torque"), new[] { "a", "b", "c", "d", "e", "f" }, "Nm");
+                formatter.Close();
+
+                Assert.Contains("<tr><td class=\"LookupTableIndex\">2</td><td class=\"LookupTableCell\">e</td><td class=\"LookupTableCell\">f</td><td class=\"LookupTableCell\"></td></tr>",
+                    Read(files.PathOf("tree.htm")));
+            }
+        }
+
+        [Fact]
         public void AComparisonIsExportedWithBothFilesValues()
         {
             using (var files = new TestFiles())
