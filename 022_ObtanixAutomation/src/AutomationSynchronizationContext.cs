@@ -60,9 +60,10 @@ namespace Obtanix.Automation
             {   // Optional grace period
                 try { _contextThread.Interrupt(); } catch { } // Force exit
             }
-            // Disposed only after the join, since the worker may still be enumerating the
+            // Disposed only once the worker has exited, since it may still be enumerating the
             // collection.
-            _requests.Dispose();
+            if (!_contextThread.IsAlive)
+                _requests.Dispose();
         }
 
         //Alerts this thread to execute the given code as soon as possible
