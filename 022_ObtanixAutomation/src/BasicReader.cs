@@ -43,7 +43,7 @@ namespace Obtanix.Automation
             }
 
             // Added after its base, so the base is already present when this is registered.
-            parameters.Add(basicParameter.Name, basicParameter);
+            parameters[basicParameter.Name] = basicParameter;
         }
 
         private static void AddBaseParameter(IParameterDocument paramDoc, ParameterDescriptor paramDesc, IDictionary<ParameterName, object> parameters)
