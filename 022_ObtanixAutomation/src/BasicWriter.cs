@@ -87,7 +87,7 @@ namespace Obtanix.Automation
                 return;
             }
 
-            parameters.Add(parameter.Name, parameter);
+            parameters[parameter.Name] = parameter;
             if (!AddSetting(parameter.Descriptor, value, valueStore, errorMsgs))
             {
                 RemoveParameter(parameter, parameterDocument, parameters, valueStore);
@@ -156,6 +156,8 @@ namespace Obtanix.Automation
         {
             // Only computed parameters resolve a base name here; otherwise the name is null.
             var name = (paramDesc.IsComputed) ? paramDesc.ComputedBaseParameterName : null;
+            if (name == null)
+                return;
 
             if (parameters.ContainsKey(name))
             {

@@ -30,6 +30,7 @@ namespace Obtanix.Automation.Tests
     <DataItem Name=""Hours""><Integer Size=""32"" IsSigned=""false"" /><CommunicationProperties XcpAddress=""69640"" /></DataItem>
     <DataItem Name=""Mode"" Access=""ReadWrite""><EnumeratedInteger Size=""16"" Enumeration=""Modes"" /><CommunicationProperties XcpAddress=""69644"" /></DataItem>
     <DataItem Name=""Limit"" Access=""ReadWrite""><Integer Size=""16"" IsSigned=""true"" /><Maximum><Constant>150</Constant></Maximum><CommunicationProperties XcpAddress=""69648"" /></DataItem>
+    <DataItem Name=""Torque"" Access=""ReadWrite""><Float /><Expression>Motor.Limit 0.5 0</Expression></DataItem>
   </Namespace>
   <DataItem Name=""CurveX"" Access=""ReadWrite""><Array Size=""3""><Integer Size=""16"" IsSigned=""true"" /></Array><CommunicationProperties XcpAddress=""69664"" /><InitialValue>0 50 100</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId></DataItem>
   <DataItem Name=""CurveY"" Access=""ReadWrite""><Array Size=""3""><Integer Size=""16"" IsSigned=""true"" /></Array><CommunicationProperties XcpAddress=""69680"" /><InitialValue>1 2 3</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId></DataItem>

@@ -68,6 +68,17 @@ namespace Obtanix.Automation.Tests
         }
 
         [Fact]
+        public void ReadsAndWritesADerivedValueListedBeforeItsBase()
+        {
+            using (var network = Tasks.CreateIpNetwork())
+            using (var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder))
+            {
+                Assert.Equal(new[] { "", "" }, session.WriteValues(new[] { "Motor.Torque", "Motor.Limit" }, new[] { "60", "120" }));
+                Assert.Equal(new object[] { 60f, (short)120 }, session.ReadValues(new[] { "Motor.Torque", "Motor.Limit" }).Select(v => (object)v.Data));
+            }
+        }
+
+        [Fact]
         public void RefusesValuesTheSidDoesNotAllowAndStaysUsable()
         {
             using (var network = Tasks.CreateIpNetwork())
