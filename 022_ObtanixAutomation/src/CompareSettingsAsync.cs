@@ -58,9 +58,8 @@ namespace Obtanix.Automation
             }
             catch (Exception)
             {
-                // If the SettingsFile constructor itself threw, _originalSettings is still null
-                // here, and this line throws NullReferenceException.
-                Abort(new ArgumentException("Error reading the settings file: " + _originalSettings.FilePath + ". The file may not be a valid settings file or the file might be a newer version that is not supported by this version of ToolKit."));
+                // The path comes from the argument, since _originalSettings may still be null here.
+                Abort(new ArgumentException("Error reading the settings file: " + filePath + ". The file may not be a valid settings file or the file might be a newer version that is not supported by this version of ToolKit."));
                 return;
             }
 
@@ -85,6 +84,11 @@ namespace Obtanix.Automation
             if (_saveProcedure != null)
             {
                 _saveProcedure.Dispose();
+            }
+
+            if (_originalSettings != null)
+            {
+                _originalSettings.Dispose();
             }
 
             if (_deviceSettings != null)
