@@ -45,7 +45,7 @@ namespace Obtanix.Automation
                 var toolBackupFile = new BackupFile(toolFilePath);
                 toolBackupFile.Backup();
                 using (
-                    var fileStream = new FileStream(toolFilePath, FileMode.Open, FileAccess.ReadWrite))
+                    var fileStream = new FileStream(toolFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     var toolName = Path.GetFileNameWithoutExtension(toolFilePath);
                     Obtanix.Localize.LocalizationProvider.LocalizationAddInFolderPath = localizationAddInsPath;
@@ -98,7 +98,7 @@ namespace Obtanix.Automation
                         }
                     }
                 }
-                using (var fileStream = new FileStream(outputToolFilePath, FileMode.Open, FileAccess.ReadWrite))
+                using (var fileStream = new FileStream(outputToolFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     var toolName = Path.GetFileNameWithoutExtension(outputToolFilePath);
 
