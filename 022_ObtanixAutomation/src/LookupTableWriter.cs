@@ -47,14 +47,14 @@ namespace Obtanix.Automation
                 // NullReferenceException, which is not caught here.
                 LookupTableValue value = values[index] as LookupTableValue;
 
-                // Convert.ToString uses the current culture, while TextValue gets cultureInfo, so
-                // number formats can differ when the two cultures differ.
-                TextValue outputValue = new TextValue(value.OutputArray.Select(data => Convert.ToString(data)).ToArray(), cultureInfo);
+                // Convert.ToString uses cultureInfo, the same culture that TextValue gets, so
+                // number formats match.
+                TextValue outputValue = new TextValue(value.OutputArray.Select(data => Convert.ToString(data, cultureInfo)).ToArray(), cultureInfo);
                 List<TextValue> indexArrays = new List<TextValue>();
                 // Axis order is kept, vertical first, as LookupTableValue expects.
                 foreach (IConvertible[] indexArray in value.IndexArray)
                 {
-                    TextValue indexValue = new TextValue(indexArray.Select(data => Convert.ToString(data)).ToArray(), cultureInfo);
+                    TextValue indexValue = new TextValue(indexArray.Select(data => Convert.ToString(data, cultureInfo)).ToArray(), cultureInfo);
                     indexArrays.Add(indexValue);
                 }
 

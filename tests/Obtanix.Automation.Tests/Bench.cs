@@ -34,7 +34,9 @@ namespace Obtanix.Automation.Tests
   </Namespace>
   <DataItem Name=""CurveX"" Access=""ReadWrite""><Array Size=""3""><Integer Size=""16"" IsSigned=""true"" /></Array><CommunicationProperties XcpAddress=""69664"" /><InitialValue>0 50 100</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId></DataItem>
   <DataItem Name=""CurveY"" Access=""ReadWrite""><Array Size=""3""><Integer Size=""16"" IsSigned=""true"" /></Array><CommunicationProperties XcpAddress=""69680"" /><InitialValue>1 2 3</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId></DataItem>
+  <DataItem Name=""Ratio"" Access=""ReadWrite""><Array Size=""3""><Float /></Array><CommunicationProperties XcpAddress=""69696"" /><InitialValue>1 1 1</InitialValue><NonVolatileGroupId>1</NonVolatileGroupId></DataItem>
   <LookupTable OutputArray=""CurveY""><Index Name=""CurveX"" Input=""Motor.Speed"" /></LookupTable>
+  <LookupTable OutputArray=""Ratio""><Index Name=""CurveX"" Input=""Motor.Speed"" /></LookupTable>
   <Group Name=""Pump""><Parameter>Motor.Speed</Parameter><Parameter>Motor.Gain</Parameter></Group>
   <Namespace Name=""Events"">
     <EventStatus Name=""Alarms"">

@@ -79,6 +79,19 @@ namespace Obtanix.Automation.Tests
         }
 
         [Fact]
+        public void WritesFractionalTableValuesInTheCultureOfTheSession()
+        {
+            using (var network = Tasks.CreateIpNetwork())
+            using (var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder))
+            {
+                session.Culture = new CultureInfo("de-DE");
+                var table = new LookupTableValue(DateTime.Now, "", new[] { new IConvertible[] { 0, 50, 100 } }, new IConvertible[] { 0.5, 1.25, 2.0 });
+                Assert.Equal(new[] { "" }, session.WriteLookupTables(new[] { "Ratio" }, new[] { table }));
+                Assert.Equal(new[] { 0.5f, 1.25f, 2f }, session.ReadLookupTables(new[] { "Ratio" }).Single().GetOutputArray<float>());
+            }
+        }
+
+        [Fact]
         public void RefusesValuesTheSidDoesNotAllowAndStaysUsable()
         {
             using (var network = Tasks.CreateIpNetwork())
