@@ -63,9 +63,9 @@ namespace Obtanix.Automation
         {
             get
             {
-                // Invoke throws NullReferenceException if no handler is subscribed when progress
+                // Nothing is raised if no handler is subscribed when progress
                 // is reported.
-                return (progress) => ProgressUpdated.Invoke(progress.Message, progress.Count, progress.TotalCount);
+                return (progress) => ProgressUpdated?.Invoke(progress.Message, progress.Count, progress.TotalCount);
             }
         }
     }
