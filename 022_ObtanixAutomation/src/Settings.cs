@@ -652,8 +652,17 @@ namespace Obtanix.Automation
                 return new TextValue(((DateTime)value).ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
 
-            // Types not listed fall back to their default ToString, which uses the current
-            // culture.
+            if (value is double)
+            {
+                return new TextValue(((double)value).ToString(RoundTripFormat, System.Globalization.CultureInfo.InvariantCulture));
+            }
+
+            // Other formattable types are written with the invariant culture; the rest fall back
+            // to their default ToString.
+            if (value is IFormattable)
+            {
+                return new TextValue(((IFormattable)value).ToString(null, System.Globalization.CultureInfo.InvariantCulture));
+            }
             return new TextValue(value.ToString());
         }
 

@@ -1,11 +1,13 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Text;
+using System.Threading;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Diagnostics;
@@ -48,6 +50,26 @@ namespace Obtanix.Automation.Tests
                 Assert.Equal(new[] { 1, 2, 3 }, settings.GetLookupTableValue("CurveY").GetOutputArray<int>());
             }
             Assert.Throws<ArgumentException>(() => Tasks.CreateSettings("Other Version-1", _bench.Folder));
+        }
+
+        [Fact]
+        public void WritesFractionalArraySettingsWhateverTheCulture()
+        {
+            _bench.WriteSid("MyApp_1.0.sid", Bench.XcpSidXml);
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var settings = Tasks.CreateSettings("MyApp Version-1", _bench.Folder))
+                {
+                    settings.Set1DArrayValues("Ratio", new[] { 0.5, 1.25, 2.0 });
+                    Assert.Equal(new[] { 0.5f, 1.25f, 2f }, settings.Get1DArrayValues<float>("Ratio"));
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
