@@ -59,11 +59,12 @@ namespace Obtanix.Automation
             // add the host set points 
             addParameters(parameterNames, values, _parameters, parameterDocument, cultureInfo, _valueStore, _writeErrorMsgs);
 
-            // When nothing is left to write, completion is signalled at once, yet the constructor
-            // still goes on to build device settings and start the write.
+            // When nothing is left to write, completion is signalled at once and the constructor
+            // returns without building device settings or starting a write.
             if (_parameters.Count == 0)
             {
                 _valuesWritten();
+                return;
             }
 
             _deviceSettings = GetDeviceSettings(_parameters, parameterDocument, applicationProtocolFactory);
@@ -108,13 +109,12 @@ namespace Obtanix.Automation
                 }
             }
             // An entry already holding an empty message is overwritten. Any other existing entry
-            // makes Add throw ArgumentException, for example a second report for the same name or
-            // one recorded while adding.
+            // is kept, for example a second report for the same name or one recorded while adding.
             if (_writeErrorMsgs.ContainsKey(paramName) && _writeErrorMsgs[paramName] == string.Empty)
             {
                 _writeErrorMsgs[paramName] = errorMsg;
             }
-            else
+            else if (!_writeErrorMsgs.ContainsKey(paramName))
             {
                 _writeErrorMsgs.Add(paramName, errorMsg);
             }
