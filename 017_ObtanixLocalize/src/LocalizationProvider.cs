@@ -42,6 +42,7 @@ namespace Obtanix.Localize
         {
             DisposeLocalizationAddIn();
             _resourcesFolder = null;
+            _resourceSet?.Close();
             _resourceSet = null;
         }
 

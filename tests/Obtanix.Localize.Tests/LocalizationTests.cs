@@ -73,7 +73,10 @@ namespace Obtanix.Localize.Tests
             }
             Assert.Equal(new[] { "de-DE:Hallo", "fr-FR:Hello", "en-US:Hello" }, raised);
             Assert.True(LocalizationProvider.ResourceLocalesAvailable);
-            // the de-DE file is no longer held open, so it can be rewritten
+            // the de-DE file is no longer held open, so it can be rewritten, nor after a close in de-DE
+            File.Open(Path.Combine(folder, "de-DE.resources"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            LocalizationProvider.CurrentCulture = new CultureInfo("de-DE");
+            LocalizationProvider.Clear();
             File.Open(Path.Combine(folder, "de-DE.resources"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
