@@ -335,7 +335,7 @@ namespace Obtanix.DataExporter
       IBasicParameter basicParameter = parameter as IBasicParameter;
       if (basicParameter != null)
       {
-        return Tag.Tr.WithChild(Tag.Td.WithInnerText(basicParameter.TextValue.ToString()));
+        return Tag.Tr.WithChild(Tag.Td.WithInnerText(GetFormattedParameterName(basicParameter.TextValue.ToString())));
       }
       return Tag.Td;
     }
