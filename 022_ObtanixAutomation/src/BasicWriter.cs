@@ -35,9 +35,8 @@ namespace Obtanix.Automation
                     continue;
                 }
 
-                // Any value type is accepted and converted with ToString, then parsed with the
-                // given culture.
-                var value = new TextValue(values[i].ToString(), cultureInfo);
+                // Any value type is accepted, converted to text and parsed with the given culture.
+                var value = new TextValue(Convert.ToString(values[i], cultureInfo), cultureInfo);
                 AddParameter(basicParameter, parameterDocument, value, parameters, valueStore, errorMsgs);
 
                 i++;
