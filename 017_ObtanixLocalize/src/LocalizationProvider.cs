@@ -42,6 +42,7 @@ namespace Obtanix.Localize
         {
             DisposeLocalizationAddIn();
             _resourcesFolder = null;
+            _resourceSet?.Close();
             _resourceSet = null;
         }
 
@@ -155,6 +156,11 @@ namespace Obtanix.Localize
         {
             // A null or default culture, a missing folder (the path is null) and a missing file
             // all leave no set. LocalizedText then returns the caller's default text.
+            if (_resourceSet != null)
+            {
+                _resourceSet.Close();
+                _resourceSet = null;
+            }
             if (_currentCulture == null || _currentCulture.Equals(_defaultLocale))
             {
                 _resourceSet = null;

@@ -35,9 +35,8 @@ namespace Obtanix.Automation
                     continue;
                 }
 
-                // Any value type is accepted and converted with ToString, then parsed with the
-                // given culture.
-                var value = new TextValue(values[i].ToString(), cultureInfo);
+                // Any value type is accepted, converted to text and parsed with the given culture.
+                var value = new TextValue(Convert.ToString(values[i], cultureInfo), cultureInfo);
                 AddParameter(basicParameter, parameterDocument, value, parameters, valueStore, errorMsgs);
 
                 i++;
@@ -87,7 +86,7 @@ namespace Obtanix.Automation
                 return;
             }
 
-            parameters.Add(parameter.Name, parameter);
+            parameters[parameter.Name] = parameter;
             if (!AddSetting(parameter.Descriptor, value, valueStore, errorMsgs))
             {
                 RemoveParameter(parameter, parameterDocument, parameters, valueStore);
@@ -156,6 +155,8 @@ namespace Obtanix.Automation
         {
             // Only computed parameters resolve a base name here; otherwise the name is null.
             var name = (paramDesc.IsComputed) ? paramDesc.ComputedBaseParameterName : null;
+            if (name == null)
+                return;
 
             if (parameters.ContainsKey(name))
             {

@@ -44,6 +44,36 @@ namespace Obtanix.DataExporter.Tests
         }
 
         [Fact]
+        public void ANameTreeRepeatsTheDeeperHeadingsUnderAChangedGroup()
+        {
+            using (var files = new TestFiles())
+            {
+                var formatter = new HtmlHierarchichalSettingsFormatter(files.PathOf("tree.htm"));
+                formatter.RenderBasicParameter(Name("Pump.Inlet.Sensor.Offset"), "1", "bar");
+                formatter.RenderBasicParameter(Name("Pump.Outlet.Sensor.Offset"), "2", "bar");
+                formatter.RenderArrayParameter(Name("Pump.Inlet.Sensor.Limits"), new[] { "0", "9" }, "bar");
+                formatter.Close();
+
+                Assert.Equal(3, Regex.Matches(Read(files.PathOf("tree.htm")), "class=\"ParameterName\">Sensor<").Count);
+            }
+        }
+
+        [Fact]
+        public void A3DTableWithoutItsLastRowAndColumnOfOutputsShowsEachOutputOnce()
+        {
+            using (var files = new TestFiles())
+            {
+                var formatter = new HtmlHierarchichalSettingsFormatter(files.PathOf("tree.htm"));
+                formatter.RenderLookupTable3DParameter(Name("Map.Speed"), new[] { "0", "1", "2", "3" }, "rpm", Name("Map.Load"), new[] { "0", "50", "100" }, "%",
+                    Name("Map.Torque"), new[] { "a", "b", "c", "d", "e", "f" }, "Nm");
+                formatter.Close();
+
+                Assert.Contains("<tr><td class=\"LookupTableIndex\">2</td><td class=\"LookupTableCell\">e</td><td class=\"LookupTableCell\">f</td><td class=\"LookupTableCell\"></td></tr>",
+                    Read(files.PathOf("tree.htm")));
+            }
+        }
+
+        [Fact]
         public void AComparisonIsExportedWithBothFilesValues()
         {
             using (var files = new TestFiles())
@@ -64,6 +94,19 @@ namespace Obtanix.DataExporter.Tests
                 Assert.Contains("<h2>Name Differences (2)</h2>", report);
                 Assert.Contains("<tr><td width=\"200\" class=\"Name\">Motor.Ramp</td><td width=\"200\" class=\"Name\">edited.wset</td></tr>", report);
                 Assert.Contains("<tr><td width=\"200\" class=\"Name\">Motor.Gain</td><td width=\"200\" class=\"Name\">reference.wset</td></tr>", report);
+            }
+        }
+
+        [Fact]
+        public void AComparedValueWithAngleBracketsIsShownAsText()
+        {
+            using (var files = new TestFiles())
+            {
+                var formatter = new HtmlSettingsFileDifferenceFormatter(files.PathOf("differences.htm"), "F0", 1, "reference.wset", "edited.wset", 0);
+                formatter.RenderBasicParameterValueDifference("Pump.Mode", "Auto", "<Off>");
+                formatter.Close();
+
+                Assert.Contains("<td class=\"BasicParameterDifference\"><table><tr><td>&lt;Off&gt;</td></tr></table></td>", Read(files.PathOf("differences.htm")));
             }
         }
 
