@@ -98,9 +98,11 @@ namespace Obtanix.CanOpen.Tests
             string first = null;
             speed.ValueUpdated += p => first = first ?? (speed.IsValued ? speed.TextValue.AsString() : "unvalued");
 
+            int requests = _bench.Node.SdoRequestCount;
             speed.UpdateValue(250);
             _bench.Context.Pump();
-            // The reply to that read now waits on the context, behind the test.
+            // The node has answered; its reply now waits on the context, behind the test.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => _bench.Node.SdoRequestCount > requests, 10000));
             System.Threading.Thread.Sleep(300);
             _bench.Node.SetObject(CanOpenBench.Speed, BitConverter.GetBytes((short)7), true);
             speed.UpdateValue(0);
