@@ -639,9 +639,13 @@ namespace Obtanix.Automation
             }
             else if (value is float)
             {
-                // The "r" round-trip format keeps every significant digit of a float, so reading
-                // the text back yields the same value that was written.
+                // The "r" round-trip format keeps every significant digit of a float or double, so
+                // reading the text back yields the same value that was written.
                 return new TextValue(((float)value).ToString(RoundTripFormat, System.Globalization.CultureInfo.InvariantCulture));
+            }
+            else if (value is double)
+            {
+                return new TextValue(((double)value).ToString(RoundTripFormat, System.Globalization.CultureInfo.InvariantCulture));
             }
             else if (value is decimal)
             {
@@ -650,11 +654,6 @@ namespace Obtanix.Automation
             else if (value is DateTime)
             {
                 return new TextValue(((DateTime)value).ToString(System.Globalization.CultureInfo.InvariantCulture));
-            }
-
-            if (value is double)
-            {
-                return new TextValue(((double)value).ToString(RoundTripFormat, System.Globalization.CultureInfo.InvariantCulture));
             }
 
             // Other formattable types are written with the invariant culture; the rest fall back
