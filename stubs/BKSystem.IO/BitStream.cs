@@ -1,5 +1,5 @@
 // Stand-in for BKSystem.IO.BitStream (outside code, not served by any registry): only the members that
-// 002_ObtanixEncryption/src/Encoding.cs calls. Bits are held most significant bit first within each byte;
+// Obtanix.Encryption/src/Encoding.cs calls. Bits are held most significant bit first within each byte;
 // Length and Position count bits.
 using System;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stand-in for the HtmlGenerator library (outside code, not served by any registry): attributes and the
-// factories for the tags and attributes 021_ObtanixDataExporter uses; each call gives a new object.
+// factories for the tags and attributes Obtanix.DataExporter uses; each call gives a new object.
 using System.Net;
 
 namespace HtmlGenerator

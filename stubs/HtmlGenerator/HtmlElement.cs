@@ -1,5 +1,5 @@
 // Stand-in for the HtmlGenerator library (outside code, not served by any registry): only the members that
-// 021_ObtanixDataExporter calls. An element holds its attributes, its child elements and raw inner text
+// Obtanix.DataExporter calls. An element holds its attributes, its child elements and raw inner text
 // (the callers escape what needs escaping) and serializes itself as HTML.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for PkiCache.Core.PkiParentProcessDetails (outside code, not served by any registry): the
-// program on whose behalf a host key is approved, as 006_ObtanixServlink/src/Tcp/ConnectionBuilder.cs
+// program on whose behalf a host key is approved, as Obtanix.Servlink/src/Tcp/ConnectionBuilder.cs
 // builds it (name and version, and a second detail it leaves empty).
 namespace PkiCache.Core
 {

@@ -1,5 +1,5 @@
 // Stand-in for PkiCache.Core.PkiService (outside code, not served by any registry): the members that
-// 006_ObtanixServlink/src/Tcp/ConnectionBuilder.cs calls. It keeps the SSH host keys that a user chose to
+// Obtanix.Servlink/src/Tcp/ConnectionBuilder.cs calls. It keeps the SSH host keys that a user chose to
 // trust and cache in a text file, one "host<TAB>key<TAB>approved by" line per host, in the folder given to
 // the constructor, else the one the PKICACHE_FOLDER environment variable names, else %LOCALAPPDATA%/PkiCache.
 using System;

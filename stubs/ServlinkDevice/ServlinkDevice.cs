@@ -1,7 +1,7 @@
 // Stand-in for a Servlink device (a device controller, which is not rebuilt). It serves one SID: the
 // bytes of its .sid file after the file header (gzip'd XML) under the name "__SID", and the value table
 // the SID describes (every data item with a Servlink handle, starting at its initial value), and answers
-// the Servlink requests as 006_ObtanixServlink/src/Request/Request.cs defines them, computing each reply
+// the Servlink requests as Obtanix.Servlink/src/Request/Request.cs defines them, computing each reply
 // from the request and the table. It refuses what a device refuses: unknown handles, writes to read-only
 // items, values of the wrong type or out of the SID's constant range, levels too low, requests larger than
 // its receive buffer. Functions (Function, LegacyFunction1/2) run for FunctionDuration after their invoke

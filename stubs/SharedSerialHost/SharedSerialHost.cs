@@ -1,6 +1,6 @@
 // Stand-in for the shared serial host, the separate program that owns the machine's serial ports so
 // that several programs can use them (a host program, not rebuilt). It speaks the protocol that
-// 006_ObtanixServlink/src/Serial/SharedSerialClient.cs defines, on 127.0.0.1. Its ports come from its
+// Obtanix.Servlink/src/Serial/SharedSerialClient.cs defines, on 127.0.0.1. Its ports come from its
 // port table, read again at each request: one port a line, "name address port bit-rate", the TCP
 // endpoint of the Servlink device on that port's line (the device stand-in, stubs/ServlinkDevice) and
 // the bit rate the line runs at. Without a table file, each of the machine's serial ports leads to

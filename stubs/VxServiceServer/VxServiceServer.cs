@@ -1,5 +1,5 @@
 // Stand-in for a device's VxService (a device is not rebuilt): answers the text requests that
-// 013_ObtanixVxService/src/Commands/Commands.cs defines, one connection per thread, from its own
+// Obtanix.VxService/src/Commands/Commands.cs defines, one connection per thread, from its own
 // accounts and control information. An update is received into memory and, when its length and
 // SHA-256 digest match, kept as InstalledUpdate.
 using System;

@@ -30,7 +30,7 @@ namespace ToolKitWin.Tests
                 }
             }
 
-            var sources = Path.Combine(RepositoryRoot(), "009_ObtanixToolKitWpf", "src");
+            var sources = Path.Combine(RepositoryRoot(), "Obtanix.ToolKitWpf", "src");
             var named = Directory.EnumerateFiles(sources, "*.*", SearchOption.AllDirectories)
                 .Where(f => f.EndsWith(".cs") || f.EndsWith(".xaml"))
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"ToolKitWin;component/([^""']+)\.xaml").Cast<Match>())
@@ -45,7 +45,7 @@ namespace ToolKitWin.Tests
         private static string RepositoryRoot()
         {
             var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(directory.FullName, "009_ObtanixToolKitWpf")))
+            while (!Directory.Exists(Path.Combine(directory.FullName, "Obtanix.ToolKitWpf")))
             {
                 directory = directory.Parent;
             }
