@@ -5,7 +5,7 @@ using Obtanix.ToolKit.ToolSpecification;
 namespace Obtanix.Automation
 {
     /// <summary>
-    /// The tool utilities of the automation framework (moved from Tasks.2.cs): a tool
+    /// The tool utilities of the automation framework: a tool
     /// specification from a tool file, and the localization of a tool.
     /// </summary>
     public static partial class Tasks

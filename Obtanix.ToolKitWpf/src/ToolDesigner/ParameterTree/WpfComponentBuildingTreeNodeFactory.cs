@@ -1,318 +1,232 @@
 using System;
-using System.Collections.Generic;
-using System.Windows.Controls;
+using System.Drawing;
 using Obtanix.DataAccess;
-using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.ToolDesigner.ParameterTree;
+using DelimitedNameTree = Obtanix.ToolDesigner.ParameterTree.DelimitedNameTree;
+using Obtanix.ToolKit;
+using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Fonts;
 using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKitWpf.ToolDesigner.ParameterTree
 {
     /// <summary>
-    /// Tree node for a logic manager parameter; it holds the descriptor so that page and list
-    /// controls can be built on demand.
+    /// Builds a parameter tree node for one descriptor, choosing the node type from the descriptor
+    /// kind and, for plain parameters, from its data type.
     /// </summary>
-    public class LogicManagerNode : TreeViewItem, IDataTypeNode
+    public class WpfComponentBuildingTreeNodeFactory : DelimitedNameTree.IParameterTreeNodeFactory
     {
-        /// <summary>
-        /// Display name shown for this node's entry in the component list.
-        /// </summary>
-        private const string LogicManagerIdentifier = "Logic Manager";
+        public static readonly SerializableColor DefaultButtonTextColor = new SerializableColor((UInt32)SystemColors.ControlText.ToArgb());
+        public static readonly SerializableColor DefaultButtonColor = new SerializableColor((UInt32)System.Drawing.SystemColors.Control.ToArgb());
+        public static readonly SerializableColor DefaultTextColor = new SerializableColor((UInt32)SystemColors.ControlText.ToArgb());
+                
 
-        private readonly LogicManagerDescriptor _logicMgrDescriptor;
-
-        public LogicManagerNode(ToolParameterName toolParameterName, LogicManagerDescriptor logicMgrDescriptor)
-        {
-            ToolParameterName = toolParameterName;
-
-            _logicMgrDescriptor = logicMgrDescriptor;
-        }
-
-        public ToolParameterName ToolParameterName { get; private set; }
-
-        /// <summary>
-        /// The key used to access the image of the node
-        /// </summary>
-        public string ImageResourceKey => @"LogicMgrTreeXAML";
-
-        public void CreateDefaultReadOnlyControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
-        {
-            // Read-only and read-write produce the same LogicManagerControlDescriptor; any
-            // difference in behaviour has to come from the descriptor, not from this node.
-            addToDescriptors(new LogicManagerControlDescriptor(WpfApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _logicMgrDescriptor));
-        }
-
-        public void CreateDefaultReadWriteControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
-        {
-            addToDescriptors(new LogicManagerControlDescriptor(WpfApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _logicMgrDescriptor));
-        }       
-
-
-        /// <summary>
-        /// A logic manager always defaults to the read-only descriptor, though the read-write
-        /// variant currently builds the same descriptor.
-        /// </summary>
-        public void CreateDefaultControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
-        {
-            CreateDefaultReadOnlyControlDescriptor(addToDescriptors, addToParameterGroup);
-        }
-
-        public void AddReadOnlyComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels)
-        {
-            // The image key passed here must match ImageResourceKey, otherwise the list item and
-            // the tree node show different icons.
-            componentViewModels.Add(new ComponentListItemViewModel(LogicManagerIdentifier, "LogicMgrTreeXAML", new LogicManagerControlDescriptor(WpfApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _logicMgrDescriptor)));
-        }
-
-        public void AddReadWriteComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels)
-        {
-            componentViewModels.Add(new ComponentListItemViewModel(LogicManagerIdentifier, "LogicMgrTreeXAML", new LogicManagerControlDescriptor(WpfApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _logicMgrDescriptor)));
-        }
-    }
-
-    /// <summary>
-    /// Tree node for a lookup table with one index array and one output array.
-    /// </summary>
-    public class LookupTable2DNode : TreeViewItem, IDataTypeNode
-    {
-        /// <summary>
-        /// Display name shown for this node's entry in the component list.
-        /// </summary>
-        private const string LookupTable2DIdentifier = "2D Table";
-
-        private readonly LookupTableDescriptor _paramDescriptor;
-
-        public LookupTable2DNode(ToolParameterName toolParameterName, LookupTableDescriptor paramDescriptor)
-        {
-            ToolParameterName = toolParameterName;
-            _paramDescriptor = paramDescriptor;
-        }
-
-        private LocalizedString GetDefaultLabel(ParameterDescriptor descriptor)
-        {
-            // The label is built from the child array's own name with a null first part, not from
-            // the node's ToolParameterName, so each axis and the output get separate labels.
-            return WpfApplicationProperties.Singleton.DefaultParameterIdentifier(new ToolParameterName(null, descriptor.Name));
-        }
-
-        public ToolParameterName ToolParameterName { get; private set; }
-
-        /// <summary>
-        /// The key used to access the image of the node
-        /// </summary>
-        public string ImageResourceKey => @"Table2DTreeXAML";
-
-        public void CreateDefaultReadOnlyControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
-        {
-            // Assumes IndexArrayDescriptors has at least one entry; an empty list throws here. The
-            // read-only and read-write builders are currently identical, so editability must come
-            // from the descriptor itself rather than from which method is called.
-            addToDescriptors(new LookupTable2DDescriptor(GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[0]), GetDefaultLabel(_paramDescriptor.OutputArrayDescriptor), ToolParameterName, _paramDescriptor)
-            {
-                IndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor),
-                OutputNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.OutputArrayDescriptor.DataTypeDescriptor)
-            });
-        }
-
-        public void CreateDefaultReadWriteControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
-        {
-            addToDescriptors(new LookupTable2DDescriptor(GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[0]), GetDefaultLabel(_paramDescriptor.OutputArrayDescriptor), ToolParameterName, _paramDescriptor)
-            {
-                IndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor),
-                OutputNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.OutputArrayDescriptor.DataTypeDescriptor)
-            });
-        }
-
-        public void CreateDefaultControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
-        {
-            // The table's editability is decided by the first index array alone; the output
-            // array's IsReadOnly is never consulted, so a table with a writable output but a
-            // read-only index still gets the read-only descriptor.
-            if (_paramDescriptor.IndexArrayDescriptors[0].IsReadOnly)
-                CreateDefaultReadOnlyControlDescriptor(addToDescriptors, addToParameterGroup);
-            else
-                CreateDefaultReadWriteControlDescriptor(addToDescriptors, addToParameterGroup);
-        }
-
-
-        public void AddReadOnlyComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels)
-        {
-            // The icon key repeats ImageResourceKey and has to be kept in step with it.
-            componentViewModels.Add(new ComponentListItemViewModel(LookupTable2DIdentifier, @"Table2DTreeXAML",
-                new LookupTable2DDescriptor(GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[0]), GetDefaultLabel(_paramDescriptor.OutputArrayDescriptor), ToolParameterName, _paramDescriptor)
-                {
-                    IndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor),
-                    OutputNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.OutputArrayDescriptor.DataTypeDescriptor)
-                }));
-        }
-
-        public void AddReadWriteComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels)
-        {
-            componentViewModels.Add(new ComponentListItemViewModel(LookupTable2DIdentifier, @"Table2DTreeXAML",
-                new LookupTable2DDescriptor(GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[0]), GetDefaultLabel(_paramDescriptor.OutputArrayDescriptor), ToolParameterName, _paramDescriptor)
-                {
-                    IndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor),
-                    OutputNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.OutputArrayDescriptor.DataTypeDescriptor)
-                }));
-        }
-    }
-
-    /// <summary>
-    /// Tree node for a lookup table with two index arrays and one output array.
-    /// </summary>
-    public class LookupTable3DNode : TreeViewItem, IDataTypeNode
-    {
-        /// <summary>
-        /// Display name shown for this node's entry in the component list.
-        /// </summary>
-        private const string LookupTable3DIdentifier = "3D Table";
-
-        private readonly LookupTableDescriptor _paramDescriptor;
-
-        public LookupTable3DNode(ToolParameterName toolParameterName, LookupTableDescriptor paramDescriptor)
-        {
-            ToolParameterName = toolParameterName;
-            _paramDescriptor = paramDescriptor;
-        }
-
-        private LocalizedString GetDefaultLabel(ParameterDescriptor descriptor)
-        {            
-            // Labels come from each array's own name with a null first part, so the axes and
-            // output are named independently of the table parameter.
-            return WpfApplicationProperties.Singleton.DefaultParameterIdentifier(new ToolParameterName(null, descriptor.Name));
-        }
-
-        public ToolParameterName ToolParameterName { get; private set; }
-
-        /// <summary>
-        /// The key used to access the image of the node
-        /// </summary>
-        public string ImageResourceKey => @"Table3DTreeXAML";
-
-        public void CreateDefaultReadOnlyControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
-        {
-            // Needs at least two index arrays: entry 0 drives the vertical axis and entry 1 the
-            // horizontal axis, so fewer than two throws. Swapping the indices here would swap the
-            // axes on screen.
-            addToDescriptors(new LookupTable3DDescriptor(GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[0]), GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[1]), GetDefaultLabel(_paramDescriptor.OutputArrayDescriptor), ToolParameterName, _paramDescriptor)
-            {
-                VerticalIndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor),
-                HorizontalIndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[1].DataTypeDescriptor),
-                OutputNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.OutputArrayDescriptor.DataTypeDescriptor)
-            });
-        }
-
-        public void CreateDefaultReadWriteControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
-        {
-            addToDescriptors(new LookupTable3DDescriptor(GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[0]), GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[1]), GetDefaultLabel(_paramDescriptor.OutputArrayDescriptor), ToolParameterName, _paramDescriptor)
-            {
-                VerticalIndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor),
-                HorizontalIndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[1].DataTypeDescriptor),
-                OutputNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.OutputArrayDescriptor.DataTypeDescriptor)
-            });
-        }
-
-        public void CreateDefaultControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
-        {
-            // As in the 2D node, only the first index array's IsReadOnly picks read-only or
-            // editable; the second index and the output array do not affect the choice.
-            if (_paramDescriptor.IndexArrayDescriptors[0].IsReadOnly)
-                CreateDefaultReadOnlyControlDescriptor(addToDescriptors, addToParameterGroup);
-            else
-                CreateDefaultReadWriteControlDescriptor(addToDescriptors, addToParameterGroup);
-        }
-
-        public void AddReadOnlyComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels)
-        {
-            // The icon key repeats ImageResourceKey and has to be kept in step with it.
-            componentViewModels.Add(new ComponentListItemViewModel(LookupTable3DIdentifier, @"Table3DTreeXAML",
-                new LookupTable3DDescriptor(GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[0]), GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[1]), GetDefaultLabel(_paramDescriptor.OutputArrayDescriptor), ToolParameterName, _paramDescriptor)
-                {
-                    VerticalIndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor),
-                    HorizontalIndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[1].DataTypeDescriptor),
-                    OutputNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.OutputArrayDescriptor.DataTypeDescriptor)
-                }));
-        }
-
-        public void AddReadWriteComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels)
-        {
-            componentViewModels.Add(new ComponentListItemViewModel(LookupTable3DIdentifier, @"Table3DTreeXAML",
-                new LookupTable3DDescriptor(GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[0]), GetDefaultLabel(_paramDescriptor.IndexArrayDescriptors[1]), GetDefaultLabel(_paramDescriptor.OutputArrayDescriptor), ToolParameterName, _paramDescriptor)
-                {
-                    VerticalIndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[0].DataTypeDescriptor),
-                    HorizontalIndexNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.IndexArrayDescriptors[1].DataTypeDescriptor),
-                    OutputNumberFormat = ArrayNode.GetDefaultNumberFormat(_paramDescriptor.OutputArrayDescriptor.DataTypeDescriptor)
-                }));
-
-        }
-    }
-
-    /// <summary>
-    /// Tree node for a momentary function, which is shown only as an editable button.
-    /// </summary>
-    public class MomentaryFunctionNode : TreeViewItem, IDataTypeNode
-    {
-        /// <summary>
-        /// Display name shown for this node's entry in the component list.
-        /// </summary>
-        private const string FunctionButtonIdentifier = "Momentary Button";
-
+        private readonly IParameterDescriptor _parameterDescriptor;
+        private readonly ToolParameterName _toolParameterName;
+        private readonly IDescriptorProvider _descriptorProvider;
+        private readonly IServiceProvider _serviceProvider;
         private readonly SerializableFontSize _fontSize;
-        private readonly MomentaryFunctionDescriptor _descriptor;
-
-        public MomentaryFunctionNode(ToolParameterName toolParameterName, SerializableFontSize fontSize, MomentaryFunctionDescriptor descriptor)
-        {
-            ToolParameterName = toolParameterName;
-            _fontSize = fontSize;
-            _descriptor = descriptor;
-        }
-
-        public string ImageResourceKey => @"GearWheelsTreeXAML";
-
-        public ToolParameterName ToolParameterName { get; }
+        private readonly SerializableSize _defaultNongroupedSize;
 
         /// <summary>
-        /// Momentary buttons always default to the editable form, since the read-only builder adds
-        /// nothing and would leave the page with no control.
+        /// Data types a ParameterDescriptor may carry for Build to produce a node; any other data
+        /// type makes Build return null before a node is created.
         /// </summary>
-        public void CreateDefaultControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
+        private readonly Object[] _supportedTypes = new Object[]
         {
-            CreateDefaultReadWriteControlDescriptor(addToDescriptors, addToParameterGroup);
+            typeof (EnumeratedIntegerDescriptor),
+            typeof (IntegerDescriptor),
+            typeof (FloatDescriptor),
+            typeof (FixedRealDescriptor),
+            typeof (BooleanDescriptor),
+            typeof (StringDescriptor),
+            typeof (WgTimeDescriptor),
+            typeof (IArrayDescriptor),
+            typeof (LookupTableDescriptor)
+        };
+
+        public WpfComponentBuildingTreeNodeFactory(IParameterDescriptor parameterDescriptor, ToolParameterName toolParameterName,
+                                                    IDescriptorProvider descriptorProvider, IServiceProvider serviceProvider)
+        {
+            _parameterDescriptor = parameterDescriptor;
+            _toolParameterName = toolParameterName;
+            _descriptorProvider = descriptorProvider;
+            _serviceProvider = serviceProvider;
+
+            // Layout version 1 is assumed when the service provider offers no
+            // ILayoutVersionProvider.
+            Int32 layoutVersion = 1;
+            if (_serviceProvider.GetService(typeof(ILayoutVersionProvider)) is ILayoutVersionProvider provider)
+            {
+                layoutVersion = provider.LayoutVersion;
+            }
+            _fontSize = new SerializableFontSize(SerializableFontSize.DefaultFontSizeDIP(layoutVersion), SerializableFontSize.Units.PX);
+            // Default size of a control outside a group: 400 wide, and 19 high for layout version
+            // 0 or 21 high for any other version.
+            _defaultNongroupedSize = new SerializableSize(400.0, layoutVersion == 0 ? 19.0 : 21.0);
         }
 
         /// <summary>
-        /// Callers must cope with nothing being passed to addToDescriptors here.
+        /// Returns null for unsupported descriptors. A supported descriptor that matches none of
+        /// the branches below still yields the plain FolderTreeNode.
         /// </summary>
-        public void CreateDefaultReadOnlyControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
+        public TreeNode Build(string name, TreeNode parent)
         {
-            // There's currently no read only momentary button
+            if (!IsSupportedDataType(_parameterDescriptor))
+                return null;
+
+            TreeNode newNode = new FolderTreeNode(name, parent);
+
+            if (_parameterDescriptor is ParameterDescriptor)
+            {
+                // This can still return null when no data type node matches, for example an
+                // enumeration that is analog.
+                newNode = CreateBasicParameterNode(name, _parameterDescriptor as ParameterDescriptor, parent);
+            }
+            else if (_parameterDescriptor is FunctionDescriptor)
+            {
+                newNode = new ReadWriteTreeNode(name, new FunctionNode(_toolParameterName, (FunctionDescriptor)_parameterDescriptor, _fontSize), parent, _descriptorProvider);
+            }
+            else if (_parameterDescriptor is MomentaryFunctionDescriptor)
+            {
+                MomentaryFunctionDescriptor functionDescriptor = _parameterDescriptor as MomentaryFunctionDescriptor;
+                newNode = new ReadWriteTreeNode(name, new MomentaryFunctionNode(_toolParameterName, _fontSize, functionDescriptor), parent, _descriptorProvider);
+            }
+            else if (_parameterDescriptor is StructureParameterDescriptor)
+            {
+                newNode = new StructureNode(name, _toolParameterName, parent, (StructureParameterDescriptor)_parameterDescriptor, _descriptorProvider, _serviceProvider, _fontSize, _defaultNongroupedSize);
+            }
+            else if (_parameterDescriptor is LookupTableDescriptor)
+            {
+                LookupTableDescriptor tableDescriptor = _parameterDescriptor as LookupTableDescriptor;
+                // One index gives a 2D table node; any other index count, including zero, gives a
+                // 3D table node.
+                if (tableDescriptor.IndexCount == 1)
+                {
+                    newNode = new ReadWriteTreeNode(name, new LookupTable2DNode(_toolParameterName, tableDescriptor), parent, _descriptorProvider);
+                }
+                else
+                {
+                    newNode = new ReadWriteTreeNode(name, new LookupTable3DNode(_toolParameterName, tableDescriptor), parent, _descriptorProvider);
+                }
+            }
+            else if (_parameterDescriptor is EventStatusDescriptor)
+            {
+                EventStatusDescriptor eventStatusDescriptor = _parameterDescriptor as EventStatusDescriptor;
+                newNode = new ReadWriteTreeNode(name, new EventStatusNode(_toolParameterName, eventStatusDescriptor), parent, _descriptorProvider);
+            }
+            else if (_parameterDescriptor is LogicManagerDescriptor)
+            {
+                LogicManagerDescriptor managerDescriptor = _parameterDescriptor as LogicManagerDescriptor;
+                newNode = new ReadWriteTreeNode(name, new LogicManagerNode(_toolParameterName, managerDescriptor), parent, _descriptorProvider);
+            }
+
+            return newNode;
         }
 
-        public void CreateDefaultReadWriteControlDescriptor(Action<IControlDescriptor> addToDescriptors, Action<IControlDescriptor> addToParameterGroup)
+
+        /// <summary>
+        /// The parameter shadows the field of the same name, so this checks only the descriptor
+        /// passed in.
+        /// </summary>
+        private bool IsSupportedDataType(IParameterDescriptor _parameterDescriptor)
         {
-            // FontSize is the value captured at construction, so later changes to the caller's
-            // font size setting do not reach nodes already built. Colours come from the factory's
-            // shared defaults.
-            addToDescriptors(new MomentaryButtonDescriptor(WpfApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _descriptor, WpfComponentBuildingTreeNodeFactory.DefaultButtonTextColor, WpfComponentBuildingTreeNodeFactory.DefaultButtonColor){FontSize = _fontSize});
+            if (_parameterDescriptor is ParameterDescriptor)
+            {
+                for (int i = 0; i < _supportedTypes.Length; ++i)
+                {
+                    // IsInstanceOfType also accepts subclasses and implementers, so
+                    // IArrayDescriptor covers every array descriptor type.
+                    if (((Type)_supportedTypes[i]).IsInstanceOfType(((ParameterDescriptor)_parameterDescriptor).DataTypeDescriptor))
+                    {
+                        return true;
+                    }
+                }
+            }
+            // Non-parameter descriptors are accepted by their own kind, with no data type check.
+            return _parameterDescriptor is FunctionDescriptor ||
+                _parameterDescriptor is MomentaryFunctionDescriptor ||
+                _parameterDescriptor is StructureParameterDescriptor ||
+                _parameterDescriptor is LookupTableDescriptor ||
+                _parameterDescriptor is EventStatusDescriptor ||
+                _parameterDescriptor is LogicManagerDescriptor;
+        }
+
+
+        private ComponentBuildingParameterTreeNode CreateBasicParameterNode(string name, ParameterDescriptor parameterDescriptor, TreeNode parent)
+        {
+            ComponentBuildingParameterTreeNode newNode;
+
+            // The field is passed here, not the parameterDescriptor argument; the only caller
+            // passes that same field, so the two agree.
+            IDataTypeNode dataTypeNode = CreateBasicDataTypeNode(_toolParameterName, _parameterDescriptor as ParameterDescriptor, _descriptorProvider, _serviceProvider, _fontSize, _defaultNongroupedSize);
+
+            if (dataTypeNode == null)
+                return null;
+
+            if (parameterDescriptor.IsReadOnly)
+            {
+
+                // Read-only parameters get a ReadOnlyTreeNode; the data type node itself is the
+                // same either way.
+                newNode = new ReadOnlyTreeNode(name, dataTypeNode, parent, _descriptorProvider);
+            }
+            else
+            {
+                newNode = new ReadWriteTreeNode(name, dataTypeNode, parent, _descriptorProvider);
+            }
+            return newNode;
         }
 
         /// <summary>
-        /// Adds no entry, so a read-only component list never shows this parameter.
+        /// Returns null when the data type matches no branch, so callers must check the result.
         /// </summary>
-        public void AddReadOnlyComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels)
+        public static IDataTypeNode CreateBasicDataTypeNode(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor, IDescriptorProvider descriptorProvider, IServiceProvider serviceProvider, SerializableFontSize fontSize, SerializableSize defaultNongroupedSize)
         {
-            // There's currently no read only momentary button
-        }
+            IDataTypeNode newNode = null;
+            IDataTypeDescriptor dataTypeDescriptor = parameterDescriptor.DataTypeDescriptor;
+            EnumeratedIntegerDescriptor descriptor = dataTypeDescriptor as EnumeratedIntegerDescriptor;
 
-        public void AddReadWriteComponentsListItemViewModels(ICollection<ComponentListItemViewModel> componentViewModels)
-        {
-            // Built once and handed to the list item, so every drag from the component list shares
-            // this node's font size and default colours.
-            var descriptor = new MomentaryButtonDescriptor(WpfApplicationProperties.Singleton.DefaultParameterIdentifier(ToolParameterName), ToolParameterName, _descriptor, WpfComponentBuildingTreeNodeFactory.DefaultButtonTextColor, WpfComponentBuildingTreeNodeFactory.DefaultButtonColor) { FontSize = _fontSize };
-            // The icon key repeats ImageResourceKey and has to be kept in step with it.
-            componentViewModels.Add(new ComponentListItemViewModel(FunctionButtonIdentifier, "GearWheelsTreeXAML", descriptor));
+            // An analog enumeration skips this branch; because EnumeratedIntegerDescriptor is then
+            // tested as an IntegerDescriptor, it may fall through to the numeric node.
+            if (descriptor != null && !descriptor.Enumeration.IsAnalog)
+            {
+                newNode = new EnumNode(toolParameterName, parameterDescriptor, descriptorProvider, serviceProvider, defaultNongroupedSize);
+            }
+            else if (dataTypeDescriptor is IntegerDescriptor ||
+                    dataTypeDescriptor is FloatDescriptor ||
+                    dataTypeDescriptor is FixedRealDescriptor)
+            {
+                newNode = new NumericNode(toolParameterName, parameterDescriptor, descriptorProvider, serviceProvider, defaultNongroupedSize);
+            }
+            else if (dataTypeDescriptor is BooleanDescriptor)
+            {
+                newNode = new BooleanNode(toolParameterName, parameterDescriptor, descriptorProvider, serviceProvider, fontSize, defaultNongroupedSize);
+            }
+            else if (dataTypeDescriptor is StringDescriptor)
+            {
+                newNode = new StringNode(toolParameterName, parameterDescriptor, defaultNongroupedSize);
+            }
+            else if (dataTypeDescriptor is ArrayDescriptor)
+            {
+                newNode = new ArrayNode(toolParameterName, parameterDescriptor);
+            }
+            else if (dataTypeDescriptor is WgTimeDescriptor)
+            {
+                // Only the TimeOfDay type gets a time-of-day editor; every other time type is
+                // edited as a span.
+                if (((WgTimeDescriptor)dataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.TimeOfDay)
+                {
+                    newNode = new WgTimeNode(toolParameterName, parameterDescriptor, defaultNongroupedSize);
+                }
+                else
+                {
+                    newNode = new TimeSpanNode(toolParameterName, parameterDescriptor, descriptorProvider, defaultNongroupedSize);
+                }
+            }
+            return newNode;
         }
     }
 }
