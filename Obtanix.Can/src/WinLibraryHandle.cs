@@ -32,8 +32,7 @@ namespace Obtanix.Can
         {
             // A failed load returns a handle that is invalid (zero), not null. Callers should
             // check IsInvalid.
-            WinLibraryHandle libraryHandle = ExternalLoadLibrary(path);
-            return libraryHandle;
+            return ExternalLoadLibrary(path);
         }
 
         WinLibraryHandle()
