@@ -78,7 +78,7 @@ namespace Obtanix.Xcp.Tcp
     /// 4-byte Obtanix layer 4 protocol
     /// </summary>
     const int HeaderLength = 4;
-    const bool HeaderMostSignificantByteFirst = true;
+    const bool HeaderLeastSignificantByteFirst = true;
 
 
     #endregion
@@ -135,7 +135,7 @@ namespace Obtanix.Xcp.Tcp
       }
 
 
-      MemoryDataStream buffer = new MemoryDataStream(HeaderMostSignificantByteFirst, false);
+      MemoryDataStream buffer = new MemoryDataStream(HeaderLeastSignificantByteFirst, false);
       // Example: a 3-byte payload goes out as 00 03 00 00 followed by the three bytes.
       buffer.WriteUInt16((ushort)data.Length);
       // Write the counter
@@ -323,7 +323,7 @@ namespace Obtanix.Xcp.Tcp
         {
           // An empty payload completes the packet at once.
           _inputAction = ProcessHeader;
-          _headerStream = new MemoryDataStream(HeaderMostSignificantByteFirst, true);
+          _headerStream = new MemoryDataStream(HeaderLeastSignificantByteFirst, true);
           var data = new byte[0];
           _synchronizingObject.Post(
             delegate (object state)
@@ -345,7 +345,7 @@ namespace Obtanix.Xcp.Tcp
       {
         _inputAction = ProcessHeader;
         // A new header stream, because the old one already holds four bytes.
-        _headerStream = new MemoryDataStream(HeaderMostSignificantByteFirst, true);
+        _headerStream = new MemoryDataStream(HeaderLeastSignificantByteFirst, true);
 
         // The array is taken on the reader thread, and MessageReceived is raised on the
         // synchronization context.
