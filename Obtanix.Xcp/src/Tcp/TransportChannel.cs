@@ -43,7 +43,7 @@ namespace Obtanix.Xcp.Tcp
     /// <summary>
     /// Big-endian, readable, so ProcessHeader can read the length back after four bytes.
     /// </summary>
-    MemoryDataStream      _headerStream = new MemoryDataStream(true, true);
+    MemoryDataStream      _headerStream = new MemoryDataStream(HeaderLeastSignificantByteFirst, true);
 
     // Service data state
     MemoryStream          _serviceDataStream;
