@@ -12,7 +12,7 @@ using Obtanix.Utility;
 namespace Obtanix.Xcp.Tcp
 {
   /// <summary>
-  /// Each packet has a 4-byte header: a 16-bit big-endian length, then a 16-bit counter. Incoming
+  /// Each packet has a 4-byte header: a 16-bit little-endian length, then a 16-bit counter. Incoming
   /// bytes go one at a time through _inputAction, which switches between header and payload.
   /// </summary>
   class TransportChannel : ITransportChannel
@@ -41,7 +41,7 @@ namespace Obtanix.Xcp.Tcp
     // Header state
     uint                  _datasize;
     /// <summary>
-    /// Big-endian, readable, so ProcessHeader can read the length back after four bytes.
+    /// Little-endian, readable, so ProcessHeader can read the length back after four bytes.
     /// </summary>
     MemoryDataStream      _headerStream = new MemoryDataStream(HeaderLeastSignificantByteFirst, true);
 
@@ -136,7 +136,7 @@ namespace Obtanix.Xcp.Tcp
 
 
       MemoryDataStream buffer = new MemoryDataStream(HeaderLeastSignificantByteFirst, false);
-      // Example: a 3-byte payload goes out as 00 03 00 00 followed by the three bytes.
+      // Example: a 3-byte payload goes out as 03 00 00 00 followed by the three bytes.
       buffer.WriteUInt16((ushort)data.Length);
       // Write the counter
       buffer.WriteUInt16(0);
@@ -310,7 +310,7 @@ namespace Obtanix.Xcp.Tcp
     void ProcessHeader(byte inValue)
     {
       _headerStream.WriteUInt8(inValue);
-      // Example: header bytes 00 05 00 00 give _datasize 5, and the counter is read and discarded.
+      // Example: header bytes 05 00 00 00 give _datasize 5, and the counter is read and discarded.
       if (_headerStream.Length == HeaderLength)
       {
         _headerStream.Position = 0;
