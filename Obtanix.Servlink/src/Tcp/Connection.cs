@@ -202,9 +202,8 @@ namespace Obtanix.Servlink.Tcp
         {
             get
             {
-                var sb = "Errors for this connection:\n" +
+                return "Errors for this connection:\n" +
                 " Transport errors " + _transportErrorCounter;
-                return sb;
             }
         }
 
