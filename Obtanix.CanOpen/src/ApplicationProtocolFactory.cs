@@ -103,11 +103,9 @@ namespace Obtanix.CanOpen
         /// Determines whether the specified protocol properties are compatible.
         /// </summary>
         public bool IsCompatible(
-            IProtocolProperties _protocolProperties)
+            IProtocolProperties protocolProperties)
         {
-            // The parameter hides the field of the same name, so this tests the argument passed
-            // in, not the stored properties.
-            return _protocolProperties is CanOpenProtocolProperties;
+            return protocolProperties is CanOpenProtocolProperties;
         }
 
 
