@@ -31,7 +31,7 @@ namespace Obtanix.SidBuilder.Editors
       this._originalDescriptors = descriptors;
       // The list box and _descriptors must always hold the same items in the same order, because
       // moves and deletes update both by position.
-      this._descriptors.AddRange((System.Collections.Generic.IEnumerable<Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor>) descriptors);
+      this._descriptors.AddRange(descriptors);
       this._sidSpecDocument = sidSpecDocument;
       // A non-null name locks the name box. Null lets the user type a new name.
       if (arrayName != null)
@@ -43,7 +43,7 @@ namespace Obtanix.SidBuilder.Editors
       foreach (Obtanix.Sid.IParameterDescriptor descriptor in sidDocument.ParameterDescriptors.Values)
         this._delimitedNameTreeView.AddNode(descriptor);
       foreach (Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor descriptor in this._descriptors)
-        this._arrayParamsListBox.Items.Add((object) descriptor);
+        this._arrayParamsListBox.Items.Add(descriptor);
       this.SetOkButtonEnabled();
     }
 
@@ -62,7 +62,7 @@ namespace Obtanix.SidBuilder.Editors
         // The same expression instance is shared by the array descriptor and the parameter
         // descriptor built below.
         Obtanix.SidBuilder.Specification.Descriptors.MultiParameterArrayDescriptor arrayDescriptor = new Obtanix.SidBuilder.Specification.Descriptors.MultiParameterArrayDescriptor(this._descriptors, expression);
-        return (Obtanix.SidBuilder.Specification.Descriptors.SpecItemDescriptor) new Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayParameterDescriptor(this._arrayNameTextBox.Text, Obtanix.SidBuilder.Specification.AccessType.ReadWrite, (Obtanix.Sid.Descriptors.IDataTypeDescriptor) arrayDescriptor, 0, 0, (Obtanix.Sid.TextValue) null, (Obtanix.Sid.Descriptors.RangeLimitDescriptor) null, (Obtanix.Sid.Descriptors.RangeLimitDescriptor) null, (string) null, (string) null, 0U, expression);
+        return new Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayParameterDescriptor(this._arrayNameTextBox.Text, Obtanix.SidBuilder.Specification.AccessType.ReadWrite, arrayDescriptor, 0, 0, null, null, null, null, null, 0U, expression);
       }
     }
 
@@ -185,18 +185,18 @@ namespace Obtanix.SidBuilder.Editors
       this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
       this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
       this.ClientSize = new System.Drawing.Size(670, 427);
-      this.Controls.Add((System.Windows.Forms.Control) this._label2);
-      this.Controls.Add((System.Windows.Forms.Control) this._delimitedNameTreeView);
-      this.Controls.Add((System.Windows.Forms.Control) this._itemPropertyGrid);
-      this.Controls.Add((System.Windows.Forms.Control) this._arrayNameTextBox);
-      this.Controls.Add((System.Windows.Forms.Control) this._label4);
-      this.Controls.Add((System.Windows.Forms.Control) this._cancelButton);
-      this.Controls.Add((System.Windows.Forms.Control) this._okButton);
-      this.Controls.Add((System.Windows.Forms.Control) this._moveDownButton);
-      this.Controls.Add((System.Windows.Forms.Control) this._moveUpButton);
-      this.Controls.Add((System.Windows.Forms.Control) this._arrayParamsListBox);
-      this.Controls.Add((System.Windows.Forms.Control) this._label3);
-      this.Controls.Add((System.Windows.Forms.Control) this._label1);
+      this.Controls.Add(this._label2);
+      this.Controls.Add(this._delimitedNameTreeView);
+      this.Controls.Add(this._itemPropertyGrid);
+      this.Controls.Add(this._arrayNameTextBox);
+      this.Controls.Add(this._label4);
+      this.Controls.Add(this._cancelButton);
+      this.Controls.Add(this._okButton);
+      this.Controls.Add(this._moveDownButton);
+      this.Controls.Add(this._moveUpButton);
+      this.Controls.Add(this._arrayParamsListBox);
+      this.Controls.Add(this._label3);
+      this.Controls.Add(this._label1);
       this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
       this.MaximizeBox = false;
       this.MinimizeBox = false;
@@ -216,7 +216,7 @@ namespace Obtanix.SidBuilder.Editors
       foreach (Obtanix.Sid.Descriptors.ParameterDescriptor descriptor in (System.Collections.ArrayList) e.Data.GetData(typeof (System.Collections.ArrayList)))
       {
         Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor arrayElementDescriptor = new Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor(descriptor.Name, descriptor.CommunicationProperties, descriptor.NonVolatileGroupId, descriptor.DataTypeDescriptor);
-        this._arrayParamsListBox.Items.Add((object) arrayElementDescriptor);
+        this._arrayParamsListBox.Items.Add(arrayElementDescriptor);
         this._descriptors.Add(arrayElementDescriptor);
       }
       this.SetOkButtonEnabled();
@@ -251,7 +251,7 @@ namespace Obtanix.SidBuilder.Editors
     {
       System.Collections.ArrayList descriptors = new System.Collections.ArrayList();
       this.AddLeafDescriptors(descriptors, this._delimitedNameTreeView.SelectedNode);
-      this._delimitedNameTreeView.DoDragDrop((object) descriptors, System.Windows.Forms.DragDropEffects.Copy | System.Windows.Forms.DragDropEffects.Move);
+      this._delimitedNameTreeView.DoDragDrop(descriptors, System.Windows.Forms.DragDropEffects.Copy | System.Windows.Forms.DragDropEffects.Move);
     }
 
     /// <summary>
@@ -290,8 +290,8 @@ namespace Obtanix.SidBuilder.Editors
       Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor selectedItem = (Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor) this._arrayParamsListBox.SelectedItem;
       int index = this._arrayParamsListBox.SelectedIndex + offset;
       this._descriptors.Remove(selectedItem);
-      this._arrayParamsListBox.Items.Remove((object) selectedItem);
-      this._arrayParamsListBox.Items.Insert(index, (object) selectedItem);
+      this._arrayParamsListBox.Items.Remove(selectedItem);
+      this._arrayParamsListBox.Items.Insert(index, selectedItem);
       this._descriptors.Insert(index, selectedItem);
       this._arrayParamsListBox.SelectedIndex = index;
     }
@@ -309,16 +309,16 @@ namespace Obtanix.SidBuilder.Editors
     {
       // A name already present in ArrayDescriptors is refused and the dialog stays open, so the
       // user can rename.
-      if (this._sidSpecDocument.ArrayDescriptors.Contains((object) new Obtanix.Sid.Descriptors.ParameterName(this._arrayNameTextBox.Text)))
+      if (this._sidSpecDocument.ArrayDescriptors.Contains(new Obtanix.Sid.Descriptors.ParameterName(this._arrayNameTextBox.Text)))
       {
-        int num = (int) System.Windows.Forms.MessageBox.Show((System.Windows.Forms.IWin32Window) this, "Array name already exists.", "Information", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+        System.Windows.Forms.MessageBox.Show(this, "Array name already exists.", "Information", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
       }
       else
       {
         // The caller's list is updated in place, so anything holding that same reference sees the
         // new contents.
         this._originalDescriptors.Clear();
-        this._originalDescriptors.AddRange((System.Collections.Generic.IEnumerable<Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor>) this._descriptors);
+        this._originalDescriptors.AddRange(this._descriptors);
         this.DialogResult = System.Windows.Forms.DialogResult.OK;
         this.Close();
       }
