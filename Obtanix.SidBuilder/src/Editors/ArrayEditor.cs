@@ -20,7 +20,7 @@ namespace Obtanix.SidBuilder.Editors
       // A non-null name makes the form lock the name box. On OK the form rewrites this list in
       // place.
       ArrayCreationForm arrayCreationForm = new ArrayCreationForm(" ", descriptors, service1, service2);
-      this._edSvc.ShowDialog((System.Windows.Forms.Form) arrayCreationForm);
+      this._edSvc.ShowDialog(arrayCreationForm);
       // The same list reference is returned, carrying any changes made in the dialog.
       return base.EditValue(context, provider, value);
     }

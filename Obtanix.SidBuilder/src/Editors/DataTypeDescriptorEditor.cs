@@ -17,11 +17,11 @@ namespace Obtanix.SidBuilder.Editors
       this._edSvc = (System.Windows.Forms.Design.IWindowsFormsEditorService) provider.GetService(typeof (System.Windows.Forms.Design.IWindowsFormsEditorService));
       using (DataTypeDescriptorEditorForm editorForm = new DataTypeDescriptorEditorForm(((Obtanix.SidBuilder.Specification.Descriptors.SpecItemDescriptor.DataTypeProperty) value).DataTypeDescriptor, service))
       {
-        this._edSvc.ShowDialog((System.Windows.Forms.Form) editorForm);
+        this._edSvc.ShowDialog(editorForm);
         // This is a reference comparison. If the form still holds the same descriptor, the
         // original value is returned. Otherwise a new DataTypeProperty wraps the form's descriptor
         // so the grid sees a changed value.
-        return (object) ((Obtanix.SidBuilder.Specification.Descriptors.SpecItemDescriptor.DataTypeProperty) value).Descriptor == (object) editorForm.Descriptor ? base.EditValue(context, provider, value) : base.EditValue(context, provider, (object) new Obtanix.SidBuilder.Specification.Descriptors.SpecItemDescriptor.DataTypeProperty(editorForm.Descriptor));
+        return (object) ((Obtanix.SidBuilder.Specification.Descriptors.SpecItemDescriptor.DataTypeProperty) value).Descriptor == (object) editorForm.Descriptor ? base.EditValue(context, provider, value) : base.EditValue(context, provider, new Obtanix.SidBuilder.Specification.Descriptors.SpecItemDescriptor.DataTypeProperty(editorForm.Descriptor));
       }
     }
 

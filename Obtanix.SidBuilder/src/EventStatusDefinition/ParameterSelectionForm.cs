@@ -21,7 +21,7 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
       this._filter = filter;
       this._sidDocument = sidDocument;
       InitializeComponent();
-      this._selectLabel.Text = string.Format("Select from the following list of {0} parameters:", (object) this._filter.DescriptorTypeString);
+      this._selectLabel.Text = string.Format("Select from the following list of {0} parameters:", this._filter.DescriptorTypeString);
     }
 
     public Obtanix.Sid.Descriptors.ParameterName ParameterName
@@ -32,7 +32,7 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
         // usable was chosen, for example after Cancel.
         System.Windows.Forms.TreeNode node = this._clickedNode ?? this._treeView.SelectedNode;
         if (node == null || !(node.Tag is Obtanix.Sid.Descriptors.ParameterDescriptor))
-          return (Obtanix.Sid.Descriptors.ParameterName) null;
+          return null;
         return ((Obtanix.Sid.Descriptors.ParameterDescriptor) node.Tag).Name;
       }
     }
@@ -59,13 +59,13 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
         foreach (Obtanix.Sid.Descriptors.ParameterDescriptor parameterDescriptor in this._sidDocument.ParameterDescriptors.Values)
         {
           if (this._filter.Allows(parameterDescriptor))
-            this._treeView.AddNode((Obtanix.Sid.IParameterDescriptor) parameterDescriptor);
+            this._treeView.AddNode(parameterDescriptor);
         }
         this._treeView.Sort();
       }
       catch (System.Exception ex)
       {
-        System.Diagnostics.Trace.WriteLine((object) ex);
+        System.Diagnostics.Trace.WriteLine(ex);
       }
       finally
       {
@@ -127,12 +127,12 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
        this._treeView.TabIndex = 0;
        this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
        this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-       this.CancelButton = (System.Windows.Forms.IButtonControl) this._cancelButton;
+       this.CancelButton = this._cancelButton;
        this.ClientSize = new System.Drawing.Size(361, 305);
        this.ControlBox = false;
-       this.Controls.Add((System.Windows.Forms.Control) this._selectLabel);
-       this.Controls.Add((System.Windows.Forms.Control) this._cancelButton);
-       this.Controls.Add((System.Windows.Forms.Control) this._treeView);
+       this.Controls.Add(this._selectLabel);
+       this.Controls.Add(this._cancelButton);
+       this.Controls.Add(this._treeView);
        this.MaximizeBox = false;
        this.MinimizeBox = false;
        this.Name = "ParameterSelectionForm";
