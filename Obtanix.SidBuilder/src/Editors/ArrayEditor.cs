@@ -12,14 +12,14 @@ namespace Obtanix.SidBuilder.Editors
       System.IServiceProvider provider,
       object value)
     {
-      Obtanix.Sid.ISidDocument service1 = (Obtanix.Sid.ISidDocument) PropertyGridServices.GetService(provider, typeof(Obtanix.Sid.ISidDocument));
-      Obtanix.SidBuilder.Specification.SidSpecDocument service2 = (Obtanix.SidBuilder.Specification.SidSpecDocument) PropertyGridServices.GetService(provider, typeof(Obtanix.SidBuilder.Specification.SidSpecDocument));
+      Obtanix.Sid.ISidDocument sidDocument = (Obtanix.Sid.ISidDocument) PropertyGridServices.GetService(provider, typeof(Obtanix.Sid.ISidDocument));
+      Obtanix.SidBuilder.Specification.SidSpecDocument sidSpecDocument = (Obtanix.SidBuilder.Specification.SidSpecDocument) PropertyGridServices.GetService(provider, typeof(Obtanix.SidBuilder.Specification.SidSpecDocument));
       context.GetService(typeof (SidProjectDocument));
       this._edSvc = (System.Windows.Forms.Design.IWindowsFormsEditorService) provider.GetService(typeof (System.Windows.Forms.Design.IWindowsFormsEditorService));
       System.Collections.Generic.List<Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor> descriptors = (System.Collections.Generic.List<Obtanix.SidBuilder.Specification.Descriptors.MultiParamArrayElementDescriptor>) value;
       // A non-null name makes the form lock the name box. On OK the form rewrites this list in
       // place.
-      ArrayCreationForm arrayCreationForm = new ArrayCreationForm(" ", descriptors, service1, service2);
+      ArrayCreationForm arrayCreationForm = new ArrayCreationForm(" ", descriptors, sidDocument, sidSpecDocument);
       this._edSvc.ShowDialog(arrayCreationForm);
       // The same list reference is returned, carrying any changes made in the dialog.
       return base.EditValue(context, provider, value);
