@@ -109,7 +109,7 @@ namespace Obtanix.ObjectFile.Coff
         {
             if (field[0] == 0 && field[1] == 0 && field[2] == 0 && field[3] == 0)
             {
-                long offset = (long)new ByteReader(field, LittleEndian, 4).U32();
+                long offset = new ByteReader(field, LittleEndian, 4).U32();
                 return ByteReader.StringAt(_data, _stringTable + offset);
             }
             int length = Array.IndexOf(field, (byte)0);
