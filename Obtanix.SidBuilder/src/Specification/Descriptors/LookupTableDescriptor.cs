@@ -29,8 +29,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors {
                 // The output array always comes first, followed by the index arrays in order. A
                 // new array is built on each call, so changing the result leaves the descriptor
                 // unchanged.
-                SpecItemDescriptor[] descriptors = new[] { _outputArrayDescriptor }.Concat( _indexArrayDescriptors ).ToArray();
-                return descriptors;
+                return new[] { _outputArrayDescriptor }.Concat( _indexArrayDescriptors ).ToArray();
             } 
         }
 

@@ -46,8 +46,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors {
 				if (_expression != null && _expression.HasAnEffect ) {
 					// A new full-precision float descriptor is created on each call, so callers
 					// must compare by type and must not rely on getting the same reference.
-					IDataTypeDescriptor expressionValueDataType = new FloatDescriptor( FloatDescriptor.PrecisionEnum.Full );
-					return expressionValueDataType;
+					return new FloatDescriptor( FloatDescriptor.PrecisionEnum.Full );
 				}
                 return _elementDescriptors[0].DataType;
 			}
