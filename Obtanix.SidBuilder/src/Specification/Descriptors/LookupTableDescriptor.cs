@@ -113,12 +113,10 @@ namespace Obtanix.SidBuilder.Specification.Descriptors {
         private bool AreSameDataType(SpecItemDescriptor input, MultiParamArrayParameterDescriptor indexArray) {
             // check if they are the same basic type (Flot, Unsigned, Integer)
             IDataTypeDescriptor specItemDataType = input.DataTypeDescriptor;
-            // The double cast through object is needed because C# rejects a direct cast between
-            // these declared types.
-            bool inputHasAnEffect = (input is ComputedParameterDescriptor && ((ComputedParameterDescriptor) (object) input).ExpressionDescriptor.HasAnEffect);
+            bool inputHasAnEffect = (input is ComputedParameterDescriptor && ((ComputedParameterDescriptor) input).ExpressionDescriptor.HasAnEffect);
 
             IDataTypeDescriptor arrayDataType = indexArray.ArrayItems[0].DataType;
-            ExpressionDescriptor expressionDescriptor = ((MultiParameterArrayDescriptor) (object) indexArray.DataTypeDescriptor).Expression;
+            ExpressionDescriptor expressionDescriptor = ((MultiParameterArrayDescriptor) indexArray.DataTypeDescriptor).Expression;
             bool arrayHasAnEffect = expressionDescriptor != null && expressionDescriptor.HasAnEffect;
 
             // When both sides have an expression with an effect, both give values as
