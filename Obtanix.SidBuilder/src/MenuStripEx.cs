@@ -20,8 +20,8 @@ namespace Obtanix.SidBuilder
 
             // Changes activate-and-discard to plain activate, so the first click on an inactive
             // window also reaches the menu.
-            if (_clickThrough && m.Msg == 0x21 && m.Result == (IntPtr)2) //WM_MOUSEACTIVATE, MA_ACTIVATEANDEAT
-                m.Result = (IntPtr)1; //MA_ACTIVATE
+            if (_clickThrough && m.Msg == NativeConstants.WM_MOUSEACTIVATE && m.Result == (IntPtr)NativeConstants.MA_ACTIVATEANDEAT)
+                m.Result = (IntPtr)NativeConstants.MA_ACTIVATE;
         }
 
         private bool _clickThrough = true;
