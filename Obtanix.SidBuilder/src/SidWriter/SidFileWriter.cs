@@ -107,7 +107,7 @@ namespace Obtanix.SidBuilder.SidWriter
             _fileWriter.WriteAttributeString("ApplicationDescription", _sidSpecDocument.ApplicationDescription);
 
             _fileWriter.WriteAttributeString("xsi:noNamespaceSchemaLocation",
-                                             string.Format("Sid{0}.xsd", 17));
+                                             string.Format("Sid{0}.xsd", SidSpecDocument.CurrentSchemaVersion));
             // This attribute is written only when the flag is true, so a file without it reads as
             // not strict.
             if (_sidSpecDocument.StrictSpecificationCompatibility)
