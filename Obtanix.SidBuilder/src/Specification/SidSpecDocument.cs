@@ -827,11 +827,11 @@ namespace Obtanix.SidBuilder.Specification
 				enumList.Add(type.Name, System.Convert.ToInt32(type.Value));
 
 			// Legacy enumerations are always 16-bit.
-			EnumeratedIntegerDescriptor type2 = new EnumeratedIntegerDescriptor(16, new EnumerationDescriptor(dataItem.Name, enumList), true);
+			EnumeratedIntegerDescriptor enumeratedType = new EnumeratedIntegerDescriptor(16, new EnumerationDescriptor(dataItem.Name, enumList), true);
 						
 			return new SpecItemDescriptor(dataItem.Name, 
 			    ConvertToAccessType(dataItem.Access), 
-				type2, 
+				enumeratedType, 
 				0,
 			    0, dataItem.InitialValue != null ? new TextValue(dataItem.InitialValue) : null, null, null,
 			    dataItem.Units, null, 0);
