@@ -22,7 +22,7 @@ namespace Obtanix.SidBuilder {
 			// The property grid is sited on this panel so that its type editors and converters can
 			// reach the ISidDocument and SidSpecDocument through GetService.
 			InitializeComponent();
-			this._itemPropertyGrid.Site = (ISite) this;
+			this._itemPropertyGrid.Site = this;
 		}
 
 		protected override void Dispose( bool disposing ) {

@@ -21,7 +21,7 @@ namespace Obtanix.SidBuilder.Editors
         // This is a reference comparison. If the form still holds the same descriptor, the
         // original value is returned. Otherwise a new DataTypeProperty wraps the form's descriptor
         // so the grid sees a changed value.
-        return (object) ((Obtanix.SidBuilder.Specification.Descriptors.SpecItemDescriptor.DataTypeProperty) value).Descriptor == (object) editorForm.Descriptor ? base.EditValue(context, provider, value) : base.EditValue(context, provider, new Obtanix.SidBuilder.Specification.Descriptors.SpecItemDescriptor.DataTypeProperty(editorForm.Descriptor));
+        return ((Obtanix.SidBuilder.Specification.Descriptors.SpecItemDescriptor.DataTypeProperty) value).Descriptor == editorForm.Descriptor ? base.EditValue(context, provider, value) : base.EditValue(context, provider, new Obtanix.SidBuilder.Specification.Descriptors.SpecItemDescriptor.DataTypeProperty(editorForm.Descriptor));
       }
     }
 

@@ -69,7 +69,7 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
             {
                BitVectorDescriptor bitVectorDescriptor = dataTypeDescriptor as BitVectorDescriptor;
                _cbDataType.Text = BitVector;
-               _bitVectorDefinition.InitializeBitVectorList(((IntegerDescriptor)bitVectorDescriptor).Size, ((IntegerDescriptor)bitVectorDescriptor).IsSigned, bitVectorDescriptor.BitNames);
+               _bitVectorDefinition.InitializeBitVectorList(bitVectorDescriptor.Size, bitVectorDescriptor.IsSigned, bitVectorDescriptor.BitNames);
             }
          }
       }

@@ -625,7 +625,7 @@ namespace Obtanix.SidBuilder.SidWriter
                 var descriptor = (BitVectorDescriptor)dataTypeDescriptor;
 
                 _fileWriter.WriteStartElement("BitVector");
-                _fileWriter.WriteAttributeString("Size", ((IntegerDescriptor) descriptor).Size.ToString());
+                _fileWriter.WriteAttributeString("Size", descriptor.Size.ToString());
 
                 // Null names are skipped but still count toward the position. The names [A, null,
                 // C] give A at 0 and C at 2.

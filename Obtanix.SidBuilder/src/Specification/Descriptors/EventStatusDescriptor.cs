@@ -461,7 +461,7 @@ namespace Obtanix.SidBuilder.Specification.Descriptors
 					// events were built without it.
 					this._attributes = attributesList;	// we need attributes to determine sparsity
 
-					eventsList.Add(new EventDescriptor(node, (IList<EventAttributeDescriptor>)this._attributes, this.GetConstantAttributeCount()));
+					eventsList.Add(new EventDescriptor(node, this._attributes, this.GetConstantAttributeCount()));
 				}
 				else if (node.Name.Equals("Security"))
 				{
