@@ -117,7 +117,7 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
        this._selectLabel.Size = new System.Drawing.Size(242, 13);
        this._selectLabel.TabIndex = 3;
        this._selectLabel.Text = "Select from the following list of <type> parameters:";
-       this._treeView.Anchor = (System.Windows.Forms.AnchorStyles) (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right);
+       this._treeView.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
        this._treeView.ImageIndex = 0;
        this._treeView.Location = new System.Drawing.Point(12, 35);
        this._treeView.Name = "_treeView";
