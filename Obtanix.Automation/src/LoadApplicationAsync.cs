@@ -202,7 +202,7 @@ namespace Obtanix.Automation
             // so this path needs the provider constructor.
             if (securityLoginOperationFactory is Servlink.ProgrammingSecurityLoginOperationFactory)
             {
-                var xcpSecFactory = (Servlink.ProgrammingSecurityLoginOperationFactory)securityLoginOperationFactory;
+                var servlinkSecFactory = (Servlink.ProgrammingSecurityLoginOperationFactory)securityLoginOperationFactory;
 
                 if (_securityPasswordProvider == null)
                 {
@@ -210,7 +210,7 @@ namespace Obtanix.Automation
                     return;
                 }
 
-                xcpSecFactory.Key = _securityPasswordProvider.GetLogInCredentials(xcpSecFactory.Seed);
+                servlinkSecFactory.Key = _securityPasswordProvider.GetLogInCredentials(servlinkSecFactory.Seed);
             }
             else if (securityLoginOperationFactory is Obtanix.Xcp.ProgrammingSecurityLoginOperationFactory)
             {
