@@ -179,7 +179,7 @@ namespace Obtanix.DataExporter
             }
 
             HtmlElement row = tag.Tr;
-            foreach (string name2 in namespaces)
+            foreach (string namespaceName in namespaces)
             {
                 row.Add(tag.Td.WithAttribute(attribute.Width(BasicParameterNameCellWidth)));
             }
@@ -215,7 +215,7 @@ namespace Obtanix.DataExporter
 
             HtmlElement nameHierarchy = tag.Table;
             HtmlElement nameRow = tag.Tr;
-            foreach (string name2 in namespaces)
+            foreach (string namespaceName in namespaces)
             {
                 nameRow.Add(tag.Td.WithAttribute(attribute.Width(BasicParameterNameCellWidth)));
             }
@@ -230,7 +230,7 @@ namespace Obtanix.DataExporter
         private HtmlElement CreateLogicManagerDelayRow(IEnumerable<string> namespaces, string delayText, string delayValue, string delayUnits)
         {
             HtmlElement delayRow = tag.Tr;
-            foreach (string name2 in namespaces)
+            foreach (string namespaceName in namespaces)
             {
                 delayRow.Add(tag.Td.WithAttribute(attribute.Width(BasicParameterNameCellWidth)));
             }
