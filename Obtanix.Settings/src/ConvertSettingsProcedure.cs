@@ -168,7 +168,7 @@ namespace Obtanix.Settings
                 // Default Settings".
                 var newSettingsFile = new SettingsFile(_targetSidDocument)
                 {
-                    FilePath = (_targetSettingsFileName is null) ? (((object)_targetSidDocument.Identifier)?.ToString() + " Default Settings") : _targetSettingsFileName
+                    FilePath = (_targetSettingsFileName is null) ? (_targetSidDocument.Identifier?.ToString() + " Default Settings") : _targetSettingsFileName
                 };
 
                 var settingsFileDifference = new SettingsFileDifference(_originalSettingsFile, newSettingsFile);

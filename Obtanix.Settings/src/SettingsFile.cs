@@ -1057,7 +1057,7 @@ namespace Obtanix.Settings
                     formattedStream = new FormattedStream(fileStream);
                     try
                     {
-                        if ((long)formattedStream.FormatType != (long)FormattedStream.FormatTypes.Settings)
+                        if (formattedStream.FormatType != FormattedStream.FormatTypes.Settings)
                             throw new FormatException("Unsupported file type.");
                         if (!IsSupportedVersion(formattedStream.Version))
                             throw new FormatException("Unsupported file version: " + formattedStream.Version + ".");
