@@ -63,7 +63,7 @@ namespace Obtanix.DataAccess
                 throw new ObjectDisposedException(GetType().Name);
             }
             var session = parameter.Session;
-            object key = (object)session ?? NoSession;
+            object key = session ?? NoSession;
             IUpdateGroup group;
             if (!_groups.TryGetValue(key, out group))
             {
@@ -84,7 +84,7 @@ namespace Obtanix.DataAccess
 
         public void Remove(IUpdateValue parameter, object user)
         {
-            object key = (object)parameter.Session ?? NoSession;
+            object key = parameter.Session ?? NoSession;
             IUpdateGroup group;
             if (!_groups.TryGetValue(key, out group))
             {
