@@ -31,7 +31,7 @@ namespace Obtanix.Automation
         /// Used as the port by the Servlink overloads, which never set it, unless an earlier Xcp
         /// call left a different value.
         /// </summary>
-        private int _port = 666;
+        private int _port = ServlinkTcp.ApplicationProtocolFactory.DefaultPortNumber;
 
         /// <summary>
         /// Create a session on a Servlink device via a TCP/IP link.  User account login security is used.
