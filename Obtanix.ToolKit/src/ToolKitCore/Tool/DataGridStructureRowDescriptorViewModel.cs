@@ -36,7 +36,7 @@ namespace Obtanix.ToolKitCore.Tool
 			{
 				return;
 			}
-			editValueDelegate((IControlDescriptor)this._dataGridStructureRowDescriptor.ControlDescriptor);
+			editValueDelegate(this._dataGridStructureRowDescriptor.ControlDescriptor);
 		}
 	}
 }

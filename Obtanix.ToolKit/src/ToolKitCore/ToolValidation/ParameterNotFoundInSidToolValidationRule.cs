@@ -111,11 +111,11 @@ namespace Obtanix.ToolKitCore.ToolValidation
                     if (pageContainer != null)
                     {
                         string validationMessage = $"{((pageContainer is Page) ? "Page" : "Folder")} '{pageContainer.Name}' Visibility Configuration parameter '{pageContainersVisibilityConfiguration.ToolParameterName.ToString()}' not found in sid.";
-                        string imageResourceKey = GetImageResourceKey((IToolGraphNode)pageContainer);
+                        string imageResourceKey = GetImageResourceKey(pageContainer);
 
                         // A page container can be reachable through several parent paths, and one
                         // result is added for each path.
-                        foreach (var parentStack in GetParentStacks((IToolGraphNode)pageContainer, baseView))
+                        foreach (var parentStack in GetParentStacks(pageContainer, baseView))
                         {
                             _validationResults.Add(new ValidationResult(typeof(ParameterNotFoundInSidToolValidationRule),
                                 new PageContainerToolGraphNodeSearchInfo(pageContainer, new Stack<IToolGraphNode>(parentStack)), validationMessage, imageResourceKey));
