@@ -225,8 +225,7 @@ namespace Obtanix.ToolKit
 
         public object GetProperty(string name)
         {
-            object rvalue = _cache[name];
-            return rvalue;
+            return _cache[name];
         }
 
         public Hashtable GetNetworkProperties()

@@ -19,8 +19,7 @@ namespace Obtanix.ToolKitCore.Tool.Serialization
 
 		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 		{
-			SortedNodeCollection result = serializer.Deserialize<SortedNodeCollection>(reader);
-			return result;
+			return serializer.Deserialize<SortedNodeCollection>(reader);
 		}
 
 		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
