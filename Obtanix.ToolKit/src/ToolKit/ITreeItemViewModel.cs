@@ -5,7 +5,7 @@ using System.ComponentModel;
 namespace Obtanix.ToolKit
 {
     /// <summary>
-    /// An entry of a tree shown in a drop-down tree (009 ComboBoxTreeView): its identity, its path
+    /// An entry of a tree shown in a drop-down tree (ComboBoxTreeView): its identity, its path
     /// from the root, its children and the text it is shown and found by.
     /// </summary>
     public interface ITreeItemViewModel : INotifyPropertyChanged

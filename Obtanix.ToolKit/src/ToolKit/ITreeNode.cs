@@ -1,7 +1,7 @@
 namespace Obtanix.ToolKit
 {
     /// <summary>
-    /// A node of a searchable tree as the multi-selection tree view (009 MultiSelectionTreeView)
+    /// A node of a searchable tree as the multi-selection tree view (MultiSelectionTreeView)
     /// reads it: its name, its child count and whether it matches the current search.
     /// </summary>
     public interface ITreeNode

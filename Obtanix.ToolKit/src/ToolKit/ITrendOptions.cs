@@ -6,7 +6,7 @@ using Obtanix.ToolKit.Tool;
 namespace Obtanix.ToolKit
 {
     /// <summary>
-    /// What a chart of plots over time (009 ChartViewModel) reads and keeps of its owner: a trend
+    /// What a chart of plots over time (ChartViewModel) reads and keeps of its owner: a trend
     /// chart or a data log's options. The cursors are positions across the visible range (0 to 1);
     /// a change raises PropertyChanged with the property's name.
     /// </summary>
