@@ -57,24 +57,24 @@ namespace Obtanix.ToolKit
       // The list view must already hold at least one item before this runs, or this index throws.
       // That item keeps its own text and tag and only gets the first image.
       ListViewItem item = listView.Items[0];
-      item.ImageIndex = 0;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.Pointer;
 
       // The fixed items do not depend on any parameter. Their order here is the order Clear keeps
       // at the front of the list.
       ListViewItem item2 = new ListViewItem("Label");
-      item2.ImageIndex  = 1;
+      item2.ImageIndex  = (int)ComponentImageList.ComponentType.OrientableLabel;
       ToolKitToolboxItem toolboxItem = new ToolKitToolboxItem(new ToolLabelDescriptor(), ToolKitCursors.OrientableLabelCursor, _serviceProvider);
       item2.Tag = toolboxItem;
       _listView.Items.Add(item2);
 
       item2 = new ListViewItem("Navigation Button");
-      item2.ImageIndex = 2;
+      item2.ImageIndex = (int)ComponentImageList.ComponentType.NavigationButton;
       ToolKitToolboxItem toolboxNavigationButton = new ToolKitToolboxItem(new NavigationButtonDescriptor(), ToolKitCursors.NavigationButtonCursor, _serviceProvider);
       item2.Tag = toolboxNavigationButton;
       _listView.Items.Add(item2);
 
       item2 = new ListViewItem("Static Image");
-      item2.ImageIndex = 3;
+      item2.ImageIndex = (int)ComponentImageList.ComponentType.StaticImage;
       ToolKitToolboxItem toolboxImage = new ToolKitToolboxItem(new StaticImageDescriptor(), ToolKitCursors.ImageCursor, _serviceProvider);
       item2.Tag = toolboxImage;
       _listView.Items.Add(item2);
@@ -82,7 +82,7 @@ namespace Obtanix.ToolKit
       item2 = new ListViewItem("Offline Editor Button");
       // Image positions are not consecutive. The fixed items use 24, 25, 26 and 28 while the
       // parameter items fill the gaps.
-      item2.ImageIndex = 24;
+      item2.ImageIndex = (int)ComponentImageList.ComponentType.OfflineEditorButton;
       // The offline editor button is bound to the first device application's name. The document
       // must hold at least one device application, or this throws.
       ToolKitToolboxItem toolboxOfflineEditorButton = new ToolKitToolboxItem(new OfflineEditorButtonDescriptor(_toolDocument.DeviceApplications[0].Name), ToolKitCursors.OfflineEditorButtonCursor, _serviceProvider);
@@ -90,19 +90,19 @@ namespace Obtanix.ToolKit
       _listView.Items.Add(item2);
 
       item2 = new ListViewItem("Run Button");
-      item2.ImageIndex = 25;
+      item2.ImageIndex = (int)ComponentImageList.ComponentType.RunButton;
       ToolKitToolboxItem toolboxRunButton = new ToolKitToolboxItem(new RunButtonDescriptor(), ToolKitCursors.RunButtonCursor, _serviceProvider);
       item2.Tag = toolboxRunButton;
       _listView.Items.Add(item2);
 
       item2 = new ListViewItem("X-Y Chart");
-      item2.ImageIndex = 26;
+      item2.ImageIndex = (int)ComponentImageList.ComponentType.XYChart;
       ToolKitToolboxItem toolBoxXYChart = new ToolKitToolboxItem(new XYChartViewDescriptor(serviceProvider), ToolKitCursors.XYChartCursor, _serviceProvider);
       item2.Tag = toolBoxXYChart;
       _listView.Items.Add(item2);
 
       item2 = new ListViewItem("Buffered Editing Panel");
-      item2.ImageIndex = 28;
+      item2.ImageIndex = (int)ComponentImageList.ComponentType.BufferedEditingPanel;
       ToolKitToolboxItem toolBoxBufferedEditing = new ToolKitToolboxItem(new BufferedEditingViewDescriptor(), ToolKitCursors.BufferedEditingPanelCursor, _serviceProvider);
       item2.Tag = toolBoxBufferedEditing;
       _listView.Items.Add(item2);
@@ -334,7 +334,7 @@ namespace Obtanix.ToolKit
     {
       // Each helper pairs a visible list item with a toolbox item in its Tag. The Tag is what gets
       // used when the user drags the item, and the text and image are only for display.
-      var item = new ListViewItem("Text") { ImageIndex = 4 };
+      var item = new ListViewItem("Text") { ImageIndex = (int)ComponentImageList.ComponentType.Text };
       var listItem = ToolKitToolboxItemFactory.CreateTextFieldToolboxItem(toolParameterName, paramDescriptor, _toolDocument.DeviceApplications, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -349,7 +349,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateNumericViewItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       // This shares image 4 with the grouped text field. Only the label tells the two apart.
-      var item = new ListViewItem("Text (No Grouping)") { ImageIndex = 4 };
+      var item = new ListViewItem("Text (No Grouping)") { ImageIndex = (int)ComponentImageList.ComponentType.Text };
       var listItem = ToolKitToolboxItemFactory.CreateNumericViewToolboxItem(toolParameterName, paramDescriptor, _toolDocument.DeviceApplications, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -366,7 +366,7 @@ namespace Obtanix.ToolKit
       // This label text is also used by CreateReadOnlyEnumerationItem, with the same image. An
       // enumeration and a numeric parameter show the same caption for different toolbox items.
       ListViewItem item = new ListViewItem("Text - Read Only");
-      item.ImageIndex = 5;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.ReadOnlyText;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateReadOnlyTextFieldToolboxItem(toolParameterName, paramDescriptor, _toolDocument.DeviceApplications, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -381,7 +381,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateReadOnlyNumericViewItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Text - Read Only (No Grouping)");
-      item.ImageIndex = 5;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.ReadOnlyText;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateReadOnlyNumericViewToolboxItem(toolParameterName, paramDescriptor, _toolDocument.DeviceApplications, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -396,7 +396,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateSpinEditItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Text with Up/Down Buttons");
-      item.ImageIndex = 6;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.TextWithUpDown;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateSpinEditToolboxItem(toolParameterName, paramDescriptor, _toolDocument.DeviceApplications, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -411,7 +411,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateStringItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("String");
-      item.ImageIndex = 7;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.String;
       // String and date items get no device application list, unlike the numeric items.
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateStringToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
@@ -427,7 +427,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateReadOnlyStringItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("String - Read Only");
-      item.ImageIndex  = 8;
+      item.ImageIndex  = (int)ComponentImageList.ComponentType.ReadOnlyString;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateReadOnlyStringToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -442,7 +442,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateDateTimeItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("DateTime");
-      item.ImageIndex = 29;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.DateTime;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateDateTimeToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -457,7 +457,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateReadOnlyDateTimeItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("DateTime - Read Only");
-      item.ImageIndex = 30;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.ReadOnlyDateTime;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateReadOnlyDateTimeToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -472,7 +472,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateReadOnlyTimeSpanItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("TimeSpan - Read Only");
-      item.ImageIndex = 31;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.ReadOnlyTimeSpan;
       // Unlike the other time items, this factory also takes the device applications, passed last.
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateReadOnlyTimeSpanToolboxItem(toolParameterName, paramDescriptor, _serviceProvider, _toolDocument.DeviceApplications);
       item.Tag = listItem;
@@ -488,7 +488,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateRoundGaugeItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Round Gauge");
-      item.ImageIndex = 9;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.RoundGauge;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateRoundGaugeToolboxItem(toolParameterName, paramDescriptor, _toolDocument.DeviceApplications, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -503,7 +503,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateImageItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Image");
-      item.ImageIndex = 10;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.Image;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateImageToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -519,7 +519,7 @@ namespace Obtanix.ToolKit
 	private ListViewItem CreateSwitchablePanelItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
 		  ListViewItem item = new ListViewItem("Switchable Panel");
-		  item.ImageIndex = 11;
+		  item.ImageIndex = (int)ComponentImageList.ComponentType.SwitchablePanel;
 		  ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateSwitchablePanelToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
 		  item.Tag = listItem;
 		  return item;
@@ -534,7 +534,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateDropDownListItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Drop-Down List");
-      item.ImageIndex = 12;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.DropDownList;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateDropDownListToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -552,7 +552,7 @@ namespace Obtanix.ToolKit
       // This reuses the drop-down image 12, so the grouped and ungrouped lists look the same apart
       // from their text.
       ListViewItem item = new ListViewItem("Drop-Down List (No Grouping)");
-      item.ImageIndex = 12;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.DropDownList;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateEnumViewToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -570,7 +570,7 @@ namespace Obtanix.ToolKit
       // This uses the same caption and image as the read-only text field. The toolbox item in the
       // Tag differs.
       ListViewItem item = new ListViewItem("Text - Read Only");
-      item.ImageIndex = 5;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.ReadOnlyText;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateReadOnlyEnumerationToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -586,7 +586,7 @@ namespace Obtanix.ToolKit
                                                     ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Text - Read Only (No Grouping)");
-      item.ImageIndex = 5;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.ReadOnlyText;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateReadOnlyEnumViewToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -601,7 +601,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateCheckBoxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Check Box");
-      item.ImageIndex = 14;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.CheckBox;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateCheckBoxToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -616,7 +616,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateToggleItemItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Toggle Button");
-      item.ImageIndex = 15;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.ToggleButton;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateToggleButtonToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -631,7 +631,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateLEDItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("LED");
-      item.ImageIndex = 16;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.LED;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateLEDToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -646,7 +646,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateTrendChartItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Trend Chart");
-      item.ImageIndex = 17;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.TrendChart;
       // The trend chart factory receives the whole tool document rather than only its device
       // applications.
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateTrendChartToolboxItem(toolParameterName, paramDescriptor, _toolDocument, _serviceProvider);
@@ -663,7 +663,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateBarGraphItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Bar Chart");
-      item.ImageIndex = 18;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.BarChart;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateBarGraphToolboxItem(toolParameterName, paramDescriptor, _toolDocument.DeviceApplications, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -683,13 +683,13 @@ namespace Obtanix.ToolKit
       if (lookupTableDescriptor.IndexCount == 1)
       {
         item = new ListViewItem("2D Table");
-        item.ImageIndex = 19;
+        item.ImageIndex = (int)ComponentImageList.ComponentType.LookupTable2d;
 
       }
       else
       {
         item = new ListViewItem("3D Table");
-        item.ImageIndex = 20;
+        item.ImageIndex = (int)ComponentImageList.ComponentType.LookupTable3d;
 
       }
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateLookupTableToolboxItem(toolParameterName, lookupTableDescriptor, _serviceProvider);
@@ -706,7 +706,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateEventStatusItem(ToolParameterName toolParameterName, EventStatusDescriptor eventStatusDescriptor)
     {
       ListViewItem item = new ListViewItem("Event Status");
-      item.ImageIndex = 21;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.EventStatus;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateEventStatusToolboxItem(toolParameterName, eventStatusDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -721,7 +721,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateLogicManagerItem(ToolParameterName toolParameterName, LogicManagerDescriptor logicManagerDescriptor)
     {
       ListViewItem item = new ListViewItem("Logic Manager");
-      item.ImageIndex = 22;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.LogicManager;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateLogicManagerToolboxItem(toolParameterName, logicManagerDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -737,7 +737,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateStructurePresenterItem(ToolParameterName toolParameterName, StructureParameterDescriptor structureItemDescriptor, IView view)
     {
       ListViewItem item = new ListViewItem("Structure");
-      item.ImageIndex = 27;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.Structure;
       // Only the structure item receives the view passed to Build. The other parameter types
       // ignore it.
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateStructureToolboxItem(toolParameterName, structureItemDescriptor, view, _serviceProvider);
@@ -755,7 +755,7 @@ namespace Obtanix.ToolKit
     {
       ListViewItem item = new ListViewItem("Function Button");
       // The toggle, function and momentary buttons all share image 15.
-      item.ImageIndex = 15;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.ToggleButton;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateFunctionButtonToolboxItem(toolParameterName, functionDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -770,7 +770,7 @@ namespace Obtanix.ToolKit
     private ListViewItem CreateMomentaryButtonItem(ToolParameterName toolParameterName, MomentaryFunctionDescriptor functionDescriptor)
     {
       ListViewItem item = new ListViewItem("Momentary Button");
-      item.ImageIndex = 15;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.ToggleButton;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.CreateMomentaryButtonToolboxItem(toolParameterName, functionDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
@@ -786,7 +786,7 @@ namespace Obtanix.ToolKit
     private ListViewItem Create1DArrayItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Array");
-      item.ImageIndex = 23;
+      item.ImageIndex = (int)ComponentImageList.ComponentType.Array1D;
       ToolKitToolboxItem listItem = ToolKitToolboxItemFactory.Create1DArrayToolboxItem(toolParameterName, paramDescriptor, _serviceProvider);
       item.Tag = listItem;
       return item;
