@@ -288,7 +288,7 @@ namespace Obtanix.ToolKit
         _listView.Items.Add(CreateReadOnlyTextFieldItem(toolParameterName, paramDescriptor));
         _listView.Items.Add(CreateReadOnlyEnumViewItem(toolParameterName, paramDescriptor));
         _listView.Items.Add(CreateCheckBoxItem(toolParameterName, paramDescriptor));
-        _listView.Items.Add(CreateToggleItemItem(toolParameterName, paramDescriptor));
+        _listView.Items.Add(CreateToggleButtonItem(toolParameterName, paramDescriptor));
         _listView.Items.Add(CreateLEDItem(toolParameterName, paramDescriptor));
         _listView.Items.Add(CreateImageItem(toolParameterName, paramDescriptor));
 		    _listView.Items.Add(CreateSwitchablePanelItem(toolParameterName, paramDescriptor));
@@ -613,7 +613,7 @@ namespace Obtanix.ToolKit
     /// <param name="toolParameterName"></param>
     /// <param name="paramDescriptor"></param>
     /// <returns></returns>
-    private ListViewItem CreateToggleItemItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
+    private ListViewItem CreateToggleButtonItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
     {
       ListViewItem item = new ListViewItem("Toggle Button");
       item.ImageIndex = (int)ComponentImageList.ComponentType.ToggleButton;
