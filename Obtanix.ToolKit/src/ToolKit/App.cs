@@ -1404,7 +1404,7 @@ namespace Obtanix.ToolKit
             }
 
             _toolDesignViewController = new ToolDesignViewController(MainWindow, this, this, _toolDocument);
-            ShotelnoLiaToolsWindow();
+            ShowDesignToolsWindow();
 
             // Hides the settings MRU entries while designing; GoToRunMode restores the configured
             // count.
@@ -2222,9 +2222,9 @@ namespace Obtanix.ToolKit
          return _designEnvironment.CreateDesignToolsForm(this, _pageView);
       }
 
-      public void ShotelnoLiaToolsWindow()
+      public void ShowDesignToolsWindow()
       {
-         _designEnvironment.ShotelnoLiaToolsWindow(this, _pageView);
+         _designEnvironment.ShowDesignToolsWindow(this, _pageView);
       }
 
       public bool CanCutCopy()

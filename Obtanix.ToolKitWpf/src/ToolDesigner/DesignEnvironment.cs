@@ -153,9 +153,9 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             return _designToolsViewProvider;
         }
 
-        public void ShotelnoLiaToolsWindow(IToolDocumentProvider toolDocProvider, IServiceProvider selectionServiceServiceProvider)
+        public void ShowDesignToolsWindow(IToolDocumentProvider toolDocProvider, IServiceProvider selectionServiceServiceProvider)
         {
-            _designToolsViewProvider.ShotelnoLiaToolsWindow(toolDocProvider, selectionServiceServiceProvider);
+            _designToolsViewProvider.ShowDesignToolsWindow(toolDocProvider, selectionServiceServiceProvider);
         }
 
         public void SelectComponent(Stack<IToolGraphNode> selectionStack, Action selectionFinished)

@@ -88,7 +88,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             _designToolsViewModel.AddSelectionService(serviceProvider);
         }
 
-        public void ShotelnoLiaToolsWindow(IToolDocumentProvider toolDocProvider, IServiceProvider selectionServiceServiceProvider)
+        public void ShowDesignToolsWindow(IToolDocumentProvider toolDocProvider, IServiceProvider selectionServiceServiceProvider)
         {
             CreateDesignToolsWindow(toolDocProvider, selectionServiceServiceProvider);
             _designToolsView.Show();

@@ -482,7 +482,7 @@ namespace Obtanix.ToolKitWpf.ViewModels
             _designToolsViewProvider = new DesignToolsViewProvider(ToolKitSelectionService, _serviceContainer);
             _designEnvironment = _designEnvironmentProvider(_designToolsViewProvider);
             _designing = true;
-            _designEnvironment.ShotelnoLiaToolsWindow(_fileManagementService, _serviceContainer);
+            _designEnvironment.ShowDesignToolsWindow(_fileManagementService, _serviceContainer);
             _telemetry.UsedDesignMode();
         }
 

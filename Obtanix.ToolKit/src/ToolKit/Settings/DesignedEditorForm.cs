@@ -374,7 +374,7 @@ namespace Obtanix.ToolKit.Settings
 
             GoToPage(page);
 
-            ShotelnoLiaToolsForm();
+            ShowDesignToolsForm();
 
             DesignMenuItemsVisible(true);
 
@@ -604,7 +604,7 @@ namespace Obtanix.ToolKit.Settings
         /// Shows the design tools form.
         /// </summary>
         /// <returns>Returns the design tools form.</returns>
-        private DesignToolsForm ShotelnoLiaToolsForm()
+        private DesignToolsForm ShowDesignToolsForm()
         {
             IDesignToolsFormService designToolsFormService = GetDesignToolsFormService();
             DesignToolsForm designToolsForm = designToolsFormService.GetDesignToolsForm();
@@ -999,7 +999,7 @@ namespace Obtanix.ToolKit.Settings
 
         private void _designToolsButton_Click(object sender, EventArgs e)
         {
-            ShotelnoLiaToolsForm();
+            ShowDesignToolsForm();
         }
 
         private void _helpContentsButton_Click(object sender, EventArgs e)

@@ -220,7 +220,7 @@ namespace Obtanix.ToolKit.Settings
 
 		public void LoadDesignEnvironment(IDesignEnvironment designEnvironment)
 		{
-			// Every member that forwards to _designEnvironment (ShotelnoLiaToolsWindow,
+			// Every member that forwards to _designEnvironment (ShowDesignToolsWindow,
 			// SelectComponent, DeselectComponent, ClearSelection) expects this to have run first;
 			// in run mode it stays null.
 			_designEnvironment = designEnvironment;
@@ -228,14 +228,14 @@ namespace Obtanix.ToolKit.Settings
 			// Sharing updates reload the page only while designing; run mode never subscribes, and
 			// Dispose unsubscribes.
 			StartListeningToSharingUpdated();
-			_designEnvironment.ShotelnoLiaToolsWindow(
+			_designEnvironment.ShowDesignToolsWindow(
 				(IToolDocumentProvider)ServiceContainer.GetService(typeof (IToolDocumentProvider)),
 				ServiceContainer);
 			// A null current page makes GoToPage fall back to the first page container, so design
 			// time opens on the first page when one exists.
 			GoToPage(PagesViewModel.CurrentPage);
 
-			ShotelnoLiaToolsWindow();
+			ShowDesignToolsWindow();
 
 			// The navigation service gets this editor as its selection service only in design
 			// mode; run mode passes null, since there is no design environment to select
@@ -269,9 +269,9 @@ namespace Obtanix.ToolKit.Settings
 			return ReferenceEquals(_settingsView, settingsView);
 		}
 
-		public void ShotelnoLiaToolsWindow()
+		public void ShowDesignToolsWindow()
 		{
-			_designEnvironment.ShotelnoLiaToolsWindow(
+			_designEnvironment.ShowDesignToolsWindow(
 				(IToolDocumentProvider)ServiceContainer.GetService(typeof (IToolDocumentProvider)),
 				ServiceContainer);
 		}

@@ -12,7 +12,7 @@ namespace Obtanix.ToolKit.Tool
         /// <summary>
         /// Shows the design tools window (tool explorer, components, validation).
         /// </summary>
-        void ShotelnoLiaToolsWindow(IToolDocumentProvider toolDocProvider, IServiceProvider serviceProvider);
+        void ShowDesignToolsWindow(IToolDocumentProvider toolDocProvider, IServiceProvider serviceProvider);
 
         /// <summary>
         /// Designs the view from now on (the window of an editor that became active).

@@ -231,7 +231,7 @@ namespace Obtanix.ToolKit.Tool
         public void LoadDesignEnvironment(IDesignEnvironment designEnvironment)
         {
             _designEnvironment = designEnvironment;
-            _designEnvironment.ShotelnoLiaToolsWindow((IToolDocumentProvider)ServiceContainer.GetService(typeof(IToolDocumentProvider)), ServiceContainer);
+            _designEnvironment.ShowDesignToolsWindow((IToolDocumentProvider)ServiceContainer.GetService(typeof(IToolDocumentProvider)), ServiceContainer);
             _designEnvironment.ChangeDesigningView(UserInteraction, Button);
             GoToPage(PagesViewModel.CurrentPage);
         }

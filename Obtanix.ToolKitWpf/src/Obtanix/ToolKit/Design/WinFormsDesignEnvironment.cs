@@ -255,7 +255,7 @@ namespace Obtanix.ToolKit.Design
             return _designToolsViewModel;
         }
 
-        public void ShotelnoLiaToolsWindow(IToolDocumentProvider toolDocProvider, ToolKitSelectionService selectionService)
+        public void ShowDesignToolsWindow(IToolDocumentProvider toolDocProvider, ToolKitSelectionService selectionService)
         {
             CreateDesignToolsWindow(toolDocProvider, selectionService);
 
