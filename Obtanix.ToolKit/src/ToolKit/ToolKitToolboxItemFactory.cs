@@ -389,9 +389,7 @@ namespace Obtanix.ToolKit
     public static ToolKitToolboxItem CreateCheckBoxToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IServiceProvider serviceProvider)
     {
       var checkBoxrDescriptor = ParameterGroupRow.Of(new CheckBoxViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, paramDescriptor, null));
-      ToolKitToolboxItem tki = new ToolKitToolboxItem(checkBoxrDescriptor, ToolKitCursors.CheckBoxCursor, serviceProvider);
-
-      return tki;
+      return new ToolKitToolboxItem(checkBoxrDescriptor, ToolKitCursors.CheckBoxCursor, serviceProvider);
 
     }
     /// <summary>
@@ -405,9 +403,7 @@ namespace Obtanix.ToolKit
     {
 		// The toggle button is built from the name alone; paramDescriptor is not used for it.
 		ToggleButtonDescriptor toggleButtonDescriptor = new ToggleButtonDescriptor(toolParameterName);
-		ToolKitToolboxItem tki = new ToolKitToolboxItem(toggleButtonDescriptor, ToolKitCursors.ToggleButtonCursor, serviceProvider);
-
-	  return tki;
+		return new ToolKitToolboxItem(toggleButtonDescriptor, ToolKitCursors.ToggleButtonCursor, serviceProvider);
 	}
     /// <summary>
     /// Create Toolbox item for LedIndicator
@@ -419,9 +415,7 @@ namespace Obtanix.ToolKit
     public static ToolKitToolboxItem CreateLEDToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IServiceProvider serviceProvider)
     {
       var ledDescriptor = ParameterGroupRow.Of(new LedViewDescriptor(ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), toolParameterName, paramDescriptor));
-      ToolKitToolboxItem tki = new ToolKitToolboxItem(ledDescriptor, ToolKitCursors.LEDCursor, serviceProvider );
-
-      return tki;
+      return new ToolKitToolboxItem(ledDescriptor, ToolKitCursors.LEDCursor, serviceProvider );
 
     }
     /// <summary>
@@ -438,8 +432,7 @@ namespace Obtanix.ToolKit
       // when the item is created. The chart is tied to that view's data log provider at creation
       // time.
       TrendChartDescriptor tndDescriptor = new TrendChartDescriptor(toolParameterName, paramDescriptor, toolDocument.CurrentOnlineView.DataLogProvider, toolDocument.DeviceApplications);
-      ToolKitToolboxItem tki = new ToolKitToolboxItem(tndDescriptor, ToolKitCursors.TrendCursor, serviceProvider );
-      return tki;
+      return new ToolKitToolboxItem(tndDescriptor, ToolKitCursors.TrendCursor, serviceProvider );
     }
 
     public static ToolKitToolboxItem CreateBarGraphToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IDescriptorProvider descrPrvdr, IServiceProvider serviceProvider)
