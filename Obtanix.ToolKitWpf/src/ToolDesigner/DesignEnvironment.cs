@@ -197,7 +197,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
 
                 if (controlDescriptor is SwitchablePanelViewDescriptor)
                 {
-                    SelectSwitchablePanel(selectionStack, (SwitchablePanelViewDescriptor)controlDescriptor, (SwitchablePanelVietelnoLiaer)designer, selectionFinished);
+                    SelectSwitchablePanel(selectionStack, (SwitchablePanelViewDescriptor)controlDescriptor, (SwitchablePanelViewDesigner)designer, selectionFinished);
                     return;
                 }
                 // A container with nodes still left in the stack is descended into instead of
@@ -234,7 +234,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             return node as IControlDescriptor;
         }
 
-        private void SelectSwitchablePanel(Stack<IToolGraphNode> selectionStack, SwitchablePanelViewDescriptor switchablePanelViewDescriptor, SwitchablePanelVietelnoLiaer switchablePanelVietelnoLiaer, Action selectionFinished)
+        private void SelectSwitchablePanel(Stack<IToolGraphNode> selectionStack, SwitchablePanelViewDescriptor switchablePanelViewDescriptor, SwitchablePanelViewDesigner switchablePanelViewDesigner, Action selectionFinished)
         {
             SwitchablePanel switchablePanel = null;
             // A following node is taken as the panel to activate; if none follows, the descriptor
@@ -246,11 +246,11 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             }
             if (selectionStack.Count == 0)
             {
-                SelectionService.Select(switchablePanelVietelnoLiaer, switchablePanel);
+                SelectionService.Select(switchablePanelViewDesigner, switchablePanel);
                 selectionFinished();
                 return;
             }
-            SelectControlOnSwitchablePanelAsync(selectionStack, switchablePanelVietelnoLiaer, selectionFinished);
+            SelectControlOnSwitchablePanelAsync(selectionStack, switchablePanelViewDesigner, selectionFinished);
         }
 
         public void DeselectComponent(Stack<IToolGraphNode> selectionStack)

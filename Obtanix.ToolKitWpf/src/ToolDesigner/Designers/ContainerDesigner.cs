@@ -532,13 +532,13 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
             var switchableView = element as SwitchablePanelView;
             if (null != switchableView)
             {
-                return new SwitchablePanelVietelnoLiaer(switchableView, (SwitchablePanelViewModel)element.DataContext, _selectionService, this, parentStack,
+                return new SwitchablePanelViewDesigner(switchableView, (SwitchablePanelViewModel)element.DataContext, _selectionService, this, parentStack,
                     _presentationFactory, _serviceProvider, _userInteraction);
             }
             var bufferedEditView = element as BufferedEditingView;
             if (null != bufferedEditView)
             {
-                return new BufferedEditingVietelnoLiaer(bufferedEditView, (BufferedEditingViewModel)element.DataContext, _selectionService, this, parentStack,
+                return new BufferedEditingViewDesigner(bufferedEditView, (BufferedEditingViewModel)element.DataContext, _selectionService, this, parentStack,
                     _presentationFactory, _serviceProvider, _userInteraction);
             }
             var toolOptionsPanel = element as ToolPropertiesPanelView;
@@ -552,7 +552,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
             }
             if (element is LookupTable3DView)
             {
-                return new LookupTable3DVietelnoLiaer(element, _selectionService, this, parentStack, this, _serviceProvider);
+                return new LookupTable3DViewDesigner(element, _selectionService, this, parentStack, this, _serviceProvider);
             }
             var trendChart = element as TrendChartView;
             if (null != trendChart)

@@ -12,11 +12,11 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
     /// <summary>
     /// Keeps the panel's view model in design mode for as long as this designer exists.
     /// </summary>
-    public class SwitchablePanelVietelnoLiaer : NodeSwitchingContainerDesigner
+    public class SwitchablePanelViewDesigner : NodeSwitchingContainerDesigner
     {
         private SwitchablePanelViewModel _viewModel;
 
-        public SwitchablePanelVietelnoLiaer(
+        public SwitchablePanelViewDesigner(
             Panel               element, 
             SwitchablePanelViewModel viewModel,
             SelectionService    selectionService,

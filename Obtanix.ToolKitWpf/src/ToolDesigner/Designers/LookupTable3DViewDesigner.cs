@@ -12,14 +12,14 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
     /// This class provides all of the logic for handling the design
     /// time behaviors of <see cref="LookupTable3DView"/>.
     /// </summary>
-    public class LookupTable3DVietelnoLiaer : Designer
+    public class LookupTable3DViewDesigner : Designer
     {
         //*****************************************************************************
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="LookupTable3DVietelnoLiaer"/> class.
+        /// Initializes a new instance of the <see cref="LookupTable3DViewDesigner"/> class.
         /// </summary>
-        public LookupTable3DVietelnoLiaer(FrameworkElement element,
+        public LookupTable3DViewDesigner(FrameworkElement element,
             SelectionService selectionService,
             IContainerDesigner parentDesigner,
             Stack<IToolGraphNode> parentStack,

@@ -11,11 +11,11 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
     /// <summary>
     /// Container designer that loads its view model's container node at construction.
     /// </summary>
-    public class BufferedEditingVietelnoLiaer : ContainerDesigner
+    public class BufferedEditingViewDesigner : ContainerDesigner
     {
         private IContainerViewModel _viewModel;
 
-        public BufferedEditingVietelnoLiaer(Panel element, IContainerViewModel viewModel, SelectionService selectionService, ContainerDesigner parentDesigner, Stack<IToolGraphNode> parentStack, WpfPresentationFactoryBase presentationFactory, IServiceProvider serviceProvider, IUserInteraction userInteraction) 
+        public BufferedEditingViewDesigner(Panel element, IContainerViewModel viewModel, SelectionService selectionService, ContainerDesigner parentDesigner, Stack<IToolGraphNode> parentStack, WpfPresentationFactoryBase presentationFactory, IServiceProvider serviceProvider, IUserInteraction userInteraction) 
             : base(element, viewModel, selectionService, parentDesigner, parentStack, presentationFactory, serviceProvider, userInteraction)
         {
             _viewModel = viewModel;
