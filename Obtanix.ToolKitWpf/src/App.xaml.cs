@@ -307,7 +307,7 @@ namespace Obtanix.ToolKitWpf
         /// </summary>
         private void MainView_Closed(object sender, EventArgs e)
         {
-            ((IDisposable)_telemetry).Dispose();
+            _telemetry.Dispose();
 
             if (_singleInstanceApp != null)
             {

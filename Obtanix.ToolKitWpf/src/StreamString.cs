@@ -58,7 +58,7 @@ namespace Obtanix.ToolKitWpf
             // The length field has two bytes, so at most 65535 bytes of text are sent.
             if (len > UInt16.MaxValue)
             {
-                len = (int)UInt16.MaxValue;
+                len = UInt16.MaxValue;
             }
             // High byte first, then low: a 300-byte payload is announced as 1 and 44.
             ioStream.WriteByte((byte)(len / 256));

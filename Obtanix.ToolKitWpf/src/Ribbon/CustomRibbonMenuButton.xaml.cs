@@ -239,7 +239,7 @@ namespace Obtanix.ToolKitWpf.Ribbon
         {
             get
             {
-                return (object)GetValue(PopupActionElementProperty);
+                return GetValue(PopupActionElementProperty);
             }
             set
             {

@@ -361,7 +361,7 @@ namespace Obtanix.ToolKitWpf.Ribbon
         {
             get
             {
-                return (object)GetValue(PopupActionElementProperty);
+                return GetValue(PopupActionElementProperty);
             }
             set
             {

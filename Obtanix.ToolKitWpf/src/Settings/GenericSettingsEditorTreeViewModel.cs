@@ -31,7 +31,7 @@ namespace Obtanix.ToolKitWpf.Settings
             ParameterDocumentUserRegistry registry, PagesViewModel pagesViewModel,
             ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider,
             IServiceProvider serviceProvider, IUserInteraction userInteraction)
-            : base((INotifyPropertyChanged) descriptor, serviceProvider)
+            : base(descriptor, serviceProvider)
         {
             DataGridDescriptor = descriptor;
             _registry = registry;

@@ -129,7 +129,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
                 var selectedNode = stackCopy.Pop();
 
                 var pageAndStack = new Stack<IToolGraphNode>(stackCopy);
-                pageAndStack.Push((IToolGraphNode)_currentViewProvider.Invoke());
+                pageAndStack.Push(_currentViewProvider.Invoke());
 
                 searchInfos.Add(new ToolGraphNodeSearchInfo(selectedNode, new Stack<IToolGraphNode>(pageAndStack)));
             }
@@ -330,7 +330,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
             {
                 // The current view is pushed on top of every stack so listeners receive full paths
                 // rooted at the view.
-                selectionStack.Push((IToolGraphNode)_currentViewProvider());
+                selectionStack.Push(_currentViewProvider());
             }
 
             ToolKitSelectionService.SignalUserSelectionInDesignerChanged(selectionStacks);

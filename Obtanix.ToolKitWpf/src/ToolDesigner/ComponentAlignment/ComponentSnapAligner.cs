@@ -136,7 +136,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.ComponentAlignment
         /// </summary>
         public void ResizeToSnapPosition(FrameworkElement adornerParent, SelectionService selectionService)
         {
-            if (SnappingDisabled || !(_aligningElement.Tag is IControlDescriptor descriptor) || !selectionService.SelectionContains(descriptor as ToolKit.ToolGraph.IToolGraphNode))
+            if (SnappingDisabled || !(_aligningElement.Tag is IControlDescriptor descriptor) || !selectionService.SelectionContains(descriptor))
             {
                 return;
             }

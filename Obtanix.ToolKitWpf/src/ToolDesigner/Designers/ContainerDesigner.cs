@@ -234,7 +234,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
                     // view.
                     ContainerNode.ForEachParentInGraph<BaseView>(baseView =>
                     {
-                        navButtonDescriptor.FixViewToPageGuidMappings(baseView, ((Node)baseView).GetAllNodesInGraph<OfflineEditorButtonDescriptor>());
+                        navButtonDescriptor.FixViewToPageGuidMappings(baseView, baseView.GetAllNodesInGraph<OfflineEditorButtonDescriptor>());
                         // Returning true continues the walk up through further parent views.
                         return true;
                     });
@@ -1204,7 +1204,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
 
             Point dragStartPointRelativeToContainer = elementDragged.TranslatePoint(dragStartPoint, _element);
 
-            _dragData = new DragData(descriptors, null, ContainerNode, this as IContainerDesigner, dragStartPointRelativeToContainer, ChildDropped, descriptors.Count > 1, _selectionService.PrimarySelectionAsControlDescriptor, null);
+            _dragData = new DragData(descriptors, null, ContainerNode, this, dragStartPointRelativeToContainer, ChildDropped, descriptors.Count > 1, _selectionService.PrimarySelectionAsControlDescriptor, null);
             // For a move, the originals leave the container for the duration of the drag. A
             // placeholder takes each one's place, so the scroll viewer still sees content and
             // scrolls automatically.

@@ -146,7 +146,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
 			foreach(IControlDescriptor d in descriptors)
 			{
 				// Without a page node nothing can be parented.
-				if (PageNode == null || !PageNode.CanParent((IToolGraphNode)d))
+				if (PageNode == null || !PageNode.CanParent(d))
 				{
                     return false;
                 }

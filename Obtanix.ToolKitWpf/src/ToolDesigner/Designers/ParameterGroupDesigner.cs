@@ -162,7 +162,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
             };
             foreach (var row in rows)
             {
-                draggedGroup.AddChild(((IToolGraphNode)row).DeepCopy<IToolGraphNode>());
+                draggedGroup.AddChild(row.DeepCopy<IToolGraphNode>());
             }
             _dragData = new DragData(new IControlDescriptor[] { draggedGroup }, null, rows, GraphNode, this, DragEnded, rows.Length > 1, draggedGroup);
             return new DataObject(DragData.DragDataFormat, _dragData);

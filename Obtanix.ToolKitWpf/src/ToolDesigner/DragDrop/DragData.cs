@@ -49,7 +49,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.DragDrop
             _controlDescriptorCopies = new Dictionary<IControlDescriptor, IControlDescriptor>();
             foreach (IControlDescriptor descriptor in _controlDescriptors)
             {
-                IControlDescriptor copy = ((IToolGraphNode)descriptor).DeepCopy<IControlDescriptor>();
+                IControlDescriptor copy = descriptor.DeepCopy<IControlDescriptor>();
                 // Moves each copy so the group starts at 0,0: the control at (120,40) is copied to
                 // (70,0).
                 copy.Location = new SerializablePoint(descriptor.Location.X - minLeft, descriptor.Location.Y - minTop);

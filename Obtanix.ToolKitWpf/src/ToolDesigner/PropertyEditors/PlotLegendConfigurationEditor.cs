@@ -33,7 +33,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
                     if (propertyModel != null && !(propertyModel is MergedPropertyModel))
                     {
                         TrendChartDescriptor trendChart = (TrendChartDescriptor)propertyModel.Target;
-                        DesignToolsViewModel designTools = (DesignToolsViewModel)((DesignToolsView)(((Node)trendChart).GetService(typeof(DesignToolsView)))).DataContext;
+                        DesignToolsViewModel designTools = (DesignToolsViewModel)((DesignToolsView)(trendChart.GetService(typeof(DesignToolsView)))).DataContext;
                         // A deep copy is taken first, so the undo operation holds the state from
                         // before the dialog changed it.
                         PlotLegendConfiguration beforeEditing = trendChart.PlotLegendConfiguration.DeepCopy();

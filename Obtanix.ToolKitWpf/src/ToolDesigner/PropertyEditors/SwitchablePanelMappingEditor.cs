@@ -33,7 +33,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
                     if (model != null)
                     {
                         SwitchablePanelViewDescriptor viewDescriptor = model.Target as SwitchablePanelViewDescriptor;
-                        ISwitchablePanelsProvider switchablePanelsProvider = viewDescriptor as ISwitchablePanelsProvider;
+                        ISwitchablePanelsProvider switchablePanelsProvider = viewDescriptor;
                         if (viewDescriptor != null)
                         {
                             DesignToolsViewModel designToolsViewModel = (DesignToolsViewModel)((DesignToolsView)viewDescriptor.GetService(typeof(DesignToolsView))).DataContext;

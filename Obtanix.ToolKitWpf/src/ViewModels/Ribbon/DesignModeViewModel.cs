@@ -23,7 +23,7 @@ namespace Obtanix.ToolKitWpf.ViewModels.Ribbon
             ToolDocumentProvider.NewToolDocumentOpened += ToolDocumentOpened;
             ToolDocumentProvider.ToolDocumentOpened += ToolDocumentOpened;
             ToolDocumentProvider.ToolDocumentClosed += ToolDocumentClosed;
-            ((System.ComponentModel.INotifyPropertyChanged)ApplicationStateService).PropertyChanged += ApplicationStateServicePropertyChanged;
+            ApplicationStateService.PropertyChanged += ApplicationStateServicePropertyChanged;
         }
 
         /// <summary>
