@@ -1393,8 +1393,7 @@ namespace Obtanix.ToolKitWpf
             {
                 if (CanNetworkPropertiesExists(lastUsedNetworkName))
                 {
-                    NetworkProperties properties = new NetworkProperties((NetworkProperties)GetNetworkProperties(lastUsedNetworkName, defaultProperties));
-                    return properties;
+                    return new NetworkProperties((NetworkProperties)GetNetworkProperties(lastUsedNetworkName, defaultProperties));
                 }
             }
 

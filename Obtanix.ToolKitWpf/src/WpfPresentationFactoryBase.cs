@@ -169,8 +169,7 @@ namespace Obtanix.ToolKitWpf
                     return InitializeFrameworkElement(toolPropertiesPanel, new ToolPropertiesViewModel(_toolDocumentProvider.ToolDocument), new ToolPropertiesPanelView(), "ToolPropertiesPanel");
                 default:
                     Trace.WriteLine("No view for " + controlDescriptor.GetType().Name + "; a placeholder is shown.");
-                    var placeholder = new PlaceholderView(controlDescriptor.Size, controlDescriptor.Location) { Tag = controlDescriptor };
-                    return placeholder;
+                    return new PlaceholderView(controlDescriptor.Size, controlDescriptor.Location) { Tag = controlDescriptor };
             }
         }
 

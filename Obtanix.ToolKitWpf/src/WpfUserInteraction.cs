@@ -746,8 +746,7 @@ namespace Obtanix.ToolKitWpf
 			var fileSelected = PromptForFileName(out filenames, WpfApplicationProperties.Singleton.GapFileDirectory, GapFileFilter, "Select GAP File");
 			// On cancel fileName is null, and the remembered directory is updated only when a file
 			// was chosen.
-			var fileNames = filenames as string[];
-			fileName = fileNames[0];
+			fileName = filenames[0];
 			if (fileSelected)
 				WpfApplicationProperties.Singleton.GapFileDirectory = System.IO.Path.GetDirectoryName(fileName);
 			return fileSelected;

@@ -220,9 +220,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
         {
             get
             {
-                object[] selectedObjects = CurrentSelection;
-
-                return selectedObjects;
+                return CurrentSelection;
             }
         }
 

@@ -84,8 +84,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
                     string stringValue = (string)value;
                     // Parsing ignores case, so "solid" and "Solid" give the same style; a numeric
                     // string is also accepted by Enum.Parse, even one that names no member.
-                    SerializableLineStyle converted = new SerializableLineStyle((LineStyle)Enum.Parse(typeof(LineStyle), stringValue, true /* ignoreCase */));                    
-                    return converted;
+                    return new SerializableLineStyle((LineStyle)Enum.Parse(typeof(LineStyle), stringValue, true /* ignoreCase */));
                 }
                 catch (Exception e)
                 {

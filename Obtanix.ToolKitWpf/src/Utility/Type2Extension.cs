@@ -47,8 +47,7 @@ namespace Obtanix.ToolKitWpf.Utility
                 Type parentType = resolver.Resolve(TypeName.Substring(0, plusPosition));
                 // Assembly.GetType returns null instead of throwing when the nested name isn't
                 // found, so the extension then yields null.
-                Type childType = parentType.Assembly.GetType(parentType.FullName + "+" + TypeName.Substring(plusPosition + 1));
-                return childType;
+                return parentType.Assembly.GetType(parentType.FullName + "+" + TypeName.Substring(plusPosition + 1));
             }
         }
     }

@@ -118,8 +118,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         {
             get
             {
-                int days = TrendChartTimeSpan.Value.Days;
-                return days;
+                return TrendChartTimeSpan.Value.Days;
             }
             set
             {
@@ -135,8 +134,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         {
             get
             {
-                int hours = TrendChartTimeSpan.Value.Hours;
-                return hours;
+                return TrendChartTimeSpan.Value.Hours;
             }
             set
             {
@@ -152,8 +150,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         {
             get
             {
-                int minutes = TrendChartTimeSpan.Value.Minutes;
-                return minutes;
+                return TrendChartTimeSpan.Value.Minutes;
             }
             set
             {
@@ -167,8 +164,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         {
             get
             {
-                int seconds = TrendChartTimeSpan.Value.Seconds;
-                return seconds;
+                return TrendChartTimeSpan.Value.Seconds;
             }
             set
             {
@@ -182,8 +178,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         {
             get
             {
-                int milliseconds = TrendChartTimeSpan.Value.Milliseconds;
-                return milliseconds;
+                return TrendChartTimeSpan.Value.Milliseconds;
             }
             set
             {
