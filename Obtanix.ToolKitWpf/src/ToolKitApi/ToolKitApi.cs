@@ -162,7 +162,7 @@ namespace Obtanix.ToolKitWpf.ToolKitApi
             // Requires a pending connect request, because _connectToTcpIpCommand is read without a
             // null check. The same identifier is stored as both the last used and the last
             // connected device, so the tool connects to the requested address.
-            var deviceIds = new[] { new NetworkProperties.DeviceIdentifier(_connectToTcpIpCommand.IpAddress, 666) };
+            var deviceIds = new[] { new NetworkProperties.DeviceIdentifier(_connectToTcpIpCommand.IpAddress, ApplicationProtocolFactory.DefaultPortNumber) };
             ((NetworkProperties)network.Properties).LastUsedDeviceIdsForSelectedProtocol = deviceIds;
             ((NetworkProperties)network.Properties).LastConnectedDeviceIdsForSelectedProtocol = deviceIds;
             // ReSharper disable once InvertIf (Increase readability)
