@@ -196,7 +196,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
         private SerializableContentAlignment CreateSerializableContentAlignment(string contentAlignmentString)
         {
             string temp = contentAlignmentString;
-            System.Drawing.ContentAlignment centerCenter = System.Drawing.ContentAlignment.MiddleLeft;
+            System.Drawing.ContentAlignment contentAlignment = System.Drawing.ContentAlignment.MiddleLeft;
 
             // Only a leading "Center" is replaced. A trailing "Center" already matches the enum
             // names, such as TopCenter.
@@ -207,8 +207,8 @@ namespace Obtanix.ToolKitWpf.ToolDesigner
 
             // The parse ignores case but throws on any name that is not a ContentAlignment member,
             // so every CommandParameter in the XAML must map to one.
-            centerCenter = (System.Drawing.ContentAlignment)Enum.Parse(typeof(System.Drawing.ContentAlignment), temp, true);
-            switch (centerCenter)
+            contentAlignment = (System.Drawing.ContentAlignment)Enum.Parse(typeof(System.Drawing.ContentAlignment), temp, true);
+            switch (contentAlignment)
             {
                 case System.Drawing.ContentAlignment.BottomCenter:
                     return new SerializableContentAlignment(SerializableContentAlignment.HorizontalAlignment.Center, SerializableContentAlignment.VerticalAlignment.Bottom);

@@ -974,7 +974,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
                 return;
             }
 
-            var tmp = new Point(_dragPosition.X, _dragPosition.Y);
+            var previousDragPosition = new Point(_dragPosition.X, _dragPosition.Y);
             _dragPosition = e.GetPosition(_element);
 
             RemoveRubberbandAdorner();
@@ -989,9 +989,9 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
 
             RemoveAlignmentAdorners();
 
-            // Despite its name, this check is true only when both axis deltas count as slow
+            // The check is true only when both axis deltas count as slow
             // movement. Snapping is computed only then.
-            if (IsMouseMovingQuickly(tmp))
+            if (IsMouseMovingSlowly(previousDragPosition))
             {
                 var controlsInView = ComponentSnapAligner.FindAllVisibleDescendantsFromRoot(RootSurface);
                 var component = _dropPreviewAdorner.PrimarySelection;
@@ -1007,7 +1007,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.Designers
             }
         }
 
-        private bool IsMouseMovingQuickly(Point prevDragPosition)
+        private bool IsMouseMovingSlowly(Point prevDragPosition)
         {
             return IsMouseMovingSlowly(_dragPosition.X - prevDragPosition.X) && IsMouseMovingSlowly(_dragPosition.Y - prevDragPosition.Y);
         }
