@@ -17,7 +17,6 @@ using SciChart.Charting.Model.ChartSeries;
 using Obtanix.ToolKit.Tool.ReferenceLine;
 
 using IRange = SciChart.Data.Model.IRange;
-using IWindowsSilverServiceProvider = System.IServiceProvider;
 
 namespace Obtanix.ToolKitWpf.Tool
 {
@@ -50,7 +49,7 @@ namespace Obtanix.ToolKitWpf.Tool
         public BarChartViewModel(BarChartDescriptor descriptor,
                                  ParameterDocumentUserRegistry registry,
                                  ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider,
-                                 IWindowsSilverServiceProvider serviceProvider,
+                                 IServiceProvider serviceProvider,
                                  IUserInteraction userInteraction)
             : base(descriptor, registry, pollingGroupProvider, serviceProvider)
         {
