@@ -191,7 +191,7 @@ namespace Obtanix.ToolKitWpf.Controls
 
 		protected override void OnMouseWheel(MouseWheelEventArgs e)
 		{
-			// Do not allow scrolling when the combobox is focused (VSTS #1343)
+			// Do not allow scrolling when the combobox is focused
 		}
 
 		protected override void OnPreviewTextInput(TextCompositionEventArgs e)

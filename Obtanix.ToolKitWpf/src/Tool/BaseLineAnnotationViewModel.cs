@@ -133,7 +133,7 @@ namespace Obtanix.ToolKitWpf.Tool
                     return (double)_valueSourceDescriptor.ConstantValue;
                 }
 
-                // B31: WebIDParameter now may stay in non-end state (not bound)
+                // WebIDParameter now may stay in non-end state (not bound)
                 if (double.TryParse(ParameterValue, out double value))
                 {
                     return value;

@@ -67,7 +67,7 @@ namespace Obtanix.ToolKitWpf.Tool
 
             public override string ToString()
             {
-                // WPF61233 Need to exclude object name for the combobox 'selected' item in 'UI Mode'.
+                // Need to exclude object name for the combobox 'selected' item in 'UI Mode'.
                 return null;
             }
         }
