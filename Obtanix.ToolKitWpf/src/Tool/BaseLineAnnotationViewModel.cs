@@ -130,7 +130,7 @@ namespace Obtanix.ToolKitWpf.Tool
                 if (_valueSourceDescriptor.Source == ValueSource.Constant)
                 {
                     // A constant source never reads the parameter.
-                    return (double)_valueSourceDescriptor.ConstantValue;
+                    return _valueSourceDescriptor.ConstantValue;
                 }
 
                 // WebIDParameter now may stay in non-end state (not bound)

@@ -66,12 +66,12 @@ namespace Obtanix.ToolKitWpf.Tool
         private double AngleAtValue(double value)
         {
             // The rotation is the total sweep of the scale in degrees, converted here to radians.
-            var sweepAngle = ((double)_rotation * Math.PI) / (double)180;
-            var sweepStart = ((double)_sweepStartAngle * Math.PI) / (double)180;
+            var sweepAngle = (_rotation * Math.PI) / 180;
+            var sweepStart = (_sweepStartAngle * Math.PI) / 180;
             var range = _maxValue - _minValue;
             // Linear map from value to angle: min lands on the sweep start and max on start plus
             // rotation.
-            var result = (double)(value - _minValue) / range * sweepAngle + sweepStart;
+            var result = (value - _minValue) / range * sweepAngle + sweepStart;
             return result;
         }
     }

@@ -58,7 +58,7 @@ namespace Obtanix.ToolKitWpf.Tool
 				}
 				else
 				{
-					ColorRepresentations.SerializableColor color = _getLineColor(_threshold, (double)Value);
+					ColorRepresentations.SerializableColor color = _getLineColor(_threshold, Value);
 					return Color.FromArgb( color.A, color.R, color.G, color.B );
 				}
 			}
@@ -103,12 +103,12 @@ namespace Obtanix.ToolKitWpf.Tool
 		{
 			// Passes this line's own value as the threshold level. The ref argument lets a caller
 			// walk several thresholds in turn.
-			return _threshold.CheckThresholdColor( value,  (double)Value, ref previousThresholdValue, previousThresholdColor );
+			return _threshold.CheckThresholdColor( value,  Value, ref previousThresholdValue, previousThresholdColor );
 		}
 
 		public Obtanix.ToolKit.ColorRepresentations.SerializableColor CheckThresholdLineColor( double value, ref double previousThresholdValue, Obtanix.ToolKit.ColorRepresentations.SerializableColor previousThresholdColor )
 		{
-			return _threshold.CheckThresholdLineColor( value,  (double)Value, ref previousThresholdValue, previousThresholdColor );
+			return _threshold.CheckThresholdLineColor( value,  Value, ref previousThresholdValue, previousThresholdColor );
 		}
 		#endregion
 

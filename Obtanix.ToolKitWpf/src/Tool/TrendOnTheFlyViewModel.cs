@@ -102,7 +102,7 @@ namespace Obtanix.ToolKitWpf.Tool
             {
                 // Default of uint.MaxValue means "no limit" when no document provider or tool
                 // document is available.
-                uint plotLimit = (uint)uint.MaxValue;
+                uint plotLimit = uint.MaxValue;
                 if (ToolDocumentProvider?.ToolDocument != null)
                 {
                     plotLimit = ToolDocumentProvider.ToolDocument.TrendPlotLimit;

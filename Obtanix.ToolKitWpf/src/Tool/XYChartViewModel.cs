@@ -210,11 +210,11 @@ namespace Obtanix.ToolKitWpf.Tool
       /// The descriptor thickness and axis values are cast to double because WPF layout and binding
       /// take double.
       /// </summary>
-      public double BorderThickness => (double)_descriptor.BorderThickness;
+      public double BorderThickness => _descriptor.BorderThickness;
 
       public SerializableColor GridBorderColor => _descriptor.GridBorderColor;
 
-      public double GridBorderThickness => (double)_descriptor.GridBorderThickness;
+      public double GridBorderThickness => _descriptor.GridBorderThickness;
 
       public SerializableLineStyle GridBorderStyle => _descriptor.GridBorderStyle;
 
@@ -222,7 +222,7 @@ namespace Obtanix.ToolKitWpf.Tool
 
       public SerializableColor GridLineColor => _descriptor.GridLineColor;
 
-      public double GridLineThickness => (double)_descriptor.GridLineThickness;
+      public double GridLineThickness => _descriptor.GridLineThickness;
 
       public SerializableLineStyle GridLineStyle => _descriptor.GridLineStyle;
 
@@ -236,17 +236,17 @@ namespace Obtanix.ToolKitWpf.Tool
 
       public LocalizedString HorizontalAxisTitle => _descriptor.HorizontalAxisTitle;
 
-      public double HorizontalAxisMin => (double)_descriptor.HorizontalAxisMin;
+      public double HorizontalAxisMin => _descriptor.HorizontalAxisMin;
 
-      public double HorizontalAxisMax => (double)_descriptor.HorizontalAxisMax;
+      public double HorizontalAxisMax => _descriptor.HorizontalAxisMax;
 
-      public double HorizontalAxisInterval => (double)_descriptor.HorizontalAxisInterval;
+      public double HorizontalAxisInterval => _descriptor.HorizontalAxisInterval;
 
       public SerializableColor HorizontalAxisColor => _descriptor.HorizontalAxisColor;
 
       public double HorizontalAxisMarkerLength => _descriptor.HorizontalAxisMarkerLength;
 
-      public double HorizontalAxisMarkerThickness => (double)_descriptor.HorizontalAxisMarkerThickness;
+      public double HorizontalAxisMarkerThickness => _descriptor.HorizontalAxisMarkerThickness;
 
       public NumberFormat HorizontalAxisNumberFormat => _descriptor.HorizontalAxisNumberFormat;
 
@@ -256,17 +256,17 @@ namespace Obtanix.ToolKitWpf.Tool
 
       public LocalizedString VerticalAxisTitle => _descriptor.VerticalAxisTitle;
 
-      public double VerticalAxisMin => (double)_descriptor.VerticalAxisMin;
+      public double VerticalAxisMin => _descriptor.VerticalAxisMin;
 
-      public double VerticalAxisMax => (double)_descriptor.VerticalAxisMax;
+      public double VerticalAxisMax => _descriptor.VerticalAxisMax;
 
-      public double VerticalAxisInterval => (double)_descriptor.VerticalAxisInterval;
+      public double VerticalAxisInterval => _descriptor.VerticalAxisInterval;
 
       public SerializableColor VerticalAxisColor => _descriptor.VerticalAxisColor;
 
       public double VerticalAxisMarkerLength => _descriptor.VerticalAxisMarkerLength;
 
-      public double VerticalAxisMarkerThickness => (double)_descriptor.VerticalAxisMarkerThickness;
+      public double VerticalAxisMarkerThickness => _descriptor.VerticalAxisMarkerThickness;
 
       public NumberFormat VerticalAxisNumberFormat => _descriptor.VerticalAxisNumberFormat;
 
