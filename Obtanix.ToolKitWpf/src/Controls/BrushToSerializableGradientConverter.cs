@@ -34,20 +34,17 @@ namespace Obtanix.ToolKitWpf.Controls
                     gradientStopCollection.Add(new GradientStop(Color.FromArgb(gradientStop.Value.A, gradientStop.Value.R, gradientStop.Value.G, gradientStop.Value.B), gradientStop.Key));
                 }
 
-                var linearGradientBrush = value as SerializableLinearGradient;
-                if (linearGradientBrush != null)
+                var serializableLinearGradient = value as SerializableLinearGradient;
+                if (serializableLinearGradient != null)
                 {
-                    var serializableLinearGradient = linearGradientBrush;
                     // Every coordinate keeps its fractional part, so a start point of 0.5,0.7
                     // stays 0.5,0.7.
-                    var linearGradient = new LinearGradientBrush(gradientStopCollection, new Point(serializableLinearGradient.StartPoint.X, serializableLinearGradient.StartPoint.Y), new Point(serializableLinearGradient.EndPoint.X, serializableLinearGradient.EndPoint.Y));
-                    return linearGradient;
+                    return new LinearGradientBrush(gradientStopCollection, new Point(serializableLinearGradient.StartPoint.X, serializableLinearGradient.StartPoint.Y), new Point(serializableLinearGradient.EndPoint.X, serializableLinearGradient.EndPoint.Y));
                 }
 
-                var radialGradientBrush = value as SerializableRadialGradient;
-                if (radialGradientBrush != null)
+                var serializableRadialGradient = value as SerializableRadialGradient;
+                if (serializableRadialGradient != null)
                 {
-                    var serializableRadialGradient = radialGradientBrush;
                     var radialGradient = new RadialGradientBrush(gradientStopCollection);
                     // Origin and centre keep their fractional values, as do the radii.
                     radialGradient.GradientOrigin = new Point(serializableRadialGradient.GradientOrigin.X,
@@ -70,19 +67,17 @@ namespace Obtanix.ToolKitWpf.Controls
         {
             // Point coordinates are copied without truncation, so converting a brush back keeps
             // its fractional coordinates.
-            var linearGradient = value as LinearGradientBrush;
-            if (linearGradient != null)
+            var linearGradientBrush = value as LinearGradientBrush;
+            if (linearGradientBrush != null)
             {
-                var linearGradientBrush = linearGradient;
                 return new SerializableLinearGradient(new Obtanix.ToolKit.Tool.SerializablePoint(linearGradientBrush.StartPoint.X, linearGradientBrush.StartPoint.Y),
                     new Obtanix.ToolKit.Tool.SerializablePoint(linearGradientBrush.EndPoint.X, linearGradientBrush.EndPoint.Y),
                     this.GetGradientStops(linearGradientBrush.GradientStops));
             }
 
-            var radialGradient = value as RadialGradientBrush;
-            if (radialGradient != null)
+            var radialGradientBrush = value as RadialGradientBrush;
+            if (radialGradientBrush != null)
             {
-                var radialGradientBrush = radialGradient;
                 return
                     new SerializableRadialGradient(radialGradientBrush.RadiusX, radialGradientBrush.RadiusY,
                         new Obtanix.ToolKit.Tool.SerializablePoint(radialGradientBrush.GradientOrigin.X,
