@@ -74,12 +74,11 @@ namespace Obtanix.ToolKitWpf.Controls
             // For a single-axis zoom, the start and end points are pinned to opposite edges of the
             // modifier surface. The band then spans the full height (X) or the full width (Y).
             Rect modifierSurfaceBounds = ModifierSurface.GetBoundsRelativeTo(ModifierSurface);
-            ModifierMouseArgs customMouseDownHandler = e;
 
             switch (this.XyDirection)
             {
                 case XyDirection.XDirection:
-                    customMouseDownHandler.MousePoint = new Point(e.MousePoint.X, modifierSurfaceBounds.Bottom); 
+                    e.MousePoint = new Point(e.MousePoint.X, modifierSurfaceBounds.Bottom); 
                     break;
                 case XyDirection.YDirection:
                     double yAxisWidth = 0.0;
@@ -88,42 +87,40 @@ namespace Obtanix.ToolKitWpf.Controls
                     if ((ParentSurface is SciChartSurface) && ((ParentSurface as SciChartSurface).AxisAreaLeft != null) &&
                         (!double.IsNaN((ParentSurface as SciChartSurface).AxisAreaLeft.ActualWidth)))
                         yAxisWidth = (ParentSurface as SciChartSurface).AxisAreaLeft.ActualWidth;
-                    customMouseDownHandler.MousePoint = new Point(modifierSurfaceBounds.Right + yAxisWidth, e.MousePoint.Y); 
+                    e.MousePoint = new Point(modifierSurfaceBounds.Right + yAxisWidth, e.MousePoint.Y); 
                     break;
             }
-            base.OnModifierMouseDown(customMouseDownHandler);
+            base.OnModifierMouseDown(e);
         }
 
         public override void OnModifierMouseUp(ModifierMouseArgs e)
         {
             Rect modifierSurfaceBounds = ModifierSurface.GetBoundsRelativeTo(ModifierSurface);
-            ModifierMouseArgs customMouseDownHandler = e;
             switch(this.XyDirection)
             {
                 case XyDirection.XDirection:
-                    customMouseDownHandler.MousePoint = new Point(e.MousePoint.X, 0); 
+                    e.MousePoint = new Point(e.MousePoint.X, 0); 
                     break;
                 case XyDirection.YDirection:
-                    customMouseDownHandler.MousePoint = new Point(modifierSurfaceBounds.Left, e.MousePoint.Y);
+                    e.MousePoint = new Point(modifierSurfaceBounds.Left, e.MousePoint.Y);
                     break;
             }
-            base.OnModifierMouseUp(customMouseDownHandler);
+            base.OnModifierMouseUp(e);
         }
 
         public override void OnModifierMouseMove(ModifierMouseArgs e)
         {
             Rect modifierSurfaceBounds = ModifierSurface.GetBoundsRelativeTo(ModifierSurface);
-            ModifierMouseArgs customMouseDownHandler = e;
             switch (this.XyDirection)
             {
                 case XyDirection.XDirection:
-                    customMouseDownHandler.MousePoint = new Point(e.MousePoint.X, modifierSurfaceBounds.Top); 
+                    e.MousePoint = new Point(e.MousePoint.X, modifierSurfaceBounds.Top); 
                     break;
                 case XyDirection.YDirection:
-                    customMouseDownHandler.MousePoint = new Point(modifierSurfaceBounds.Left, e.MousePoint.Y); 
+                    e.MousePoint = new Point(modifierSurfaceBounds.Left, e.MousePoint.Y); 
                     break;
             }
-            base.OnModifierMouseMove(customMouseDownHandler);
+            base.OnModifierMouseMove(e);
         }
 
         public override void OnModifierKeyDown(ModifierKeyArgs e)

@@ -167,27 +167,25 @@ namespace Obtanix.ToolKitWpf.Controls
         /// </summary>
         internal void OnViewItemClicked(MultiSelectionTreeViewItem viewItem)
         {
-            var item = viewItem;
-
             if (AllowMultiSelect)
             {
 
                 if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
                 {
-                    ManageShiftSelection(item);
+                    ManageShiftSelection(viewItem);
                 }
                 else if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                 {
-                    ManageCtrlSelection(item);
+                    ManageCtrlSelection(viewItem);
                 }
                 else
                 {
-                    ManageSingleSelection(item);
+                    ManageSingleSelection(viewItem);
                 }
             }
             else
             {
-                ManageSingleSelection(item);
+                ManageSingleSelection(viewItem);
             }
 
             _lastClickedItem = viewItem.IsSelected ? viewItem : null;

@@ -331,8 +331,7 @@ namespace Obtanix.ToolKitWpf.Controls
 		{
 			// Falls back to the main window when the picker is not yet inside a window, so the
 			// dialog still has an owner.
-			Window parentWindow = Window.GetWindow(this) ?? Application.Current.MainWindow;
-			return parentWindow;
+			return Window.GetWindow(this) ?? Application.Current.MainWindow;
 		}
 
 		#endregion //Implementation

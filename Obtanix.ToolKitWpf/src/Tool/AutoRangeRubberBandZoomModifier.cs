@@ -83,12 +83,10 @@ namespace Obtanix.ToolKitWpf.Tool
             // the top edge, so the band always spans the full height whatever the mouse's Y.
             var modifierSurfaceBounds = ModifierSurface.GetBoundsRelativeTo(ModifierSurface);
 
-            var modifierMouseArgs = e;
-
             switch (XyDirection)
             {
                 case XyDirection.XDirection:
-                    modifierMouseArgs.MousePoint = new Point(e.MousePoint.X, modifierSurfaceBounds.Bottom);
+                    e.MousePoint = new Point(e.MousePoint.X, modifierSurfaceBounds.Bottom);
                     break;
                 case XyDirection.YDirection:
                     // For the Y lock, the start point is pushed past the right edge by the width
@@ -100,10 +98,10 @@ namespace Obtanix.ToolKitWpf.Tool
                     {
                         yAxisWidth = (ParentSurface as SciChartSurface).AxisAreaLeft.ActualWidth;
                     }
-                    modifierMouseArgs.MousePoint = new Point(modifierSurfaceBounds.Right + yAxisWidth, e.MousePoint.Y);
+                    e.MousePoint = new Point(modifierSurfaceBounds.Right + yAxisWidth, e.MousePoint.Y);
                     break;
             }
-            base.OnModifierMouseDown(modifierMouseArgs);
+            base.OnModifierMouseDown(e);
         }
 
         /// <summary>
@@ -116,21 +114,19 @@ namespace Obtanix.ToolKitWpf.Tool
 
             // The same args instance is edited and passed on, so the base class sees the clamped
             // point rather than the raw mouse position.
-            var modifierMouseArgs = e;
-
             switch (XyDirection)
             {
                 case XyDirection.XDirection:
                     // The end point is pinned to the top edge (Y = 0) for the X lock and to the
                     // left edge for the Y lock. Together with the start point this gives a band
                     // covering the whole other axis.
-                    modifierMouseArgs.MousePoint = new Point(e.MousePoint.X, 0);
+                    e.MousePoint = new Point(e.MousePoint.X, 0);
                     break;
                 case XyDirection.YDirection:
-                    modifierMouseArgs.MousePoint = new Point(modifierSurfaceBounds.Left, e.MousePoint.Y);
+                    e.MousePoint = new Point(modifierSurfaceBounds.Left, e.MousePoint.Y);
                     break;
             }
-            base.OnModifierMouseUp(modifierMouseArgs);
+            base.OnModifierMouseUp(e);
         }
 
         /// <summary>
@@ -142,19 +138,17 @@ namespace Obtanix.ToolKitWpf.Tool
         {
             var modifierSurfaceBounds = ModifierSurface.GetBoundsRelativeTo(ModifierSurface);
 
-            var modifierMouseArgs = e;
-
             switch (XyDirection)
             {
                 case XyDirection.XDirection:
-                    modifierMouseArgs.MousePoint = new Point(e.MousePoint.X, modifierSurfaceBounds.Top);
+                    e.MousePoint = new Point(e.MousePoint.X, modifierSurfaceBounds.Top);
                     break;
                 case XyDirection.YDirection:
-                    modifierMouseArgs.MousePoint = new Point(modifierSurfaceBounds.Left, e.MousePoint.Y);
+                    e.MousePoint = new Point(modifierSurfaceBounds.Left, e.MousePoint.Y);
                     break;
             }
 
-            base.OnModifierMouseMove(modifierMouseArgs);
+            base.OnModifierMouseMove(e);
         }
 
         /// <summary>

@@ -71,8 +71,7 @@ namespace Obtanix.ToolKitWpf.Tool
             var range = _maxValue - _minValue;
             // Linear map from value to angle: min lands on the sweep start and max on start plus
             // rotation.
-            var result = (value - _minValue) / range * sweepAngle + sweepStart;
-            return result;
+            return (value - _minValue) / range * sweepAngle + sweepStart;
         }
     }
 }
