@@ -399,8 +399,7 @@ namespace Obtanix.ToolKitWpf.Tool
                     }
                 }
             }
-            // Index 0 is HorizontalIndex.
-            return _lookupTableParameter.IndexArrays[0];
+            return _lookupTableParameter.IndexArrays[HorizontalIndex];
         }
 
         /// <summary>
