@@ -171,15 +171,15 @@ namespace Obtanix.ToolKitWpf.Tool
 
 			// Defaults to no auto-size for descriptors that do not implement
 			// IAutoSizeControlDescriptor.
-			var alligator = false;
+			var allowAutoSize = false;
 			if (controlDescriptor is IAutoSizeControlDescriptor)
 			{
-				alligator = ((IAutoSizeControlDescriptor) controlDescriptor).AllowAutoSize;
+				allowAutoSize = ((IAutoSizeControlDescriptor) controlDescriptor).AllowAutoSize;
 			}
             
             // Needs the presentation-factory constructor and a container view model already set;
             // otherwise this dereferences null.
-            Children.Insert(index, _presentationFactory.BuildFrameworkElement(controlDescriptor, _containerViewModel.ParameterDocumentUserRegistry, _containerViewModel.PollingGroupProvider, _serviceProvider, UserInteraction, alligator));
+            Children.Insert(index, _presentationFactory.BuildFrameworkElement(controlDescriptor, _containerViewModel.ParameterDocumentUserRegistry, _containerViewModel.PollingGroupProvider, _serviceProvider, UserInteraction, allowAutoSize));
 			InvalidateMeasure();
 		}
 		
