@@ -175,8 +175,8 @@ namespace Obtanix.ToolKitWpf.Tool
 
         /// <summary>   Pages view model page containers changed. </summary>
         /// <param name="pageContainers">   The page containers. </param>
-        /// <param name="arg2">             The second argument. </param>
-        private void PagesViewModelPageContainersChanged(IPageContainerCollection pageContainers, bool arg2)
+        /// <param name="designing">        Whether the pages are being designed. </param>
+        private void PagesViewModelPageContainersChanged(IPageContainerCollection pageContainers, bool designing)
         {
             NotifyAvailableTrendChartsChanged();
         }
