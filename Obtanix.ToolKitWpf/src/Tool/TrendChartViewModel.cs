@@ -106,8 +106,8 @@ namespace Obtanix.ToolKitWpf.Tool
         /// <param name="trendType">Type of trending chart this view model represents</param>
         /// <param name="isDesigning">Set to true if in tool designing mode, false otherwise</param>
         /// <param name="pagesViewModel">Optional PagesViewModel primarily to help with type descriptor settings for the descriptor
-        /// POI 60597: For trend chart component, PlotScale property not reflecting scale values
-        /// in complex tool.  This fixes that.</param>
+        /// so that a trend chart component's PlotScale property reflects the scale values
+        /// in a complex tool.</param>
         public TrendChartViewModel(TrendChartDescriptor descriptor, IUserInteraction userInteraction,
             IServiceProvider serviceProvider, TrendType trendType, bool isDesigning = false, PagesViewModel pagesViewModel = null)
             : base(descriptor, serviceProvider)
@@ -695,7 +695,7 @@ namespace Obtanix.ToolKitWpf.Tool
         /// </summary>
         private void AddPlot(Plot plot)
         {
-            // POI 60597: For trend chart component, PlotScale property not reflecting scale values
+            // So that a trend chart component's PlotScale property reflects the scale values:
             // Need to ensure that the custom descriptor factory is associated for each plot that
             // gets added so that reading the style scale properties on a plot won't prompt exceptions
             // that the plot style is not an element in the navigation map.
