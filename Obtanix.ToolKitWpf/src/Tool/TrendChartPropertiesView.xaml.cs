@@ -2,7 +2,6 @@ using Obtanix.ToolKitWpf.ViewModels;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Controls;
-using WfServices = System.Windows.Forms;
 using System;
 using System.Windows;
 using Obtanix.ToolKitWpf.Utility;
@@ -12,7 +11,7 @@ namespace Obtanix.ToolKitWpf.Tool
     /// <summary>
     /// Interaction logic for TrendChartPropertiesView.xaml
     /// </summary>
-    public partial class TrendChartPropertiesView : CustomWindow, WfServices.IWin32Window
+    public partial class TrendChartPropertiesView : CustomWindow, System.Windows.Forms.IWin32Window
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="TrendChartPropertiesView"/> class.
