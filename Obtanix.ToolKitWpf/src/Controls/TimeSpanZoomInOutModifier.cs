@@ -172,8 +172,8 @@ namespace Obtanix.ToolKitWpf.Controls
 			// bound strictly requires.
 			DateTime datavMin = (DateTime)visibleRange.Min;
 			DateTime datavMax = (DateTime)visibleRange.Max;
-			DateTime dataRange2 = (DateTime)visibleRange.Diff;
-			double result = dataRange2.Ticks * 2.0;
+			DateTime visibleRangeDiff = (DateTime)visibleRange.Diff;
+			double result = visibleRangeDiff.Ticks * 2.0;
 			DateTime newMin = new DateTime(datavMin.Ticks - (long)(result / 2));
 			DateTime newMax = new DateTime(datavMax.Ticks + (long)(result / 2));
 
