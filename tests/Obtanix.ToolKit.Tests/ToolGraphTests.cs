@@ -20,7 +20,7 @@ namespace Obtanix.ToolKit.Tests
     /// The graph contracts: search over descriptors through Node, the help child kept across a
     /// copy, and value sources with their mappings and thresholds.
     /// </summary>
-    public class B1Tests : IDisposable
+    public class ToolGraphTests : IDisposable
     {
         private const string SidXml = @"<?xml version=""1.0""?>
 <ServiceInterfaceDefinition Specification=""Pump Version-2"" Identifier=""PUMP-1"" ApplicationDescription=""Pump control"">
@@ -41,14 +41,14 @@ namespace Obtanix.ToolKit.Tests
   </Namespace>
 </ServiceInterfaceDefinition>";
 
-        private readonly string _sidPath = Path.Combine(Path.GetTempPath(), "toolkit-b1-tests-pump-" + Guid.NewGuid().ToString("N") + ".sid");
+        private readonly string _sidPath = Path.Combine(Path.GetTempPath(), "toolkit-graph-tests-pump-" + Guid.NewGuid().ToString("N") + ".sid");
         private readonly ISidDocument _sid;
         private readonly ToolDocument _tool;
         private readonly Page _page;
         private readonly DeviceName _device;
         private readonly ParameterDescriptor _mode;
 
-        public B1Tests()
+        public ToolGraphTests()
         {
             FormattedFile.Write(_sidPath, SidXml, FormattedStream.FormatTypes.Compress);
             _sid = new SidDocument(_sidPath);
