@@ -25,7 +25,7 @@ namespace Obtanix.ToolKit.Tests
     /// value, a tool holding these types saved and opened again, and the tool's data logging state.
     /// </summary>
     [Collection("SynchronizationContext")]
-    public class DescriptorsB4Tests : IDisposable
+    public class DescriptorsEventBarEnumerationTests : IDisposable
     {
         private static readonly DeviceName Engine = new DeviceName("Engine");
         private const uint ModeAddress = 0x120;
@@ -35,7 +35,7 @@ namespace Obtanix.ToolKit.Tests
         private readonly TestSession _session;
         private readonly ParameterDocument _document;
 
-        public DescriptorsB4Tests()
+        public DescriptorsEventBarEnumerationTests()
         {
             SynchronizationContextProvider.Singleton.Context = _context;
             var sid = TestSid.Create();
