@@ -25,7 +25,7 @@ namespace Obtanix.ToolKit.Tests
     /// and the page designer follow, new pages and folders from the tool tree, and an add recorded
     /// without a position put back where it stood.
     /// </summary>
-    public class WDesignerTests
+    public class DesignerTests
     {
         private sealed class TestPageViewModel : PageViewModel
         {
@@ -309,7 +309,7 @@ namespace Obtanix.ToolKit.Tests
     /// The designed editor of a settings view closes as the designer removes the view.
     /// </summary>
     [Collection("SynchronizationContext")]
-    public class WDesignerSettingsEditorTests
+    public class DesignerSettingsEditorTests
     {
         [Fact]
         public void TheEditorOfASettingsViewClosesAsTheViewIsRemoved()
