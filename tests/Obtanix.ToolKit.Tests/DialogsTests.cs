@@ -29,16 +29,16 @@ namespace Obtanix.ToolKit.Tests
     /// grid.
     /// </summary>
     [Collection("SynchronizationContext")]
-    public class WDialogsTests : IDisposable
+    public class DialogsTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "WDialogsTests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "DialogsTests-" + Guid.NewGuid().ToString("N"));
         private readonly Obtanix.Settings.Tests.TestFiles _files = new Obtanix.Settings.Tests.TestFiles();
         private readonly Mock<IUserInteraction> _userInteraction = new Mock<IUserInteraction>();
         private readonly List<object> _shown = new List<object>();
         private readonly Mock<IToolDocumentProvider> _toolDocumentProvider = new Mock<IToolDocumentProvider>();
         private readonly SettingsManagerService _manager;
 
-        public WDialogsTests()
+        public DialogsTests()
         {
             Directory.CreateDirectory(_folder);
             // The application's view factory: a window for each editor the manager opens.
