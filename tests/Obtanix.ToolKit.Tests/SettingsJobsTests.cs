@@ -20,7 +20,7 @@ namespace Obtanix.ToolKit.Tests
     /// the settings the user ticks in the tree of a file, opened in the generic editor; and a
     /// composite setting of two compared files shown in the differences window.
     /// </summary>
-    public class WSettingsTests : IDisposable
+    public class SettingsJobsTests : IDisposable
     {
         private readonly TestFiles _files = new TestFiles();
         private readonly Mock<IUserInteraction> _userInteraction = new Mock<IUserInteraction>();
@@ -29,7 +29,7 @@ namespace Obtanix.ToolKit.Tests
         private readonly List<object> _shownViewModels = new List<object>();
         private readonly SettingsManagerService _manager;
 
-        public WSettingsTests()
+        public SettingsJobsTests()
         {
             _viewFactory.Setup(factory => factory.GetView(It.IsAny<object>(), It.IsAny<object>()))
                 .Returns<object, object>((viewModel, owner) =>
