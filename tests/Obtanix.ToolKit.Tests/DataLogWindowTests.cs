@@ -21,15 +21,15 @@ namespace Obtanix.ToolKit.Tests
     /// The data log window's model: data log files merged into a source, sources overlaid, plots
     /// mapped to sources and kept in the options file, and calculated plots over the sources.
     /// </summary>
-    public class WShellTests : IDisposable
+    public class DataLogWindowTests : IDisposable
     {
         private static readonly DeviceName Engine = new DeviceName("Engine");
         private static readonly DateTime Start = new DateTime(2024, 3, 1, 10, 0, 0);
 
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "WShellTests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "DataLogWindowTests-" + Guid.NewGuid().ToString("N"));
         private readonly List<string> _messages = new List<string>();
 
-        public WShellTests()
+        public DataLogWindowTests()
         {
             Directory.CreateDirectory(_folder);
         }
