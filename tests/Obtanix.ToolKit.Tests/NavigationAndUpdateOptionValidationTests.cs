@@ -10,10 +10,10 @@ using Xunit;
 namespace Obtanix.ToolKit.Tests
 {
     /// <summary>
-    /// The files brought in last (cluster Z): the navigation-button and update-option validation
+    /// The navigation-button and update-option validation
     /// rules on a tool of the pump SID (Motor.Speed read-write, Motor.Temperature read-only).
     /// </summary>
-    public class ZTests : IDisposable
+    public class NavigationAndUpdateOptionValidationTests : IDisposable
     {
         private readonly PumpSid _sid = new PumpSid();
         private readonly ToolDocument _tool;
@@ -21,7 +21,7 @@ namespace Obtanix.ToolKit.Tests
         private readonly Page _first;
         private readonly Page _last;
 
-        public ZTests()
+        public NavigationAndUpdateOptionValidationTests()
         {
             _tool = new ToolDocument(_sid.Document);
             _view = _tool.CurrentOnlineView;
@@ -248,7 +248,7 @@ namespace Obtanix.ToolKit.Tests
     /// report written page by page.
     /// </summary>
     [Collection("SynchronizationContext")]
-    public class ZDesignedEditorTests : IDisposable
+    public class DesignedSettingsEditorTests : IDisposable
     {
         private readonly Obtanix.Settings.Tests.TestFiles _files = new Obtanix.Settings.Tests.TestFiles();
         private readonly ISidDocument _sid;
@@ -257,7 +257,7 @@ namespace Obtanix.ToolKit.Tests
         private readonly List<object> _shown = new List<object>();
         private readonly SettingsManagerService _manager;
 
-        public ZDesignedEditorTests()
+        public DesignedSettingsEditorTests()
         {
             _sid = _files.PumpSid(1);
             _tool = new ToolDocument(_sid);
@@ -327,20 +327,20 @@ namespace Obtanix.ToolKit.Tests
 
     /// <summary>
     /// Choosing the localization add-in of a tool in the localization dialog, among the add-ins
-    /// of the add-in folder (a copy of this test assembly, which holds ZTranslatorAddIn).
+    /// of the add-in folder (a copy of this test assembly, which holds TranslatorAddIn).
     /// </summary>
     [Collection("SynchronizationContext")]
-    public class ZLocalizationTests : IDisposable
+    public class LocalizationAddInTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "toolkit-addins-" + Guid.NewGuid().ToString("N"));
         private readonly PumpSid _sid = new PumpSid();
         private readonly ToolDocument _tool;
         private readonly Mock<IUserInteraction> _userInteraction = new Mock<IUserInteraction>();
 
-        public ZLocalizationTests()
+        public LocalizationAddInTests()
         {
             Directory.CreateDirectory(_folder);
-            File.Copy(typeof(ZTranslatorAddIn).Assembly.Location, Path.Combine(_folder, "Translator.dll"));
+            File.Copy(typeof(TranslatorAddIn).Assembly.Location, Path.Combine(_folder, "Translator.dll"));
             File.Copy(typeof(ParameterName).Assembly.Location, Path.Combine(_folder, "NoAddIn.dll"));
             LocalizationProvider.LocalizationAddInFolderPath = _folder;
             _tool = new ToolDocument(_sid.Document);
@@ -393,8 +393,8 @@ namespace Obtanix.ToolKit.Tests
         }
     }
 
-    /// <summary>Test helper: the localization add-in of ZLocalizationTests' add-in folder.</summary>
-    public class ZTranslatorAddIn : ILocalizationAddInLibrary1
+    /// <summary>Test helper: the localization add-in of LocalizationAddInTests' add-in folder.</summary>
+    public class TranslatorAddIn : ILocalizationAddInLibrary1
     {
         public CultureInfo[] Locales => new[] { CultureInfo.GetCultureInfo("en-US"), CultureInfo.GetCultureInfo("de-DE") };
 
