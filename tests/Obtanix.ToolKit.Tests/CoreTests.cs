@@ -26,7 +26,7 @@ using Xunit;
 namespace Obtanix.ToolKit.Tests
 {
     /// <summary>
-    /// Cluster A: pages in folders shown by the value of a parameter and navigated, the home
+    /// Pages in folders shown by the value of a parameter and navigated, the home
     /// page, a tool saved and opened (JSON, legacy binary, sealed), a quick tool made from a SID.
     /// </summary>
     [Collection("SynchronizationContext")]

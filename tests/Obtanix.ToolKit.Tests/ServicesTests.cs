@@ -17,7 +17,7 @@ using Xunit;
 namespace Obtanix.ToolKit.Tests
 {
     /// <summary>
-    /// Cluster S: the application's services (properties file, recently used files, SID folders,
+    /// The application's services (properties file, recently used files, SID folders,
     /// page navigation and history).
     /// </summary>
     public class ServicesTests : IDisposable
