@@ -355,7 +355,7 @@ namespace XcpSlave
             ResetState();
             _connected = true;
             byte commModeBasic = (byte)(0x80 | 0x40 | (IsLittleEndian ? 0 : 0x01));
-            return Ok((byte)(CalPag | Pgm), commModeBasic, MaximumCto, Word(MaximumDto)[0], Word(MaximumDto)[1], 1, 1);
+            return Ok(CalPag | Pgm, commModeBasic, MaximumCto, Word(MaximumDto)[0], Word(MaximumDto)[1], 1, 1);
         }
 
         private void ResetState()
