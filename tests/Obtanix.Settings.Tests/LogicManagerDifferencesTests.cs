@@ -23,7 +23,7 @@ namespace Obtanix.Settings.Tests
                 var edited = new SettingsFile(files.Sid("Pump Version-1", Inputs + Logic("Pump.Logic"))) { FilePath = "edited.wset" };
                 var reference = new SettingsFile(files.Sid("Pump Version-2", Inputs + Logic("Pump.Logic") + Logic("Pump.Backup"))) { FilePath = "reference.wset" };
                 var logic = edited.GetLogicManagerParameter(new ParameterName("Pump.Logic"));
-                logic.WriteValue(new LogicManagerValue((LogicManagerValue)logic.Value) { DelayOn = 250 }, null, null);
+                logic.WriteValue(new LogicManagerValue(logic.Value) { DelayOn = 250 }, null, null);
 
                 var difference = new SettingsFileDifference(reference, edited);
                 difference.Export(files.PathOf("differences.htm"), "F0");

@@ -123,7 +123,7 @@ namespace Obtanix.ToolKit.Tests
             var editor = OpenEditor(SaveNew(settings, "logic.wset"));
             var row = (CompositeTypeDescriptor)editor.SettingsParametersTree.RootNode.ControlDescriptors.Single(descriptor => NameOf(descriptor) == "Logic1");
             Assert.IsType<LogicManagerRowViewModel>(row.ViewModel);
-            uint DelayOn() => ((LogicManagerValue)editor.SettingsFile.GetLogicManagerParameter(logic.Name).Value).DelayOn;
+            uint DelayOn() => editor.SettingsFile.GetLogicManagerParameter(logic.Name).Value.DelayOn;
 
             // The dialog edits a copy of the file's value: cancelled, nothing is written.
             _userInteraction.Setup(ui => ui.ShowDialog(It.IsAny<LogicManagerEditPanelViewModel>()))

@@ -77,7 +77,7 @@ namespace Obtanix.ToolKit.Tests
             _page.AddChild(panelView);
 
             // Found through Node's ISearchable, as the search engine sees every node.
-            ISearchable searchable = (Node)panelView;
+            ISearchable searchable = panelView;
             var hit = searchable.GetSearchableProperties(PathTo(_tool.CurrentOnlineView, _page))
                 .Single(property => property.IsMatch(new Regex(@"Motor\.Mode"), new[] { SearchableProperty.PropertyCategory.ParameterName }, (node, name) => name));
             Assert.Same(_page, hit.NodeSearchInfo.Page);
