@@ -20,7 +20,7 @@ namespace Obtanix.Utility.Tests
                 // As the settings file saves: the header goes to the file, the payload through gzip.
                 var file = new FileStream(path, FileMode.Create, FileAccess.Write);
                 var gzip = new GZipStream(file, CompressionMode.Compress);
-                var writer = new FormattedStream(file, gzip, FormattedStream.FormatTypes.Settings, (ushort)27);
+                var writer = new FormattedStream(file, gzip, FormattedStream.FormatTypes.Settings, 27);
                 var payload = Encoding.UTF8.GetBytes("{\"settings\":[1,2,3]}");
                 gzip.Write(payload, 0, payload.Length);
                 writer.Close();
@@ -71,7 +71,7 @@ namespace Obtanix.Utility.Tests
         {
             var stream = new MemoryDataStream(true);
             stream.WriteString("AB", 4, Encoding.ASCII);
-            Assert.Equal(new byte[] { 0x41, 0x42, 0, 0 }, ((MemoryDataStream)stream).EncodedData);
+            Assert.Equal(new byte[] { 0x41, 0x42, 0, 0 }, stream.EncodedData);
             Assert.Throws<ArgumentException>(() => stream.WriteString("TOOLONG", 4, Encoding.ASCII));
             stream.Position = 0;
             Assert.Equal("AB", stream.ReadString(4, Encoding.ASCII));
