@@ -216,7 +216,7 @@ namespace Obtanix.Automation.Tests
         public void ReportsTheErrorOfAWriteToAReadOnlyServlinkValue()
         {
             // Servlink's port is fixed (666); the device listens on a loopback address of its own.
-            var device = new ServlinkDevice.ServlinkDevice(Path.Combine(Bench.OutputFolder, "Demo.sid.xml"), IPAddress.Parse("127.0.0.66"), 666);
+            var device = new ServlinkDevice.ServlinkDevice(Path.Combine(Bench.OutputFolder, "Demo.sid.xml"), IPAddress.Parse("127.0.0.66"), ServlinkDevice.ServlinkDevice.DefaultPort);
             using (device)
             {
                 device.Start();
@@ -234,7 +234,7 @@ namespace Obtanix.Automation.Tests
         /// <summary>The stand-in Servlink device serving one of its SIDs, on a loopback address of its own (the port is fixed).</summary>
         private static ServlinkDevice.ServlinkDevice StartServlinkDevice(string sid, string address)
         {
-            var device = new ServlinkDevice.ServlinkDevice(Path.Combine(Bench.OutputFolder, sid + ".sid.xml"), IPAddress.Parse(address), 666);
+            var device = new ServlinkDevice.ServlinkDevice(Path.Combine(Bench.OutputFolder, sid + ".sid.xml"), IPAddress.Parse(address), ServlinkDevice.ServlinkDevice.DefaultPort);
             device.Start();
             return device;
         }

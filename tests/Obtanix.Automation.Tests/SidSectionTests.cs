@@ -30,7 +30,7 @@ namespace Obtanix.Automation.Tests
   <SecurityProtocol Type=""Account""><Level Number=""3"" Name=""Admin"" /></SecurityProtocol>
   <DataItem Name=""Trip"" Access=""ReadWrite""><Integer Size=""16"" IsSigned=""true"" /><CommunicationProperties Handle=""257"" /><InitialValue>10</InitialValue><Security Operation=""Write"" Level=""3"" /></DataItem>
 </ServiceInterfaceDefinition>");
-            using (var device = new ServlinkDevice.ServlinkDevice(sid, IPAddress.Parse("127.0.0.67"), 666))
+            using (var device = new ServlinkDevice.ServlinkDevice(sid, IPAddress.Parse("127.0.0.67"), ServlinkDevice.ServlinkDevice.DefaultPort))
             {
                 device.Accounts["service"] = Tuple.Create("secret", 3);
                 device.Start();

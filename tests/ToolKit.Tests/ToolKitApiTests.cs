@@ -55,7 +55,7 @@ namespace ToolKit.Tests
             SynchronizationContextProvider.Singleton.Context = _ui;
             var sid = Path.Combine(user.Path, "Pump.sid.xml");
             File.WriteAllText(sid, PumpSid);
-            _device = new ServlinkDevice.ServlinkDevice(sid, IPAddress.Parse("127.0.0.68"), 666);
+            _device = new ServlinkDevice.ServlinkDevice(sid, IPAddress.Parse("127.0.0.68"), ServlinkDevice.ServlinkDevice.DefaultPort);
             _device.Start();
         }
 
