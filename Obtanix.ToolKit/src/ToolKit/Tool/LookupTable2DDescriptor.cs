@@ -190,7 +190,7 @@ namespace Obtanix.ToolKit.Tool
 				_isRangeIndexing = info.GetBoolean("_isRangeIndexing");
 			}
 
-			if(context2 == null || context2.Version > DefaultLabelHeight)
+			if(context2 == null || context2.Version > 30)
 			{
 				_indexLabel = info.Get<LocalizedString>("IndexLabel");
 				_outputLabel = info.Get<LocalizedString>("OutputLabel");
@@ -207,7 +207,7 @@ namespace Obtanix.ToolKit.Tool
 				_outputUnits = new LocalizedString(info.GetString("OutputUnits"));
 			}
 
-			if(context2 == null || context2.Version >= DefaultColumnWidth)
+			if(context2 == null || context2.Version >= 68)
 			{
 				_bounds = info.Get<SerializableBounds>("Bounds");
 			}
