@@ -170,7 +170,7 @@ namespace Obtanix.ToolKit.Tool
 		/// </summary>
 		protected LookupTable2DDescriptor(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
 		{
-			var context2 = context.Context as ToolKitDocumentSerializationContext;
+			var documentContext = context.Context as ToolKitDocumentSerializationContext;
 
 			// The ParameterName and/or device name were encapsulated within the descriptor in MigrateGraphs(...), so their native deserializers don't reach this code.
 			if(info.CanGetValue("_paramName", typeof(ToolParameterName)))
@@ -185,12 +185,12 @@ namespace Obtanix.ToolKit.Tool
 				_toolParameterName = new ToolParameterName((DeviceName)null, info.Get<ParameterName>("_paramName"));
 			}
 
-			if(context2 == null || context2.Version > 21)
+			if(documentContext == null || documentContext.Version > 21)
 			{
 				_isRangeIndexing = info.GetBoolean("_isRangeIndexing");
 			}
 
-			if(context2 == null || context2.Version > 30)
+			if(documentContext == null || documentContext.Version > 30)
 			{
 				_indexLabel = info.Get<LocalizedString>("IndexLabel");
 				_outputLabel = info.Get<LocalizedString>("OutputLabel");
@@ -207,13 +207,13 @@ namespace Obtanix.ToolKit.Tool
 				_outputUnits = new LocalizedString(info.GetString("OutputUnits"));
 			}
 
-			if(context2 == null || context2.Version >= 68)
+			if(documentContext == null || documentContext.Version >= 68)
 			{
 				_bounds = info.Get<SerializableBounds>("Bounds");
 			}
 			else
 			{
-				_bounds = context2.LegacyUIDeserializer.DeserializeWindowsBounds(info, "Bounds");
+				_bounds = documentContext.LegacyUIDeserializer.DeserializeWindowsBounds(info, "Bounds");
 			}
 
 			_rows = info.GetInt32("Rows");
@@ -237,13 +237,13 @@ namespace Obtanix.ToolKit.Tool
 			_indexNumberFormat = info.Get<NumberFormat>("IndexNumberFormat");
 			_outputNumberFormat = info.Get<NumberFormat>("OutputNumberFormat");
 
-			if(context2 == null || context2.Version >= 43 /*Changed serialization of colors*/)
+			if(documentContext == null || documentContext.Version >= 43 /*Changed serialization of colors*/)
 			{
 				_highlightColor = info.Get<SerializableColor>("HighlightColor");
 			}
 			else
 			{
-				_highlightColor = context2.LegacyUIDeserializer.DeserializeWindowsColor(info, "HighlightColor");
+				_highlightColor = documentContext.LegacyUIDeserializer.DeserializeWindowsColor(info, "HighlightColor");
 			}
 			// The help entries may be absent. A fresh entry is then created with UseSidDescription
 			// off and attached as a child. The parameter descriptor is not restored here, so its
