@@ -54,7 +54,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         {
             // Hashed by name only, so equal descriptors always share a hash even when their data
             // types are also compared.
-            return ((object)Name)?.GetHashCode() ?? 0;
+            return Name?.GetHashCode() ?? 0;
         }
 
         #endregion
