@@ -88,8 +88,7 @@ namespace Obtanix.ToolKit.Tool.Trending.TextDataLog
                 int index = result.Item1;
                 string rawName = result.Item2;
                 var fieldAsFloat = _csvReader.GetField<float>(rawName, index);
-                var currentSample = new DataLogging.ParameterValueSample(GetDateTime(_csvReader.GetField(_csvReader.HeaderRecord[0])), fieldAsFloat);
-                return currentSample;
+                return new DataLogging.ParameterValueSample(GetDateTime(_csvReader.GetField(_csvReader.HeaderRecord[0])), fieldAsFloat);
             }
             catch
             {
