@@ -32,7 +32,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
         {
             WindowInteropHelper helper = new WindowInteropHelper(owner);
 
-            SetWindowLong(new HandleRef(form, form.Handle), (int)-8, helper.Handle.ToInt32());
+            SetWindowLong(new HandleRef(form, form.Handle), -8, helper.Handle.ToInt32());
         }
 
         #region Constructors
