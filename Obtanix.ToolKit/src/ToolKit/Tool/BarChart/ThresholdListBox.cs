@@ -176,7 +176,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
             // One-pixel inset square. For a 13-pixel row at X = 0 it is 10 by 10 and spans 1 to
             // 11, and the label starts at 14.
             Rectangle square = new Rectangle(e.Bounds.X + 1, e.Bounds.Y + 1, e.Bounds.Height - 3, e.Bounds.Height - 3);
-            Threshold threshold = Items[e.Index] as Threshold;
+            Threshold threshold = Items[e.Index];
 
             Brush b = (e.State & DrawItemState.Selected) == 0 ? SystemBrushes.WindowText : SystemBrushes.HighlightText;
 

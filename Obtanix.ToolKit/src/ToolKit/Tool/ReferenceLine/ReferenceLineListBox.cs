@@ -163,7 +163,7 @@ namespace Obtanix.ToolKit.Tool.ReferenceLine
             // Height minus 3 leaves a one-pixel margin: a 13-pixel row gives a 10-pixel square,
             // with the text 3 pixels to its right.
             Rectangle square = new Rectangle(e.Bounds.X + 1, e.Bounds.Y + 1, e.Bounds.Height - 3, e.Bounds.Height - 3);
-            ReferenceLine temp = Items[e.Index] as ReferenceLine;
+            ReferenceLine temp = Items[e.Index];
 
             Brush b = (e.State & DrawItemState.Selected) == 0 ? SystemBrushes.WindowText : SystemBrushes.HighlightText;
 
