@@ -200,7 +200,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
         {
             // The move buttons are enabled even for the first or last bar. The list box move
             // methods check the bounds themselves.
-            Bar selectedItem = (Bar)_barListBox.SelectedItem;
+            Bar selectedItem = _barListBox.SelectedItem;
 
             if (selectedItem == null)
             {
