@@ -30,7 +30,7 @@ namespace Obtanix.ToolKit.Tool.UndoRedo
 
         public override void Redo()
         {
-            _node.UndoRedoBoundsChange((SerializableBounds)NewValue);
+            _node.UndoRedoBoundsChange(NewValue);
         }
     }
 }
