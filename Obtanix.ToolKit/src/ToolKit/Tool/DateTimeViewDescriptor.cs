@@ -46,7 +46,7 @@ namespace Obtanix.ToolKit.Tool
 		private ToolControlViewModelBase.IdentifierPosition _identifierPosition;
 		[JsonProperty(PropertyName = "UpdatePriority")]
 		[JsonConverter(typeof(StringEnumConverter))]
-		private Priority _updatePriority = (Priority)250;
+		private Priority _updatePriority = Priority.Normal;
 		/// <summary>
 		/// Not serialized: search highlighting exists only while a search is shown.
 		/// </summary>
