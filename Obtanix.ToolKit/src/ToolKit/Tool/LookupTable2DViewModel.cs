@@ -42,7 +42,7 @@ namespace Obtanix.ToolKit.Tool
 
             // Both grids are one column wide; the index grid has Rows cells, the output grid
             // OutputArraySize cells.
-            _indexArrayGridViewModel = new ArrayGridViewModel(_indexArrayGridDescriptor, 19, _descriptor.HighlightColor, clipboard, registry, pollingGroupProvider,
+            _indexArrayGridViewModel = new ArrayGridViewModel(_indexArrayGridDescriptor, LookupTable2DDescriptor.DefaultRowHeight, _descriptor.HighlightColor, clipboard, registry, pollingGroupProvider,
                 descriptor.Rows, 1, userInteraction, serviceProvider, readOnly);
 
             _outputArrayGridDescriptor = new ArrayGridDescriptor(() => _lookupTableParameter?.OutputArray.Name,
@@ -53,7 +53,7 @@ namespace Obtanix.ToolKit.Tool
                 () => descriptor.OutputHelpInformation,
                 OutputArraySize);
 
-            _outputArrayGridViewModel = new ArrayGridViewModel(_outputArrayGridDescriptor, 19, _descriptor.HighlightColor, clipboard, registry, pollingGroupProvider,
+            _outputArrayGridViewModel = new ArrayGridViewModel(_outputArrayGridDescriptor, LookupTable2DDescriptor.DefaultRowHeight, _descriptor.HighlightColor, clipboard, registry, pollingGroupProvider,
                 OutputArraySize, 1, userInteraction, serviceProvider, readOnly);
         }
 
@@ -79,57 +79,57 @@ namespace Obtanix.ToolKit.Tool
 
         public int MarginLeft
         {
-            get { return 1; }
+            get { return LookupTable2DDescriptor.LeftMargin; }
         }
 
         public int MarginTop
         {
-            get { return 1; }
+            get { return LookupTable2DDescriptor.TopMargin; }
         }
 
         public int MarginRight
         {
-            get { return 2; }
+            get { return LookupTable2DDescriptor.RightMargin; }
         }
 
         public int MarginBottom
         {
-            get { return 2; }
+            get { return LookupTable2DDescriptor.BottomMargin; }
         }
 
         public int LabelMarginLeft
         {
-            get { return 2; }
+            get { return LookupTable2DDescriptor.LabelLeftRightMargin; }
         }
 
         public int LabelMarginTop
         {
-            get { return 1; }
+            get { return LookupTable2DDescriptor.LabelTopMargin; }
         }
 
         public int LabelMarginRight
         {
-            get { return 2; }
+            get { return LookupTable2DDescriptor.LabelLeftRightMargin; }
         }
 
         public int LabelMarginBottom
         {
-            get { return 3; }
+            get { return LookupTable2DDescriptor.LabelBottomMargin; }
         }
 
         public int LabelHeight
         {
-            get { return 30; }
+            get { return LookupTable2DDescriptor.DefaultLabelHeight; }
         }
 
         public int ArrayGridRightMargin
         {
-            get { return 2; }
+            get { return LookupTable2DDescriptor.ArrayGridRightMargin; }
         }
 
         public int OutputArrayGridLeftMargin
         {
-            get { return 1; }
+            get { return LookupTable2DDescriptor.OutputArrayGridLeftMargin; }
         }
 
         public override bool UpdateContinuously
