@@ -79,17 +79,17 @@ namespace Obtanix.ToolKit.Tool
             _horizontalIndexArrayGridDescriptor = new ArrayGridDescriptor(() => _lookupTableParameter?.IndexArrays?[HorizontalIndex].Name, () => _descriptor.HorizontalIndexNumberFormat, () => _descriptor.UpdateHorizontalIndexContinuously, () => _descriptor.UpdateHorizontalIndexPriority, () => DeviceName, () => _descriptor.HorizontalIndexHelpInformation, _descriptor.Columns);
             // Every grid uses a row height of 19, which VerticalIndexLabelHeight also assumes. The
             // horizontal index grid is 1 row by Columns cells.
-            _horizontalIndexArrayGridViewModel = new ArrayGridViewModel(_horizontalIndexArrayGridDescriptor, 19, _descriptor.HighlightColor, _clipboard, Registry, PollingGroupProvider, 1, _descriptor.Columns, _userInteraction, ServiceProvider, _readOnly, false);
+            _horizontalIndexArrayGridViewModel = new ArrayGridViewModel(_horizontalIndexArrayGridDescriptor, LookupTable3DDescriptor.DefaultRowHeight, _descriptor.HighlightColor, _clipboard, Registry, PollingGroupProvider, 1, _descriptor.Columns, _userInteraction, ServiceProvider, _readOnly, false);
 
             _verticalIndexArrayGridDescriptor = new ArrayGridDescriptor(() => _lookupTableParameter?.IndexArrays?[VerticalIndex].Name, () => _descriptor.VerticalIndexNumberFormat, () => _descriptor.UpdateVerticalIndexContinuously, () => _descriptor.UpdateVerticalIndexPriority, () => DeviceName, () => _descriptor.VerticalIndexHelpInformation, _descriptor.Rows);
             // The vertical index grid is Rows by 1, so each index value sits beside its output
             // row.
-            _verticalIndexArrayGridViewModel = new ArrayGridViewModel(_verticalIndexArrayGridDescriptor, 19, _descriptor.HighlightColor, _clipboard, Registry, PollingGroupProvider, _descriptor.Rows, 1, _userInteraction, ServiceProvider, _readOnly, false);
+            _verticalIndexArrayGridViewModel = new ArrayGridViewModel(_verticalIndexArrayGridDescriptor, LookupTable3DDescriptor.DefaultRowHeight, _descriptor.HighlightColor, _clipboard, Registry, PollingGroupProvider, _descriptor.Rows, 1, _userInteraction, ServiceProvider, _readOnly, false);
 
             _outputArrayGridDescriptor = new ArrayGridDescriptor(() => _lookupTableParameter?.OutputArray.Name, () => _descriptor.OutputNumberFormat, () => _descriptor.UpdateOutputContinuously, () => _descriptor.UpdateOutputPriority, () => DeviceName, () => _descriptor.OutputHelpInformation, _descriptor.Rows*_descriptor.Columns);
             // Only the output grid receives SwapIndices. The index grids are already chosen by
             // HorizontalIndex and VerticalIndex.
-            _outputArrayGridViewModel = new ArrayGridViewModel(_outputArrayGridDescriptor, 19, _descriptor.HighlightColor, _clipboard, Registry, PollingGroupProvider, _descriptor.Rows, _descriptor.Columns, _userInteraction, ServiceProvider, _readOnly, _descriptor.SwapIndices);
+            _outputArrayGridViewModel = new ArrayGridViewModel(_outputArrayGridDescriptor, LookupTable3DDescriptor.DefaultRowHeight, _descriptor.HighlightColor, _clipboard, Registry, PollingGroupProvider, _descriptor.Rows, _descriptor.Columns, _userInteraction, ServiceProvider, _readOnly, _descriptor.SwapIndices);
         }
 
         public string HorizontalIndexIdentifier => _descriptor.HorizontalIndexLabel + " (" + _descriptor.HorizontalIndexUnits + ")";
@@ -109,7 +109,7 @@ namespace Obtanix.ToolKit.Tool
         /// <summary>
         /// The height is 19 per row plus 4. For example, 8 rows gives 19 * 8 + 4 = 156.
         /// </summary>
-        public int VerticalIndexLabelHeight => _verticalIndexArrayGridViewModel == null ? 0 : 19 * _verticalIndexArrayGridViewModel.RowCount + 4;
+        public int VerticalIndexLabelHeight => _verticalIndexArrayGridViewModel == null ? 0 : LookupTable3DDescriptor.DefaultRowHeight * _verticalIndexArrayGridViewModel.RowCount + 4;
 
         public int MarginLeft => 2;
 
@@ -123,7 +123,7 @@ namespace Obtanix.ToolKit.Tool
 
         public int ArrayBottomMargin => 3;
 
-        public int LabelHeight => 30;
+        public int LabelHeight => LookupTable3DDescriptor.DefaultLabelHeight;
 
         /// <summary>
         /// Continuous updating for this component follows the output array setting. The index grids
