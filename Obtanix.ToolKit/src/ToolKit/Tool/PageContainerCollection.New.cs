@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Tool
 {
@@ -32,7 +31,7 @@ namespace Obtanix.ToolKit.Tool
         public PageFolderDescriptor InsertNewBefore(IPageContainer pageContainer)
         {
             var folder = new PageFolderDescriptor(GetUniqueName("Folder"));
-            _owner.InsertChild(folder, _owner.IndexOf((IToolGraphNode)pageContainer));
+            _owner.InsertChild(folder, _owner.IndexOf(pageContainer));
             return folder;
         }
 
@@ -42,7 +41,7 @@ namespace Obtanix.ToolKit.Tool
         public IPageContainer InsertNewAfter(IPageContainer pageContainer, IPageContainer newPageContainer)
         {
             var inserted = newPageContainer ?? new PageFolderDescriptor(GetUniqueName("Folder"));
-            _owner.InsertChild((IToolGraphNode)inserted, _owner.IndexOf((IToolGraphNode)pageContainer) + 1);
+            _owner.InsertChild(inserted, _owner.IndexOf(pageContainer) + 1);
             return inserted;
         }
 

@@ -42,7 +42,7 @@ namespace Obtanix.ToolKit.Tool
         if (container.PageContainers.Count > 0)
         {
           hierarchy.Push(container);
-          if (GetParentHierarchy(pageContainer, (IPageContainerCollection)container.PageContainers, ref hierarchy))
+          if (GetParentHierarchy(pageContainer, container.PageContainers, ref hierarchy))
           {
             return true;
           }

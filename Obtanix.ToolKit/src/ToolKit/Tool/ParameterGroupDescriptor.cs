@@ -49,7 +49,7 @@ namespace Obtanix.ToolKit.Tool
 
             foreach (IControlDescriptor child in descriptor.Children)
             {
-                AddChild(isDeepCopy ? ((IToolGraphNode) child).DeepCopy<Node>() : child as Node);
+                AddChild(isDeepCopy ? child.DeepCopy<Node>() : child as Node);
             }
         }
 

@@ -39,7 +39,7 @@ namespace Obtanix.ToolKit.Tool.WpfToggleButton
         private readonly ToggleButtonDescriptor _descriptor;
 
         public ToggleButtonViewModel(ToggleButtonDescriptor descriptor, ParameterDocumentUserRegistry registry, ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider, IServiceProvider serviceProvider)
-            : base((INotifyPropertyChanged)descriptor, registry, pollingGroupProvider, serviceProvider)
+            : base(descriptor, registry, pollingGroupProvider, serviceProvider)
         {
             _descriptor = descriptor;
             Initialize();
