@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Moq;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
@@ -157,6 +158,19 @@ namespace Obtanix.ToolKit.Tests
             Assert.Equal(barColor, colourAt(5));
             Assert.Equal(red.AboveColor, colourAt(15));
             Assert.Equal(yellow.AboveColor, colourAt(25));
+        }
+
+        [Fact]
+        public void ASynchronizerAddedAgainRelaysARenameOnce()
+        {
+            var first = new Mock<IParameterNameSynchronizer>();
+            var second = new Mock<IParameterNameSynchronizer>();
+            var both = new List<IParameterNameSynchronizer> { first.Object, second.Object };
+            var synchronizer = new ParameterNameSynchronizer(both);
+            synchronizer.AddParameterNameSynchronizers(both);
+
+            first.Raise(s => s.SynchronizationRequsted += null, first.Object);
+            second.Verify(s => s.SynchronizeParameterName(first.Object), Times.Once);
         }
     }
 }

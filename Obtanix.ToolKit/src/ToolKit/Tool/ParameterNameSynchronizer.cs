@@ -97,12 +97,10 @@ namespace Obtanix.ToolKit.Tool
         {
             foreach (IParameterNameSynchronizer synchronizer in parameterNameSynchronizers)
             {
-                // The handler is attached even when the synchronizer is already listed, so adding
-                // it twice subscribes twice while it is stored once.
-                synchronizer.SynchronizationRequsted += SynchronizeParameterName;
-
+                // A synchronizer already listed is neither stored nor subscribed again.
                 if (!_parameterNameSynchronizers.Contains(synchronizer))
                 {
+                    synchronizer.SynchronizationRequsted += SynchronizeParameterName;
                     _parameterNameSynchronizers.Add(synchronizer);
                 }
             }
