@@ -370,6 +370,24 @@ namespace Obtanix.ToolKit.Tests
         }
 
         [Fact]
+        public void AnEnumRowReadWithoutAContextIsReadAsTheNewestFormat()
+        {
+            var info = new SerializationInfo(typeof(EnumRowDeserializer), new FormatterConverter());
+            info.AddValue("Bounds", new SerializableBounds(1, 2, 30, 40));
+            info.AddValue("_toolParameterName", new ToolParameterName("Motor.Mode"));
+            info.AddValue("_updateContinuously", true);
+            info.AddValue("VisibleControlType", EnumRowDeserializer.ControlType.ComboBox);
+            info.AddValue("_isUnitsSetBySid", true);
+            info.AddValue("_identifier", new LocalizedString("Mode"));
+            info.AddValue("_units", new LocalizedString(""));
+            info.AddValue("_enumeration", null, typeof(LocalizedEnumeration));
+
+            var row = new EnumRowDeserializer(info, null, null);
+            Assert.Equal(new SerializableBounds(1, 2, 30, 40), row.Bounds);
+            Assert.True(row.IsUnitsSetBySid);
+        }
+
+        [Fact]
         public void ASealedToolOpensWithTheSidPackedInItAndFindsNoneWhenItWasLeftOut()
         {
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "CoreTests-" + Guid.NewGuid().ToString("N"))).FullName;

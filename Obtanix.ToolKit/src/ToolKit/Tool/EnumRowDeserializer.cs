@@ -42,11 +42,12 @@ namespace Obtanix.ToolKit.Tool
             [CanBeNull] DocumentSerializationContext toolContext,
             Action<LocalizedEnumeration> enumChanged)
         {
-            // The cast throws if a non-null context is not a ToolKitDocumentSerializationContext,
-            // and the next line then dereferences it, so in practice a null context fails here
-            // too.
+            // The cast throws if a non-null context is not a ToolKitDocumentSerializationContext;
+            // a null context reads the bounds as stored by the newest format.
             var toolKitContext = (ToolKitDocumentSerializationContext)toolContext;
-            Bounds = toolKitContext.LegacyUIDeserializer.DeserializeWindowsBounds(info, "Bounds");
+            Bounds = toolKitContext == null
+                ? info.Get<SerializableBounds>("Bounds")
+                : toolKitContext.LegacyUIDeserializer.DeserializeWindowsBounds(info, "Bounds");
 
             // Get the _paramName or create a ToolParameterName
             if (!info.TryGet(nameof(_toolParameterName), out _toolParameterName))
