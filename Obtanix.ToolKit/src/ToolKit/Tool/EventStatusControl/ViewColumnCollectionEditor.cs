@@ -40,7 +40,7 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
                 EventStatus eventStatusControl = (EventStatus)context.Instance;
                 _viewColumnCollectionEditorViewModel = new ViewColumnCollectionEditorViewModel(new ViewColumnCollectionEditorView(),
                     (DesignToolsView)eventStatusControl.GetService(typeof(DesignToolsView)),
-                    (ObservableCollection<ViewColumn>)value,
+                    (ViewColumnCollection)value,
                     ((System.Windows.Forms.Control)context.Instance).Site);
             }
             else if (context.Instance is System.ComponentModel.Design.DesignerActionList)
@@ -51,7 +51,7 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
                 // IUserInteraction service instead.
                 _viewColumnCollectionEditorViewModel = new ViewColumnCollectionEditorViewModel(new ViewColumnCollectionEditorView(),
                     (IUserInteraction)serviceProvider.GetService(typeof(IUserInteraction)),
-                    (ObservableCollection<ViewColumn>)value,
+                    (ViewColumnCollection)value,
                     ((System.ComponentModel.Design.DesignerActionList)(context.Instance)).Component.Site);
             }
             else
