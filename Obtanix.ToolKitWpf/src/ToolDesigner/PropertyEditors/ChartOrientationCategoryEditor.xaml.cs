@@ -29,6 +29,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
             // inner editor's DataContext as it was.
             if (e.NewValue is CategoryEditorModel)
             {
+                (_chartOrientationEditor.DataContext as ChartOrientationEditorViewModel)?.Dispose();
                 _chartOrientationEditor.DataContext = new ChartOrientationEditorViewModel(e.NewValue as CategoryEditorModel);
             }
 

@@ -23,6 +23,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
             // previous model is disposed.
             if (e.NewValue is CategoryEditorModel newModel)
             {
+                (this._pageNavigationEditor.DataContext as PageNavigationEditorViewModel)?.Dispose();
                 this._pageNavigationEditor.DataContext = new PageNavigationEditorViewModel(newModel);
             }
 

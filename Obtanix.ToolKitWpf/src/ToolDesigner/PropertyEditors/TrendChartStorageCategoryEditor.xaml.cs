@@ -46,6 +46,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
 
             if (newCategoryEditorModel != null)
             {
+                (_trendChartStorageEditor.DataContext as TrendChartStorageEditorViewModel)?.Dispose();
                 _trendChartStorageEditor.DataContext = new TrendChartStorageEditorViewModel(newCategoryEditorModel);
             }
 

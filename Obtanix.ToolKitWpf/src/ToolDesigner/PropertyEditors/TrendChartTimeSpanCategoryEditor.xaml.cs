@@ -40,6 +40,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
 
             if (newCategoryEditorModel != null)
             {
+                (_trendChartTimeSpanEditor.DataContext as TrendChartTimeSpanEditorViewModel)?.Dispose();
                 // The new view model is set before the old model is disposed.
                 _trendChartTimeSpanEditor.DataContext = new TrendChartTimeSpanEditorViewModel(newCategoryEditorModel);
             }
