@@ -119,6 +119,14 @@ namespace Obtanix.ToolKitWpf.Controls
 				chartViewModel.YAxisDragModifiers.CollectionChanged -= YAxisDragModifiers_CollectionChanged;
 				chartViewModel.ErrorAnnotations.CollectionChanged -= ErrorAnnotations_CollectionChanged;
 				WatchChart(chartViewModel, false);
+				foreach (var yAxisDragModifier in chartViewModel.YAxisDragModifiers)
+				{
+					_sciChartSurfaceModifiers.ChildModifiers.Remove(yAxisDragModifier);
+				}
+				foreach (var errorAnnotation in chartViewModel.ErrorAnnotations)
+				{
+					_sciChartSurface.Annotations.Remove(errorAnnotation);
+				}
 			}
 			ShowPlots();
 			
