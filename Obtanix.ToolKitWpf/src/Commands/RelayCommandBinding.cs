@@ -44,9 +44,9 @@ namespace Obtanix.ToolKitWpf.Commands
         private void OnCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             bool? canExecute = _canExecute?.Invoke(e.Parameter);
-            // A missing predicate reports false, unlike RelayCommand, so a binding built without
-            // one leaves its command disabled.
-            e.CanExecute = canExecute != null && canExecute.Value;
+            // A missing predicate reports true, as in RelayCommand, so a binding built without
+            // one leaves its command enabled.
+            e.CanExecute = canExecute ?? true;
             e.Handled = true;
         }
     }
