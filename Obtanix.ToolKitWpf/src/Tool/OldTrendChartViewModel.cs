@@ -70,11 +70,11 @@ namespace Obtanix.ToolKitWpf.Tool
                                                                      true,
                                                                      false);
 
-            // FileMode.Create truncates an existing file, and it is opened before the try, so an
-            // error opening it is not caught here.
-            using (FileStream stream = new FileStream(fileName, FileMode.Create))
+            // FileMode.Create truncates an existing file; it is opened inside the try, so an
+            // error opening it is reported like any other export error.
+            try
             {
-                try
+                using (FileStream stream = new FileStream(fileName, FileMode.Create))
                 {
                     // Yields once so the wait indicator can show before the blocking export runs
                     // on the same thread.
@@ -84,20 +84,20 @@ namespace Obtanix.ToolKitWpf.Tool
                     DataLogExporter exporter = new DataLogExporter(exportDescriptor, stream, new DataLogHtmlFormatter(), false, new CancellationTokenSource().Token, new Progress<int>(progressCount => { }));
                     exporter.Export();
                 }
-                catch (OutOfMemoryException)
-                {
-                    // Out of memory gets its own message because a shorter timespan means less
-                    // data to export.
-                    _userInteraction.InformUser("ToolKit", "Not enough memory to complete the operation. Narrow the timespan and try again.");
-                }
-                catch(Exception ex)
-                {
-                    _userInteraction.InformUser("ToolKit", "Error exporting to file.\n\n" + ex.Message);
-                }
-                finally
-                {
-                    _userInteraction.StopWaiting();
-                }
+            }
+            catch (OutOfMemoryException)
+            {
+                // Out of memory gets its own message because a shorter timespan means less
+                // data to export.
+                _userInteraction.InformUser("ToolKit", "Not enough memory to complete the operation. Narrow the timespan and try again.");
+            }
+            catch(Exception ex)
+            {
+                _userInteraction.InformUser("ToolKit", "Error exporting to file.\n\n" + ex.Message);
+            }
+            finally
+            {
+                _userInteraction.StopWaiting();
             }
         }
     }
