@@ -601,11 +601,11 @@ namespace Obtanix.ToolKitWpf.Tool {
             }
             finally {
                 // The flag is cleared in finally, so a failed rebuild does not block visibility
-                // invalidation afterwards. The wait is ended only when the view model is not
-                // disposed.
+                // invalidation afterwards. The wait is always ended; the update is signalled only
+                // when the view model is not disposed.
                 _buildingRowViewModels = false;
+                _userInteraction.StopWaiting();
                 if(!IsDisposed) {
-                    _userInteraction.StopWaiting();
                     this.RowDescriptorViewModelsUpdated();
                 }
             }
