@@ -354,12 +354,9 @@ namespace Obtanix.ToolKitWpf.Settings
             }
             finally
             {
-                // The wait state is only released while this object is alive, since the await may
-                // complete after disposal.
-                if (!IsDisposed)
-                {
-                    _userInteraction.StopWaiting();
-                }
+                // The wait state is released even when the await completes after disposal, so
+                // each Wait has its StopWaiting.
+                _userInteraction.StopWaiting();
             }
         }
 
@@ -407,8 +404,8 @@ namespace Obtanix.ToolKitWpf.Settings
                     // FilterRequested is raised even if the criteria assignment above threw, so
                     // listeners always get a chance to refilter.
                     FilterRequested?.Invoke();
-                    _userInteraction.StopWaiting();
                 }
+                _userInteraction.StopWaiting();
             }
             SignalPropertyChanged("CanClearFilterCriteria");
             SignalPropertyChanged("FilteredSettingsCount");
