@@ -3,6 +3,10 @@ using Obtanix.DataAccess.Serialization;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
 using ArrayParameterValueCache = Obtanix.DataAccess.SettingArrayValueCache;
 using BasicParameterValueCache = Obtanix.DataAccess.SettingValueCache;
 using MultiParameterArrayParameterValueCache = Obtanix.DataAccess.SettingArrayValueCache;
@@ -11,7 +15,7 @@ namespace Obtanix.Settings
 {
     /// <summary>
     /// Maps type names found in older serialized settings to current types, falling back to the
-    /// base binder.
+    /// base binder for the other types that older settings files hold, and refusing all else.
     /// </summary>
     internal class LegacySerializationBinder : LegacySerializationBinderBase
     {
@@ -99,7 +103,27 @@ namespace Obtanix.Settings
                     return typeof(StructureParameterValueCache);
             }
 
-            return base.BindToType(assemblyName, typeName);
+            // Any other type is found by name, and only when legacy files hold it.
+            var type = base.BindToType(assemblyName, typeName);
+            if (type == null || !IsLegacyFileType(type))
+                throw new SerializationException("Type not allowed in a settings file: " + typeName + ", " + assemblyName);
+            return type;
+        }
+
+        // Legacy files hold the Sid, DataAccess and Settings types, primitives, strings and the collections of them.
+        private static bool IsLegacyFileType(Type type)
+        {
+            if (type.IsArray)
+                return IsLegacyFileType(type.GetElementType());
+            if (type.IsGenericType && !type.GetGenericArguments().All(IsLegacyFileType))
+                return false;
+            var definition = type.IsGenericType ? type.GetGenericTypeDefinition() : type;
+            return definition.Assembly == typeof(ParameterDescriptor).Assembly || definition.Assembly == typeof(BasicParameter).Assembly
+                || definition.Assembly == typeof(SettingsHeader).Assembly || definition.IsPrimitive || definition == typeof(string)
+                || definition == typeof(decimal) || definition == typeof(DateTime) || definition == typeof(TimeSpan) || definition == typeof(Guid)
+                || definition == typeof(Nullable<>) || definition == typeof(Hashtable) || definition == typeof(ArrayList)
+                || definition == typeof(List<>) || definition == typeof(Dictionary<,>) || definition == typeof(KeyValuePair<,>)
+                || definition == EqualityComparer<int>.Default.GetType().GetGenericTypeDefinition();
         }
     }
 }

@@ -180,6 +180,19 @@ namespace Obtanix.Settings.Tests
         }
 
         [Fact]
+        public void ABinaryFileHoldingATypeThatSettingsFilesDoNotHoldIsRefused()
+        {
+            using (var files = new TestFiles())
+            {
+                var sid = files.PumpSid(1);
+                var path = files.PathOf("other.wset");
+                WriteOldFile(path, 20, sid, new Hashtable { [Name("Motor.Speed")] = new System.Text.StringBuilder("321") });
+
+                Assert.Throws<SerializationException>(() => Open(path));
+            }
+        }
+
+        [Fact]
         public void ArraysBitFieldsStructuresAndLogicManagersOfABinaryFileOfFormatVersion20Open()
         {
             using (var files = new TestFiles())
