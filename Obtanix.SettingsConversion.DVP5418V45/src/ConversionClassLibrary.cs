@@ -110,15 +110,12 @@ namespace Obtanix
         }
 
         /// <summary>
-        /// The converter is built on the first call and reused afterwards, so later calls run with
-        /// the specification and settings access from that first call.
+        /// The converter is built for each call, so each call runs with its own specification and
+        /// settings access.
         /// </summary>
         private void ExecuteDVP54188082Version45Converter(string sidSpecification, ISettingsAccess2 settingsAccess, IUserMessages userMessages)
         {
-            if (_DVP54188082Version45Converter == null)
-            {
-                _DVP54188082Version45Converter = new DVP54188082Version45Converter(sidSpecification, settingsAccess);
-            }
+            _DVP54188082Version45Converter = new DVP54188082Version45Converter(sidSpecification, settingsAccess);
             _DVP54188082Version45Converter.Convert(userMessages);
         }
     }

@@ -104,6 +104,22 @@ namespace Obtanix.SettingsConversion.Tests
             Assert.Equal(new[] { "2 settings (Customer DVP Settings) converted from DVP502ServiceTool_SID Version-46 to DVP 5418-8082- Version-45." }, messages.Information);
         }
 
+        [Fact]
+        public void ASecondConvertConvertsItsOwnSettingsFromItsOwnSpecification()
+        {
+            FormattedFile.Write(TargetSidPath, TargetSid);
+            var library = new ConversionClassLibrary();
+            library.Convert("DVP502ServiceTool_SID Version-46", new SettingsAccess(), new Messages());
+            var access = new SettingsAccess();
+            access.Source["_AnalogInputParams._Mode"] = new Setting { Value = 4 };
+            var messages = new Messages();
+
+            library.Convert("DVP503ServiceTool_SID Version-48", access, messages);
+
+            Assert.Equal(4, access.Target["_AnalogInputParams._Mode"].Value);
+            Assert.Equal(new[] { "1 settings (Customer DVP Settings) converted from DVP503ServiceTool_SID Version-48 to DVP 5418-8082- Version-45." }, messages.Information);
+        }
+
         public void Dispose()
         {
             File.Delete(TargetSidPath);
