@@ -237,6 +237,25 @@ namespace Obtanix.SidBuilder.Tests
             Assert.Equal(new ParameterName("Speed"), events.StateCommunicationParameterName);
         }
 
+        /// <summary>An event constant typed out of range is not kept on a click in the list, as it is not on Return.</summary>
+        [Fact]
+        public void EventConstantOutOfRangeIsNotKeptOnClick()
+        {
+            var level = new EventConstantAttributeDescriptor(new IntegerDescriptor(8, false), "Level");
+            var constants = new Dictionary<EventConstantAttributeDescriptor, string> { [level] = "7" };
+            using (var form = new EventStatusConstantDefinition(constants, null))
+            {
+                form.Show();
+                var list = form.Controls.OfType<ListView>().Single();
+                list.Items[0].Selected = true;
+                typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { EventArgs.Empty });
+                list.Controls.OfType<TextBox>().Single().Text = "300";
+                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { EventArgs.Empty });
+            }
+
+            Assert.Equal("7", constants[level]);
+        }
+
         /// <summary>
         /// Closing the Lookup Table wizard ends its dialog and gives the main window its input back.
         /// </summary>

@@ -252,10 +252,26 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
                 lvi.SubItems[1].Text = null;
                 _currentConstantList[(Specification.Descriptors.EventConstantAttributeDescriptor)lvi.Tag] = null;
             }
-            else
+            else if (PassesReturnChecks((Specification.Descriptors.EventConstantAttributeDescriptor)lvi.Tag, ctrl.Text))
             {
                 lvi.SubItems[1].Text = ctrl.Text;
                 _currentConstantList[(Specification.Descriptors.EventConstantAttributeDescriptor)lvi.Tag] = ctrl.Text;
+            }
+        }
+
+        // The parse and range checks of Return; text that fails them is not committed on Click or Leave either.
+        private static bool PassesReturnChecks(Specification.Descriptors.EventConstantAttributeDescriptor eventConstant, string text)
+        {
+            if (eventConstant == null || eventConstant.DataTypeDescriptor == null || eventConstant.DataTypeDescriptor.GetType() == typeof(Obtanix.Sid.Descriptors.StringDescriptor))
+                return true;
+            var textValue = new Obtanix.Sid.TextValue(text);
+            try
+            {
+                return eventConstant.DataTypeDescriptor.CanParse(textValue) && eventConstant.VerifyValueWithinRange(textValue);
+            }
+            catch (System.FormatException)
+            {
+                return false;
             }
         }
 
@@ -263,8 +279,8 @@ namespace Obtanix.SidBuilder.EventStatusDefinition
         {
             if (_lvAttributeValueList.Controls.Count > 0)
             {
-                // Leave commits whatever the editor holds as is. The parse and range checks run
-                // only on the Return key.
+                // Leave commits what the editor holds if it passes the parse and range checks of
+                // the Return key; other text is dropped as the editor closes.
                 CommitTextEditText(_lvAttributeValueList.Controls[0], _lvAttributeValueList.Items[_currentlyEditingIndex]);
                 if (_lvAttributeValueList.Controls[0] is System.Windows.Forms.TextBox)
                     CloseTextEditBox((System.Windows.Forms.TextBox)_lvAttributeValueList.Controls[0]);
