@@ -258,6 +258,18 @@ namespace Obtanix.SidBuilder.Tests
         }
 
         [Fact]
+        public void MultiParamArrayElementReadsWithHandleBeforeName()
+        {
+            var document = new System.Xml.XmlDocument();
+            document.LoadXml("<MultiParamArrayElement Handle=\"7\" Name=\"Gain\" />");
+
+            var element = new MultiParamArrayElementDescriptor(1, document.DocumentElement);
+
+            Assert.Equal(new ParameterName("Gain"), element.Name);
+            Assert.Equal(7u, element.CommunicationProperties.ServlinkHandle);
+        }
+
+        [Fact]
         public void UnreadableProjectFileIsReportedAsInvalid()
         {
             string projectFile = Path.Combine(_dir, "Broken.wsid_prj");

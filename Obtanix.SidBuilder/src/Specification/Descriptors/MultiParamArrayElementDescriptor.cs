@@ -35,12 +35,11 @@ namespace Obtanix.SidBuilder.Specification.Descriptors {
                 else {
                     System.Diagnostics.Trace.WriteLine( string.Format( "Unexpected attribute ({0}) in MultiParamArrayElement in SID file.", childNode.Name ), "SID Parser" );
                 }
-                // This check is inside the attribute loop, so Name must be the first attribute. An
-                // element with no attributes at all skips the check and keeps a null name.
-                if ( _elementName == null ) {
-                    System.Diagnostics.Trace.WriteLine( string.Format( "Missing attribute(s) in MultiParamArrayElement definition in SID file." ), "SID Parser" );
-                    throw new FormatException( string.Format( "Missing attribute(s) in MultiParamArrayElement definition in SID file." ) );
-                }
+            }
+            // Checked after all attributes are read, so Name may stand anywhere among them.
+            if ( _elementName == null ) {
+                System.Diagnostics.Trace.WriteLine( string.Format( "Missing attribute(s) in MultiParamArrayElement definition in SID file." ), "SID Parser" );
+                throw new FormatException( string.Format( "Missing attribute(s) in MultiParamArrayElement definition in SID file." ) );
             }
             foreach ( XmlNode childNode in arrayElementNode.ChildNodes ) {
                 if ( childNode.Name.Equals( "NonVolatileGroupId" ) ) {
