@@ -175,6 +175,20 @@ namespace Obtanix.Xcp.Tests
         }
 
         [Fact]
+        public void WritesTheWholeValueWhenAShortDownloadIsRetriedAfterATimeout()
+        {
+            _device.Connect();
+            Assert.True(_device.Await("Connected"));
+            var speed = _device.Parameter("Cal.Speed");
+
+            // The first SHORT_DOWNLOAD goes unanswered; the device answers again before the retry.
+            _device.Slave.Unanswered = 0xED;
+            System.Threading.Tasks.Task.Delay(500).ContinueWith(t => _device.Slave.Unanswered = null);
+            Assert.True(_device.Call<bool>(done => speed.WriteValue(new TextValue("321"), ok => done(ok), null)));
+            Assert.Equal(BitConverter.GetBytes((short)321), _device.Slave.Read(Device.Speed, 2));
+        }
+
+        [Fact]
         public void TakesEmptyFramesFromTheDevice()
         {
             _device.Slave.Write(Device.Speed, BitConverter.GetBytes((short)5));

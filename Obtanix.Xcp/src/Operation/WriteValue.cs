@@ -228,9 +228,10 @@ namespace Obtanix.Xcp.Operation
 
         protected override void ContinueAfterTimeOut()
         {
-            // A retry restarts the first command with chunk 0, but the stream and the chunk list
-            // are not rebuilt.
+            // A retry restarts the first command with chunk 0, whole again; the stream and the
+            // chunk list are not rebuilt.
             _currentWriteArrayIndex = 0;
+            _currentWriteLength = _writeArrays[0].Length;
             SendFirstCommand();
         }
 
