@@ -190,8 +190,8 @@ namespace Obtanix.Xcp.Operation
             if (_currentState == State.Aborted || _currentState == State.Finished)
                 return;
 
-            // The offset already consumed within the current chunk is added to the address.
-            _currentDownloadAddress = (uint)(_currentDownloadAddress + _currentWriteData.Length - _currentWriteLength);
+            // The offset already consumed within the current chunk is added to the base address.
+            _currentDownloadAddress = (uint)(_address + _currentWriteData.Length - _currentWriteLength);
 
             var downloadNext = new DownloadNext(GetNextData(), _remainingDataLength, _currentDownloadAddress,
                 ApplicationProtocolConfiguration);
