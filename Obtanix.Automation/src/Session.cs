@@ -354,19 +354,19 @@ namespace Obtanix.Automation
             }
 
             // Cancel can clear the flag before the posted work has assigned valueReader. This
-            // waits until the assignment has actually happened before the reader's values are
-            // used.
+            // waits until the assignment has actually happened, or the work has failed, before
+            // the reader's values are used.
             Task.Run(
                 () =>
                     {
-                        while (valueReader == null)
+                        while (valueReader == null && Exception == null)
                         {
                             Thread.Sleep(1);
                         }
                     }).Wait();
 
             // Values already gathered are kept, and any shortfall is padded with error entries.
-            return ReadValues<ICollection, Value>(valueReader.Values, parameterNames.Length);
+            return ReadValues<ICollection, Value>(valueReader?.Values, parameterNames.Length);
         }
 
         /// <summary>
@@ -420,13 +420,13 @@ namespace Obtanix.Automation
             Task.Run(
                 () =>
                 {
-                    while (arrayReader == null)
+                    while (arrayReader == null && Exception == null)
                     {
                         Thread.Sleep(1);
                     }
                 }).Wait();
 
-            return ReadValues<ICollection, ArrayValue>(arrayReader.Values, parameterNames.Length);
+            return ReadValues<ICollection, ArrayValue>(arrayReader?.Values, parameterNames.Length);
         }
 
         /// <summary>
@@ -480,13 +480,13 @@ namespace Obtanix.Automation
             Task.Run(
                 () =>
                 {
-                    while (tableReader == null)
+                    while (tableReader == null && Exception == null)
                     {
                         Thread.Sleep(1);
                     }
                 }).Wait();
 
-            return ReadValues<ICollection, LookupTableValue>(tableReader.Values, parameterNames.Length);
+            return ReadValues<ICollection, LookupTableValue>(tableReader?.Values, parameterNames.Length);
         }
 
         /// <summary>
@@ -540,13 +540,13 @@ namespace Obtanix.Automation
             Task.Run(
                 () =>
                 {
-                    while (reader == null)
+                    while (reader == null && Exception == null)
                     {
                         Thread.Sleep(1);
                     }
                 }).Wait();
 
-            return ReadValues<ICollection, LogicManagerValue>(reader.Values, parameterNames.Length);
+            return ReadValues<ICollection, LogicManagerValue>(reader?.Values, parameterNames.Length);
         }
 
         /// <summary>
@@ -698,11 +698,12 @@ namespace Obtanix.Automation
                 throw exception;
             }
 
-            // Waits for the writer to be assigned even if Cancel cleared the flag first.
+            // Waits for the writer to be assigned, or the work to fail, even if Cancel cleared the
+            // flag first.
             Task.Run(
                 () =>
                     {
-                        while (valueWriter == null)
+                        while (valueWriter == null && Exception == null)
                         {
                             Thread.Sleep(1);
                         }
@@ -770,7 +771,7 @@ namespace Obtanix.Automation
             Task.Run(
                 () =>
                 {
-                    while (arrayWriter == null)
+                    while (arrayWriter == null && Exception == null)
                     {
                         Thread.Sleep(1);
                     }
@@ -838,7 +839,7 @@ namespace Obtanix.Automation
             Task.Run(
                 () =>
                 {
-                    while (lookupWriter == null)
+                    while (lookupWriter == null && Exception == null)
                     {
                         Thread.Sleep(1);
                     }
@@ -906,7 +907,7 @@ namespace Obtanix.Automation
             Task.Run(
                 () =>
                 {
-                    while (lookupWriter == null)
+                    while (lookupWriter == null && Exception == null)
                     {
                         Thread.Sleep(1);
                     }
@@ -1181,27 +1182,26 @@ namespace Obtanix.Automation
                             }
                         }).Wait();
 
-                // Checked before waiting below: if the posted work failed, asyncCompare stays null
-                // and the wait would never end.
+                // Checked before waiting below: if the posted work failed, asyncCompare stays null.
                 if (Exception != null)
                 {
                     throw Exception;
                 }
 
                 // Cancel can clear the flag before asyncCompare is assigned, so this waits for the
-                // assignment.
+                // assignment, or the work's failure.
                 Task.Run(
                     () =>
                         {
-                            while (asyncCompare == null)
+                            while (asyncCompare == null && Exception == null)
                             {
                                 Thread.Sleep(1);
                             }
                         }).Wait();
 
-                if (asyncCompare.Exception != null)
+                if (asyncCompare == null || asyncCompare.Exception != null)
                 {
-                    throw asyncCompare.Exception;
+                    throw asyncCompare?.Exception ?? Exception;
                 }
 
                 return asyncCompare.SettingsMatch;

@@ -306,6 +306,28 @@ namespace Obtanix.Automation.Tests
             }
         }
 
+        [Fact]
+        public void EndsAReadWhoseQueuedWorkFailsAfterTheSessionIsClosed()
+        {
+            using (var network = Tasks.CreateIpNetwork())
+            {
+                var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder);
+                // Holds the session's work queue, so the read's work still waits there when the session closes (as from the tray).
+                var gate = new System.Threading.ManualResetEventSlim();
+                Obtanix.DataAccess.SynchronizationContextProvider.Singleton.Context.Post(state => gate.Wait(), null);
+                Value[] values = null;
+                var caller = new System.Threading.Thread(() => values = session.ReadValues(new[] { "Motor.Speed" })) { IsBackground = true };
+                caller.Start();
+                while ((caller.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == 0)
+                    System.Threading.Thread.Sleep(1);
+                session.Close();
+                gate.Set();
+
+                Assert.True(caller.Join(TimeSpan.FromSeconds(30)));
+                Assert.Null(values.Single().Data);
+            }
+        }
+
         [SkippableFact]
         public void ReadsAndWritesAServlinkDeviceOnAPortOfTheSharedSerialHost()
         {
