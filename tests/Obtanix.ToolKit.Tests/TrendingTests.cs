@@ -156,8 +156,9 @@ namespace Obtanix.ToolKit.Tests
             _device.Store(TestSid.SpeedAddress, TestSid.Int32, new TextValue("6"));
             Assert.True(_context.PumpUntil(() => logged.Contains(42)));
             Assert.Equal(typeof(double), log.ValueDataType);
-            // The sample is kept under the input that triggered it.
-            Assert.Contains(42.0, buffer.GetAllSamples(Name("Speed")).Select(sample => sample.Value));
+            // The result is kept in the calculated log's own series, not in an input's.
+            Assert.Contains(42.0, buffer.GetAllSamples(Name("Power")).Select(sample => sample.Value));
+            Assert.Empty(buffer.GetAllSamples(Name("Speed")));
 
             log.ExpressionEvaluator.Expression = "speed > 5";
             Assert.Equal(typeof(bool), log.ValueDataType);

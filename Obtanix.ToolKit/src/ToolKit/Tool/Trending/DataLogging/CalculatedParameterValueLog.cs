@@ -114,21 +114,15 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             // leave the old buffer raising ValueLogged through this log.
             if (_dataLogBuffer != null)
             {
-                foreach (var parameterVariable in _parameterVariables)
-                {
-                    _dataLogBuffer.RemoveValueLoggedListener(parameterVariable.ParameterName, SignalValueLogged);
-                }
+                _dataLogBuffer.RemoveValueLoggedListener(ToolParameterName, SignalValueLogged);
             }
 
             _dataLogBuffer = buffer;
 
-            foreach (var parameterVariable in _parameterVariables)
-            {
-                // Each variable's name is added to the buffer with this log's descriptor, so every
-                // input keeps its own series and its own listener.
-                _dataLogBuffer.Add(parameterVariable.ParameterName, ParameterDescriptor);
-                _dataLogBuffer.AddValueLoggedListener(parameterVariable.ParameterName, SignalValueLogged);
-            }
+            // The results go to this log's own series, under its own name, as a plot reads them;
+            // the inputs' series are left to the logs of those parameters.
+            _dataLogBuffer.Add(ToolParameterName, ParameterDescriptor);
+            _dataLogBuffer.AddValueLoggedListener(ToolParameterName, SignalValueLogged);
         }
 
         /// <summary>
@@ -198,10 +192,10 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
                     parameterVariable.Parameter.RemoveFromPollingGroup(pollingGroupProvider.GetParameterPollingGroup(Priority.HighMedium), this);
                     parameterVariable.Parameter.ValueUpdated -= ValueUpdated;
 
-                    // A NaN sample at the current time marks a break in each variable's series, so
+                    // A NaN sample at the current time marks a break in this log's series, so
                     // the trend does not join the points on either side of the outage.
                     var logSample = new ParameterValueSample(PreciseClock.Now, double.NaN);
-                    _dataLogBuffer.StoreValue(parameterVariable.ParameterName, logSample);
+                    _dataLogBuffer.StoreValue(ToolParameterName, logSample);
                 }
             }
 
@@ -290,9 +284,9 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             parameterVariable.Value = paramValue;
             var evaluatedValue = ExpressionEvaluator.Evaluate(parameterVariable);
             // The sample is stamped with the parameter's update time, not the evaluation time, and
-            // is stored under the name of the input that triggered it.
+            // is stored in this log's own series.
             var logSample = new ParameterValueSample(parameterVariable.Parameter.ValueUpdatedTime, evaluatedValue);
-            _dataLogBuffer.StoreValue(parameterVariable.ParameterName, logSample);
+            _dataLogBuffer.StoreValue(ToolParameterName, logSample);
         }
 
         /// <summary>
