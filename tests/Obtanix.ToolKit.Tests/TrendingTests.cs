@@ -168,6 +168,26 @@ namespace Obtanix.ToolKit.Tests
         }
 
         [Fact]
+        public void CalculatedLogWithAMissingInputIsInErrorAndLogsNothing()
+        {
+            var buffer = new DataLogBufferProvider(false).CreateDataLogBuffer(false, false, CancellationToken.None, null, 100);
+            var log = new CalculatedParameterValueLog(Name("Sum"), new LocalizedString("Sum"))
+            {
+                ExpressionEvaluator = new ExpressionEvaluator("speed + other",
+                    new[] { new ParameterVariable("speed", Name("Speed")), new ParameterVariable("other", Name("NoSuchParameter")) })
+            };
+            log.SetDataLogBuffer(buffer);
+            log.Register(_registry, () => _polling);
+            _device.Store(TestSid.SpeedAddress, TestSid.Int32, new TextValue("5"));
+
+            _registry.ParametersAvailable(_document);
+            _context.PumpUntil(() => false, 300);
+
+            Assert.Equal(ParameterValueLog.ParameterValueLogState.Error, log.State);
+            Assert.Empty(buffer.GetAllSamples(Name("Sum")));
+        }
+
+        [Fact]
         public void BinaryLogExportsToCsvThatOpensWithTheSameSamples()
         {
             string logPath = Path.Combine(_folder, "run.log");

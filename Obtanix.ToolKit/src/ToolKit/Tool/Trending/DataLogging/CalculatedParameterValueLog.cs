@@ -37,6 +37,11 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         public override event Action<ParameterValueSample> ValueLogged;
 
         /// <summary>
+        /// The state of this log, as SetState keeps it.
+        /// </summary>
+        public override ParameterValueLogState State => _currentState;
+
+        /// <summary>
         /// Creates a new <see cref="CalculatedParameterValueLog"/>.
         /// </summary>
         /// <param name="toolName">The tool the parameters originate from.</param>

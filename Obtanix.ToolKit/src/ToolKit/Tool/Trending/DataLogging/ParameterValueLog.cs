@@ -154,7 +154,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         public virtual event Action<ParameterValueSample> ValueLogged;
 
         public virtual event Action<ParameterValueLogState> StateChanged;
-        public ParameterValueLogState State { get { return _currentState; } }
+        public virtual ParameterValueLogState State { get { return _currentState; } }
 
         public ParameterDescriptor ParameterDescriptor
         { 
