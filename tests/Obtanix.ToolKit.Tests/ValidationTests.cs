@@ -150,6 +150,7 @@ namespace Obtanix.ToolKit.Tests
             Assert.Equal("10.00, 10.00", button.Attributes["Location"].Value);
             var device = specification.SelectSingleNode("/ServiceTool/OnlineView/DeviceApplication");
             Assert.Equal("Pump Version-2", device.Attributes["Specification"].Value);
+            Assert.Equal("Pump control", device.Attributes["Description"].Value);
             Assert.NotNull(specification.SelectSingleNode("/ServiceTool/SettingsView"));
         }
 

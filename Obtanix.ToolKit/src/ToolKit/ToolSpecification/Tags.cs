@@ -213,10 +213,10 @@ namespace Obtanix.ToolKit.ToolSpecification
         public const string AttrDeviceApplicationSpecification = "Specification";
 
         /// <summary>
-        /// Differs from AttrDescription ("Description"), so a device application keeps its
-        /// application description under its own attribute name.
+        /// Equal to AttrDescription ("Description"), as a device application stores its
+        /// application description under the shared attribute name.
         /// </summary>
-        public const string AttrDeviceApplicationDescription = "ApplicationDescription";
+        public const string AttrDeviceApplicationDescription = "Description";
 
         public const string AttrDeviceApplicationIdentifier = "Identifier";
 
