@@ -32,7 +32,7 @@ namespace Obtanix.Xcp
             // Any earlier attempt is aborted first, so only one connect runs at a time.
             Abort();
             _connectionEstablished = finished;
-            SendConnectRequest();
+            TrySendConnectRequest();
         }
 
         private void Abort()
@@ -107,6 +107,8 @@ namespace Obtanix.Xcp
             catch (Exception e)
             {
                 System.Diagnostics.Trace.WriteLine(string.Format("Failed to send Connect request {0}", e), "Xcp");
+                // Handled as a communication failure, posted so that the next attempt does not recurse.
+                _transportChannel.SynchronizationContext.Post(state => CommunicationFailed(), null);
             }
         }
 

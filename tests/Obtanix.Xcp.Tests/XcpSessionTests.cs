@@ -189,6 +189,25 @@ namespace Obtanix.Xcp.Tests
         }
 
         [Fact]
+        public void RetriesTheConnectWhenSendingTheRequestThrows()
+        {
+            // The first request and its retry fail as with an absent CAN adapter; the third is answered.
+            var builder = new ConnectionBuilder(new FailingChannel { Failures = 2 }, null);
+            Assert.NotNull(_device.Call<Connection>(done => builder.CreateConnection((connection, reply) => done(connection))));
+        }
+
+        private sealed class FailingChannel : ITransportChannel
+        {
+            public int Failures;
+            public event TransportMessageReceived MessageReceived;
+            public System.Threading.SynchronizationContext SynchronizationContext => SynchronizationContextProvider.Singleton.Context;
+            public string Identifer => "failing";
+            public void Clear() { if (Failures-- > 0) throw new InvalidOperationException("Device not present"); }
+            public void Send(byte[] data) => SynchronizationContext.Post(state => MessageReceived(this, new byte[] { 0xFF, 0, 0, 8, 8, 0, 1, 1 }), null);
+            public void Dispose() { }
+        }
+
+        [Fact]
         public void TakesEmptyFramesFromTheDevice()
         {
             _device.Slave.Write(Device.Speed, BitConverter.GetBytes((short)5));
