@@ -276,7 +276,8 @@ namespace Obtanix.Settings
         {
             get
             {
-                ReadHeader();
+                if (_header.IsDefault)
+                    ReadHeader();
                 return _version;
             }
         }
@@ -975,6 +976,7 @@ namespace Obtanix.Settings
                     {
                         _serializer.Serialize(_header, _settingParams, gzipStream, CurrentFileFormatVersion);
                         formattedStream.Close();
+                        _version = CurrentFileFormatVersion;
                         _changeStatus.Reset();
                         if (saveFinished != null)
                             saveFinished();

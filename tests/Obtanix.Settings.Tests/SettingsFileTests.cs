@@ -103,6 +103,20 @@ namespace Obtanix.Settings.Tests
         }
 
         [Fact]
+        public void ReadingTheVersionKeepsUnsavedHeaderEdits()
+        {
+            using (var files = new TestFiles())
+            {
+                var settings = new SettingsFile(files.PumpSid(1)) { FilePath = files.PathOf("pump.wset") };
+                Assert.Equal(SettingsFile.CurrentFileFormatVersion, settings.Version);
+                Save(settings);
+                settings.Notes = "changed";
+                Assert.Equal(SettingsFile.CurrentFileFormatVersion, settings.Version);
+                Assert.Equal("changed", settings.Notes);
+            }
+        }
+
+        [Fact]
         public void OnlySettingsFilesOfAKnownVersionOpen()
         {
             using (var files = new TestFiles())
