@@ -231,7 +231,7 @@ namespace Obtanix.Settings
         {
             get
             {
-                if (_header.LoadMessage == null)
+                if (_header.IsDefault)
                     ReadHeader();
 
                 return _header.LoadMessage;

@@ -112,6 +112,7 @@ namespace Obtanix.Settings.Tests
                 Save(settings);
                 settings.Notes = "changed";
                 Assert.Equal(SettingsFile.CurrentFileFormatVersion, settings.Version);
+                Assert.Null(settings.LoadMessage);
                 Assert.Equal("changed", settings.Notes);
             }
         }
