@@ -44,6 +44,16 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
             // The handler removes itself, so the dispose runs once per subscription.
             this.Unloaded -= (new RoutedEventHandler(ChartOrientationCategoryEditor_Unloaded));
             ((IDisposable)_chartOrientationEditor.DataContext).Dispose();
+            this.Loaded += (new RoutedEventHandler(ChartOrientationCategoryEditor_Loaded));
+        }
+
+        private void ChartOrientationCategoryEditor_Loaded(object sender, RoutedEventArgs e)
+        {
+            // A load after an unload, with the same data context, gets a new view model in place of
+            // the disposed one, and its unload disposes that again.
+            this.Loaded -= (new RoutedEventHandler(ChartOrientationCategoryEditor_Loaded));
+            this.Unloaded += (new RoutedEventHandler(ChartOrientationCategoryEditor_Unloaded));
+            ChartOrientationCategoryEditor_DataContextChanged(this, new DependencyPropertyChangedEventArgs(DataContextProperty, null, this.DataContext));
         }
     }
 }

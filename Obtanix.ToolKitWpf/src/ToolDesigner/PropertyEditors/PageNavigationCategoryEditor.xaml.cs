@@ -40,6 +40,15 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         private void PageNavigationCategoryEditor_Unloaded(object sender, RoutedEventArgs e)
         {
             ((PageNavigationEditorViewModel)this._pageNavigationEditor.DataContext).Dispose();
+            Loaded += PageNavigationCategoryEditor_Loaded;
+        }
+
+        private void PageNavigationCategoryEditor_Loaded(object sender, RoutedEventArgs e)
+        {
+            // A load after an unload gives the same data context a new view model in place of the
+            // disposed one.
+            Loaded -= PageNavigationCategoryEditor_Loaded;
+            PageNavigationCategoryEditor_DataContextChanged(this, new DependencyPropertyChangedEventArgs(DataContextProperty, null, this.DataContext));
         }
     }
 }

@@ -25,6 +25,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         {
             Unloaded -= CategoryEditorUnloaded;
             DataContextChanged -= CategoryEditorDataContextChanged;
+            Loaded += CategoryEditorLoaded;
 
             // The view model subscribes to the chart descriptor's PropertyChanged, so disposing it
             // here unhooks that handler.
@@ -34,6 +35,16 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
             {
                 viewModel.Dispose();
             }
+        }
+
+        private void CategoryEditorLoaded(object sender, RoutedEventArgs e)
+        {
+            // A load after an unload attaches the handlers again and gives the current data context
+            // a new view model in place of the disposed one.
+            Loaded -= CategoryEditorLoaded;
+            Unloaded += CategoryEditorUnloaded;
+            DataContextChanged += CategoryEditorDataContextChanged;
+            CategoryEditorDataContextChanged(this, new DependencyPropertyChangedEventArgs(DataContextProperty, null, DataContext));
         }
 
         /// <summary>

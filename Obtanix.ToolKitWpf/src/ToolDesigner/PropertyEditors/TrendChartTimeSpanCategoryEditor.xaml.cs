@@ -11,7 +11,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
     {
         /// <summary>
         /// Same lifecycle as the storage category editor: a view model is made per category model
-        /// and disposed on Unload.
+        /// (again on a load after an unload) and disposed on Unload.
         /// </summary>
         public TrendChartTimeSpanCategoryEditor()
         {
@@ -25,6 +25,7 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
         {
             Unloaded -= EditorUnloaded;
             DataContextChanged -= CategoryEditorDataContextChanged;
+            Loaded += CategoryEditorLoaded;
 
             var viewModel = _trendChartTimeSpanEditor.DataContext as TrendChartTimeSpanEditorViewModel;
 
@@ -32,6 +33,16 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
             {
                 viewModel.Dispose();
             }
+        }
+
+        private void CategoryEditorLoaded(object sender, RoutedEventArgs e)
+        {
+            // A load after an unload attaches the handlers again and gives the current data context
+            // a new view model in place of the disposed one.
+            Loaded -= CategoryEditorLoaded;
+            Unloaded += EditorUnloaded;
+            DataContextChanged += CategoryEditorDataContextChanged;
+            CategoryEditorDataContextChanged(this, new DependencyPropertyChangedEventArgs(DataContextProperty, null, DataContext));
         }
 
         private void CategoryEditorDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
