@@ -23,6 +23,16 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
             {
                 viewModel.Dispose();
             }
+
+            this.Loaded += this.ScaleCategoryEditor_Loaded;
+        }
+
+        private void ScaleCategoryEditor_Loaded(object sender, RoutedEventArgs e)
+        {
+            // A load after an unload gives the selected property model a new view model in place
+            // of the disposed one.
+            this.Loaded -= this.ScaleCategoryEditor_Loaded;
+            this._propertyListBox_SelectionChanged(this, null);
         }
 
         private void _propertyListBox_SelectionChanged( object sender, SelectionChangedEventArgs e )

@@ -33,6 +33,17 @@ namespace Obtanix.ToolKitWpf.ToolDesigner.PropertyEditors
             {
                 ((DataModelsValueSourceDescriptorEditorViewModel)_mappingsValueSourceDescriptorEditor.DataContext).Dispose();
             }
+
+            Loaded += OnDataEditorLoaded;
+        }
+
+        /// <summary />
+        private void OnDataEditorLoaded(object sender, RoutedEventArgs e)
+        {
+            // A load after an unload gives the same data context a new view model in place of the
+            // disposed one.
+            Loaded -= OnDataEditorLoaded;
+            OnDataContextChanged(this, new DependencyPropertyChangedEventArgs(DataContextProperty, null, DataContext));
         }
 
         /// <summary />
