@@ -75,9 +75,15 @@ namespace Obtanix.Automation
         /// </summary>
         private bool _operationRunning;
         /// <summary>
-        /// Once set, ErrorStatus reports the cancellation in preference to any exception message.
+        /// Set by Cancel for the running operation and cleared when the next one starts. While
+        /// set, ErrorStatus reports the cancellation in preference to any exception message.
         /// </summary>
         private bool _userCancelled;
+        /// <summary>
+        /// Numbers the operations, so that the completion of a cancelled one, which runs on and
+        /// may complete while a later one runs, does not release that later caller.
+        /// </summary>
+        private int _operation;
 
         /// <summary>
         /// Convenience overload that does not trust an unrecognized fingerprint.
@@ -1308,13 +1314,24 @@ namespace Obtanix.Automation
         }
 
         /// <summary>
-        /// Callback handed to every operation. Releases the waiting caller and puts the tray menu
-        /// back to Close.
+        /// Callback handed to every operation, made for the operation running when the posted work
+        /// builds it. Releases the waiting caller and puts the tray menu back to Close, unless its
+        /// operation was cancelled or a later one has started.
         /// </summary>
-        private void OperationComplete()
+        private Action OperationComplete
         {
-            _operationRunning = false;
-            ResetContextMenu();
+            get
+            {
+                int operation = _operation;
+                return () =>
+                    {
+                        if (operation == _operation && !_userCancelled)
+                        {
+                            _operationRunning = false;
+                            ResetContextMenu();
+                        }
+                    };
+            }
         }
 
         /// <summary>
@@ -1346,10 +1363,14 @@ namespace Obtanix.Automation
 
         /// <summary>
         /// A new icon is created for every operation. Its text and cancel label both name the
-        /// operation, for example "&amp;Cancel Reading Values".
+        /// operation, for example "&amp;Cancel Reading Values". The operation gets a new number
+        /// and is not cancelled yet; the number changes first, so that a cancelled operation's
+        /// completion cannot slip in between.
         /// </summary>
         private void SetupTaskbarIcon(string message)
         {
+            _operation++;
+            _userCancelled = false;
             _taskBarIconDispatcher.Post(
                 state =>
                     {

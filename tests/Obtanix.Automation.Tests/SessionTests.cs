@@ -328,6 +328,53 @@ namespace Obtanix.Automation.Tests
             }
         }
 
+        /// <summary>Holds the session's work queue until the gate is set.</summary>
+        private static System.Threading.ManualResetEventSlim HoldQueue()
+        {
+            var gate = new System.Threading.ManualResetEventSlim();
+            Obtanix.DataAccess.SynchronizationContextProvider.Singleton.Context.Post(state => gate.Wait(), null);
+            return gate;
+        }
+
+        /// <summary>Starts a script's call on a thread of its own; returns once the call waits.</summary>
+        private static System.Threading.Thread StartCall(Action call)
+        {
+            var caller = new System.Threading.Thread(() => call()) { IsBackground = true };
+            caller.Start();
+            while ((caller.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == 0)
+                System.Threading.Thread.Sleep(1);
+            return caller;
+        }
+
+        /// <summary>Cancel in the tray menu (WPF, absent on Mono).</summary>
+        private static void Cancel(Session session) =>
+            typeof(Session).GetMethod("CancelMenuClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(session, new object[] { null, EventArgs.Empty });
+
+        [Fact]
+        public void ACancelledReadThatCompletesDuringTheNextReadDoesNotEndIt()
+        {
+            using (var network = Tasks.CreateIpNetwork())
+            using (var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder))
+            {
+                // The cancelled read's completion (for a name the device lacks) stays queued behind the second gate.
+                var first = HoldQueue();
+                var cancelled = StartCall(() => session.ReadValues(new[] { "Motor.Nothing" }));
+                Cancel(session);
+                var second = HoldQueue();
+                first.Set();
+                Assert.True(cancelled.Join(TimeSpan.FromSeconds(30)));
+                Value[] values = null;
+                var next = StartCall(() => values = session.ReadValues(new[] { "Motor.Speed" }));
+                // The cancelled read's completion runs next, then the next read's request; its answer waits.
+                var third = HoldQueue();
+                second.Set();
+                Assert.False(next.Join(500));
+                third.Set();
+                Assert.True(next.Join(TimeSpan.FromSeconds(30)));
+                Assert.Equal((short)100, values.Single().Data);
+            }
+        }
+
         [SkippableFact]
         public void ReadsAndWritesAServlinkDeviceOnAPortOfTheSharedSerialHost()
         {
