@@ -1152,7 +1152,7 @@ namespace Obtanix.Automation
 
         /// <summary>
         /// Returns whether the device's current settings equal those in the file for the given
-        /// groups. Blocks until the comparison finishes.
+        /// groups. Blocks until the comparison finishes; a cancelled one throws.
         /// </summary>
         public bool DeviceSettingsMatch(string settingsFilePath, string[] settingsGroupNames)
         {
@@ -1208,6 +1208,12 @@ namespace Obtanix.Automation
                 if (asyncCompare == null || asyncCompare.Exception != null)
                 {
                     throw asyncCompare?.Exception ?? Exception;
+                }
+
+                // A cancelled comparison has not finished, so it gives no answer.
+                if (_userCancelled)
+                {
+                    throw new OperationCanceledException(ErrorStatus);
                 }
 
                 return asyncCompare.SettingsMatch;

@@ -375,6 +375,25 @@ namespace Obtanix.Automation.Tests
             }
         }
 
+        [Fact]
+        public void ACancelledSettingsComparisonGivesNoAnswer()
+        {
+            string file = _bench.PathOf("pump.wset");
+            using (var network = Tasks.CreateIpNetwork())
+            using (var session = network.CreateXcpTcpSession("127.0.0.1", _slave.Port, _bench.Folder))
+            {
+                session.SaveSettings(file, new[] { "Pump" }, "");
+                var gate = HoldQueue();
+                Exception failure = null;
+                var caller = StartCall(() => failure = Record.Exception(() => session.DeviceSettingsMatch(file, new[] { "Pump" })));
+                Cancel(session);
+                gate.Set();
+
+                Assert.True(caller.Join(TimeSpan.FromSeconds(30)));
+                Assert.Equal("User cancelled.", failure?.Message);
+            }
+        }
+
         [SkippableFact]
         public void ReadsAndWritesAServlinkDeviceOnAPortOfTheSharedSerialHost()
         {
